@@ -1,0 +1,5 @@
+/// <summary>
+/// This is the common type for billboards used only by tutorials.
+/// </summary>
+public abstract class AbstractTutorialBillboard : BillboardBaseMenu {
+}

@@ -1,0 +1,7 @@
+public enum BusinessType
+{
+    /// <summary>
+    /// Business is 0 and is the default.
+    /// </summary>
+    Business, Factory, MaterialShop
+}

@@ -1,0 +1,7 @@
+public interface IDecodable
+{
+    /// <summary>
+    /// Reads state from the decoder. The bool reports success.
+    /// </summary>
+    bool Decode(IDecoder coder);
+}

@@ -1,0 +1,111 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Social building: shows the Facebook-connect billboard and lets the player in only when Social is
+/// unlocked.
+/// </summary>
+public class MyCityBuildingController : StaticCityBuildingController
+{
+	public override void InitWithMeshNode(GameObject meshObject, int profileId, GameState gameState)
+	{
+		base.InitWithMeshNode(meshObject, profileId, gameState);
+		this.RefreshSocialBillboard();
+		// The billboard is refreshed again after the intro, as it may have been set up too early.
+		EventManager.Instance.Subscribe(EventSubscription.Create(GameEvent.IntroAnimationFinished, new Action<EventData>(this.OnIntroAnimationFinished), null), false);
+		// Each event is subscribed only while it can still change the billboard.
+		bool flag = !FacebookManager.IsLoggedIn;
+		if (flag)
+		{
+			EventManager.Instance.Subscribe(EventSubscription.Create(GameEvent.FacebookConnected, new Action<EventData>(this.OnFacebookConnected), null), false);
+		}
+		bool flag2 = !gameState.PlayerState.CollectedFacebookConnectReward;
+		if (flag2)
+		{
+			EventManager.Instance.Subscribe(EventSubscription.Create(GameEvent.FacebookConnectRewardCollected, new Action<EventData>(this.OnFacebookRewardCollected), null), false);
+		}
+	}
+
+	protected override void HandleTap()
+	{
+		bool flag = GameState.Instance.PlayerState.IsUnlocked(Feature.Social);
+		if (flag)
+		{
+			base.HandleTap();
+		}
+		else
+		{
+			int num;
+			// Returns false when no unlock level is set; a generic text is shown then.
+			bool levelForFeatureIfApplicable = Parameters.Instance.GetLevelForFeatureIfApplicable(Feature.Social, out num);
+			if (levelForFeatureIfApplicable)
+			{
+				FloatingTextBillboard.CreateAsBillboard("Reach level " + num + " to unlock!", base.gameObject, this.GetTopPosition());
+			}
+			else
+			{
+				FloatingTextBillboard.CreateAsBillboard("Play more to unlock!", base.gameObject, this.GetTopPosition());
+			}
+		}
+	}
+
+	private void RefreshSocialBillboard()
+	{
+		SocialBillboard billboard = this.GetBillboard<SocialBillboard>();
+		// Shown only in the player's own city, once Social is unlocked, while the player is either
+		// not connected or connected without having collected the reward.
+		bool flag = !GameController.Instance.VisitManager.IsVisiting && GameState.Instance.PlayerState.IsUnlocked(Feature.Social) && (!FacebookManager.IsLoggedIn || (FacebookManager.IsLoggedIn && !GameState.Instance.PlayerState.CollectedFacebookConnectReward));
+		bool flag2 = billboard != null;
+		if (flag)
+		{
+			if (!flag2)
+			{
+				MenuManager.Instance.BillboardManager.AddBillboardMenu(SocialBillboard.Create(this), 0f);
+			}
+			else if (flag2)
+			{
+				billboard.Refresh();
+			}
+		}
+		if (!flag && flag2)
+		{
+			billboard.Close();
+		}
+	}
+
+	private void OnIntroAnimationFinished(EventData data)
+	{
+		this.RefreshSocialBillboard();
+	}
+
+	private void OnFacebookConnected(EventData data)
+	{
+		SocialMenu socialMenu = MenuManager.Instance.TopMenu as SocialMenu;
+		bool flag = socialMenu == null;
+		if (flag)
+		{
+			// Queued so it doesn't replace a menu already on screen.
+			MenuManager.Instance.ShowMenu(SocialMenu.CreateForFriends(), MenuManager.MenuDisplayMode.Queued);
+		}
+		else
+		{
+			socialMenu.Refresh();
+		}
+		this.RefreshSocialBillboard();
+	}
+
+	private void OnFacebookRewardCollected(EventData data)
+	{
+		this.RefreshSocialBillboard();
+	}
+
+	public override void OnDestroy()
+	{
+		// Unsubscribes all three even if some were never subscribed; this relies on equal
+		// subscriptions matching.
+		EventManager.Instance.Unsubscribe(EventSubscription.Create(GameEvent.IntroAnimationFinished, new Action<EventData>(this.OnIntroAnimationFinished), null));
+		EventManager.Instance.Unsubscribe(EventSubscription.Create(GameEvent.FacebookConnected, new Action<EventData>(this.OnFacebookConnected), null));
+		EventManager.Instance.Unsubscribe(EventSubscription.Create(GameEvent.FacebookConnectRewardCollected, new Action<EventData>(this.OnFacebookRewardCollected), null));
+		base.OnDestroy();
+	}
+}

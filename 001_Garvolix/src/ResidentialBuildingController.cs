@@ -1,0 +1,369 @@
+using System;
+using System.Collections.Generic;
+using DG.Tweening;
+using UnityEngine;
+
+/// <summary>
+/// House that must be paid for before collection when its profile has an opening cost, and shows a
+/// zoning bar while edited.
+/// </summary>
+public class ResidentialBuildingController : BuildingController
+{
+	public ObjectMap ZoningBarPrefab;
+
+	private ObjectMap zoningBar;
+
+	private int defaultBarState;
+
+	/// <summary>
+	/// Same hue as level one but fully transparent, so the bar fades out at zero.
+	/// </summary>
+	private readonly Color zeroColor = new Color32(201, 132, 36, 0);
+
+	private readonly Color levelOneColor = new Color32(201, 132, 36, 153);
+
+	private readonly Color levelTwoColor = new Color32(215, 198, 36, 153);
+
+	private readonly Color levelThreeColor = new Color32(86, 181, 57, 153);
+
+	protected override void HandleTap()
+	{
+		this.RefreshBillboard();
+		// When offline, a message is shown and no menu opens.
+		bool flag = this.DisplayMessageIfDisconnected(true);
+		if (!flag)
+		{
+			bool flag2 = this.GetBillboard<BuildableBillboard>() != null;
+			if (flag2)
+			{
+				MenuManager.Instance.ShowMenu(ResidentialBuildMenu.Create(this), MenuManager.MenuDisplayMode.Single);
+			}
+			else
+			{
+				bool flag3 = this.GetBillboard<UpgradeableBillboard>() != null;
+				if (flag3)
+				{
+					MenuManager.Instance.ShowMenu(ResidentialUpgradeMenu.Create(this), MenuManager.MenuDisplayMode.Single);
+				}
+				else
+				{
+					base.HandleTap();
+				}
+			}
+		}
+	}
+
+	protected override void OnConstructionCollected()
+	{
+		base.OnConstructionCollected();
+		// A new house can change which buildings can be upgraded, so those are refreshed too.
+		GameController.Instance.CityManager.RefreshUpgradeablesWithDelay();
+	}
+
+	public override void FinishEditing()
+	{
+		base.FinishEditing();
+		this.DestroyZoningBar();
+	}
+
+	public void RefreshMoodletBillboard(bool isAdd = false)
+	{
+		MoodletRewardBillboard billboard = this.GetBillboard<MoodletRewardBillboard>();
+		MoodletBillboard billboard2 = this.GetBillboard<MoodletBillboard>();
+		bool flag = this.State.Moodlet == null;
+		if (flag)
+		{
+			bool flag2 = billboard2 != null;
+			if (flag2)
+			{
+				billboard2.Close();
+			}
+			bool flag3 = billboard != null;
+			if (flag3)
+			{
+				billboard.Close();
+			}
+		}
+		else
+		{
+			bool isSatisfied = this.State.Moodlet.IsSatisfied;
+			if (isSatisfied)
+			{
+				bool flag4 = billboard == null;
+				if (flag4)
+				{
+					MenuManager.Instance.BillboardManager.AddBillboardMenu(MoodletRewardBillboard.Create(this), 0f);
+				}
+				bool flag5 = billboard2 != null;
+				if (flag5)
+				{
+					billboard2.Close();
+				}
+			}
+			else
+			{
+				bool flag6 = billboard != null;
+				if (flag6)
+				{
+					billboard.Close();
+				}
+				bool flag7 = billboard2 == null;
+				if (flag7)
+				{
+					// When the moodlet was just added, it is created with false; otherwise with
+					// true.
+					MenuManager.Instance.BillboardManager.AddBillboardMenu(MoodletBillboard.Create(this, !isAdd), 0f);
+				}
+			}
+		}
+	}
+
+	public void PlayConstructionResourcesCollectionAnimationUponOpening(UpgradeProfile currentUpgrade, ResourceDictionary reward)
+	{
+		Dictionary<GameResource, int> resourceMap = reward.GetResourceMap();
+		// The lambda runs later, so the position is read then; if the state is gone by then, it
+		// plays from the screen centre.
+		AnimationData.PlayDelayed(() => (this.State != null) ? AnimationData.Create((Vector2)Camera.main.WorldToViewportPoint(LevelController.Instance.Grid.GetCentralPosition(this.State.PositionOnGrid, this.State.SizeOnGrid)), resourceMap, false) : AnimationData.Create(Vector2.one * 0.5f, resourceMap, false), 2f);
+		// Residents of the upgrade before the current one, or 0 on the first upgrade; only the
+		// gain is animated.
+		int num = (this.State.PassedUpgrades.Count > 1) ? GameProfile.Instance.GetProfile<UpgradeProfile>(this.State.PassedUpgrades[this.State.PassedUpgrades.Count - 2]).Residents : 0;
+		// Both counts go through zoning. For example, if 10 zoned residents grow to 15, 5 are
+		// shown.
+		int num2 = Parameters.Instance.CalculatePopulationForZoning(currentUpgrade.Residents, this.State.ZoningEffect) - Parameters.Instance.CalculatePopulationForZoning(num, this.State.ZoningEffect);
+		// An unpowered house adds no residents, so none are animated.
+		bool flag = num2 > 0 && this.State.IsPowered;
+		if (flag)
+		{
+			Dictionary<GameResource, int> residentMap = new Dictionary<GameResource, int>
+			{
+				{
+					GameResource.Population,
+					num2
+				}
+			};
+			AnimationData.PlayDelayed(() => (this.State != null) ? AnimationData.Create((Vector2)Camera.main.WorldToViewportPoint(LevelController.Instance.Grid.GetCentralPosition(this.State.PositionOnGrid, this.State.SizeOnGrid)), residentMap, false) : AnimationData.Create(Vector2.one * 0.5f, residentMap, false), 10f);
+		}
+	}
+
+	protected override void InitStateStarted()
+	{
+		base.InitStateStarted();
+		this.RefreshBillboard();
+		bool flag = this.constructionAnimation != null;
+		if (flag)
+		{
+			this.constructionAnimation.ResumeAnimations();
+		}
+	}
+
+	protected override void InitStateEnded()
+	{
+		// An unpaid house keeps a paused progress animation and a buildable billboard until paid.
+		bool flag = !this.IsReadyForCollection;
+		if (flag)
+		{
+			bool flag2 = this.constructionAnimation == null;
+			if (flag2)
+			{
+				this.ShowUpgradingAnimation(this.State.Construction.ProgressAnimation);
+				this.constructionAnimation.PauseAnimations();
+			}
+			this.RefreshBillboard();
+		}
+	}
+
+	public override void ConstructionHasEnded()
+	{
+		// A paid or free house is collected as soon as it is done; otherwise it waits for payment.
+		bool isReadyForCollection = this.IsReadyForCollection;
+		if (isReadyForCollection)
+		{
+			this.CollectConstruction();
+		}
+		else
+		{
+			bool flag = this.constructionAnimation != null;
+			if (flag)
+			{
+				this.constructionAnimation.PauseAnimations();
+			}
+			this.RefreshBillboard();
+		}
+	}
+
+	protected override void CollectConstruction()
+	{
+		bool isReadyForCollection = this.IsReadyForCollection;
+		if (isReadyForCollection)
+		{
+			base.CollectConstruction();
+		}
+		else
+		{
+			// The tap on an unpaid house opens the build menu so the player can pay.
+			bool flag = this.DisplayMessageIfDisconnected(true);
+			if (!flag)
+			{
+				MenuManager.Instance.ShowMenu(ResidentialBuildMenu.Create(this), MenuManager.MenuDisplayMode.Single);
+			}
+		}
+	}
+
+	public bool IsReadyForCollection
+	{
+		get
+		{
+			return !this.Profile.HasOpeningCost || this.State.IsPaid;
+		}
+	}
+
+	private void RefreshBillboard()
+	{
+		// The buildable billboard shows only on a powered house that has finished and is still
+		// unpaid; losing power closes it.
+		bool isPowered = this.State.IsPowered;
+		if (isPowered)
+		{
+			bool flag = this.State.Construction != null && this.State.Construction.Phase == ConstructionState.ConstructionPhase.Ended && !this.IsReadyForCollection;
+			if (flag)
+			{
+				BuildableBillboard billboard = this.GetBillboard<BuildableBillboard>();
+				bool flag2 = billboard == null;
+				if (flag2)
+				{
+					MenuManager.Instance.BillboardManager.AddBillboardMenu(BuildableBillboard.Create(this), 0f);
+				}
+			}
+		}
+		else
+		{
+			BuildableBillboard billboard2 = this.GetBillboard<BuildableBillboard>();
+			bool flag3 = billboard2 != null;
+			if (flag3)
+			{
+				billboard2.Close();
+			}
+		}
+	}
+
+	public new ResidentialBuildingState State
+	{
+		get
+		{
+			return (ResidentialBuildingState)this.state;
+		}
+		set
+		{
+			base.State = value;
+		}
+	}
+
+	public override bool IsStorable
+	{
+		get
+		{
+			return this.Profile.IsReward;
+		}
+	}
+
+	public virtual bool CanUpgrade
+	{
+		get
+		{
+			return true;
+		}
+	}
+
+	protected override void OnPowerUp()
+	{
+		this.RefreshBillboard();
+	}
+
+	protected override void OnPowerDown()
+	{
+		this.RefreshBillboard();
+	}
+
+	public virtual void AddZoningBar(int _defaultBarState = 0)
+	{
+		// The bar is made once; later calls only show it again, keeping the first default state.
+		bool flag = this.zoningBar == null && this.ZoningBarPrefab != null;
+		if (flag)
+		{
+			this.defaultBarState = _defaultBarState;
+			this.zoningBar = global::UnityEngine.Object.Instantiate<ObjectMap>(this.ZoningBarPrefab);
+			this.zoningBar.transform.SetParent(base.transform, false);
+			this.zoningBar.transform.localPosition = this.GetBottomPosition();
+			// A new bar starts clear; its height is set only by SetZoningBarLevel.
+			this.zoningBar.Get<MeshRenderer>("Mesh").material.color = this.zeroColor;
+		}
+		else if (this.zoningBar != null)
+		{
+			this.zoningBar.gameObject.SetActive(true);
+		}
+	}
+
+	public virtual void ResetZoningBar()
+	{
+		bool flag = this.zoningBar != null;
+		if (flag)
+		{
+			this.SetZoningBarLevel(0);
+		}
+	}
+
+	public virtual void DestroyZoningBar()
+	{
+		bool flag = this.zoningBar != null;
+		if (flag)
+		{
+			global::UnityEngine.Object.Destroy(this.zoningBar.gameObject);
+			this.zoningBar = null;
+			// Cleared so the next bar starts from its own default.
+			this.defaultBarState = 0;
+		}
+	}
+
+	public virtual void SetZoningBarLevel(int zoningBonus)
+	{
+		int num = this.defaultBarState + zoningBonus;
+		// Maps the percentage onto a height of 0.2 to 5; 20 gives 1, 50 gives 2.5, and 100 or more
+		// gives 5. Any non-zero total gets at least 0.2 so the bar stays visible.
+		float num2 = (num == 0) ? 0f : Mathf.Clamp((float)num / 100f * 5f, 0.2f, 5f);
+		bool flag = this.zoningBar != null;
+		if (flag)
+		{
+			this.zoningBar.transform.DOScaleY(num2, 0.3f);
+			Color color;
+			bool flag2 = num2 == 0f;
+			if (flag2)
+			{
+				color = this.zeroColor;
+			}
+			else
+			{
+				// Heights up to 1 (up to 20%) get level one, up to 3 (up to 60%) level two, and
+				// above that level three.
+				bool flag3 = num2 <= 1f;
+				if (flag3)
+				{
+					color = this.levelOneColor;
+				}
+				else
+				{
+					bool flag4 = num2 <= 3f;
+					if (flag4)
+					{
+						color = this.levelTwoColor;
+					}
+					else
+					{
+						color = this.levelThreeColor;
+					}
+				}
+			}
+			// The colour and the height tween over the same 0.3 seconds.
+			this.zoningBar.Get<MeshRenderer>("Mesh").material.DOColor(color, 0.3f);
+		}
+	}
+}
