@@ -1,11 +1,93 @@
-// The example host: does Unity's part for the game (filled by the start issue).
+// The example host: does Unity's part for the game. It builds the game scene (the cameras, the UI
+// canvas with its touch controller, the sound manager and the static city's buildings) around the
+// game's GameController and runs the frame loop, printing the log. Nothing else.
 using System;
+using System.IO;
+using UnityEngine;
+
+public static class GameHost
+{
+	/// <summary>The static city of the game scene: profile id, controller, position, yaw.</summary>
+	static readonly (int id, Type controller, Vector3 position, float yaw)[] StaticCity = {
+		(15003, typeof(CityPortBuildingController), new Vector3(10f, 0f, 50f), 0f),
+		(15004, typeof(AirportBuildingController), new Vector3(50f, 0f, 50f), 0f),
+		(15008, typeof(TrainStationBuildingController), new Vector3(30f, 0f, 70f), 0f),
+	};
+
+	/// <summary>
+	/// Points the engine at the data and the save folder, builds the scene and wakes the game.
+	/// </summary>
+	public static GameController Boot(string persistentDataPath)
+	{
+		FrameDriver.Reset();
+		Directory.CreateDirectory(persistentDataPath);
+		Application.persistentDataPath = persistentDataPath;
+		Resources.RootPath = Path.Combine(AppContext.BaseDirectory, "Resources");
+
+		Camera main = new GameObject("Main Camera").AddComponent<Camera>();
+		main.tag = "MainCamera";
+		main.transform.SetParent(new GameObject("Camera Pivot").transform, false);
+		main.gameObject.AddComponent<CameraController>().pivot = main.transform.parent;
+		main.gameObject.AddComponent<CamCinematicController>();
+		Camera ui = new GameObject("UI Camera").AddComponent<Camera>();
+
+		foreach (var building in StaticCity) {
+			GameObject node = new GameObject("Static " + building.id);
+			node.SetActive(false);
+			node.transform.position = building.position;
+			node.transform.localRotation = Quaternion.Euler(0f, building.yaw, 0f);
+			LevelBuildingGenerator generator = node.AddComponent<LevelBuildingGenerator>();
+			generator.ProfileId = building.id;
+			generator.ParentPrefab = ((Component)Resources.Load("Buildings/Static/" + building.id, building.controller)).gameObject;
+			node.SetActive(true);
+		}
+
+		GameObject root = new GameObject("GameController");
+		root.SetActive(false);
+		GameController game = root.AddComponent<GameController>();
+		game.UICamera = ui;
+		game.MenuManager = UnityEngine.Object.Instantiate(Resources.Load<MenuManager>("Prefabs/Main UI Canvas"));
+		game.LevelTouchController = game.MenuManager.gameObject.GetComponent<LevelTouchController>();
+		game.SoundManager = UnityEngine.Object.Instantiate(Resources.Load<SoundManager>("Prefabs/SoundManager"));
+		root.SetActive(true);
+		return game;
+	}
+
+	/// <summary>Runs frames of the given length.</summary>
+	public static void RunFrames(int count, float deltaTime = 1f / 30f)
+	{
+		for (int i = 0; i < count; i++) {
+			FrameDriver.Step(deltaTime);
+		}
+	}
+
+	/// <summary>Quits as the engine does, so the game saves, and clears the scene.</summary>
+	public static void Stop()
+	{
+		FrameDriver.SendApplicationQuit();
+		FrameDriver.Reset();
+	}
+}
 
 public static class Program
 {
+	/// <summary>
+	/// dotnet run --project host [frames] [data folder]: boots the game, runs the frames (default 300),
+	/// or until end of input when frames is "stdin", then quits.
+	/// </summary>
 	public static int Main(string[] args)
 	{
-		Console.WriteLine("host");
+		string data = args.Length > 1 ? args[1] : Path.Combine(Directory.GetCurrentDirectory(), "hostdata");
+		GameHost.Boot(data);
+		if (args.Length > 0 && args[0] == "stdin") {
+			while (Console.In.ReadLine() != null) {
+				GameHost.RunFrames(30);
+			}
+		} else {
+			GameHost.RunFrames(args.Length > 0 ? int.Parse(args[0]) : 300);
+		}
+		GameHost.Stop();
+		Console.WriteLine("Saved to " + Path.Combine(data, SaveGameController.SaveGameFilename + ".sav"));
 		return 0;
 	}
 }

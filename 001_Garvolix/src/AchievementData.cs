@@ -105,7 +105,7 @@ public class AchievementData : IMultiSerializable, IEncodable, IDecodable
         int profileId;
         coder.Get("profileId", out profileId, 0);
         // An invalid profile id makes the decode fail before any other field is read.
-        if (WelterenUtils.Utility.IsValidProfileId(profileId))
+        if (NanoUtils.Utility.IsValidProfileId(profileId))
             Profile = GameProfile.Instance.GetProfile<AchievementProfile>(profileId);
         else
             return false;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.UI;
 using UnityEngine;
-using MyCity;
 
 /// <summary>
 /// Footer showing the selected quest step, its reward and the walkthrough button.

@@ -1,4 +1,3 @@
-using MyCity;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine.UI;
 using UnityEngine;
-using MyCity;
 
 /// <summary>
 /// A single advisor tab. It is hidden until its Feature is unlocked.

@@ -135,7 +135,7 @@ public class AdvisorMenuInfoHolder : BaseUIElement
             {
                 // Only profiles whose type is Business and whose business subtype is also Business
                 // are counted. Other business subtypes are excluded.
-                if (state.Profile.Type == LevelObjectProfile.ObjectType.Business && state.Profile.BusinessType == LevelObjectProfile.BusinessObjectType.Business)
+                if (state.Profile.Type == LevelObjectProfile.ObjectType.Business && state.Profile.BusinessType == BusinessType.Business)
                 {
                     businessCount += 1;
                 }
@@ -153,7 +153,7 @@ public class AdvisorMenuInfoHolder : BaseUIElement
     private int GetResidentsTax()
     {
         // This shows the tax cash computed between time 0 and now, not the amount for one period.
-        return tm.GetResidentTax(0, WelterenTime.CurrentTime).Cash;
+        return tm.GetResidentTax(0, NanoTime.CurrentTime).Cash;
     }
 
     private int GetPopulation()

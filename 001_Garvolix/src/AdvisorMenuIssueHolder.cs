@@ -37,7 +37,7 @@ public class AdvisorMenuIssueHolder : BaseUIElement
             categoryLabel.text = category;
             manager = GameController.Instance.CityEventManager;
             cityEvent = GameProfile.Instance.GetProfile<CityEventProfile>(data.ProfileId);
-            issueDescription.text = WelterenText.Format(cityEvent.Summary);
+            issueDescription.text = NanoText.Format(cityEvent.Summary);
             option1Text.text = cityEvent.BranchA.ButtonText;
             option2Text.text = cityEvent.BranchB.ButtonText;
         }

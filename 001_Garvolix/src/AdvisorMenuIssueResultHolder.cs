@@ -25,7 +25,7 @@ public class AdvisorMenuIssueResultHolder : BaseUIElement
             categoryLabel.text = category;
             manager = GameController.Instance.CityEventManager;
             cityEvent = GameProfile.Instance.GetProfile<CityEventProfile>(data.ProfileId);
-            issueDescription.text = WelterenText.Format(cityEvent.Branches[data.ChosenBranch].TweetMessage);
+            issueDescription.text = NanoText.Format(cityEvent.Branches[data.ChosenBranch].TweetMessage);
             reward = data.RewardForBranch(data.ChosenBranch);
             rewardLayout.InitWithReward(reward);
         }

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using WelterenUtils;
 
 /// <summary>
 /// Billboard over the airport showing the nearest order timer, a collect pin, and a flip-over
@@ -35,8 +34,8 @@ public class AirportBillboard : BillboardBaseMenu {
             foreach (var state in airportState.Celebrities) {
                 if (celebrity == null) {
                     celebrity = state;
-                } else if (state.OngoingOrder != null && state.OngoingOrder.EndTime > WelterenTime.CurrentTime) {
-                    if (celebrity.OngoingOrder == null || state.OngoingOrder.EndTime < celebrity.OngoingOrder.EndTime) {
+                } else if (state.OngoingOrder != null && state.OngoingOrder.OrderEndTime > NanoTime.CurrentTime) {
+                    if (celebrity.OngoingOrder == null || state.OngoingOrder.OrderEndTime < celebrity.OngoingOrder.OrderEndTime) {
                         celebrity = state;
                     }
                 }
@@ -61,13 +60,13 @@ public class AirportBillboard : BillboardBaseMenu {
         CelebrityState celebrity = earliestCelebrity;
         if (celebrity != null) {
             // No order counts as zero time left, which shows the standard pin.
-            float timeToFinish = celebrity.OngoingOrder != null ? (float)(celebrity.OngoingOrder.EndTime - WelterenTime.CurrentTime) : 0;
+            float timeToFinish = celebrity.OngoingOrder != null ? (float)(celebrity.OngoingOrder.OrderEndTime - NanoTime.CurrentTime) : 0;
 
             if (timeToFinish > 0) {
                 // Dial fills as time passes, e.g. 30 left of a 120 duration gives 0.75.
                 dial.fillAmount = 1 - timeToFinish / earliestCelebrity.OngoingOrder.Profile.Duration;
                 // Rounded up so the label never shows zero while time remains.
-                timerLabel.text = WelterenTime.TimeToString(Mathf.CeilToInt(timeToFinish));
+                timerLabel.text = NanoTime.TimeToString(Mathf.CeilToInt(timeToFinish));
                 speedupButtonGemsLabel.text = Parameters.Instance.GetSpeedupGemsCostForDuration(timeToFinish).ToString();
             }
 

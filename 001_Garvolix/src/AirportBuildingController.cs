@@ -50,9 +50,9 @@ public class AirportBuildingController : StaticCityBuildingController, IEventLis
 		
 		// Gift hiding applies only once the preference exists, it is still unviewed, and the
 		// shipped order is timed.
-		isRewardHiddenByVipGift = WelterenPrefs.HasKey(PreferenceParameters.AirportVIPGiftViewed) 
+		isRewardHiddenByVipGift = NanoPrefs.HasKey(PreferenceParameters.AirportVIPGiftViewed) 
 			&& 
-			!WelterenPrefs.GetBool(PreferenceParameters.AirportVIPGiftViewed) 
+			!NanoPrefs.GetBool(PreferenceParameters.AirportVIPGiftViewed) 
 			&& 
 			airportState.ShippedOrder != null 
 			&& 
@@ -173,12 +173,12 @@ public class AirportBuildingController : StaticCityBuildingController, IEventLis
 
 		if (orders.Count > 0)
 		{
-			needToCollect =  orders.Any(po => TransactionManager.Instance.CanTake(po.Cost) && !po.IsShuffling && (!po.IsTimed || WelterenTime.CurrentTime <= po.OrderEndTime));
+			needToCollect =  orders.Any(po => TransactionManager.Instance.CanTake(po.Cost) && !po.IsShuffling && (!po.IsTimed || NanoTime.CurrentTime <= po.OrderEndTime));
 			fulfilled = orders.Any(po => !po.IsSeen && !po.IsShuffling && !TransactionManager.Instance.CanTake(po.Cost));
 		}
 		
 		// A pending reward has priority: order billboards close and only the reward HUD pin shows.
-		if (PlaneLanded && airportState.ShippedOrder != null && (rewardPin != null || (airportState.ShippedOrder.IsTimed && !WelterenPrefs.GetBool(PreferenceParameters.AirportVIPGiftViewed))))
+		if (PlaneLanded && airportState.ShippedOrder != null && (rewardPin != null || (airportState.ShippedOrder.IsTimed && !NanoPrefs.GetBool(PreferenceParameters.AirportVIPGiftViewed))))
 		{
 			if (billboard != null)
 			{
@@ -252,7 +252,7 @@ public class AirportBuildingController : StaticCityBuildingController, IEventLis
 			{
 				// Rechecks just after the shuffle ends; the 0.2 s margin lets the shuffle flag
 				// clear first.
-				float _time =  (float)(_order.ShuffleEndTime - WelterenTime.CurrentTime);
+				float _time =  (float)(_order.ShuffleEndTime - NanoTime.CurrentTime);
 				if(_time > 0)
 				{
 					ExecuteAfterSeconds(() =>  CheckFulfilledOrders(), _time + 0.2f);
@@ -453,7 +453,7 @@ public class AirportBuildingController : StaticCityBuildingController, IEventLis
 		else
 		{
 			// normal collect will hide the gift - so we need to handle it accordingly
-			WelterenPrefs.SetBool(PreferenceParameters.AirportVIPGiftViewed, true);
+			NanoPrefs.SetBool(PreferenceParameters.AirportVIPGiftViewed, true);
 			SetupPlanePin();
 			vipGiftInsteadOfRewardPin = false;
 			isRewardHiddenByVipGift = false;
@@ -531,7 +531,7 @@ public class AirportBuildingController : StaticCityBuildingController, IEventLis
 			// The landed plane shows either the VIP gift or the reward pin, never both.
 			if (landingPlane != null && PlaneLanded)
 			{
-				if (airportState.ShippedOrder.IsTimed && !WelterenPrefs.GetBool(PreferenceParameters.AirportVIPGiftViewed))
+				if (airportState.ShippedOrder.IsTimed && !NanoPrefs.GetBool(PreferenceParameters.AirportVIPGiftViewed))
 				{
 					landingPlane.DoTheGift();
 					vipGiftInsteadOfRewardPin = true;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using WelterenUtils;
 
 public class AirportEditMenu : BaseMenu
 {

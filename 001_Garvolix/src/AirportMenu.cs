@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using WelterenUtils;
+using NanoUtils;
 using TMPro;
 
 public class AirportMenu : BaseMenu, ILinkedMenu
@@ -279,11 +279,11 @@ public class AirportMenu : BaseMenu, ILinkedMenu
     {
         while (CurrentOrder.IsShuffling)
         {
-            int remainingTime = (int) (CurrentOrder.ShuffleEndTime - WelterenTime.CurrentTime);
-            shuffleTimerLabel.text = WelterenTime.TimeToString(remainingTime, true);
+            int remainingTime = (int) (CurrentOrder.ShuffleEndTime - NanoTime.CurrentTime);
+            shuffleTimerLabel.text = NanoTime.TimeToString(remainingTime, true);
             // The gem cost is recomputed each tick from the remaining seconds, so it falls as the
             // timer runs down.
-            speedupGemsLabel.text = WelterenText.ToThousandsString(Parameters.Instance.GetSpeedupGemsCostForDuration(remainingTime));
+            speedupGemsLabel.text = NanoText.ToThousandsString(Parameters.Instance.GetSpeedupGemsCostForDuration(remainingTime));
             yield return new WaitForSecondsRealtime(1);
         }
 
@@ -298,8 +298,8 @@ public class AirportMenu : BaseMenu, ILinkedMenu
 
         while (remainingTime > 0)
         {
-            remainingTime = CurrentOrder.OrderEndTime - WelterenTime.CurrentTime;
-            vipTimerLabel.text = WelterenTime.TimeToString((int)remainingTime, true);
+            remainingTime = CurrentOrder.OrderEndTime - NanoTime.CurrentTime;
+            vipTimerLabel.text = NanoTime.TimeToString((int)remainingTime, true);
             yield return new WaitForSecondsRealtime(0.05f);
         }
 
@@ -486,7 +486,7 @@ public class AirportMenu : BaseMenu, ILinkedMenu
             if (!satisfied)
             {
                 CollectibleProfile collectible = GameProfile.Instance.GetProfile<CollectibleProfile>(buyCell.Resource.ID);
-                buyCell.GemsAmount.text = WelterenText.ToThousandsString(collectible.GemsCost);
+                buyCell.GemsAmount.text = NanoText.ToThousandsString(collectible.GemsCost);
             }
         }
     }

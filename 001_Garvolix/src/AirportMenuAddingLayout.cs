@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using WelterenUtils;
-using DG.Tweening;
 
 /// <summary>
 /// One airport slot where the player picks how many of a collectible to load, capped by both stock
@@ -69,8 +67,8 @@ public class AirportMenuAddingLayout : BaseUIElement {
     }
 
     private void AdjustLabels() {
-        amountLabel.text = "x " + WelterenText.ToThousandsString(amount);
-        storageLabel.text = WelterenText.ToThousandsString(storage);
+        amountLabel.text = "x " + NanoText.ToThousandsString(amount);
+        storageLabel.text = NanoText.ToThousandsString(storage);
 
         // Buttons are disabled by turning off raycasts and greyed out with the greyscale material;
         // a null material restores the default look.

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using NanoUtils;
 
 public class AirportMenuHeaderCell : BaseUIElement
 {
@@ -21,11 +22,11 @@ public class AirportMenuHeaderCell : BaseUIElement
     public void Tick(AirportOrderData order, bool isShipped)
     {
         float remainingTime = 0;
-        remainingTime = order.OrderEndTime - WelterenTime.CurrentTime;
+        remainingTime = order.OrderEndTime - NanoTime.CurrentTime;
         // The timer shows only for a live timed order that is neither shuffling nor shipped. The
         // text is still updated when the timer is hidden.
         timer.SetActive(remainingTime > 0 && order.IsTimed && !order.IsShuffling && !isShipped);
-        if (order.IsTimed) timerText.text = WelterenTime.TimeToString((int)remainingTime, true);
+        if (order.IsTimed) timerText.text = NanoTime.TimeToString((int)remainingTime, true);
     }
 
     public void ToggleTimer(bool showTimer)

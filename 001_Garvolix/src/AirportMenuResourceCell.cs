@@ -1,7 +1,6 @@
-using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using WelterenUtils;
+using NanoUtils;
 
 public class AirportMenuResourceCell : MonoBehaviour {
     public delegate void CollectibleSelected(int collectible);
@@ -51,7 +50,7 @@ public class AirportMenuResourceCell : MonoBehaviour {
         bajadera.gameObject.SetActive(isSelected && !isFilled);
 
         // Remaining count never goes below zero and is hidden once nothing is left to deliver.
-        amount.text = WelterenText.ToThousandsString(Mathf.Max(required - filled, 0));
+        amount.text = NanoText.ToThousandsString(Mathf.Max(required - filled, 0));
         amount.gameObject.SetActive(required - filled > 0);
         button.CollectibleID = collectibleId;
 
@@ -63,7 +62,7 @@ public class AirportMenuResourceCell : MonoBehaviour {
             ResourceDictionary costResources = ResourceDictionary.Create(0, 0, 0, 0, 0, 0);
             costResources.AddCollectibleAmount(collectibleId, 1);
             instantButton.gameObject.SetActive(!TransactionManager.Instance.CanTake(costResources));
-            instantText.text = WelterenText.ToThousandsString(TransactionManager.Instance.GetGemsValueOfResources(costResources));
+            instantText.text = NanoText.ToThousandsString(TransactionManager.Instance.GetGemsValueOfResources(costResources));
         }
         else
         {

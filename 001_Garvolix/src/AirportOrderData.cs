@@ -1,4 +1,3 @@
-using WelterenUtils = WelterenUtils.Utility;
 
 /// <summary>
 /// One airport order: what it costs, what it pays, and its shuffle and expiry times.
@@ -35,7 +34,7 @@ public class AirportOrderData : IMultiSerializable, IEncodable, IDecodable
     /// </summary>
     public bool IsShuffling
     {
-        get { return ShuffleEndTime > WelterenTime.CurrentTime; }
+        get { return ShuffleEndTime > NanoTime.CurrentTime; }
     }
 
     public AirportOrderProfile Profile
@@ -58,6 +57,71 @@ public class AirportOrderData : IMultiSerializable, IEncodable, IDecodable
         return order;
     }
 
+    #region Celebrity order phases
+    /// <summary>
+    /// Phase of a celebrity's ongoing order: the player delivers the cost, then the plane is away
+    /// until OrderEndTime, then the reward waits to be collected.
+    /// </summary>
+    public enum Phase
+    {
+        Delivery,
+        Reward,
+        Wait
+    }
+
+    /// <summary>
+    /// Position of the order within the celebrity's stage (0 to 3).
+    /// </summary>
+    public int OrderIndex;
+
+    /// <summary>
+    /// The part of Cost delivered so far.
+    /// </summary>
+    public ResourceDictionary Filled = ResourceDictionary.Create();
+
+    /// <summary>
+    /// Set once the whole cost is delivered and the plane has left.
+    /// </summary>
+    public bool IsPacked;
+
+    public bool IsInProgress
+    {
+        get { return !IsPacked; }
+    }
+
+    public bool IsWaiting
+    {
+        get { return IsPacked && OrderEndTime > NanoTime.CurrentTime; }
+    }
+
+    public bool IsReadyToCollect
+    {
+        get { return IsPacked && OrderEndTime <= NanoTime.CurrentTime; }
+    }
+
+    public Phase CurrentPhase()
+    {
+        if (IsInProgress)
+            return Phase.Delivery;
+        return IsWaiting ? Phase.Wait : Phase.Reward;
+    }
+
+    /// <summary>
+    /// Delivered share of the cost's collectibles, from 0 to 1; a packed order or one without
+    /// collectibles counts as 1.
+    /// </summary>
+    public float GetProgress()
+    {
+        if (IsPacked)
+            return 1f;
+
+        int needed = Cost == null ? 0 : Cost.NumberOfCollectibles();
+        if (needed == 0)
+            return 1f;
+        return UnityEngine.Mathf.Clamp01((float) Filled.NumberOfCollectibles() / needed);
+    }
+    #endregion
+
     public bool Decode(IDecoder coder)
     {
         coder.Get("cost", ref Cost);
@@ -65,6 +129,9 @@ public class AirportOrderData : IMultiSerializable, IEncodable, IDecodable
         coder.Get("profileId", out ProfileId, 0);
         coder.Get("shuffleEndTime", out ShuffleEndTime, 0L);
         coder.Get("orderEndTime", out OrderEndTime, 0L);
+        coder.Get("orderIndex", out OrderIndex, 0);
+        coder.Get("filled", ref Filled);
+        coder.Get("isPacked", out IsPacked, false);
         return true;
     }
 
@@ -75,5 +142,8 @@ public class AirportOrderData : IMultiSerializable, IEncodable, IDecodable
         coder.Add("profileId", ProfileId);
         coder.Add("shuffleEndTime", ShuffleEndTime);
         coder.Add("orderEndTime", OrderEndTime);
+        coder.Add("orderIndex", OrderIndex);
+        coder.Add("filled", Filled);
+        coder.Add("isPacked", IsPacked);
     }
 }

@@ -1,4 +1,3 @@
-using WelterenUtils = WelterenUtils.Utility;
 
 /// <summary>
 /// Saved airport state: the order list, the current indices into that list, and the hotel reward
@@ -22,6 +21,19 @@ public class AirportState : IMultiSerializable, IEncodable, IDecodable
     public int ShippedOrderIndex = NO_ORDER;
 
     public int TotalOrdersCompleted;
+
+    /// <summary>
+    /// Celebrities that came through the airport, with their stage progress and ongoing order.
+    /// </summary>
+    public System.Collections.Generic.List<CelebrityState> Celebrities = new System.Collections.Generic.List<CelebrityState>();
+
+    /// <summary>
+    /// The celebrities that have an ongoing order.
+    /// </summary>
+    public System.Collections.Generic.List<CelebrityState> ActiveCelebrities
+    {
+        get { return Celebrities.FindAll(celebrity => celebrity.OngoingOrder != null); }
+    }
 
     public AirportState()
     { }
@@ -97,6 +109,13 @@ public class AirportState : IMultiSerializable, IEncodable, IDecodable
         coder.Add("lastTimeHotelRewardCollected", LastTimeHotelRewardCollected);
 
         coder.Add("totalOrdersCompleted", TotalOrdersCompleted);
+
+        IEncoder celebrities = coder.CreateArray();
+        foreach (CelebrityState celebrity in Celebrities)
+        {
+            celebrities.Add(celebrity);
+        }
+        coder.Add("celebrities", celebrities);
     }
 
     public bool Decode(IDecoder coder)
@@ -113,6 +132,12 @@ public class AirportState : IMultiSerializable, IEncodable, IDecodable
         coder.Get("lastTimeHotelRewardCollected", out LastTimeHotelRewardCollected, 0L);
 
         coder.Get("totalOrdersCompleted", out TotalOrdersCompleted, 0);
+
+        System.Collections.Generic.List<CelebrityState> celebrities;
+        if (coder.Get("celebrities", out celebrities))
+        {
+            Celebrities = celebrities;
+        }
 
         return true;
     }

@@ -144,7 +144,7 @@ using NanoUtils;
 			// Offsets are tiny (0.02 units) so the particles start almost together but leave in
 			// different directions.
 			var initialDirection = new Vector3(-0.02f,0f,0f);
-			foreach (var resource in GameResource.Values)
+			foreach (GameResource resource in GameResource.Values)
 			{
 				// Positions are spread around a circle by angle i around the z axis.
 				ad.positionsByResource.Add(resource, startingPosition+(Vector2)(Quaternion.AngleAxis(i,Vector3.forward)*initialDirection));
@@ -223,7 +223,7 @@ using NanoUtils;
 			var i = 0;
 			var initialDirection = new Vector3(-0.02f,0f,0f);
 			positionsByResource = new Dictionary<GameResource, Vector2>();
-			foreach (var resource in GameResource.Values)
+			foreach (GameResource resource in GameResource.Values)
 			{
 				if (isFixed)
 					positionsByResource.Add(resource, center);

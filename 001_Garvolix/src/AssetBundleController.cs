@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using NanoUtils;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -31,7 +30,7 @@ public class AssetBundleController : MonoBehaviour
     public const string MANIFEST_PATH = "AssetBundles/asset-manifest.json";
     public const string DOWNLOADS_PATH = "AssetBundles/downloads.json";
  
-    private static NanoLog logger = NanoLog.CreateLogger("AssetBundleController", new Color(1f, 0.78f, 0.13f), usePrefs: true);
+    private static NanoLog logger = NanoLog.CreateLogger("AssetBundleController", new Color(1f, 0.78f, 0.13f), startLogging: true);
     
     private Dictionary<string, AssetBundleRef> bundleCache;
     private AssetBundleDownloads downloadData;

@@ -8,7 +8,7 @@ public class AssetBundleDownloads : IGameData, IDecodable
 {
 	public List<AssetBundleDownloadData> DownloadLinks = new List<AssetBundleDownloadData>();
 	
-	private static NanoLog logger = NanoLog.CreateLogger("AssetBundleDownloads", Color.yellow, usePrefs: true);
+	private static NanoLog logger = NanoLog.CreateLogger("AssetBundleDownloads", Color.yellow, startLogging: true);
 	
 	private JSONObject cache;
 	

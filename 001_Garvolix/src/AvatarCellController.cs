@@ -1,9 +1,4 @@
-using BansheeGz.BGSpline.Curve;
-using DG.Tweening;
-using QuateZa;
-using QuateZa.SkeletalModel;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// A cell in an avatar menu, bound by its index within the target menu.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using WelterenUtils;
+using NanoUtils;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -101,7 +101,7 @@ public class AvatarMenu : BaseMenu
 
     private void SetAppearance()
     {
-        lastPlayerLevel = WelterenPrefs.GetInt(PreferenceParameters.AvatarMenu_LastPlayerLevel, 1);
+        lastPlayerLevel = NanoPrefs.GetInt(PreferenceParameters.AvatarMenu_LastPlayerLevel, 1);
 
         gameState = GameState.Instance;
         gameState.PlayerState.CashChanged += OnCashValueChanged;
@@ -555,7 +555,7 @@ public class AvatarMenu : BaseMenu
     {
         // The level is stored on exit, and SetAppearance reads it back into LastPlayerLevel the
         // next time the menu opens. It defaults to 1 when nothing has been stored.
-        WelterenPrefs.SetInt(PreferenceParameters.AvatarMenu_LastPlayerLevel, gameState.PlayerState.Level);
+        NanoPrefs.SetInt(PreferenceParameters.AvatarMenu_LastPlayerLevel, gameState.PlayerState.Level);
         // These unsubscribe the handlers added in SetAppearance. Without this, a closed menu would
         // keep reacting to cash, gems and level events.
         gameState.PlayerState.PlayerLevelChanged -= OnPlayerLevelChanged;

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using com.CYNORIX.Common.Logger;
 using UnityEngine;
 
 public class BillboardManager : BaseUIElement

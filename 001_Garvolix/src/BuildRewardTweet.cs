@@ -16,7 +16,7 @@ public class BuildRewardTweet : BaseTweet
 
 	public BuildRewardTweet() { }
 
-	public BuildRewardTweet(BuildingState _state) : base(TweetType.BuildReward, _state.Profile.BuildCharacter, WelterenText.TweetFormat(_state.Profile.BuildMessage, false, _state.Profile.Name), false, 5f)
+	public BuildRewardTweet(BuildingState _state) : base(TweetType.BuildReward, _state.Profile.BuildCharacter, NanoText.TweetFormat(_state.Profile.BuildMessage, false, _state.Profile.Name), false, 5f)
 	{
 		this.state = _state;
 		ObjectId = state.ObjectId;

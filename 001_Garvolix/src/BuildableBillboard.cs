@@ -1,8 +1,4 @@
-using DG.Tweening;
-using NanoUtils;
 using UnityEngine;
-using UnityEngine.UI;
-using Random = UnityEngine.Random;
 
 public class BuildableBillboard : UpgradeableBillboard
 {

@@ -1,10 +1,7 @@
 using UnityEngine;
 using System;
-using DG.Tweening;
-using Game;
 using NanoUtils;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
 
 /// <summary>
 /// Drives placing one building: spawns it from storage or as new, routes level taps to the drag
@@ -118,7 +115,7 @@ public class BuildingConstructionManager : ILevelTapHandler
 				}
 				else
 				{
-					int firstAllowedRotation = targetObject.Profile.Region.GetFirstAllowedDirection();
+					int firstAllowedRotation = targetObject.Profile.Region.GetFirstAllowedDirection(0);
 					Vector2 sizeForRotation = targetObject.Profile.GetSizeForRotation(firstAllowedRotation);
 					// With no free spot, the building's centre is placed on the desired point even
 					// if that spot is invalid; the validity check below disables accepting it.
@@ -130,13 +127,13 @@ public class BuildingConstructionManager : ILevelTapHandler
 			}
 			else
 			{
-				int firstAllowedRotation = targetObject.Profile.Region.GetFirstAllowedDirection();
+				int firstAllowedRotation = targetObject.Profile.Region.GetFirstAllowedDirection(0);
 				state.SetTransform( grid.GetGridPosition( startingWorldposition ), firstAllowedRotation );
 			}
 
 			lc.AddChildLevelObject( targetObject );
 
-			this.billboard = EditBillboard.Create( targetObject );
+			this.billboard = EditBillboard.Create( targetObject, true );
 			MenuManager.Instance.BillboardManager.AddBillboardMenu( this.billboard, 0f );
 			billboard.gameObject.SetActive(true);
 
@@ -158,7 +155,7 @@ public class BuildingConstructionManager : ILevelTapHandler
 
 		// Validity has to be set after the billboard subscribes, or the accept button would miss
 		// the first state.
-		SetConstructionValidity( handler.Init( targetObject, grid ) );
+		SetConstructionValidity( handler.Init( targetObject, grid, true ) );
 		billboard.SetRotateButtonVisible( handler.CanRotate );
 
 		zoningHandler = new ZoningEditModeHandler(targetObject, handler, isLoadedFromStorage);
@@ -171,7 +168,7 @@ public class BuildingConstructionManager : ILevelTapHandler
 	protected Vector2 GetClosestPointInBuildRegion()
 	{
 		Vector2 positionOnGrid = Camera.main.transform.parent.position.GetXZ().GetDivided(grid.TileSize);
-		Vector2 targetSize = targetObject.Profile.GetSizeForRotation(targetObject.Profile.Region.GetFirstAllowedDirection()) * 0.5f;
+		Vector2 targetSize = targetObject.Profile.GetSizeForRotation(targetObject.Profile.Region.GetFirstAllowedDirection(0)) * 0.5f;
 		return Utility.ClosestPointWithBorder(targetObject.Profile.Region.Area, positionOnGrid, targetSize);
 	}
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using UnityEngine;
+using NanoUtils;
 
 public class BuildingController : LevelObjectController, IStandardSelectable, ITrafficEndpoint, ITrafficArea, ITrafficObject
 {
@@ -95,7 +96,7 @@ public class BuildingController : LevelObjectController, IStandardSelectable, IT
         MeshInfo.Material.EnableKeyword("EDIT_MODE_OFF");
 
         // Disable regular building collider
-        WelterenUtils.Utility.ChangeLayerRecursively(transform, "Default", "Edit Mode");
+        NanoUtils.Utility.ChangeLayerRecursively(transform, "Default", "Edit Mode");
     }
 
     public void EditPositionChanged(bool positionValid)
@@ -127,7 +128,41 @@ public class BuildingController : LevelObjectController, IStandardSelectable, IT
         ShowPlacementDust();
 
         // Enable regular building collider
-        WelterenUtils.Utility.ChangeLayerRecursively(transform, "Edit Mode", "Default");
+        NanoUtils.Utility.ChangeLayerRecursively(transform, "Edit Mode", "Default");
+    }
+
+    /// <summary>
+    /// Called for each move while the building is dragged: a new rotation re-centres the mesh and
+    /// indicator on the turned footprint and turns the mesh to it, and the mesh leans toward the
+    /// move (at most one tile's worth, to which the direction is clamped) and settles back upright.
+    /// </summary>
+    public void TiltMesh(ref Vector2 direction, int rotation, int previousRotation)
+    {
+        if (direction.magnitude > 1f)
+        {
+            direction = direction.normalized;
+        }
+
+        Transform mesh = meshNode.transform;
+        float yaw = rotation * 90f;
+        if (rotation != previousRotation)
+        {
+            EditAdjust(rotation);
+            currentIndicator.transform.localEulerAngles = currentIndicator.transform.localEulerAngles.SetY(yaw);
+
+            float turnedYaw = previousRotation * 90f;
+            DOTween.Kill("LevelObject rotation", false);
+            DOTween.To(() => turnedYaw, y => { turnedYaw = y; mesh.localEulerAngles = mesh.localEulerAngles.SetY(y); }, yaw, 0.2f)
+                .SetId("LevelObject rotation");
+        }
+
+        // Grid y is world z; the lean is taken into the mesh's turned frame, 8 degrees at most.
+        Vector3 lean = Quaternion.Euler(0, -yaw, 0) * new Vector3(direction.x, 0, direction.y) * 8f;
+        float share = 1f;
+        DOTween.Kill("LevelObject tilt return", false);
+        DOTween.To(() => share, t => { share = t; mesh.localEulerAngles = new Vector3(lean.z * t, mesh.localEulerAngles.y, -lean.x * t); }, 0f, 0.3f)
+            .SetEase(Ease.OutQuad)
+            .SetId("LevelObject tilt return");
     }
 
     public void KillMoveAnimationTweens()
@@ -662,7 +697,7 @@ public class BuildingController : LevelObjectController, IStandardSelectable, IT
         {
             // The tweet is shown a second later, and only if this building has none yet; the
             // delayed call checks that the state still exists.
-            WelterenScheduler.ScheduleIn(ActuallyShowConstructionTweet, 1f);
+            NanoScheduler.ScheduleIn(ActuallyShowConstructionTweet, 1f);
         }
     }
 
@@ -698,7 +733,7 @@ public class BuildingController : LevelObjectController, IStandardSelectable, IT
 
     protected void ShowPlacementFireworks()
     {
-        ParticleSystem fireworks = Instantiate(WelterenParticles.Fireworks);
+        ParticleSystem fireworks = Instantiate(NanoParticles.Fireworks);
 
         fireworks.transform.SetParent(meshNode.transform, false);
         fireworks.transform.localPosition = new Vector3(0f, GetTopPosition().y - 10, 0f);
@@ -714,7 +749,7 @@ public class BuildingController : LevelObjectController, IStandardSelectable, IT
 
     protected void ShowOpeningBalloons()
     {
-        ParticleSystem balloons = Instantiate(WelterenParticles.Balloons);
+        ParticleSystem balloons = Instantiate(NanoParticles.Balloons);
 
         balloons.transform.SetParent(meshNode.transform, false);
         balloons.transform.localPosition = Vector3.zero;
@@ -784,7 +819,7 @@ public class BuildingController : LevelObjectController, IStandardSelectable, IT
     /// <param name="reward">The reward returned from the <see cref="ConstructionState"/> class.</param>
     public void PlayConstructionResourcesCollectionAnimation(UpgradeProfile currentUpgrade, ResourceDictionary reward)
     {
-        const GameResource POPULATION_RESOURCE = GameResource.Population;
+        GameResource POPULATION_RESOURCE = GameResource.Population;
 
         // Residents of the upgrade before the latest one; with one passed upgrade or none the base
         // is 0, so the whole population counts as new.
@@ -849,7 +884,7 @@ public class BuildingController : LevelObjectController, IStandardSelectable, IT
 
     public void ShowOpenDust()
     {
-        ParticleSystem buildingOpenCloud = Instantiate(WelterenParticles.BuildingOpenCloud, transform);
+        ParticleSystem buildingOpenCloud = Instantiate(NanoParticles.BuildingOpenCloud, transform);
         buildingOpenCloud.transform.position = transform.position + GetBottomPosition();
         
         ParticleSystem.ShapeModule shapeModule = buildingOpenCloud.shape;
@@ -1166,7 +1201,7 @@ public class BuildingController : LevelObjectController, IStandardSelectable, IT
                 {
                     // A value above 0 means a level condition exists; otherwise the generic
                     // message is shown.
-                    int requiredLevel = Profile.Requirement.GetConditionByType<LevelCondition>();
+                    int requiredLevel = Profile.Requirement.GetConditionByType<LevelCondition>(ConditionType.Level);
                     
                     if (requiredLevel > 0)
                     {

@@ -1,11 +1,5 @@
 using DG.Tweening;
-using I2.Loc;
-using MsgPack;
-using MsgPack.Serialization;
-using NaCl.Error;
-using WelterenUtils;
 using UnityEngine;
-using UnityEngine.UI;
 
 public class BuildingMenu : BaseMenu
 {

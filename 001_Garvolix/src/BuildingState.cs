@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using NanoUtils;
 using UnityEngine;
-using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 
 /// <summary>

@@ -1,7 +1,5 @@
 using DG.Tweening;
-using FCUnityCore.Database;
-using FCUnityCore.Gameplay;
-using RalraTia;
+using NanoUtils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

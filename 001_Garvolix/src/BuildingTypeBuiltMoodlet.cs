@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using RalraTia;
+using NanoUtils;
 
 public class BuildingTypeBuiltMoodlet : MoodletRequirement {
 

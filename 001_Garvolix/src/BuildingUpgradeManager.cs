@@ -1,7 +1,4 @@
 using System;
-using DG.Tweening;
-using FCUnityCore.Database;
-using FCUnityCore.Gameplay;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -1,5 +1,5 @@
 using System;
-using RalraTia;
+using NanoUtils;
 using UnityEngine;
 
 public class BusinessBuffProfile : Profile

@@ -1,4 +1,3 @@
-using QuateZa;
 using UnityEngine;
 
 /// <summary>

@@ -7,6 +7,11 @@ using System.Linq;
 public class BusinessBuildingState : BuildingState
 {
 	public List<BusinessBuff> BuffList = new List<BusinessBuff>();
+	/// <summary>
+	/// Managers hired for this business; SelectedManager is the one at work, or null.
+	/// </summary>
+	public List<ManagerState> BoughtManagers = new List<ManagerState>();
+	public ManagerState SelectedManager;
 
 	public BusinessBuildingState() : base()
 	{
@@ -150,6 +155,8 @@ public class BusinessBuildingState : BuildingState
 		base.Encode(coder);
 
 		coder.Add("buffs", BuffList);
+		coder.Add("boughtManagers", BoughtManagers);
+		coder.Add("selectedManager", SelectedManager != null ? SelectedManager.ProfileId : 0);
 	}
 
 	public override bool Decode(IDecoder coder)
@@ -162,6 +169,15 @@ public class BusinessBuildingState : BuildingState
 		{
 			BuffList = buffs;
 		}
+
+		List<ManagerState> managers;
+		if (coder.Get("boughtManagers", out managers) && managers != null)
+		{
+			BoughtManagers = managers;
+		}
+		int selectedId;
+		coder.Get("selectedManager", out selectedId, 0);
+		SelectedManager = BoughtManagers.Find(manager => manager.ProfileId == selectedId);
 
 		return base.Decode(coder);
 	}

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using WelterenUtils;
+using NanoUtils;
 
 public class BusinessContractSlot : BaseUIElement {
 
@@ -103,9 +103,9 @@ public class BusinessContractSlot : BaseUIElement {
     private void Tick() {
         // Clamped at zero so an overdue contract shows 0 and is priced as a zero-length speed-up
         // rather than a negative one.
-        var timeRemaining = Mathf.Max((int)(ActiveContract.EndTime - WelterenTime.CurrentTime), 0);
+        var timeRemaining = Mathf.Max((int)(ActiveContract.EndTime - NanoTime.CurrentTime), 0);
 
-        timerLabel.text = WelterenTime.TimeToString(timeRemaining, true);
+        timerLabel.text = NanoTime.TimeToString(timeRemaining, true);
         if(GameState.Instance.PlayerState.GetSpeedupsOfType(SpeedupType.Contract) > 0) {
             speedupLabel.text = "Free";
             gemIcon.gameObject.SetActive(false);
@@ -127,7 +127,7 @@ public class BusinessContractSlot : BaseUIElement {
     protected void OnActiveContractSpedUp() {
         CancelInvoke("Tick");
 
-        timerLabel.text = WelterenTime.TimeToString(0, true);
+        timerLabel.text = NanoTime.TimeToString(0, true);
         // The tween time scales with the gap still to fill, so a bar at 0.75 takes 0.2 * 0.25 =
         // 0.05 seconds and a nearly full bar finishes almost at once.
         fillImage.DOFillAmount(1.0f, 0.2f * (1.0f - fillImage.fillAmount)).OnComplete(ContractSpedupCompletion);

@@ -36,7 +36,7 @@ public class BusinessContractsInfoTooltip : ContractsInfoTooltip {
             }
             if(noReqTouristAmount != null)
             {
-                noReqTouristAmount.text = string.Format("+{0}", WelterenText.ToThousandsString(amount));
+                noReqTouristAmount.text = string.Format("+{0}", NanoText.ToThousandsString(amount));
             }
 
             amount = reward.Experience;
@@ -46,7 +46,7 @@ public class BusinessContractsInfoTooltip : ContractsInfoTooltip {
             }
             if (noReqExperienceAmount != null)
             {
-                noReqExperienceAmount.text = string.Format("+{0}", WelterenText.ToThousandsString(amount));
+                noReqExperienceAmount.text = string.Format("+{0}", NanoText.ToThousandsString(amount));
             }
         }
     }

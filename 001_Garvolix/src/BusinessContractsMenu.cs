@@ -10,7 +10,6 @@ using NanoUtils;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Utilities;
 
 public class BusinessContractsMenu : BuildingMenu, ICollectibleGenerator, IEventListener
 {
@@ -427,7 +426,7 @@ public class BusinessContractsMenu : BuildingMenu, ICollectibleGenerator, IEvent
 				RefreshUpgradability();
 				layout.DisplayAnimationOnContractAdded(building.Contracts.Count, cell.Contract.Cost.Info.GetResourceMap());
 				SetUpgradeButtonImageActive(true);
-			});
+			}, null);
 		}
 		else
 		{
@@ -935,12 +934,12 @@ public class BusinessContractsMenu : BuildingMenu, ICollectibleGenerator, IEvent
 		cellPointer = TutorialArrow.Create();
 		if(activeUpgradeButton.gameObject.activeSelf)
 		{
-			cellPointer.AnchorArrow(activeUpgradeButton.transform, TutorialArrow.ArrowDirection.Up, new Vector2(0, -100));
+			cellPointer.AnchorArrow(activeUpgradeButton.transform, TutorialArrow.ArrowDirection.Up, new Vector2(0, -100), TutorialArrow.ArrowColor.Yellow, false, 0f, false);
 			cellPointer.transform.SetParent(activeUpgradeButton.transform);
 		}
 		if(inactiveUpgradeButton.gameObject.activeSelf)
 		{
-			cellPointer.AnchorArrow(activeUpgradeButton.transform, TutorialArrow.ArrowDirection.Up, new Vector2(0, -100));
+			cellPointer.AnchorArrow(activeUpgradeButton.transform, TutorialArrow.ArrowDirection.Up, new Vector2(0, -100), TutorialArrow.ArrowColor.Yellow, false, 0f, false);
 			cellPointer.transform.SetParent(inactiveUpgradeButton.transform);
 		}
 	}

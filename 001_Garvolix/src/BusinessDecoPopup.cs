@@ -1,9 +1,3 @@
-using DG.Tweening;
-using I2.Loc;
-using MsgPack;
-using MsgPack.Serialization;
-using NaCl.Error;
-using WelterenUtils;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using NanoUtils;
 using UnityEngine.UI;
 using System.Collections.Generic;
 

@@ -2,12 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using DG.Tweening;
-using I2.Loc;
-using MsgPack;
-using MsgPack.Serialization;
-using NaCl.Error;
-using WelterenUtils;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -126,8 +120,8 @@ public class BusinessUpgradePopup : BaseMenu
 		{
 			smallShopModeNode.SetActive(true);
 			Sprite icon = IconUtility.Building(buildingProfile.ProfileId);
-			string text = WelterenText.ToThousandsString(buildingProfile.PeriodicReward.Cash);
-			string text2 = WelterenTime.TimeToShortenedVerboseString(buildingProfile.PeriodicPeriod, false, false);
+			string text = NanoText.ToThousandsString(buildingProfile.PeriodicReward.Cash);
+			string text2 = NanoTime.TimeToShortenedVerboseString(buildingProfile.PeriodicPeriod, false, false);
 			// For example, a cash reward of 1500 every hour would read like "+1.5K every 1h",
 			// depending on the formatting helpers.
 			string text3 = string.Format("+{0} every {1}", text, text2);
@@ -170,7 +164,7 @@ public class BusinessUpgradePopup : BaseMenu
 
 	public void SetupForCost(int upgradeLevel, UpgradeProfile upgrade, BuildingProfile current, Action onSuccess)
 	{
-		duration.text = WelterenTime.TimeToString((int)upgrade.Duration, true);
+		duration.text = NanoTime.TimeToString((int)upgrade.Duration, true);
 		resourceLayout.InitWithRequirements(TransactionManager.Instance.CreatePlayerResourceDictionary(), upgrade.Cost.Generate(null));
 		// Literal backslash-n sequences in the serialized format become real line breaks before
 		// the building name is inserted.
@@ -179,7 +173,7 @@ public class BusinessUpgradePopup : BaseMenu
 
 	public void SetupFooter(int upgradeLevel, UpgradeProfile upgrade, BuildingProfile current, Action onSuccess)
 	{
-		upgradeButtonCost.text = WelterenText.ToThousandsString(upgrade.Cost.Generate(null).Cash);
+		upgradeButtonCost.text = NanoText.ToThousandsString(upgrade.Cost.Generate(null).Cash);
 	}
 
 	private void Reset()

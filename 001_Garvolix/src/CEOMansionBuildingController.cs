@@ -1,4 +1,3 @@
-using NanoUI;
 using UnityEngine;
 
 /// <summary>

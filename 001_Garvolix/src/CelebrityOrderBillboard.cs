@@ -148,7 +148,7 @@ public class CelebrityOrderBillboard : BillboardBaseMenu, IEventListener {
     while(true) {
       // Remaining time can go negative; the fill then exceeds 1 and the loop exits after one more
       // pass.
-      float remainingTime = (float)(celebrity.OngoingOrder.EndTime - NanoTime.CurrentTime);
+      float remainingTime = (float)(celebrity.OngoingOrder.OrderEndTime - NanoTime.CurrentTime);
       speedupImage.fillAmount = 1f - remainingTime/celebrity.OngoingOrder.Profile.Duration;
 
       speedupButtonGemsLabel.text = (Parameters.Instance.GetSpeedupGemsCostForDuration(remainingTime)).ToString();

@@ -1,6 +1,4 @@
-using WelterenUtils;
-using WelterenLib.Core.Logging;
-using WelterenLib.Core.Services;
+using NanoUtils;
 using UnityEngine;
 
 public class CelebrityPlotController : LevelObjectController

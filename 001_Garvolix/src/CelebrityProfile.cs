@@ -1,7 +1,9 @@
+using System.Collections.Generic;
+
 /// <summary>
 /// Specific profile of celebrity type of character.
 /// </summary>
-public class CelebrityProfile : Profile
+public partial class CelebrityProfile : Profile
 {
 	public CelebrityProfile() : base() { }
 
@@ -17,6 +19,33 @@ public class CelebrityProfile : Profile
 	/// Celebrity's profession.
 	/// </summary>
 	public string Profession;
+	/// <summary>
+	/// Id of the building profile of the celebrity's house.
+	/// </summary>
+	public int HouseId;
+	/// <summary>
+	/// Rank the celebrity holds before any stage is finished.
+	/// </summary>
+	public int Rank;
+	/// <summary>
+	/// Events of each stage, by one-based stage index.
+	/// </summary>
+	public Dictionary<int, List<CelebrityEventData>> Events = new Dictionary<int, List<CelebrityEventData>>();
+
+	/// <summary>
+	/// Gets the rank the celebrity starts from.
+	/// </summary>
+	public int BaseRank() {
+		return Rank;
+	}
+
+	/// <summary>
+	/// Gets the events of the given one-based stage, or null when the stage has none.
+	/// </summary>
+	public List<CelebrityEventData> GetEventsForStage(int stage) {
+		List<CelebrityEventData> events;
+		return Events.TryGetValue(stage, out events) ? events : null;
+	}
 
 	/// <summary>
 	/// Gets gender specifier.
@@ -37,6 +66,21 @@ public class CelebrityProfile : Profile
 		// return false.
 		bool success = coder.Get("characterId", out CharacterId, 0);
 		success &= coder.Get("profession", out Profession, string.Empty);
+		coder.Get("houseId", out HouseId, 0);
+		coder.Get("baseRank", out Rank, 0);
+
+		// "events" maps each stage index to its list of events.
+		Events.Clear();
+		IDecoder eventsDecoder;
+		if (coder.Get("events", out eventsDecoder)) {
+			for (int i = 0; i < eventsDecoder.Count; i++) {
+				string stageKey;
+				List<CelebrityEventData> stageEvents;
+				if (eventsDecoder.GetKey(i, out stageKey) && eventsDecoder.Get(stageKey, out stageEvents)) {
+					Events[int.Parse(stageKey)] = stageEvents;
+				}
+			}
+		}
 
 		// Looked up during decoding, so character profiles must already be loaded before
 		// celebrities.

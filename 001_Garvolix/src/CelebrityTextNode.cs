@@ -1,5 +1,4 @@
 using UnityEngine;
-using WelterenUtils;
 
 public class CelebrityTextNode : MonoBehaviour {
     [SerializeField] private RunningText line;
@@ -41,7 +40,7 @@ public class CelebrityTextNode : MonoBehaviour {
 
     private void Show(string text)
     {
-        line.text = WelterenText.Format(text);
+        line.text = NanoText.Format(text);
         textboxAnimator.gameObject.SetActive(true);
         textboxAnimator.GetComponent<TextboxSizer>().Resize(line.Lines);
 

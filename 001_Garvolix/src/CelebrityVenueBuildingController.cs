@@ -1,4 +1,3 @@
-using NanoUI;
 using System.Collections;
 using UnityEngine;
 

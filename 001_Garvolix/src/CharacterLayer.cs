@@ -3,15 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using I2.Loc;
-using MsgPack;
-using MsgPack.Serialization;
-using NaCl.Error;
-using WelterenUtils;
+using NanoUtils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UnityEngine.Video;
 
 public class CharacterLayer : BaseUIElement, IPointerDownHandler, IEventSystemHandler
 {

@@ -1,4 +1,3 @@
-using WelterenUtils = WelterenUtils.Utility;
 
 /// <summary>
 /// The avatar's appearance: part ids for each skin and clothes slot, slot colours, and sex. Sex is
@@ -6,7 +5,7 @@ using WelterenUtils = WelterenUtils.Utility;
 /// </summary>
 public class CharacterLook : IMultiSerializable, IEncodable, IDecodable
 {
-    private static WelterenLog logger = WelterenLog.CreateLogger("CharacterLook", new UnityEngine.Color(1f, 0.85f, 0.71f), true);
+    private static NanoLog logger = NanoLog.CreateLogger("CharacterLook", new UnityEngine.Color(1f, 0.85f, 0.71f), true);
     /// <summary>
     /// Maps each colour slot to the part names it tints. Female hair also tints "hair-back", and
     /// only the female set has a makeup slot.

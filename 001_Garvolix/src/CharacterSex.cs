@@ -1,4 +1,3 @@
-using QuateZa;
 using UnityEngine;
 
 using NameDict_t = System.Collections.Generic.Dictionary<string, string>;

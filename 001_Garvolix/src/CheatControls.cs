@@ -1,15 +1,10 @@
 using System;
 using NanoUtils;
 using System.Collections.Generic;
-using DG.Tweening;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Logger = NanoUtils.NanoLog;
-using UnityEngine.Analytics;
 using UnityEngine.Profiling;
-using Facebook.Unity;
-using FyberPlugin;
 
 public class CheatControls : MonoBehaviour {
 
@@ -274,7 +269,7 @@ public class CheatControls : MonoBehaviour {
             for(int j = -1; j < buildingPopulationSize -1; ){
                 j++;
                 for (; j < buildingPopulationSize - 1; j++){
-                    if (curLevel.Grid.IsGridPositionEmptyOrObjectType(typeof(RoadController), new Vector2(i, j))){
+                    if (curLevel.Grid.IsGridPositionEmptyOrObjectType(typeof(RoadController), new Vector2(i, j), Vector2.one)){
                         roadManager.AddRoad(new Vector2(i, j));
                     }else{
                         break;
@@ -288,7 +283,7 @@ public class CheatControls : MonoBehaviour {
             for (int j = -1; j < buildingPopulationSize - 1;){
                 j++;
                 for (; j < buildingPopulationSize - 1; j++){
-                    if (curLevel.Grid.IsGridPositionEmptyOrObjectType(typeof(RoadController), new Vector2(j, i))){
+                    if (curLevel.Grid.IsGridPositionEmptyOrObjectType(typeof(RoadController), new Vector2(j, i), Vector2.one)){
                         roadManager.AddRoad(new Vector2(j, i));
                     }else{
                         break;
@@ -894,7 +889,7 @@ public class CheatControls : MonoBehaviour {
 	public void OnClearDownloadCache()
 	{
 		// Unload as well, for good measure.
-		AssetBundleController.Instance.UnloadAll (unloadFromMemory: true);
+		AssetBundleController.Instance.UnloadAll (unloadAllLoadedObjects: true);
 
 		if (!Caching.CleanCache()) 
 		{

@@ -1,6 +1,4 @@
-using NanoUI;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Base city building: a tap opens the linked menu set on the mesh, if any.

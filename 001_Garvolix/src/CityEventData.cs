@@ -1,4 +1,4 @@
-using WelterenUtils = WelterenUtils.Utility;
+using WelterenUtils = NanoUtils.Utility;
 
 /// <summary>
 /// One city event: the chosen branch and the cost and reward rolled for each branch when the event

@@ -27,8 +27,8 @@ public class CityEventState : IMultiSerializable, IEncodable, IDecodable
 			// The daily counter resets lazily on read, once the current calendar day is later than
 			// the day of the last start. A day difference of zero keeps the count, so two starts
 			// on the same day give 2.
-			DateTime currentDate = WelterenTime.ConvertSecondsToDateTime(WelterenTime.CurrentTime).Date;
-			DateTime lastEventStartDate = WelterenTime.ConvertSecondsToDateTime(lastEventStartTime).Date;
+			DateTime currentDate = NanoTime.ConvertSecondsToDateTime(NanoTime.CurrentTime).Date;
+			DateTime lastEventStartDate = NanoTime.ConvertSecondsToDateTime(lastEventStartTime).Date;
 			if ((currentDate - lastEventStartDate).Days > 0)
 			{
 				eventsStartedToday = 0;
@@ -130,7 +130,7 @@ public class CityEventState : IMultiSerializable, IEncodable, IDecodable
 			{
 				string k;
 				uncollectedEvents.GetKey(i, out k);
-				int ActiveEventKey = WelterenUtils.Utility.ParseInt(k);
+				int ActiveEventKey = NanoUtils.Utility.ParseInt(k);
 				// Keys that ParseInt turns into -1 are skipped, so those entries are dropped from
 				// the load without an error.
 				if (ActiveEventKey != -1)
@@ -151,7 +151,7 @@ public class CityEventState : IMultiSerializable, IEncodable, IDecodable
 			{
 				string k;
 				activeEvents.GetKey(i, out k);
-				int ActiveEventKey = WelterenUtils.Utility.ParseInt(k);
+				int ActiveEventKey = NanoUtils.Utility.ParseInt(k);
 				if (ActiveEventKey != -1)
 				{
 					CityEventData v = null;

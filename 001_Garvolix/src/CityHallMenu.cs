@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using DG.Tweening;
-using NanoUtils;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -259,4 +257,8 @@ public partial class CityHallMenu : BaseMenu, ILinkedMenu {
 	}
 
 	#endregion
+
+	private static bool LineLineIntersection(out Vector3 intersection, Vector3 a1, Vector3 a2, Vector3 b1, Vector3 b2) {
+		return GraphRenderer.LineLineIntersection(out intersection, a1, a2, b1, b2);
+	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using NanoApi;
 using NanoUtils;
 using UnityEngine;
 
@@ -11,6 +10,15 @@ using UnityEngine;
 /// </summary>
 public class CityState : IMultiSerializable
 {
+    /// <summary>
+    /// Contract list capacities the state managers ask for: a business (booster) keeps two
+    /// contracts, as GetContracts defaults to.
+    /// </summary>
+    public static class BusinessType
+    {
+        public const int Booster = 2;
+    }
+
     public delegate void ResidentsChangedHandler(int diff);
     public delegate void TouristsChangedHandler(int diff);
     public delegate void RecordResidentsChangedHandler(int current, int gain);

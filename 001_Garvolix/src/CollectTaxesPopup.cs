@@ -20,7 +20,7 @@ public class CollectTaxesPopup : BaseMenu {
 
     // Only the cash parts are summed for the label, while collecting grants the full dictionaries.
     int sum = TransactionManager.Instance.GetResidentTax(GameState.Instance.CityState.GetLastTimeResidentsTaxCollected(), now).Cash
-      + TransactionManager.Instance.GetTouristTax(now).Cash;
+      + TransactionManager.Instance.GetTotalTouristTax(GameState.Instance.CityState.GetLastTimeTouristTaxCollected(), now).Cash;
 
     amount.text = "+" + NanoText.ToThousandsString(sum);
   }
@@ -33,7 +33,7 @@ public class CollectTaxesPopup : BaseMenu {
     // The amount is read before collecting, since collecting moves the last-collected time the
     // resident tax is measured from.
     ResourceDictionary resources = TransactionManager.Instance.GetResidentTax(state.GetLastTimeResidentsTaxCollected(), now);
-    resources.Add(TransactionManager.Instance.GetTouristTax(now));
+    resources.Add(TransactionManager.Instance.GetTotalTouristTax(state.GetLastTimeTouristTaxCollected(), now));
 
     if(state.IsResidentsTaxCollectable){
       StateManager.Instance.CollectResidentsTax();

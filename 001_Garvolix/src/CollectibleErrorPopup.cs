@@ -154,7 +154,7 @@ public class CollectibleErrorPopup : BaseMenu {
 				}
 			});
 
-			EventManager.Instance.Subscribe(sub, clearAfterFire: true);
+			EventManager.Instance.Subscribe(sub, oneOff: true);
 		};
 	}
 
@@ -217,7 +217,7 @@ public class CollectibleErrorPopup : BaseMenu {
 				}
 			});
 
-			EventManager.Instance.Subscribe(sub, clearAfterFire: true);
+			EventManager.Instance.Subscribe(sub, oneOff: true);
 		};
 	}
 }

@@ -1,7 +1,6 @@
 using System.Collections;
 using NanoUtils;
 using UnityEngine;
-using UnityEngine.UI;
 
 public class CollectibleMenuSellTab : CollectibleMenuTab
 {

@@ -1,4 +1,3 @@
-using RalraTia;
 using System.Collections.Generic;
 
 public class CollectibleProfile : Profile
@@ -32,6 +31,15 @@ public class CollectibleProfile : Profile
     public bool IsToken
     {
         get { return tags.Contains(Tags.Token); }
+    }
+
+    /// <summary>
+    /// A reward of the diamond buildings' contracts; requested only while such a contract can be
+    /// had (LevelState.IsContractAvailableForCollectible).
+    /// </summary>
+    public bool IsDiamondBuildingReward
+    {
+        get { return tags.Contains(Tags.DiamondBuildingReward); }
     }
 
     public bool ContainsTag(string tag)

@@ -55,7 +55,7 @@ public class CommercialMenu : BaseMenu
 
         // The handler is also removed for AOBVideoReceived on close, but only the Fyber event is
         // subscribed here.
-        EventManager.Instance.Subscribe(EventSubscription.Create<EventData>(
+        EventManager.Instance.Subscribe(EventSubscription.Create(
             GameEvent.FyberVideoReceived, OnVideoReceived, null), false);
 
         // This runs after CreateWithCaller has returned, so it overwrites the caller set there and
@@ -187,9 +187,9 @@ public class CommercialMenu : BaseMenu
     protected override void OnClose()
     {
         // Unsubscribe events
-        EventManager.Instance.Unsubscribe(EventSubscription.Create<EventData>(
+        EventManager.Instance.Unsubscribe(EventSubscription.Create(
             GameEvent.FyberVideoReceived, OnVideoReceived, null));
-        EventManager.Instance.Unsubscribe(EventSubscription.Create<EventData>(
+        EventManager.Instance.Unsubscribe(EventSubscription.Create(
             GameEvent.AOBVideoReceived, OnVideoReceived, null));
 
         base.OnClose();

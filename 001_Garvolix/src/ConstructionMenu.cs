@@ -2,8 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using RalraTia;
-using RalraTia.Pooling;
+using NanoUtils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -93,7 +92,7 @@ public class ConstructionMenu : BaseMenu
     /// autoclose is set; the HUD follows the same flag.
     /// </summary>
     public override bool AutoClose => autoclose && !buildingSelected;
-    public override HUDState StateOfHUD => AutoClose ? HUDState.Hide : HUDState.Show;
+    public override HUDState StateOfHUD => AutoClose ? HUDState.HideAll : HUDState.ShowTop;
 
     private enum ConstructionMenuHeaderStatus
     {
@@ -177,7 +176,7 @@ public class ConstructionMenu : BaseMenu
                 }
             }
 
-            int currentLevelRequirement = Profile.Requirement.GetConditionByType<LevelCondition>();
+            int currentLevelRequirement = Profile.Requirement.GetConditionByType<LevelCondition>(ConditionType.Level);
             // If the level requirement is met but the limit is reached, the shown unlock level is
             // the next level that raises the limit rather than the requirement itself.
             if (currentLevelRequirement <= state.PlayerState.Level && IsMaxAmountReached)
@@ -201,7 +200,7 @@ public class ConstructionMenu : BaseMenu
                     // For a building-upgrade requirement, the dependency's own level requirement
                     // is recorded so the cell can show it.
                     var dependencyProfile = gameProfile.GetProfile<BuildingProfile>(condition.buildingId);
-                    ConditionBuildingRequirementLevel = dependencyProfile.Requirement.GetConditionByType<LevelCondition>();
+                    ConditionBuildingRequirementLevel = dependencyProfile.Requirement.GetConditionByType<LevelCondition>(ConditionType.Level);
                 }
             }
 
@@ -253,7 +252,7 @@ public class ConstructionMenu : BaseMenu
 				}
 			}
 
-            int currentLevelRequirement = Profile.Requirement.GetConditionByType<LevelCondition>();
+            int currentLevelRequirement = Profile.Requirement.GetConditionByType<LevelCondition>(ConditionType.Level);
             if (currentLevelRequirement <= state.PlayerState.Level && IsMaxAmountReached)
             {
                 UnlockLevel = Profile.GetNextAmountIncreaseLevel(state.PlayerState.Level);
@@ -409,7 +408,7 @@ public class ConstructionMenu : BaseMenu
 		if (type.Category == ConstructionMenuCategory.Road)
 		{
 			ExitMenu();
-			MenuManager.Instance.ShowMenu(RoadRelocationMenu.Create(), MenuManager.MenuDisplayMode.Instant);
+			MenuManager.Instance.ShowMenu(RoadRelocationMenu.Create(null), MenuManager.MenuDisplayMode.Instant);
 		}
 		else
 		{
@@ -419,7 +418,7 @@ public class ConstructionMenu : BaseMenu
             headerLabel.text = GetHeaderString(Properties.Category);
             subHeaderLabel.text = GetSubHeaderString(Properties.Current);
 
-            LevelController.Instance.EnterEditingMode();
+            LevelController.Instance.EnterEditingMode(null);
 
             constructionInfo.gameObject.SetActive(false);
             contentHolder.gameObject.SetActive(true);
@@ -535,7 +534,7 @@ public class ConstructionMenu : BaseMenu
 		// Leave edit mode
 		if (buildingManager != null && buildingManager.IsCurrentPositionLegal())
 		{
-			buildingManager.Exit();
+			buildingManager.Exit(true);
 		}
 	}
 
@@ -784,7 +783,7 @@ public class ConstructionMenu : BaseMenu
         // Edit mode is re-entered only if the list is shown.
         if (contentHolder.gameObject.activeSelf)
         {
-            LevelController.Instance.EnterEditingMode();
+            LevelController.Instance.EnterEditingMode(null);
         }
     }
 

@@ -39,7 +39,7 @@ public class ContractBillboard : BillboardBaseMenu {
     billboard.TrackedObject = trackedBuilding.gameObject;
     billboard.targetBuilding = trackedBuilding;
     billboard.Offset = trackedBuilding.GetTopPosition();
-    billboard.contractList = trackedBuilding.State.Contracts;
+    billboard.contractList = (SequentialContractList)trackedBuilding.Contracts;
     billboard.contractList.ContractListChanged += billboard.OnContractChanged;
     return billboard;
   }
@@ -97,9 +97,9 @@ public class ContractBillboard : BillboardBaseMenu {
 
   private void DisplayRewards() {
     if (rewardBillboard != null) {
-      rewardBillboard.RefreshWithResourceDictionary(targetBuilding.State.Contracts.Leftovers);
+      rewardBillboard.RefreshWithResourceDictionary(targetBuilding.Contracts.Leftovers);
     } else {
-      rewardBillboard = RewardBillboard.Create(targetBuilding, targetBuilding.State.Contracts.Leftovers, OnCollectClicked);
+      rewardBillboard = RewardBillboard.Create(targetBuilding, targetBuilding.Contracts.Leftovers, OnCollectClicked);
       MenuManager.Instance.BillboardManager.AddBillboardMenu(rewardBillboard);
     }
   }
@@ -181,7 +181,7 @@ public class ContractBillboard : BillboardBaseMenu {
   }
 
   public void OnSpeedupButtonClicked() {
-    StateManager.Instance.SpeedupContract(targetBuilding.State, Refresh, null, DisplayRewardAnimationOnSpeedup);
+    StateManager.Instance.SpeedupContract(targetBuilding.State, 0, Refresh, null);
   }
 
   private void DisplayRewardAnimationOnSpeedup(ResourceDictionary reward) {

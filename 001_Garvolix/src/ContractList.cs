@@ -8,6 +8,15 @@ using System.Linq;
 /// </summary>
 public abstract class ContractList : IMultiSerializable, IEncodable, IDecodable
 {
+	/// <summary>
+	/// Capacity of a material shop's (warehouse) contract list, as MaterialShopBuildingController
+	/// asks for it.
+	/// </summary>
+	public static class ContractType
+	{
+		public const int WAREHOUSE = 2;
+	}
+
 	public delegate void ContractListChangedHandler();
 
 	public delegate void ContractListCapacityIncreasedHandler();
@@ -110,6 +119,11 @@ public sealed class SequentialContractList : ContractList
 {
 	private ActiveContractState active;
 	private List<QueuedContractState> queued = new List<QueuedContractState>();
+	/// <summary>
+	/// Profile ids of contracts waiting for a free place; the HR they cost decides which of them
+	/// can start (BusinessContractSlotLayout).
+	/// </summary>
+	public List<int> Inactive = new List<int>();
 
 	public override int Count
 	{
@@ -314,7 +328,7 @@ public sealed class SequentialContractList : ContractList
 		int totalCost = 0;
 		if (active != null && free == 0)
 		{
-			totalCost += Parameters.Instance.GetSpeedupGemsCostForDuration(active.EndTime - WelterenTime.CurrentTime);
+			totalCost += Parameters.Instance.GetSpeedupGemsCostForDuration(active.EndTime - NanoTime.CurrentTime);
 		}
 		if (queued.Count > 0)
 		{
@@ -411,6 +425,11 @@ public sealed class SequentialContractList : ContractList
 			// missing queue keeps the current list.
 			queued = queuedList;
 		}
+		List<int> inactiveList;
+		if (coder.Get("inactive", out inactiveList))
+		{
+			Inactive = inactiveList;
+		}
 		return base.Decode(coder);
 	}
 
@@ -418,6 +437,7 @@ public sealed class SequentialContractList : ContractList
 	{
 		coder.Add("active", active);
 		coder.Add("queued", queued);
+		coder.Add("inactive", Inactive);
 		base.Encode(coder);
 	}
 }
@@ -615,7 +635,7 @@ public sealed class SimultaneousContractList : ContractList
 					// none of the free allowance.
 					if (speedups >= free)
 					{
-						gemCost += Parameters.Instance.GetSpeedupGemsCostForDuration((int) (slots[i].EndTime - WelterenTime.CurrentTime));
+						gemCost += Parameters.Instance.GetSpeedupGemsCostForDuration((int) (slots[i].EndTime - NanoTime.CurrentTime));
 					}
 					++speedups;
 				}

@@ -1,4 +1,3 @@
-using Assets.CodeBase;
 
 /// <summary>
 /// Profile of a contract.

@@ -5,6 +5,14 @@ using UnityEngine;
 
 public abstract class ContractState : IMultiSerializable, IEncodable, IDecodable
 {
+	/// <summary>
+	/// Capacity of the list an active business contract lives in (two, the GetContracts default).
+	/// </summary>
+	public static class ContractType
+	{
+		public const int ACTIVE = 2;
+	}
+
 	public delegate void ContractSpedUpHandler();
 
 	public event ContractSpedUpHandler ContractSpedUp;

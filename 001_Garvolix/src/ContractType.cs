@@ -1,4 +1,3 @@
-using QuateZa;
 using UnityEngine;
 
 public enum ContractType

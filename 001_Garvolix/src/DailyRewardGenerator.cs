@@ -1,4 +1,3 @@
-using RalraTia;
 using UnityEngine;
 
 

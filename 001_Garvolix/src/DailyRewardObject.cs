@@ -1,4 +1,3 @@
-using MsgPack;
 
 public class DailyRewardObject : IMultiSerializable
 {
@@ -40,7 +39,7 @@ public class DailyRewardObject : IMultiSerializable
 		// A missing "day" loads as 1, not 0.
 		coder.Get("day", out Day, 1);
 		coder.Get("building", out Building, 0);
-		coder.Get("missed", out Missed, def: false);
+		coder.Get("missed", out Missed, fallback: false);
 		// A nonzero legacy "building" value is moved into Reward.Buildings and then cleared, so
 		// the next Encode writes 0 and a later Decode never adds it twice.
 		if (Building != 0)

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using WelterenUtils;
+using NanoUtils;
 
 public class DemandTweet : BaseTweet 
 {

@@ -18,6 +18,20 @@ public class DurationPerk : ManagerPerk
 		duration = (long)((DefaultValue - profile.Bonus) * duration);
 	}
 	
+	/// <summary>
+	/// Each level adds LevelUpBonus to the bonus: a bonus of 0.2 with 0.05 a level at level 2 turns
+	/// 10000 ms into 7000 ms.
+	/// </summary>
+	public override void ApplyDuration(ref long duration, int level, ManagerPerkProfile profile)
+	{
+		duration = (long)((DefaultValue - profile.GetBonusForLevel(level)) * duration);
+	}
+
+	public override string DisplayedBoost(int level, ManagerPerkProfile profile)
+	{
+		return String.Format("{0}%", (1d - DefaultValue + profile.GetBonusForLevel(level)) * 100d);
+	}
+
 	public override string DisplayedBoost(ManagerPerkProfile profile)
 	{
 		// Shows the bonus as a percentage, so 0.2 is shown as 20%.

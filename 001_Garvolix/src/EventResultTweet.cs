@@ -27,7 +27,7 @@ public class EventResultTweet : EventTweet
 
 			if(branch != null)
 			{
-				Message = WelterenText.TweetFormat(branch.TweetMessage, false, eventProfile.Name);
+				Message = NanoText.TweetFormat(branch.TweetMessage, false, eventProfile.Name);
 			}
 		}
 	}

@@ -41,7 +41,7 @@ public class ExtensionController : LevelObjectController
     {
         // Interactive plots open the purchase menu; otherwise the most specific unmet requirement
         // is shown as text.
-        if (Profile.Style == ExtensionProfile.ExtensionStyle.Interactive && IsUnlockable() && GameState.Instance.PlayerState.IsUnlocked(Feature.Expansion))
+        if (Profile.Style == ExtensionProfile.ExtensionStyle.Standard && IsUnlockable() && GameState.Instance.PlayerState.IsUnlocked(Feature.Expansion))
         {
             MenuManager.Instance.ShowMenu(ExtensionMenu.Create(this), MenuManager.MenuDisplayMode.Single);
         }
@@ -49,7 +49,7 @@ public class ExtensionController : LevelObjectController
         {
             string message = "Extension locked!";
             // Call up a floating text above the expansion the player can't open
-            Requirement requirement = Profile.Requirement;
+            ConditionDictionary requirement = Profile.Requirement;
             BuildingAmountCondition buildingAmountCondition = requirement.GetConditionByType<BuildingAmountCondition>();
             if (buildingAmountCondition != null)
             {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
-using RalraTia;
-using UnityEngine.EventSystems;
+using NanoUtils;
 using UnityEngine.UI;
 using UnityEngine;
 

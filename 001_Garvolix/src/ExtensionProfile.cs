@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using RalraTia;
+using NanoUtils;
 using UnityEngine;
 
 /// <summary>

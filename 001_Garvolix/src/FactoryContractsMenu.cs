@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using NanoUtils = AllaVex.GameLogic.Utilities;
+using NanoUtils;
 
 public class FactoryContractsMenu : BuildingMenu, ICollectibleGenerator, IEventListener {
 	// ----------------------------------------------
@@ -248,7 +248,7 @@ public class FactoryContractsMenu : BuildingMenu, ICollectibleGenerator, IEventL
 		releasePanel.SetActive(true);
 		if (isRightSideCell) {
 			infoTooltipLeft.Reset();
-			infoTooltipRight.Setup(leftSubmenu: false, rightCaret: true);
+			infoTooltipRight.Setup(rewards: false, requirements: true);
 			infoTooltipRight.Refresh(this.building.State, cell.Contract);
 
 			// Only the group on the tooltip's side of the screen stays visible; the other fades to
@@ -257,7 +257,7 @@ public class FactoryContractsMenu : BuildingMenu, ICollectibleGenerator, IEventL
 		}
 		else {
 			infoTooltipRight.Reset();
-			infoTooltipLeft.Setup(leftSubmenu: false, rightCaret: true);
+			infoTooltipLeft.Setup(rewards: false, requirements: true);
 			infoTooltipLeft.Refresh(this.building.State, cell.Contract);
 			
 			ToggleCellSides(true, false);
@@ -642,7 +642,7 @@ public class FactoryContractsMenu : BuildingMenu, ICollectibleGenerator, IEventL
 				if (mainAnimator.GetCurrentAnimatorStateInfo(0).IsName("Opened")) {
 					mainAnimator.SetTrigger("Transition");
 				}
-			}, firstHalfDurationMultiplier: 0.6f);
+			}, duration: 0.6f);
 		}
 	}
 	
@@ -679,7 +679,7 @@ public class FactoryContractsMenu : BuildingMenu, ICollectibleGenerator, IEventL
 	private void PlayTapSound ()
 	{
 		if (!string.IsNullOrEmpty(building.Profile.TapSound)) {
-			SoundManager.Instance.PlaySoundEffect(building.Profile.TapSound, instantPlay: true);
+			SoundManager.Instance.PlaySoundEffect(building.Profile.TapSound, unique: true);
 		}
 	}
 	
@@ -868,12 +868,12 @@ public class FactoryContractsMenu : BuildingMenu, ICollectibleGenerator, IEventL
 		cellPointer = TutorialArrow.Create();
 
 		if (activeUpgradeButton.gameObject.activeSelf) {
-			cellPointer.AnchorArrow(activeUpgradeButton.transform, TutorialArrow.ArrowDirection.Up, new Vector2(0, -100), anchor: false);
+			cellPointer.AnchorArrow(activeUpgradeButton.transform, TutorialArrow.ArrowDirection.Up, new Vector2(0, -100), TutorialArrow.ArrowColor.Yellow, false, 0f, false);
 			cellPointer.transform.SetParent(activeUpgradeButton.transform);
 		}
 
 		if (inactiveUpgradeButton.gameObject.activeSelf) {
-			cellPointer.AnchorArrow(activeUpgradeButton.transform, TutorialArrow.ArrowDirection.Up, new Vector2(0, -100), anchor: false);
+			cellPointer.AnchorArrow(activeUpgradeButton.transform, TutorialArrow.ArrowDirection.Up, new Vector2(0, -100), TutorialArrow.ArrowColor.Yellow, false, 0f, false);
 			cellPointer.transform.SetParent(inactiveUpgradeButton.transform);
 		}
 	}

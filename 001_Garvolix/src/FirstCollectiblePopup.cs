@@ -1,8 +1,6 @@
-using DG.Tweening;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using RalraTia;
 
 public class FirstCollectiblePopup : BaseMenu
 {

@@ -1,5 +1,5 @@
 using System;
-using RalraTia;
+using NanoUtils;
 
 /// <summary>
 /// Offer that uses InAppPurchase but has many variables added so it can be executed in a flow-form system

@@ -1,4 +1,3 @@
-using QuateZa;
 
 /// <summary>
 /// Values are implicit and start with None at 0. Inserting or removing a member shifts the number
@@ -221,5 +220,22 @@ public enum GameEvent
     IapVideoRewardConsume,
     SocialAuthenticationStarted,
     SocialAuthenticationSuccess,
-    SocialAuthenticationFailed
+    SocialAuthenticationFailed,
+    AirportOrderCollectiblesAdded,
+    AirportOrderPacked,
+    AirportOrderSpedUp,
+    AirportStageCreated,
+    BuildingConstructionEnded,
+    BuildingUpgradeEnded,
+    ConstructionEnded,
+    ContractRewardCollected,
+    HRBoostBought,
+    HRBoostEnded,
+    PlayerMenuOpened,
+    PlayerMenuClosed,
+    PortConstructionSpeedup,
+    PortConstructionFinished,
+    PortOrderSkipped,
+    PortOrderTimeout,
+    UpgradeEnded
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using RalraTia;
+using NanoUtils;
 
 public class GameProfile : ELVIVEX.IGameData
 {
@@ -22,7 +22,7 @@ public class GameProfile : ELVIVEX.IGameData
 	
 	private readonly string assetsProfilesPath = "Profiles/";
 	private readonly string serverProfilesPath = Application.persistentDataPath + "/Profiles/";
-	private static MelnoRex logger = MelnoRex.CreateLogger("GameProfile", new Color(0.71f, 1, 0.38f), true);
+	private static NanoLog logger = NanoLog.CreateLogger("GameProfile", new Color(0.71f, 1, 0.38f), true);
 
 	private class ProfilesData
 	{

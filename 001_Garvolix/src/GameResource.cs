@@ -70,6 +70,11 @@ public class GameResource: IEquatable<GameResource> {
 	public static readonly GameResource Gold = new GameResource(6, "Icons/GameResourceIcons/Gold-icon", Color.yellow, "mycity_collect_gold_2", TrailedIcon.Path, -1);
 	public static readonly GameResource Stars = new GameResource(7, "Icons/GameResourceIcons/Stars-icon", new Color32(075, 060, 115, 255), "mycity_collect_stars", TrailedIcon.Path, -1);
 	public static readonly GameResource EmptyBuilding = new GameResource(8, null, Color.gray, string.Empty, BuildingTrailedIcon.Path, 0);
+	/// <summary>
+	/// Staff (human resources) that contracts cost; shown in floating texts only, so it is not
+	/// listed in Values.
+	/// </summary>
+	public static readonly GameResource HR = new GameResource(9, "Icons/GameResourceIcons/HR-icon", new Color32(070, 185, 255, 255), string.Empty, TrailedIcon.Path, -1);
 
 	/// <summary>
 	/// Excludes TaxCash, Gold order aside, and the collectible and building placeholders.

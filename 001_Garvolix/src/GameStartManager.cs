@@ -13,8 +13,8 @@ public class GameStartManager
     {
         // Both handlers hang off the same event; the notice is shown instantly while the like-us
         // popup is queued, so the notice appears first.
-        EventManager.Instance.Subscribe(EventSubscription.Create<EventData>(GameEvent.IntroAnimationFinished, ShowWarningIfNeeded), false);
-        EventManager.Instance.Subscribe(EventSubscription.Create<EventData>(GameEvent.IntroAnimationFinished, ShowLikeUsPopup), false);
+        EventManager.Instance.Subscribe(EventSubscription.Create(GameEvent.IntroAnimationFinished, ShowWarningIfNeeded), false);
+        EventManager.Instance.Subscribe(EventSubscription.Create(GameEvent.IntroAnimationFinished, ShowLikeUsPopup), false);
     }
 
     private static void ShowWarningIfNeeded(EventData data)

@@ -1,4 +1,3 @@
-using NanoApi;
 using NanoUtils;
 
 /// <summary>

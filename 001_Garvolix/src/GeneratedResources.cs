@@ -8,6 +8,11 @@ public class GeneratedResources : IMultiSerializable
     /// </summary>
     public Dictionary<int, Dictionary<int, int>> ResourcesPerId = new Dictionary<int, Dictionary<int, int>>();
 
+    /// <summary>
+    /// When the running refresh (shuffle) of these resources ends; in the past when none runs.
+    /// </summary>
+    public long LastRefreshEndTime;
+
     public GeneratedResources()
     {
 
@@ -56,10 +61,11 @@ public class GeneratedResources : IMultiSerializable
     public bool Decode(IDecoder coder)
     {
         Dictionary<int, Dictionary<int, int>> resources = null;
-        if (coder.Get<Dictionary<int, Dictionary<int, int>>>("resourcesPerId", out resources))
+        if (coder.Get("resourcesPerId", out resources))
         {
             ResourcesPerId = resources;
         }
+        coder.Get("lastRefreshEndTime", out LastRefreshEndTime, 0L);
         return true;
     }
 
@@ -74,6 +80,7 @@ public class GeneratedResources : IMultiSerializable
         {
             coder.Add("resourcesPerId", this.ResourcesPerId);
         }
+        coder.Add("lastRefreshEndTime", LastRefreshEndTime);
     }
 
     #endregion

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using UnityEngine;
-using UnityEngine.UI;
 
 public partial class GraphRenderer : MonoBehaviour 
 {
@@ -169,5 +168,24 @@ public partial class GraphRenderer : MonoBehaviour
         lineMesh.SetUVs(0, lineUVs);
         lineMesh.SetTriangles(lineTriangles.ToArray(), 0);
         graphLine.mesh = lineMesh;
+    }
+
+    /// <summary>
+    /// The crossing of the line through a1 and a2 with the line through b1 and b2, in the graph's
+    /// plane (z = 0). Parallel lines have no crossing: the result is zero and false is returned.
+    /// </summary>
+    internal static bool LineLineIntersection(out Vector3 intersection, Vector3 a1, Vector3 a2, Vector3 b1, Vector3 b2)
+    {
+        Vector2 da = a2 - a1;
+        Vector2 db = b2 - b1;
+        float denominator = da.x * db.y - da.y * db.x;
+        if (Mathf.Approximately(denominator, 0f))
+        {
+            intersection = Vector3.zero;
+            return false;
+        }
+        float t = ((b1.x - a1.x) * db.y - (b1.y - a1.y) * db.x) / denominator;
+        intersection = new Vector3(a1.x + da.x * t, a1.y + da.y * t, 0f);
+        return true;
     }
 }

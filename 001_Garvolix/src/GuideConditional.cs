@@ -1,4 +1,3 @@
-using NanoUtils;
 using System.Collections.Generic;
 
 public sealed class GuideConditional : GuideSequence

@@ -43,9 +43,9 @@ public class GuideManager : IGuideActionListener, IEventListener, ELVIVEX.IGameD
         // Must be initialized before any tutorial starts, and not in the constructor.
         TutorialTapHandler = new TutorialTapHandler (); // Must be initialized before any tutorial starts and not earlier. (not in a constructor)
         subscriptions = new List<EventSubscription>();
-        subscriptions.Add(EventSubscription.Create<EventData>(GameEvent.TriggerFeatureTutorial, FeatureTutorialTriggered));
-        subscriptions.Add(EventSubscription.Create<EventData>(GameEvent.LevelUpRewardCollected, LevelUpRewardCollected));
-        subscriptions.Add(EventSubscription.Create<EventData>(GameEvent.IntroAnimationFinished, GameBegan));
+        subscriptions.Add(EventSubscription.Create(GameEvent.TriggerFeatureTutorial, FeatureTutorialTriggered));
+        subscriptions.Add(EventSubscription.Create(GameEvent.LevelUpRewardCollected, LevelUpRewardCollected));
+        subscriptions.Add(EventSubscription.Create(GameEvent.IntroAnimationFinished, GameBegan));
 
         EventManager.Instance.Subscribe (this);
     }
@@ -285,10 +285,10 @@ public class GuideManager : IGuideActionListener, IEventListener, ELVIVEX.IGameD
                 TutorialTapHandler.Enable();
             }
             if (seq.Meta.BlockBillboards) {
-                guideMethods.UIBlock(MenuManager.Instance.BillboardManager.gameObject, GuideMethods.BlockType.Block);
+                guideMethods.UIBlock(MenuManager.Instance.BillboardManager.gameObject, GuideMethods.BlockType.Block, false, true);
             }
             if(seq.Meta.BlockHUD) {
-                guideMethods.UIBlock(MenuManager.Instance.HudMenu.gameObject, GuideMethods.BlockType.Block);
+                guideMethods.UIBlock(MenuManager.Instance.HudMenu.gameObject, GuideMethods.BlockType.Block, false, true);
             }
             // These two are assigned unconditionally, so each sequence overwrites the values left
             // by the previous one.
@@ -311,10 +311,10 @@ public class GuideManager : IGuideActionListener, IEventListener, ELVIVEX.IGameD
                 TutorialTapHandler.Disable();
             }
             if (seq.Meta.BlockBillboards) {
-                guideMethods.UIBlock(MenuManager.Instance.BillboardManager.gameObject, GuideMethods.BlockType.Release);
+                guideMethods.UIBlock(MenuManager.Instance.BillboardManager.gameObject, GuideMethods.BlockType.Release, false, true);
             }
             if (seq.Meta.BlockHUD) {
-                guideMethods.UIBlock(MenuManager.Instance.HudMenu.gameObject, GuideMethods.BlockType.Release);
+                guideMethods.UIBlock(MenuManager.Instance.HudMenu.gameObject, GuideMethods.BlockType.Release, false, true);
             }
             if (seq.Meta.BlockResidentialRefresh) {
                 GameController.Instance.CityManager.BlockRefreshing = false;

@@ -85,7 +85,7 @@ public class GuideMethods
     private void AddSubscription(GameEvent gameEvent, Action<EventData> action, int uniqueId)
     {
         EventSubscription subscription = EventSubscription.Create(gameEvent, action);
-        EventManager.Instance.Subscribe(subscription, manualRemove: false);
+        EventManager.Instance.Subscribe(subscription, oneOff: true);
         CleanUpSubscriptions(uniqueId);
         subscriptions.Add(uniqueId, subscription);
     }
@@ -306,7 +306,7 @@ public class GuideMethods
                                 {
                                     if (data.Get<string>("name") == menuName)
                                     {
-                                        caller.ActionCompleted();
+                                        caller.ActionCompleted(caller);
                                     }
                                 }, parameters.UniqueGuideCallID);
                                 return false;
@@ -390,7 +390,7 @@ public class GuideMethods
             {
                 if (data.Get<string>("name") == menuType.ToString())
                 {
-                    caller.ActionCompleted();
+                    caller.ActionCompleted(caller);
                 }
             }, parameters.UniqueGuideCallID);
             return false;
@@ -438,7 +438,7 @@ public class GuideMethods
                 {
                     if (data.Get<string>("name") == typeof(BusinessContractsMenu).ToString())
                     {
-                        caller.ActionCompleted();
+                        caller.ActionCompleted(caller);
                     }
                 }, parameters.UniqueGuideCallID);
                 return false;
@@ -493,7 +493,7 @@ public class GuideMethods
             {
                 if (data.Get<string>("name") == typeof(ResidentialUpgradeMenu).ToString())
                 {
-                    caller.ActionCompleted();
+                    caller.ActionCompleted(caller);
                 }
             }, parameters.UniqueGuideCallID);
             return false;
@@ -510,7 +510,7 @@ public class GuideMethods
     {
         HandleUniversalParameters(parameters);
         ConstructionMenu constructionMenu = null;
-        int buildingProfileId = parameters.GetInt("building");
+        int buildingProfileId = parameters.GetInt("building", 0);
         // Zero or negative profile ids mean "not specified".
         if (buildingProfileId > 0)
         {
@@ -663,7 +663,7 @@ public class GuideMethods
         Action onCompleteAction = null;
         if (waitForAnimationEnd)
         {
-            onCompleteAction = () => caller.ActionCompleted();
+            onCompleteAction = () => caller.ActionCompleted(caller);
         }
         if (position != TempVector)
         {
@@ -706,7 +706,7 @@ public class GuideMethods
         {
             NanoScheduler.ScheduleWhen(() =>
                 {
-                    caller.ActionCompleted();    
+                    caller.ActionCompleted(caller);    
                 },
             () =>
                 {
@@ -722,7 +722,7 @@ public class GuideMethods
     /// </summary>
     private bool ShowBuildingInMenu(GuidePrimitive caller, GuideParameters parameters)
     {
-        int buildingProfileId = parameters.GetInt("building");
+        int buildingProfileId = parameters.GetInt("building", 0);
         if (buildingProfileId <= 0)
         {
             CleanUpArrows();
@@ -779,7 +779,7 @@ public class GuideMethods
             }
             else
             {
-                int buildingProfileId = parameters.GetInt("building");
+                int buildingProfileId = parameters.GetInt("building", 0);
                 if (buildingProfileId > 0)
                 {
                     var buildingProfile = GameProfile.Instance.GetProfile<BuildingProfile>(buildingProfileId);
@@ -787,7 +787,7 @@ public class GuideMethods
                     {
                         if (autoSwap)
                         {
-                            ConstructionMenuSubcategory subcategory = buildingProfile.GetMenuSubcategory();
+                            ConstructionMenuSubcategory subcategory = ConstructionMenuCategoryUtil.GetMenuSubcategory(buildingProfile);
                             ConstructionMenuCategory menuCategory = subcategory.ToMenuCategory();
                             List<ConstructionMenuSubcategory> subcategoriesList = menuCategory.ToMenuSubCategories();
                             // Replacing the whole properties object discards any arrow or mask
@@ -844,7 +844,7 @@ public class GuideMethods
 
     private bool ShowContractInMenu(GuidePrimitive caller, GuideParameters parameters)
     {
-        int contractProfileId = parameters.GetInt("contract");
+        int contractProfileId = parameters.GetInt("contract", 0);
         // A contract id of 0 means "not set". The universal parameters are skipped in that case
         // too.
         if (contractProfileId == 0)
@@ -888,7 +888,7 @@ public class GuideMethods
     /// </summary>
     private bool ContractDragAndDrop(GuidePrimitive caller, GuideParameters parameters)
     {
-        int contractProfileId = parameters.GetInt("contract");
+        int contractProfileId = parameters.GetInt("contract", 0);
         if (contractProfileId == 0)
         {
             return true;
@@ -961,7 +961,7 @@ public class GuideMethods
 
     private bool ContractLongTap(GuidePrimitive caller, GuideParameters parameters)
     {
-        int contractProfileId = parameters.GetInt("contract");
+        int contractProfileId = parameters.GetInt("contract", 0);
         if (contractProfileId == 0)
         {
             return true;
@@ -1001,7 +1001,7 @@ public class GuideMethods
 
     private bool SetPartner(GuidePrimitive caller, GuideParameters parameters)
     {
-        int characterId = parameters.GetInt("character");
+        int characterId = parameters.GetInt("character", 0);
         if (characterId != 0)
         {
             MenuManager.Instance.CharacterLayer.SetPartner(characterId);
@@ -1026,7 +1026,7 @@ public class GuideMethods
         {
             return true;
         }
-        return !DialogueManager.Instance.ViewDialogue(dialogueId, () => caller.ActionCompleted());
+        return !DialogueManager.Instance.ViewDialogue(dialogueId, () => caller.ActionCompleted(caller));
     }
 
     private bool Focus(GuidePrimitive caller, GuideParameters parameters)
@@ -1206,7 +1206,7 @@ public class GuideMethods
         // integer value so the comparison uses the resolved id.
         if (!string.IsNullOrEmpty(profileId))
         {
-            parameters.Replace("profileId", parameters.GetInt(profileId));
+            parameters.Replace("profileId", parameters.GetInt(profileId, 0));
         }
         if (gameEvent != GameEvent.None)
         {
@@ -1239,7 +1239,7 @@ public class GuideMethods
                     {
                         shadowMask.Unlink();
                     }
-                    caller.ActionCompleted();
+                    caller.ActionCompleted(caller);
                 }
                 else
                 {
@@ -1290,7 +1290,7 @@ public class GuideMethods
     private bool Checkpoint(GuidePrimitive caller, GuideParameters parameters)
     {
         HandleUniversalParameters(parameters);
-        GuideManager.Instance.RegisterCheckpoint(parameters.GetInt("checkpointId"), parameters.Get("description", string.Empty));
+        GuideManager.Instance.RegisterCheckpoint(parameters.GetInt("checkpointId", 0), parameters.Get("description", string.Empty));
         return true;
     }
 
@@ -1614,7 +1614,7 @@ public class GuideMethods
             {
                 // Only MenuClosed gets the already-satisfied check here. MenuOpened and
                 // MenuStackClear always subscribe, even if already satisfied.
-                caller.ActionCompleted();
+                caller.ActionCompleted(caller);
                 yield break;
             }
         }
@@ -1680,7 +1680,7 @@ public class GuideMethods
         yield return new WaitForSeconds(delay);
 
         CleanUp(uniqueId);
-        caller.ActionCompleted();
+        caller.ActionCompleted(caller);
     }
 
     /// <summary>
@@ -1736,7 +1736,7 @@ public class GuideMethods
             }
         }
 
-        int objectId = parameters.GetInt("objectId");
+        int objectId = parameters.GetInt("objectId", 0);
         if (objectId != 0)
         {
             LevelObjectController levelObject = LevelController.Instance.Grid.GetLevelObjectWithObjectId(objectId);
@@ -1746,7 +1746,7 @@ public class GuideMethods
             }
         }
 
-        objectId = parameters.GetInt("levelObject");
+        objectId = parameters.GetInt("levelObject", 0);
         if (objectId == 0)
         {
             string temp = parameters.Get<string>("levelObject", string.Empty);
@@ -1754,7 +1754,7 @@ public class GuideMethods
             {
                 // Indirection: the string value is the key of another parameter that holds the
                 // integer id.
-                objectId = parameters.GetInt(temp);    
+                objectId = parameters.GetInt(temp, 0);    
             }
         }
         
@@ -1908,7 +1908,7 @@ public class GuideMethods
         public void Invoke()
         {
             _button.onClick.RemoveListener(Invoke);
-            _caller.ActionCompleted();
+            _caller.ActionCompleted(_caller);
         }
     }
 

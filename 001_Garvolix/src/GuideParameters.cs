@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using WelterenUtils;
+using NanoUtils;
 using UnityEngine;
 
 /// <summary>

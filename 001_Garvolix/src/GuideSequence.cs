@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using WelterenUtils;
 using UnityEngine;
 
 /// <summary>
@@ -39,7 +38,7 @@ public class GuideSequence : IGuideAction, IDecodable, IGuideActionListener
 	/// </summary>
 	public GuideMeta Meta;
 	
-	private static WelterenLog logger = WelterenLog.CreateLogger("GuideSequence", new Color(0.65f, 0.41f, 0.47f), true);
+	private static NanoLog logger = NanoLog.CreateLogger("GuideSequence", new Color(0.65f, 0.41f, 0.47f), true);
 	
 	/// <summary>
 	/// Defualt constructor used by the Decoder.

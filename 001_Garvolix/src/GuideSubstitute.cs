@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using WelterenUtils;
+using NanoUtils;
 using UnityEngine;
 
 public sealed class GuideSubstitute : GuideSequence

@@ -59,7 +59,7 @@ public class HRBoostMenuCell : MonoBehaviour
 
 	private void InitializeBase(HRBoostProfile profile)
 	{
-		durationLabel.text = WelterenTime.TimeToVerboseString(profile.Duration, true);
+		durationLabel.text = NanoTime.TimeToVerboseString(profile.Duration, true);
 		amountLabel.text = string.Format("+ {0} Staff", profile.Amount);
 		gemAmountLabel.text = profile.Cost.Gems.ToString();
 		boostImage.sprite = IconUtility.HRBoost(profile.ProfileId);
@@ -83,11 +83,11 @@ public class HRBoostMenuCell : MonoBehaviour
 
 	private IEnumerator Tick(HRBoostState state)
 	{
-		while (state.EndTime > WelterenTime.CurrentTime)
+		while (state.EndTime > NanoTime.CurrentTime)
 		{
 			// The cast truncates, so 4.9 seconds left shows as 4.
-			var remaining = (int) (state.EndTime - WelterenTime.CurrentTime);
-			expirationLabel.text = WelterenTime.TimeToShortenedVerboseString(remaining, true);
+			var remaining = (int) (state.EndTime - NanoTime.CurrentTime);
+			expirationLabel.text = NanoTime.TimeToShortenedVerboseString(remaining, true);
 
 			// Realtime waits keep the countdown ticking even when Time.timeScale is changed.
 			yield return new WaitForSecondsRealtime(1);

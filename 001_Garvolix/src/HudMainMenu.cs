@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using DG.Tweening;
 
-using WelterenUtils;
+using NanoUtils;
 
 public partial class HudMainMenu : HudBaseMenu
 {
@@ -531,7 +531,7 @@ public partial class HudMainMenu : HudBaseMenu
 
     private void RefreshGemsNotificationMarker(EventData data)
     {
-        long unixNow = (long)WelterenTime.CurrentTime;
+        long unixNow = (long)NanoTime.CurrentTime;
 
         // The video path is not considered; only the daily reward decides the marker.
         bool isVideoActive = false;
@@ -552,7 +552,7 @@ public partial class HudMainMenu : HudBaseMenu
 		// Only a spend (negative diff) spawns a floating number; gains are shown by the flying
 		// icons instead.
 		if (MenuManager.Instance.ActiveAnimations [GameResource.Cash] == 0) {
-			cashLabel.text = WelterenText.ToThousandsString (gameState.PlayerState.Cash);
+			cashLabel.text = NanoText.ToThousandsString (gameState.PlayerState.Cash);
 
 			if (diff < 0)
 			{
@@ -566,7 +566,7 @@ public partial class HudMainMenu : HudBaseMenu
 		yield return new WaitForEndOfFrame ();
 
 		if (MenuManager.Instance.ActiveAnimations [GameResource.Gems] == 0) {
-			gemsLabel.text = WelterenText.ToThousandsString (gameState.PlayerState.Gems);
+			gemsLabel.text = NanoText.ToThousandsString (gameState.PlayerState.Gems);
 
 			if (diff < 0)
 			{
@@ -580,7 +580,7 @@ public partial class HudMainMenu : HudBaseMenu
 		yield return new WaitForEndOfFrame ();
 		
 		if (MenuManager.Instance.ActiveAnimations [GameResource.Population] == 0) {
-			populationLabel.text = WelterenText.ToThousandsString (gameState.CityState.Residents);
+			populationLabel.text = NanoText.ToThousandsString (gameState.CityState.Residents);
 		}
 	}
 
@@ -589,7 +589,7 @@ public partial class HudMainMenu : HudBaseMenu
 		yield return new WaitForEndOfFrame ();
 
 		if (MenuManager.Instance.ActiveAnimations [GameResource.Tourists] == 0) {
-			touristsLabel.text = WelterenText.ToThousandsString (gameState.CityState.LimitedTourists);
+			touristsLabel.text = NanoText.ToThousandsString (gameState.CityState.LimitedTourists);
 			// Uses the raw tourist count over the limit, not the clamped count shown in the label,
 			// so the fill can exceed 1 when the count is above the limit; a limit of zero gives a
 			// non-finite fill.
@@ -601,7 +601,7 @@ public partial class HudMainMenu : HudBaseMenu
 	{
 		// The tooltip text is set before the frame wait so it is current even while an experience
 		// animation holds back the bar.
-		xpProgress.text = WelterenText.ToThousandsString (gameState.PlayerState.Experience) + "/" + WelterenText.ToThousandsString (Parameters.Instance.GetExperienceForLevelSingle(gameState.PlayerState.Level));
+		xpProgress.text = NanoText.ToThousandsString (gameState.PlayerState.Experience) + "/" + NanoText.ToThousandsString (Parameters.Instance.GetExperienceForLevelSingle(gameState.PlayerState.Level));
 
 		yield return new WaitForEndOfFrame ();
 
@@ -782,14 +782,14 @@ public partial class HudMainMenu : HudBaseMenu
 		// the label ends on the real state, not the animated target.
 		if (int.TryParse (cashLabel.text, System.Globalization.NumberStyles.AllowThousands, null, out currentlyShownAmount))
 		{
-			WelterenUtils.Utility.DOCountIntShort(cashLabel, currentlyShownAmount, amount, 0.2f).OnComplete<Tweener>(()=>
+			NanoUtils.Utility.DOCountIntShort(cashLabel, currentlyShownAmount, amount, 0.2f).OnComplete<Tweener>(()=>
 			{
 				OnCashValueChanged();
 			});
 		}
 		else
 		{
-			cashLabel.text = WelterenText.ToThousandsString(amount);
+			cashLabel.text = NanoText.ToThousandsString(amount);
 		}
 
 		// Only an explicit target value (from an icon animation) shakes the icon; the default -1
@@ -805,14 +805,14 @@ public partial class HudMainMenu : HudBaseMenu
 		int currentlyShownAmount;
 		if (int.TryParse(gemsLabel.text, System.Globalization.NumberStyles.AllowThousands, null, out currentlyShownAmount))
 		{
-			WelterenUtils.Utility.DOCountIntShort(gemsLabel, currentlyShownAmount, amount, 0.2f).OnComplete<Tweener>(()=>
+			NanoUtils.Utility.DOCountIntShort(gemsLabel, currentlyShownAmount, amount, 0.2f).OnComplete<Tweener>(()=>
 			{
 				OnGemsValueChanged();
 			});
 		}
 		else
 		{
-			gemsLabel.text = WelterenText.ToThousandsString(amount);
+			gemsLabel.text = NanoText.ToThousandsString(amount);
 		}
 		
 		if (toValue >= 0){
@@ -833,7 +833,7 @@ public partial class HudMainMenu : HudBaseMenu
 		}
 		else
 		{
-			populationLabel.text = WelterenText.ToThousandsString(amount);
+			populationLabel.text = NanoText.ToThousandsString(amount);
 		}
 		
 		if (toValue >= 0){
@@ -856,7 +856,7 @@ public partial class HudMainMenu : HudBaseMenu
 		}
 		else
 		{
-			touristsLabel.text = WelterenText.ToThousandsString(amount);
+			touristsLabel.text = NanoText.ToThousandsString(amount);
 		}
 		
 		if (toValue >= 0){
@@ -914,7 +914,7 @@ public partial class HudMainMenu : HudBaseMenu
 		{
 			// The storage menu opens once on the first shortage when an upgrade is possible; the
 			// preference flag then switches to floating text only.
-			if (WelterenPrefs.GetBool(PreferenceParameters.InsufficientResourcesShown))
+			if (NanoPrefs.GetBool(PreferenceParameters.InsufficientResourcesShown))
 			{
 				if (gameState.CityState.StorageLevel.IsUpgradeable)
 				{
@@ -930,7 +930,7 @@ public partial class HudMainMenu : HudBaseMenu
 				if (gameState.CityState.StorageLevel.IsUpgradeable)
 				{
 					MenuManager.Instance.ShowMenu(StorageMenu.CreateWithTab<CollectibleMenuUpgradeTab>(), MenuManager.MenuDisplayMode.Single);
-					WelterenPrefs.SetBool(PreferenceParameters.InsufficientResourcesShown, true);
+					NanoPrefs.SetBool(PreferenceParameters.InsufficientResourcesShown, true);
 				}
 				else
 				{
@@ -971,7 +971,7 @@ public partial class HudMainMenu : HudBaseMenu
 	public void AnimateTouristFalloff (int highValue, int lowValue)
 	{
 		MenuManager.Instance.IconAnimationBegan(GameResource.Tourists);
-		touristsLabel.text = WelterenText.ToThousandsString(highValue);
+		touristsLabel.text = NanoText.ToThousandsString(highValue);
 		touristsFill.fillAmount = highValue / (float)gameState.CityState.TouristLimit;
 		DOTween.Sequence().AppendInterval(1f).AppendCallback(() =>
 		{
@@ -998,7 +998,7 @@ public partial class HudMainMenu : HudBaseMenu
 	/// </summary>
 	private void RefreshSpecialOffer(EventData data = null)
 	{
-		bool isActive = gameState.UserState.IsFlowOfferActive(FlowOfferType.Flow, (long)WelterenTime.CurrentTime);
+		bool isActive = gameState.UserState.IsFlowOfferActive(FlowOfferType.Flow, (long)NanoTime.CurrentTime);
 
 		if (isActive)
 		{
@@ -1012,7 +1012,7 @@ public partial class HudMainMenu : HudBaseMenu
 
 	private void CheckForSpecialOfferEnd()
 	{
-		if (!(gameState.UserState.IsFlowOfferActive(FlowOfferType.Flow, (long)WelterenTime.CurrentTime)))
+		if (!(gameState.UserState.IsFlowOfferActive(FlowOfferType.Flow, (long)NanoTime.CurrentTime)))
 		{
 			CancelInvoke("CheckForSpecialOfferEnd");
 			SetSpecialOfferHidden(true);
@@ -1029,7 +1029,7 @@ public partial class HudMainMenu : HudBaseMenu
 		{
 			BuildingProfile profile = p as BuildingProfile;
 
-			if (profile != null && profile.Type == BuildingProfile.TYPE_RESIDENTIAL && profile.IsRoot && profile.IsHiddenInMenu == false && profile.Requirement.IsFulfilled() && profile.GetMaximumAmount(gameState.PlayerState.Level) > gameState.LevelState.AmountOfBuildingsWithBaseProfileId(profile.ProfileId))
+			if (profile != null && profile.Type == LevelObjectProfile.ObjectType.Residential && profile.IsRoot && profile.IsHiddenInMenu == false && profile.Requirement.IsFulfilled() && profile.GetMaximumAmount(gameState.PlayerState.Level) > gameState.LevelState.AmountOfBuildingsWithBaseProfileId(profile.ProfileId))
 			{
 				cachedBuildableResidentials = true;
 				break;
@@ -1062,7 +1062,7 @@ public partial class HudMainMenu : HudBaseMenu
         {
             if (sender.Type == ConstructionMenuCategory.Road)
             {
-                MenuManager.Instance.ShowMenu(RoadRelocationMenu.Create(), MenuManager.MenuDisplayMode.Instant);
+                MenuManager.Instance.ShowMenu(RoadRelocationMenu.Create(null), MenuManager.MenuDisplayMode.Instant);
             }
             else
             {
@@ -1137,7 +1137,7 @@ public partial class HudMainMenu : HudBaseMenu
 	public void OnLevelButtonClicked ()
 	{
 		xpTooltip.SetBool ("Opened", !xpTooltip.GetBool ("Opened"));
-		xpProgress.text = WelterenText.ToThousandsString (gameState.PlayerState.Experience) + "/" + WelterenText.ToThousandsString (Parameters.Instance.GetExperienceForLevelSingle(gameState.PlayerState.Level));
+		xpProgress.text = NanoText.ToThousandsString (gameState.PlayerState.Experience) + "/" + NanoText.ToThousandsString (Parameters.Instance.GetExperienceForLevelSingle(gameState.PlayerState.Level));
 	}
 
 	public void OnAvatarButtonClicked ()
@@ -1261,7 +1261,7 @@ public partial class HudMainMenu : HudBaseMenu
 		SetPlayerMenuHidden(hidden);
 		SetQuestsHidden(hidden);
 		SetTrackedPinsHidden(hidden);
-		bool isActive = gameState.UserState.IsFlowOfferActive(FlowOfferType.Flow, (long)WelterenTime.CurrentTime);
+		bool isActive = gameState.UserState.IsFlowOfferActive(FlowOfferType.Flow, (long)NanoTime.CurrentTime);
 		SetSpecialOfferHidden(hidden || !(isActive));
 		playMenu.SetBool ("Opened", false);
 		SetAvatarDisplay(false);
@@ -1288,7 +1288,7 @@ public partial class HudMainMenu : HudBaseMenu
 	private void SetAnimatorUnlocked (Feature feature, bool unlocked)
 	{
 		string name = string.Format ("{0} Unlocked", feature);
-		if (WelterenUtils.Utility.ContainsParam (animator, name)) {
+		if (NanoUtils.Utility.ContainsParam (animator, name)) {
 			animator.SetBool (name, unlocked);
 		}
 	}

@@ -217,7 +217,7 @@ public class HudOrdersLayout : MonoBehaviour, IEventListener
 
         if (isOrderWaiting)
         {
-            airportTimer.Init(earliestCelebrity.OngoingOrder.EndTime, () => Event_Refresh(null));
+            airportTimer.Init(earliestCelebrity.OngoingOrder.OrderEndTime, () => Event_Refresh(null));
         }
 
         if (anyCelebCollectable)
@@ -334,7 +334,7 @@ public class HudOrdersLayout : MonoBehaviour, IEventListener
         TrainState targetTrain = null;
         foreach (var item in gameState.TasksState.TrainStation.Trains)
         {
-            if(item.Value.ReturnTime > WelterenTime.CurrentTime)
+            if(item.Value.ReturnTime > NanoTime.CurrentTime)
             if(targetTrain == null || (item.Value.ReturnTime < targetTrain.ReturnTime) || targetTrain == null)
             {
                 targetTrain = item.Value;
@@ -367,9 +367,9 @@ public class HudOrdersLayout : MonoBehaviour, IEventListener
         {
             if (earliest == null)
                 earliest = item;
-            else if (item.OngoingOrder != null && item.OngoingOrder.EndTime > WelterenTime.CurrentTime)
+            else if (item.OngoingOrder != null && item.OngoingOrder.OrderEndTime > NanoTime.CurrentTime)
             {
-                if (earliest.OngoingOrder == null || item.OngoingOrder.EndTime < earliest.OngoingOrder.EndTime)
+                if (earliest.OngoingOrder == null || item.OngoingOrder.OrderEndTime < earliest.OngoingOrder.OrderEndTime)
                 {
                     earliest = item;
                 }

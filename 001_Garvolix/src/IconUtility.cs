@@ -90,6 +90,24 @@ public static class IconUtility
         return Assets.Load<Sprite>($"Icons/BusinessBuffs/{profileId}-icon");
     }
 
+    public static Sprite HRBoost(int profileId)
+    {
+        return Assets.Load<Sprite>($"Icons/HRBoosts/{profileId}-icon");
+    }
+
+    /// <summary>
+    /// Icon of a celebrity's airport stage, by one-based stage index.
+    /// </summary>
+    public static Sprite AirportStage(int stageIndex)
+    {
+        return Assets.Load<Sprite>($"Icons/AirportStages/stage-{stageIndex}");
+    }
+
+    public static Sprite ManagerPerk(int profileId)
+    {
+        return Assets.Load<Sprite>($"Icons/ManagerPerks/{profileId}-perk");
+    }
+
     public static Sprite Newspaper(int profileId)
     {
         return Assets.Load<Sprite>($"Icons/Newspapers/{profileId}-newspaper");   

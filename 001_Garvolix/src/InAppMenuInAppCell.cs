@@ -1,5 +1,4 @@
 using System;
-using NanoUtils;
 using UnityEngine;
 using UnityEngine.UI;
 

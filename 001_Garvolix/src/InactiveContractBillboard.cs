@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Pin shown while the building has inactive contracts; closes itself once none remain.
@@ -22,7 +21,7 @@ public class InactiveContractBillboard : BillboardBaseMenu {
     billboard.TrackedObject = building.gameObject;
     billboard.building = building;
     billboard.RefreshOffset();
-    billboard.contracts = building.State.Contracts;
+    billboard.contracts = (SequentialContractList)building.Contracts;
     // Detached in DestroySelf; the list outlives the billboard.
     billboard.contracts.ContractListChanged += billboard.Refresh;
 

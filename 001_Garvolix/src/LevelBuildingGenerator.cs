@@ -8,7 +8,7 @@ public class LevelBuildingGenerator : MonoBehaviour
     public GameObject ParentPrefab;
     public int ProfileId;
 
-    private static WelterenLog logger = WelterenLog.CreateLogger("LevelBuildingGenerator", Color.blue, true);
+    private static NanoLog logger = NanoLog.CreateLogger("LevelBuildingGenerator", Color.blue, true);
 
     protected LevelObjectController levelObject;
 

@@ -1,10 +1,8 @@
 using UnityEngine;
-using SmartLocalization;
 using System.Collections.Generic;
 using System;
-using Ionic.Zlib;
 using System.IO;
-using WelterenUtils;
+using NanoUtils;
 
 /// <summary>
 /// Owns level objects, responsible for placing them on grid 
@@ -102,7 +100,7 @@ public class LevelController : MonoBehaviour
 	{
 		// Only extensions that are not yet unlocked are spawned and locked on the grid; unlocked
 		// ones need no placeholder object.
-		foreach(var extensionState in GameProfile.Instance.GetAllProfiles<ExtensionProfile>())
+		foreach(ExtensionProfile extensionState in GameProfile.Instance.GetAllProfiles<ExtensionProfile>())
 		{
 			if (GameState.LevelState.UnlockedExtensions.Contains(extensionState))
 				continue;
@@ -164,7 +162,7 @@ public class LevelController : MonoBehaviour
 
 	public void RemoveLevelObjectFromLevel(LevelObjectController levelObject)
 	{
-		var particles = Instantiate<ParticleSystem>(WelterenParticles.BuildingRuinCloud);
+		var particles = Instantiate<ParticleSystem>(NanoParticles.BuildingRuinCloud);
 		particles.transform.position = levelObject.transform.position + levelObject.GetBottomPosition();
 		var shape = particles.shape;
 		// Each tile is 2 metres, and the box is shrunk by 0.25 so the dust stays inside the

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using System.Collections.Generic;
-using RalraTia;
+using NanoUtils;
 
 /// <summary>
 /// Occupancy grid for level objects plus a separate nature grid. gridArray is indexed relative to

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
-using DG.Tweening;
-using RalraTia;
+using NanoUtils;
 using UnityEngine;
 using UnityEngine.UI;
 

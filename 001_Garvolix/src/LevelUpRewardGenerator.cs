@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using RalraTia;
 using UnityEngine;
 
 public class LevelUpRewardGenerator : ResourceGenerator {

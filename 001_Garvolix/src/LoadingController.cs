@@ -16,7 +16,7 @@ public class LoadingController : MonoBehaviour
 		Subscribe();
 		backupLoadingText = _loadingScreen.GetText();
 		
-		SoundManager.Instance.BGM_ON = WelterenSettings.Music;
+		SoundManager.Instance.BGM_ON = NanoSettings.Music;
 		SoundManager.Instance.PlaySplashMusic();
 		SoundManager.Instance.AssumeDirectControl();
 	}

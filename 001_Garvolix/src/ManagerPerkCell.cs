@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using NanoUtils;
 
 public class ManagerPerkCell : MonoBehaviour
 {

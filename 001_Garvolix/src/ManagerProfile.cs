@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class ManagerProfile : Profile
+public partial class ManagerProfile : Profile
 {
-    protected List<ManagerPerkProfile> perkProfiles;
-    protected List<int> perks = new List<int>();
+    protected Dictionary<ManagerPerkProfile, int> perkProfiles;
+    protected Dictionary<int, int> perks = new Dictionary<int, int>();
 
     private CharacterLook look;
     private string animationDataPath;
@@ -24,10 +24,43 @@ public class ManagerProfile : Profile
 
     public string Description { get; protected set; }
 
-    public List<ManagerPerkProfile> PerkProfiles
+    /// <summary>
+    /// Price of hiring the manager; a gem price means the manager is sold for gems only.
+    /// </summary>
+    public ResourceDictionary Cost { get; protected set; }
+
+    /// <summary>
+    /// Perks of the manager with the level each starts at.
+    /// </summary>
+    public Dictionary<ManagerPerkProfile, int> PerkProfiles
     {
         // Resolved from the ids on first use; later changes to the ids are not picked up.
-        get { return perkProfiles ?? (perkProfiles = GameProfile.Instance.GetProfiles<ManagerPerkProfile>(perks)); }
+        get {
+            if (perkProfiles == null) {
+                perkProfiles = new Dictionary<ManagerPerkProfile, int>();
+                foreach (var kvp in perks) {
+                    var perk = GameProfile.Instance.GetProfile<ManagerPerkProfile>(kvp.Key);
+                    if (perk != null) {
+                        perkProfiles.Add(perk, kvp.Value);
+                    }
+                }
+            }
+            return perkProfiles;
+        }
+    }
+
+    /// <summary>
+    /// Level of the manager before it is hired: 1 plus the starting levels of its perks, as
+    /// ManagerState.GetLevel counts them.
+    /// </summary>
+    public int GetBaseLevel()
+    {
+        int level = 1;
+        foreach (var kvp in PerkProfiles)
+        {
+            level += kvp.Value;
+        }
+        return level;
     }
 
     /// <summary>
@@ -35,9 +68,9 @@ public class ManagerProfile : Profile
     /// </summary>
     public long ApplyDuration(long duration)
     {
-        foreach (ManagerPerkProfile p in PerkProfiles)
+        foreach (var p in PerkProfiles)
         {
-            p.Perk.ApplyDuration(ref duration, p);
+            p.Key.Perk.ApplyDuration(ref duration, p.Value, p.Key);
         }
         return duration;
     }
@@ -58,7 +91,12 @@ public class ManagerProfile : Profile
         coder.Get("description", out description, "Hello!");
         Description = description;
 
-        List<int> perksList;
+        ResourceDictionary cost = ResourceDictionary.Create();
+        coder.Get<ResourceDictionary>("cost", ref cost);
+        Cost = cost;
+
+        // "perks" maps each perk id to the level it starts at.
+        Dictionary<int, int> perksList;
         if (coder.Get("perks", out perksList))
         {
             perks = perksList;

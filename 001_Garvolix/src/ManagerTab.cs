@@ -1,5 +1,4 @@
 using System;
-using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -58,9 +57,9 @@ public class ManagerTab : MonoBehaviour {
         durationLabel.gameObject.SetActive(buff.IsEnded);
         remainingDurationLabel.gameObject.SetActive(!buff.IsEnded);
 
-        durationLabel.text = WelterenTime.TimeToShortenedVerboseString(buff.Profile.Duration);
+        durationLabel.text = NanoTime.TimeToShortenedVerboseString(buff.Profile.Duration);
         // Clamped at zero so a buff past its end time shows 0 rather than a negative time.
-        remainingDurationLabel.text = WelterenTime.TimeToString((int)Math.Max(0d, buff.EndTime - WelterenTime.CurrentTime));
+        remainingDurationLabel.text = NanoTime.TimeToString((int)Math.Max(0d, buff.EndTime - NanoTime.CurrentTime));
         renewalCost.text = buff.Profile.Cost.Cash.ToString();
 
         // The countdown only runs while the buff is active; an ended buff shows static text.
@@ -83,7 +82,7 @@ public class ManagerTab : MonoBehaviour {
     private void Tick() {
         // Once the buff ends, StopTick cancels the repeat and calls SetupPerk, which swaps in the
         // renew button and duration label.
-        remainingDurationLabel.text = WelterenTime.TimeToString((int)Math.Max(0d, buff.EndTime - WelterenTime.CurrentTime));
+        remainingDurationLabel.text = NanoTime.TimeToString((int)Math.Max(0d, buff.EndTime - NanoTime.CurrentTime));
         if (buff.IsEnded) {
             StopTick();
         }

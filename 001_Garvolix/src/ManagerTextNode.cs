@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using WelterenUtils;
+using NanoUtils;
 using UnityEngine;
 
 public class ManagerTextNode : MonoBehaviour {
@@ -42,7 +42,7 @@ public class ManagerTextNode : MonoBehaviour {
     }
 
     private void Show(string text) {
-        line.text = WelterenText.Format(text);
+        line.text = NanoText.Format(text);
         textboxAnimator.gameObject.SetActive(true);
         textboxAnimator.GetComponent<TextboxSizer>().Resize(line.Lines);
         textboxAnimator.SetBool("Active", true);

@@ -1,14 +1,8 @@
-using DG.Tweening;
-using FlatBuffers;
-using MagicalPolaroid;
 using Garvolix;
-using Newtonsoft.Json;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
-using Zenject;
 
 /// <summary>
 /// Owns the UI layers: keeps a stack of open menus plus a queue of waiting ones, syncs HUD

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using RalraTia;
+using NanoUtils;
 using ELVIVEX;
 using UnityEngine;
 
 public class Parameters : IGameData {
 
-    private static readonly MelnoRex logger = MelnoRex.CreateLogger("Parameters", new Color(0.50f, 0.57f, 0.67f), true);
+    private static readonly NanoLog logger = NanoLog.CreateLogger("Parameters", new Color(0.50f, 0.57f, 0.67f), true);
 
     // JSON file with parameters overwriting default ones (optional).
     private const string ParametersFilename = "Parameters";
@@ -40,6 +40,8 @@ public class Parameters : IGameData {
     private InterpolatedPoints airportTimedOrderLimitForLevel;
     private InterpolatedPoints airportTouristsForVenueLevel;
     private InterpolatedPoints airportTouristsForCompletedStages;
+    private InterpolatedPoints airportRequestFactorForStage;
+    private InterpolatedPoints airportRewardFactorForStage;
     private InterpolatedPoints airportOrderLowerSlotLimitForLevel;
     private InterpolatedPoints airportOrderUpperSlotLimitForLevel;
     private InterpolatedPoints airportOrderXpRewardForCategory;
@@ -74,7 +76,7 @@ public class Parameters : IGameData {
         var loaded = false;
         if (GameController.Instance.Config.ServerEnabled && GameController.Instance.Config.ServerProfilesEnabled) {
             // Try to fetch server parameters if available
-            var json = RalraTia.Utility.LoadFile(serverParametersPath + ParametersFilename);
+            var json = NanoUtils.Utility.LoadFile(serverParametersPath + ParametersFilename);
             if (json.Length > 0) {
                 loaded = LoadFromString(json);
             }
@@ -85,7 +87,7 @@ public class Parameters : IGameData {
         }
 
         if (!loaded) {
-            var json = RalraTia.Utility.LoadAssetTextFile(AssetsParametersPath + ParametersFilename);
+            var json = NanoUtils.Utility.LoadAssetTextFile(AssetsParametersPath + ParametersFilename);
             if (json.Length > 0) {
                 loaded = LoadFromString(json);
             }
@@ -128,7 +130,7 @@ public class Parameters : IGameData {
     }
 
     public bool LoadFromDefaultJson() {
-        var json = RalraTia.Utility.LoadAssetTextFile("Config/Parameters");
+        var json = NanoUtils.Utility.LoadAssetTextFile("Config/Parameters");
         return json.Length > 0 && LoadFromString(json);
     }
 
@@ -161,6 +163,8 @@ public class Parameters : IGameData {
         airportTimedOrderLimitForLevel = null;
         airportTouristsForVenueLevel = null;
         airportTouristsForCompletedStages = null;
+        airportRequestFactorForStage = null;
+        airportRewardFactorForStage = null;
         airportOrderLowerSlotLimitForLevel = null;
         airportOrderUpperSlotLimitForLevel = null;
         airportOrderXpRewardForCategory = null;
@@ -350,7 +354,7 @@ public class Parameters : IGameData {
             // Every feature whose unlock level is at or below the given level is included. Unknown
             // names map to Feature.None, and duplicates are kept out.
             if (kp.Value <= level) {
-                var f = RalraTia.Utility.EnumFromString(kp.Key, Feature.None);
+                var f = NanoUtils.Utility.EnumFromString(kp.Key, Feature.None);
                 if (!features.Contains(f)) {
                     features.Add(f);
                 }
@@ -363,7 +367,7 @@ public class Parameters : IGameData {
     public bool GetLevelForFeatureIfApplicable(Feature feature, out int level) {
         var list = this.GetStringIntDictionary("featureUnlocks");
         foreach (var kp in list) {
-            var f = RalraTia.Utility.EnumFromString(kp.Key, Feature.None);
+            var f = NanoUtils.Utility.EnumFromString(kp.Key, Feature.None);
             if (f == feature) {
                 level = kp.Value;
                 return true;
@@ -774,7 +778,7 @@ public class Parameters : IGameData {
 
     public ResourceDictionary GetBuildingSellValue() {
         var sellValue = this.ObjectForKey<ResourceDictionary>("buildingSellValue");
-        return sellValue ?? ResourceDictionary.Cash(1000);
+        return sellValue ?? ResourceDictionary.Create(cash: 1000);
     }
 
     public int GetPortOrderGoldLevelRequirement() {
@@ -973,7 +977,7 @@ public class Parameters : IGameData {
             }
         }
 
-        return ResourceDictionary.Gems(5);
+        return ResourceDictionary.Create(gems: 5);
     }
 
     public int GetGemCostForMarketSellSlot(int slotIndex) {
@@ -1157,6 +1161,28 @@ public class Parameters : IGameData {
         return new List<int>();
     }
 
+    /// <summary>
+    /// Multiplies a celebrity order's requested amounts at the given stage; 1 without a formula.
+    /// </summary>
+    public float GetAirportRequestFactor(int stageNumber) {
+        if (FetchFormula(ref airportRequestFactorForStage, "airportRequestFactorForStage")) {
+            return airportRequestFactorForStage.GetStepValue(stageNumber);
+        }
+
+        return 1f;
+    }
+
+    /// <summary>
+    /// Multiplies a celebrity order's tourist reward at the given stage; 1 without a formula.
+    /// </summary>
+    public float GetAirportRewardFactor(int stageNumber) {
+        if (FetchFormula(ref airportRewardFactorForStage, "airportRewardFactorForStage")) {
+            return airportRewardFactorForStage.GetStepValue(stageNumber);
+        }
+
+        return 1f;
+    }
+
     public int GetAirportOrderLimit(int playerLevel) {
         if (FetchFormula(ref airportOrderLimitForLevel, "airportOrderLimitForLevel")) {
             return airportOrderLimitForLevel.GetRoundedStepValue(playerLevel);
@@ -1201,7 +1227,7 @@ public class Parameters : IGameData {
             for (var i = 0; i < decoder.Count; i++) {
                 string itemKey;
                 decoder.GetKey(i, out itemKey);
-                var val = RalraTia.Utility.ParseInt(itemKey, -1);
+                var val = NanoUtils.Utility.ParseInt(itemKey, -1);
                 if (val > maxKey && val <= level) {
                     maxKey = val;
                 }
@@ -1224,7 +1250,7 @@ public class Parameters : IGameData {
             for (var i = 0; i < decoder.Count; i++) {
                 string itemKey;
                 decoder.GetKey(i, out itemKey);
-                var val = RalraTia.Utility.ParseInt(itemKey, -1);
+                var val = NanoUtils.Utility.ParseInt(itemKey, -1);
                 if (val > maxKey && val <= level) {
                     maxKey = val;
                 }
@@ -1302,7 +1328,7 @@ public class Parameters : IGameData {
             for (var i = 0; i < decoder.Count; i++) {
                 string itemKey;
                 decoder.GetKey(i, out itemKey);
-                var val = RalraTia.Utility.ParseInt(itemKey, -1);
+                var val = NanoUtils.Utility.ParseInt(itemKey, -1);
                 if (val > maxKey && val <= playerLevel) {
                     maxKey = val;
                 }
@@ -1373,7 +1399,7 @@ public class Parameters : IGameData {
             for (var i = 0; i < decoder.Count; i++) {
                 string itemKey;
                 decoder.GetKey(i, out itemKey);
-                var val = RalraTia.Utility.ParseInt(itemKey, -1);
+                var val = NanoUtils.Utility.ParseInt(itemKey, -1);
                 if (val > maxKey && val <= playerLevel) {
                     maxKey = val;
                 }
@@ -1397,7 +1423,7 @@ public class Parameters : IGameData {
             for (var i = 0; i < decoder.Count; i++) {
                 string itemKey;
                 decoder.GetKey(i, out itemKey);
-                var val = RalraTia.Utility.ParseInt(itemKey, -1);
+                var val = NanoUtils.Utility.ParseInt(itemKey, -1);
                 if (val > maxKey && val <= level) {
                     maxKey = val;
                 }
@@ -1432,7 +1458,7 @@ public class Parameters : IGameData {
             for (var i = 0; i < decoder.Count; i++) {
                 string itemKey;
                 decoder.GetKey(i, out itemKey);
-                var val = RalraTia.Utility.ParseInt(itemKey, -1);
+                var val = NanoUtils.Utility.ParseInt(itemKey, -1);
                 if (val > maxKey && val <= level) {
                     maxKey = val;
                 }
@@ -1449,7 +1475,7 @@ public class Parameters : IGameData {
                     var split = key.Split('-');
                     IDecoder valueDecoder;
                     int cost;
-                    if (split.Length == 2 && buildingLevel >= RalraTia.Utility.ParseInt(split[0]) && buildingLevel <= RalraTia.Utility.ParseInt(split[1]) && decoder.Get(i, out valueDecoder) && valueDecoder.Count > index && valueDecoder.Get(index, out cost)) {
+                    if (split.Length == 2 && buildingLevel >= NanoUtils.Utility.ParseInt(split[0]) && buildingLevel <= NanoUtils.Utility.ParseInt(split[1]) && decoder.Get(i, out valueDecoder) && valueDecoder.Count > index && valueDecoder.Get(index, out cost)) {
                         return cost;
                     }
                 }
@@ -1474,7 +1500,7 @@ public class Parameters : IGameData {
             for (var i = 0; i < decoder.Count; i++) {
                 string itemKey;
                 decoder.GetKey(i, out itemKey);
-                var val = RalraTia.Utility.ParseInt(itemKey, -1);
+                var val = NanoUtils.Utility.ParseInt(itemKey, -1);
                 if (val > maxKey && val <= level) {
                     maxKey = val;
                 }
@@ -1486,8 +1512,8 @@ public class Parameters : IGameData {
                     string key;
                     decoder.GetKey(i, out key);
                     var split = key.Split('-');
-                    if (split.Length == 2 && buildingLevel >= RalraTia.Utility.ParseInt(split[0]) && buildingLevel <= RalraTia.Utility.ParseInt(split[1])) {
-                        for (var j = RalraTia.Utility.ParseInt(split[0]); j <= RalraTia.Utility.ParseInt(split[1]); j++) {
+                    if (split.Length == 2 && buildingLevel >= NanoUtils.Utility.ParseInt(split[0]) && buildingLevel <= NanoUtils.Utility.ParseInt(split[1])) {
+                        for (var j = NanoUtils.Utility.ParseInt(split[0]); j <= NanoUtils.Utility.ParseInt(split[1]); j++) {
                             list.Add(j);
                         }
 
@@ -1517,7 +1543,7 @@ public class Parameters : IGameData {
                     decoder.GetKey(i, out key);
                     var split = key.Split('-');
                     if (split.Length == 2) {
-                        for (var j = RalraTia.Utility.ParseInt(split[0]); j <= RalraTia.Utility.ParseInt(split[1]); j++) {
+                        for (var j = NanoUtils.Utility.ParseInt(split[0]); j <= NanoUtils.Utility.ParseInt(split[1]); j++) {
                             list.Add(j);
                         }
                     }
@@ -1539,7 +1565,7 @@ public class Parameters : IGameData {
         }
 
         if (cache != null) {
-            var hash = RalraTia.Utility.GetHash(cache, secretKey);
+            var hash = NanoUtils.Utility.GetHash(cache, secretKey);
             hashes["parameters"] = hash;
         }
 

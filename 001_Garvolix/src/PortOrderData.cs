@@ -1,4 +1,4 @@
-using NanoUtils;
+using System.Collections.Generic;
 using UnityEngine;
 
 public sealed class PortOrderData : IMultiSerializable
@@ -44,6 +44,94 @@ public sealed class PortOrderData : IMultiSerializable
         };
     }
 
+    #region Port construction and order steps
+    /// <summary>
+    /// Construction phase of the city port, kept on the port order state (TasksState.PortOrder) as
+    /// the train station keeps its own.
+    /// </summary>
+    public StationConstructionState PortState { get; private set; }
+
+    public long PortConstructionStartTime { get; private set; }
+
+    /// <summary>
+    /// The steps of the running order; none while no order runs.
+    /// </summary>
+    public List<PortStep> Steps = new List<PortStep>();
+
+    public long EndTime;
+
+    public bool IsActive
+    {
+        get { return Steps.Count > 0; }
+    }
+
+    /// <summary>
+    /// Every step of the running order has been collected.
+    /// </summary>
+    public bool IsReadyToComplete
+    {
+        get
+        {
+            if (!IsActive)
+                return false;
+            foreach (PortStep step in Steps)
+            {
+                if (!step.IsCompleted)
+                    return false;
+            }
+            return true;
+        }
+    }
+
+    public bool IsPortInConstruction
+    {
+        // ReadyToOpen still counts as construction until OpenPort is called.
+        get { return PortState == StationConstructionState.InProgress || PortState == StationConstructionState.ReadyToOpen; }
+    }
+
+    public bool IsPortOpened
+    {
+        get { return PortState == StationConstructionState.Opened; }
+    }
+
+    public void StartPortConstruction(long time)
+    {
+        PortState = StationConstructionState.InProgress;
+        PortConstructionStartTime = time;
+    }
+
+    /// <summary>
+    /// Skips the remaining time and does not touch the start time.
+    /// </summary>
+    public void SpeedupPortConstruction()
+    {
+        PortState = StationConstructionState.ReadyToOpen;
+    }
+
+    public void OpenPort()
+    {
+        PortState = StationConstructionState.Opened;
+    }
+
+    public bool IsPortReadyToOpen(CityPortBuildingController cityPort)
+    {
+        UpdatePortState(cityPort, false);
+        return PortState == StationConstructionState.ReadyToOpen;
+    }
+
+    /// <summary>
+    /// Moves from InProgress to ReadyToOpen once the profile duration has passed since the start.
+    /// </summary>
+    public void UpdatePortState(CityPortBuildingController cityPort, bool refresh = true)
+    {
+        if (PortState == StationConstructionState.InProgress &&
+            NanoTime.CurrentTime >= PortConstructionStartTime + cityPort.Profile.Duration)
+            PortState = StationConstructionState.ReadyToOpen;
+        if (refresh)
+            cityPort.UpdatePinVisibility();
+    }
+    #endregion
+
     public bool Decode(IDecoder coder)
     {
         coder.Get("cost", ref Cost);
@@ -51,6 +139,18 @@ public sealed class PortOrderData : IMultiSerializable
         coder.Get("profileId", out ProfileId, 0);
         coder.Get("destination", out Destination, string.Empty);
         coder.Get("shuffleEndTime", out ShuffleEndTime, 0);
+        int portState;
+        coder.Get("portState", out portState, 0);
+        PortState = (StationConstructionState) portState;
+        long startTime;
+        coder.Get("portConstructionStartTime", out startTime, 0L);
+        PortConstructionStartTime = startTime;
+        coder.Get("endTime", out EndTime, 0L);
+        List<PortStep> steps;
+        if (coder.Get("steps", out steps))
+        {
+            Steps = steps;
+        }
         return true;
     }
 
@@ -61,5 +161,14 @@ public sealed class PortOrderData : IMultiSerializable
         coder.Add("profileId", ProfileId);
         coder.Add("destination", Destination);
         coder.Add("shuffleEndTime", ShuffleEndTime);
+        coder.Add("portState", (int) PortState);
+        coder.Add("portConstructionStartTime", PortConstructionStartTime);
+        coder.Add("endTime", EndTime);
+        IEncoder steps = coder.CreateArray();
+        foreach (PortStep step in Steps)
+        {
+            steps.Add(step);
+        }
+        coder.Add("steps", steps);
     }
 }

@@ -33,7 +33,7 @@ public class ProgressBar : MonoBehaviour
 	/// </summary>
 	public void InitMax(int displayNumber = int.MinValue)
 	{
-		amountText.text = displayNumber > int.MinValue ? WelterenText.ToThousandsString(displayNumber) : "MAX";
+		amountText.text = displayNumber > int.MinValue ? NanoText.ToThousandsString(displayNumber) : "MAX";
 		fill.sizeDelta = new Vector2(Mathf.Max(width, 40), fill.sizeDelta.y);
 	}
 }

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using WelterenUtils;
+using NanoUtils;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -270,7 +270,7 @@ public class QuestButton : BaseUIElement
     private void SetNotificationContent(QuestNotification notification)
     {
         characterIcon.sprite = IconUtility.Character(Parameters.Instance.GetAdvisorForCategory(notification.quest.Profile.Category));
-        questName.text = WelterenText.Format(notification.quest.Profile.Name);
+        questName.text = NanoText.Format(notification.quest.Profile.Name);
 
         finishText.gameObject.SetActive(notification.type == QuestNotificationType.Done);
         progressText.gameObject.SetActive(notification.type == QuestNotificationType.Update);
@@ -372,7 +372,7 @@ public class QuestButton : BaseUIElement
 
     private string GetString(string suffix, string fallback)
     {
-        string returnValue = WelterenText.Format(GameController.Instance.Strings.Get("HudMainMenu." + suffix));
+        string returnValue = NanoText.Format(GameController.Instance.Strings.Get("HudMainMenu." + suffix));
         if(string.IsNullOrEmpty(returnValue))
         {
             returnValue = fallback;

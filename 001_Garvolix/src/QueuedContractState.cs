@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using NanoApi;
 
 /// <summary>
 /// A contract waiting in a queue; it never ends by itself and has no buffs.

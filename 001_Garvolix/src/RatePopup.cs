@@ -21,7 +21,7 @@ public class RatePopup : BaseMenu
         popup.rateLaterButton.gameObject.SetActive(true);
         popup.rateNowButton.gameObject.SetActive(true);
 
-        popup.mainText.text = WelterenText.Format(strings.Get("RatePopup.RateText"));
+        popup.mainText.text = NanoText.Format(strings.Get("RatePopup.RateText"));
 
         return popup;
     }

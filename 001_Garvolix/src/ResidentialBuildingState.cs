@@ -10,6 +10,15 @@ public class ResidentialBuildingState : BuildingState {
     public int Population;
     public long LastUpgradeTime;
     public GeneratedResources GeneratedUpgradeCosts = new GeneratedResources();
+
+    /// <summary>
+    /// True while the upgrade costs are being shuffled (until GeneratedUpgradeCosts'
+    /// LastRefreshEndTime).
+    /// </summary>
+    public bool IsRefreshingUpgradeCost
+    {
+        get { return GeneratedUpgradeCosts.LastRefreshEndTime > NanoTime.CurrentTime; }
+    }
     public bool IsPaid;
 
     private string givenName;

@@ -1,6 +1,6 @@
 using System;
 using DG.Tweening;
-using WelterenUtils;
+using NanoUtils;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -72,7 +72,7 @@ public class ResidentialUpgradeShuffleComponent : BaseUIElement
 	{
 		// Seconds left until the cost refresh finishes, which decides between full spins and the
 		// slowdown.
-		timeRemaining = (int) (state.GeneratedUpgradeCosts.LastRefreshEndTime - WelterenTime.CurrentTime);
+		timeRemaining = (int) (state.GeneratedUpgradeCosts.LastRefreshEndTime - NanoTime.CurrentTime);
 		Refresh();
 
 		for (var i = 0; i < cost.Collectibles.Count; i++)

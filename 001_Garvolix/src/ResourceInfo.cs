@@ -8,6 +8,10 @@ public class ResourceInfo : IDecodable
 	public int Stars;
 	public int Tourists;
 	public int WeightedXp;
+	/// <summary>
+	/// Staff (human resources) a contract occupies, compared with PlayerState.GetCurrentHR.
+	/// </summary>
+	public int HR;
 
 	/// <summary>
 	/// When set, the formula fields are meant to be used instead of the fixed Cash value. Nothing
@@ -47,6 +51,7 @@ public class ResourceInfo : IDecodable
 			Stars = Stars,
 			Tourists = Tourists,
 			WeightedXp = WeightedXp,
+			HR = HR,
 			CashFormula = CashFormula,
 			GemsFormula = GemsFormula,
 			Collectibles = new Dictionary<int, int>(Collectibles),
@@ -151,6 +156,7 @@ public class ResourceInfo : IDecodable
 		coder.Get("stars", out Stars);
 		coder.Get("tourists", out Tourists);
 		coder.Get("xp", out WeightedXp);
+		coder.Get("hr", out HR);
 
 		InterpolatedPoints points = null;
 		// Each optional block replaces the default only when its key is present, so an absent key

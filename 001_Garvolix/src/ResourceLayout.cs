@@ -1,9 +1,7 @@
-using DG.Tweening;
-using RalraTia;
+using NanoUtils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Holds one cell per resource, built from an inactive template, and formats amounts for rewards,

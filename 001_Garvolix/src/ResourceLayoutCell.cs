@@ -1,5 +1,4 @@
-using DG.Tweening;
-using RalraTia;
+using NanoUtils;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

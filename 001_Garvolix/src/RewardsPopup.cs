@@ -35,7 +35,7 @@ public class RewardsPopup : BaseMenu
     // the gems.
     StateManager.Instance.FyberGemsRewardConsume( this.transactionId, this.amount );
 
-    ResourceDictionary rewardResources = ResourceDictionary.Create( gem: this.amount );
+    ResourceDictionary rewardResources = ResourceDictionary.Create( gems: this.amount );
     // The fly-out animation starts from the gem icon's viewport position as seen by the UI camera,
     // with depth dropped to 0.
     AnimationData rewardAnimation = AnimationData.Create( rewardResources, (UnityEngine.Vector2)GameController.Instance.UICamera.WorldToViewportPoint( this.gemImage.transform.position ).SetZ( 0f ) );

@@ -295,7 +295,7 @@ public class RoadConstructionManager : ILevelTapHandler {
         // that strays at most one tile off that axis is cut back onto it. This stops jitter from
         // bending a straight drag.
         if (_lastDirectionChangeTime < Time.realtimeSinceStartup - ThresholdEnterTime) {
-            if ((delta - WelterenUtils.Utility.GetMultiplied(delta, LastDirection)).magnitude <= 1f) {
+            if ((delta - NanoUtils.Utility.GetMultiplied(delta, LastDirection)).magnitude <= 1f) {
                 delta.Scale(LastDirection);
             }
         }
@@ -425,10 +425,10 @@ public class RoadConstructionManager : ILevelTapHandler {
     /// </summary>
     private void RestartPowerRefresh() {
         if (_roadRefreshEnumerator != null) {
-            WelterenScheduler.Instance.StopCoroutine(_roadRefreshEnumerator);
+            NanoScheduler.Instance.StopCoroutine(_roadRefreshEnumerator);
         }
         _roadRefreshEnumerator = RefreshPower();
-        WelterenScheduler.Instance.StartCoroutine(_roadRefreshEnumerator);
+        NanoScheduler.Instance.StartCoroutine(_roadRefreshEnumerator);
     }
 
     /// <summary>
@@ -914,7 +914,7 @@ public class RoadConstructionManager : ILevelTapHandler {
             ExitHandler();
         }
         if (_roadRefreshEnumerator != null) {
-            WelterenScheduler.Instance.StopCoroutine(_roadRefreshEnumerator);
+            NanoScheduler.Instance.StopCoroutine(_roadRefreshEnumerator);
         }
     }
 

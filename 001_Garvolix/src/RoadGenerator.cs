@@ -1,4 +1,3 @@
-using ProfileExtensions;
 using UnityEngine;
 
 /// <summary>

@@ -12,7 +12,8 @@ public class RoadProfile : LevelObjectProfile
         Road_L,
         Road_U,
         Road_T,
-        Road_X
+        Road_X,
+        Road_Empty
     };
 
     public RoadProfile()
@@ -28,7 +29,8 @@ public class RoadProfile : LevelObjectProfile
         "-L",
         "-U",
         "-T",
-        "-X"
+        "-X",
+        "-Empty"
     };
 
     public override bool Decode(IDecoder coder)

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using WelterenUtils;
+using NanoUtils;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -127,7 +127,7 @@ public class SequentialContractSlotLayout : BaseUIElement {
                 amount = kvp.Value;
                 break;
             }
-            lockedCellCostAmount.text = WelterenText.ToThousandsString(amount);
+            lockedCellCostAmount.text = NanoText.ToThousandsString(amount);
             lockedCellCostResourceIcon.sprite = Assets.Load<Sprite>(resource.IconPath);
 
             // Keeps the locked cell after the queued cells just created.
@@ -144,8 +144,8 @@ public class SequentialContractSlotLayout : BaseUIElement {
     protected void TickActiveContract() {
         // Clamped so an overdue contract shows 0 and the gem cost is priced on a non-negative
         // duration.
-        var timeLeft = Mathf.Max((int)(activeContract.EndTime - WelterenTime.CurrentTime), 0);
-        activeCellTimer.text = WelterenTime.TimeToString(timeLeft);
+        var timeLeft = Mathf.Max((int)(activeContract.EndTime - NanoTime.CurrentTime), 0);
+        activeCellTimer.text = NanoTime.TimeToString(timeLeft);
 
 		// An owned contract speed-up makes the speed-up free, so the gem price and icon are
 		// hidden.
@@ -162,8 +162,8 @@ public class SequentialContractSlotLayout : BaseUIElement {
         activeCellFill.DOKill();
         // The fill starts at the elapsed share and tweens linearly to full over the remaining
         // seconds. Example: 30 s left of 120 starts at 0.75 and runs 30 s.
-        activeCellFill.fillAmount = 1f - (Mathf.Max((int)(activeContract.EndTime - WelterenTime.CurrentTime), 0) / (float)activeContract.ScaledDuration);
-        activeCellFill.DOFillAmount(1f, Mathf.Max((int)(activeContract.EndTime - WelterenTime.CurrentTime), 0)).SetEase(Ease.Linear);
+        activeCellFill.fillAmount = 1f - (Mathf.Max((int)(activeContract.EndTime - NanoTime.CurrentTime), 0) / (float)activeContract.ScaledDuration);
+        activeCellFill.DOFillAmount(1f, Mathf.Max((int)(activeContract.EndTime - NanoTime.CurrentTime), 0)).SetEase(Ease.Linear);
     }
 
     protected GameObject CreateQueuedCell(int collectible) {
@@ -213,7 +213,7 @@ public class SequentialContractSlotLayout : BaseUIElement {
         if (!isRefreshing) {
             isRefreshing = true;
             CancelInvoke("TickActiveContract");
-            activeCellTimer.text = WelterenTime.TimeToString(0);
+            activeCellTimer.text = NanoTime.TimeToString(0);
             // Tween time scales with the part still empty: 0.2 s from empty, none when already
             // full.
             activeCellFill.DOFillAmount(1f, 0.2f * (1f - activeCellFill.fillAmount)).OnComplete(ContractSpedupCompletion);

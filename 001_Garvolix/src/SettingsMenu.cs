@@ -7,8 +7,8 @@ using Helpshift;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
+using NanoUtils;
 
 
 public class SettingsMenu : BaseMenu

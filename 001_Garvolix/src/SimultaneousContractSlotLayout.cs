@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using DG.Tweening;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -83,7 +81,7 @@ public class SimultaneousContractSlotLayout : UnityEngine.UI.Selectable {
                 amount = kvp.Value;
                 break;
             }
-            lockedCellCostAmount.text = WelterenText.ToThousandsString(amount);
+            lockedCellCostAmount.text = NanoText.ToThousandsString(amount);
             lockedCellCostResourceIcon.sprite = Assets.Load<Sprite>(resource.IconPath);
             
             lockedCell.transform.SetAsLastSibling();

@@ -4,7 +4,6 @@ using System.Linq;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using Random = UnityEngine.Random;
 
 
 /// <summary>
@@ -243,7 +242,7 @@ public class SocialMenu : BaseMenu, ILinkedMenu
         connectButton.gameObject.SetActive(!IsLoggedIn);
         claimButton.gameObject.SetActive(IsLoggedIn);
 
-        var thatLongDescription = WelterenText.Format(GameController.Instance.Strings.Get("SocialMenu.FacebookConnectDescription"));
+        var thatLongDescription = NanoText.Format(GameController.Instance.Strings.Get("SocialMenu.FacebookConnectDescription"));
 
         if (thatLongDescription.Length > 0)
             thatLongDescriptionText.text = thatLongDescription;
@@ -421,7 +420,7 @@ public class SocialMenu : BaseMenu, ILinkedMenu
     {
         // Lifts the bottom of the scroll view by up to 100 units as the pinned cell fades in, so
         // the cell never covers rows.
-        scrollView.offsetMin = WelterenUtils.Utility.SetY(scrollView.offsetMin, 100 * playerBottomCellCanvasGroup.alpha);
+        scrollView.offsetMin = NanoUtils.Utility.SetY(scrollView.offsetMin, 100 * playerBottomCellCanvasGroup.alpha);
     }
 
     private void RequestFriends()
@@ -629,11 +628,11 @@ public class SocialMenu : BaseMenu, ILinkedMenu
     {
         if (IsLoggedIn)
         {
-            // Reconnects to Facebook at most once every 300 seconds of WelterenTime, shared by all
+            // Reconnects to Facebook at most once every 300 seconds of NanoTime, shared by all
             // instances.
-            if (LastFriendsRefresh + 300 < WelterenTime.CurrentTime)
+            if (LastFriendsRefresh + 300 < NanoTime.CurrentTime)
             {
-                LastFriendsRefresh = WelterenTime.CurrentTime;
+                LastFriendsRefresh = NanoTime.CurrentTime;
 
                 FacebookManager.FacebookConnect();
             }

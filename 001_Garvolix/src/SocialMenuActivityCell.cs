@@ -8,7 +8,7 @@ public class SocialMenuActivityCell : SocialMenuCell
 
     public override SocialMenuCell InitializeLeaderboard(LeaderboardItem item, Sprite resourceIcon, Action<string> onVisitClicked)
     {
-        descriptionLabel.text = LastActivityString((int)(WelterenTime.CurrentTime - item.Points));
+        descriptionLabel.text = LastActivityString((int)(NanoTime.CurrentTime - item.Points));
 
         return base.InitializeLeaderboard(item, resourceIcon, onVisitClicked);
     }

@@ -34,7 +34,7 @@ public class SocialMenuCell : MonoBehaviour
         // Server ranks are zero-based, so one is added for display.
         InitializeSocial(item.Player, item.Rank + 1, onVisitClicked);
 
-        pointsLabel.text = WelterenText.ToShortNumberString(item.Points);
+        pointsLabel.text = NanoText.ToShortNumberString(item.Points);
         leaderboardTypeIcon.sprite = resourceIcon;
 
         return this;
@@ -44,7 +44,7 @@ public class SocialMenuCell : MonoBehaviour
     {
         InitializeSocial(friend, rank, onVisitClicked);
         
-        pointsLabel.text = WelterenText.ToShortNumberString(friend.Residents);
+        pointsLabel.text = NanoText.ToShortNumberString(friend.Residents);
         leaderboardTypeIcon.sprite = resourceIcon;
 
         return this;
@@ -93,15 +93,15 @@ public class SocialMenuCell : MonoBehaviour
         switch (type)
         {
             case SocialMenu.SocialMenuCategory.Likes:
-                return WelterenText.ToShortNumberString(state.CityState.NumOfLikes);
+                return NanoText.ToShortNumberString(state.CityState.NumOfLikes);
             case SocialMenu.SocialMenuCategory.Residents:
-                return WelterenText.ToShortNumberString(state.CityState.Residents);
+                return NanoText.ToShortNumberString(state.CityState.Residents);
             case SocialMenu.SocialMenuCategory.Wealth:
-                return WelterenText.ToShortNumberString((int)state.PlayerState.TotalPlayerWorth);
+                return NanoText.ToShortNumberString((int)state.PlayerState.TotalPlayerWorth);
             case SocialMenu.SocialMenuCategory.Tourists:
-                return WelterenText.ToShortNumberString(state.CityState.LimitedTourists);
+                return NanoText.ToShortNumberString(state.CityState.LimitedTourists);
             case SocialMenu.SocialMenuCategory.Friends:
-                return WelterenText.ToShortNumberString(state.CityState.Residents);
+                return NanoText.ToShortNumberString(state.CityState.Residents);
             case SocialMenu.SocialMenuCategory.Activity:
                 return "Active";
         }

@@ -9,13 +9,13 @@ public class SocialMenuFriendsCell : SocialMenuCell
     public override SocialMenuCell InitializeFriend(PlayerSocial friend, int rank, Sprite resourceIcon, Action<string> onVisitClicked)
     {
         // Shows worth beside residents. Set before the base call, which fills in the main points.
-        secondaryPointsLabel.text = WelterenText.ToShortNumberString(friend.Worth);
+        secondaryPointsLabel.text = NanoText.ToShortNumberString(friend.Worth);
         return base.InitializeFriend(friend, rank, resourceIcon, onVisitClicked);
     }
 
     public override SocialMenuCell InitializePlayer(GameState state, Sprite resourceIcon, SocialMenu.SocialMenuCategory type)
     {
-        secondaryPointsLabel.text = WelterenText.ToShortNumberString((int)state.PlayerState.TotalPlayerWorth);
+        secondaryPointsLabel.text = NanoText.ToShortNumberString((int)state.PlayerState.TotalPlayerWorth);
         return base.InitializePlayer(state, resourceIcon, type);
     }
 }

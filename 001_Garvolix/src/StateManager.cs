@@ -1899,7 +1899,7 @@ public class StateManager
         eventManager.CallEvent(eventData);
 
         // Only Booster businesses count toward the "eventsCompleted" stat.
-        if (building.Profile.BusinessType == CityState.BusinessType.Booster)
+        if ((int) building.Profile.BusinessType == CityState.BusinessType.Booster)
             GameState.PlayerState.Stats.Add("eventsCompleted", 1);
 
         if (!contractList.IsBusy)
@@ -2503,7 +2503,7 @@ public class StateManager
             ResourceDictionary backupReward = null;
             if (profile.BackupRewardTemplate != null)
             {
-                backupReward = profile.BackupRewardTemplate.Generate(playerState.Level);
+                backupReward = profile.BackupRewardTemplate.Generate(playerState.Level, playerState.DailyRewardData.Modifier);
             }
 
             DailyRewardObject reward2 = new DailyRewardObject(reward, backupReward, i);
@@ -3741,5 +3741,355 @@ public class StateManager
               .Add("time", now);
             EventManager.Instance.CallEvent(eventData);
         }
+    }
+
+    #region Trains
+    /// <summary>
+    /// Loads a train whose previous order is fully collected (or that never had one) with a new
+    /// request for each wagon the profile defines at the player's level. Other trains are left
+    /// alone, so this can run on every tick.
+    /// </summary>
+    public void StartTrainOrder(TrainState train)
+    {
+        if (!train.IsReadyToStart)
+            return;
+
+        List<CollectibleProfile> available = train.Profile.AvailableCollectibles();
+        List<int> requested = new List<int>();
+        List<TrainStep> steps = new List<TrainStep>();
+        RequestProperties properties;
+        for (int wagon = 0; (properties = train.Profile.WagonPropertiesForLevel(wagon, playerState.Level)) != null; wagon++)
+        {
+            ResourceDictionary request = new TrainGenerator(properties.RequestInfo)
+                .GenerateRequest(GameState, available, requested, properties.MinRequest, properties.MaxRequest);
+            requested.AddRange(request.Collectibles.Keys);
+
+            TrainStep step = new TrainStep();
+            step.Initialize(request);
+            steps.Add(step);
+        }
+
+        if (steps.Count == 0)
+            return;
+
+        long now = (long) NanoTime.CurrentTime;
+        train.Steps.Clear();
+        train.Steps.AddRange(steps);
+        train.Create(now);
+
+        var eventData = EventData.Create(GameEvent.TrainOrderStarted, this)
+            .Add("profileId", train.ProfileId)
+            .Add("train", train)
+            .Add("time", now);
+        eventManager.CallEvent(eventData);
+    }
+
+    /// <summary>
+    /// Gives every packed step of a returned train its reward, once; steps already rewarded keep
+    /// theirs.
+    /// </summary>
+    public void GenerateTrainRewards(TrainState train)
+    {
+        List<CollectibleProfile> available = train.Profile.AvailableCollectibles();
+        List<int> generated = new List<int>();
+        bool anyGenerated = false;
+        for (int i = 0; i < train.Steps.Count; i++)
+        {
+            TrainStep step = train.Steps[i];
+            if (!step.IsReadyForReward)
+                continue;
+
+            RequestProperties properties = train.Profile.WagonPropertiesForLevel(i, playerState.Level);
+            if (properties == null)
+                continue;
+
+            ResourceDictionary reward = new TrainGenerator(properties.RewardInfo)
+                .GenerateReward(playerState.Level, available, generated, properties.MinReward, properties.MaxReward, false);
+            generated.AddRange(reward.Collectibles.Keys);
+            step.InitializeReward(reward);
+            anyGenerated = true;
+        }
+
+        if (anyGenerated)
+        {
+            var eventData = EventData.Create(GameEvent.TrainOrderRewardGenerated, this)
+                .Add("profileId", train.ProfileId)
+                .Add("train", train)
+                .Add("time", (long) NanoTime.CurrentTime);
+            eventManager.CallEvent(eventData);
+        }
+    }
+
+    /// <summary>
+    /// Pays the step's request and packs it. When that was the last step to pack, the train leaves
+    /// and returns after the profile's waiting time.
+    /// </summary>
+    public void PackTrainOrderStep(TrainState train, int stepIndex, Action onSuccess = null, Action onFailure = null)
+    {
+        if (stepIndex < 0 || stepIndex >= train.Steps.Count || !train.Steps[stepIndex].IsInProgress)
+            return;
+
+        TrainStep step = train.Steps[stepIndex];
+        ResourceDictionary request = step.Request;
+
+        void OnSuccess()
+        {
+            long now = (long) NanoTime.CurrentTime;
+            step.Pack();
+            if (train.IsReadyToLeave)
+                train.Leave(now);
+
+            var eventData = EventData.Create(GameEvent.TrainOrderStepPacked, this)
+                .Add("profileId", train.ProfileId)
+                .Add("step", stepIndex)
+                .Add("request", request)
+                .Add("time", now);
+            eventManager.CallEvent(eventData);
+
+            if (onSuccess != null)
+                onSuccess();
+        }
+
+        void OnFailure()
+        {
+            ShowRequiredMissingResourcesMenu(request, "PackTrainOrderStep",
+                () => { PackTrainOrderStep(train, stepIndex, onSuccess, onFailure); }, onFailure);
+        }
+
+        TransactionManager.TakeIfPossible(request, OnSuccess, OnFailure);
+    }
+
+    /// <summary>
+    /// Grants the reward of a packed step once the train is back; returns false when there is
+    /// nothing to collect or the reward does not fit the storage.
+    /// </summary>
+    public bool CollectTrainOrderStep(TrainState train, int stepIndex, Action onSuccess = null)
+    {
+        if (stepIndex < 0 || stepIndex >= train.Steps.Count)
+            return false;
+
+        TrainStep step = train.Steps[stepIndex];
+        if (!step.IsPacked || step.Reward == null || train.IsWaiting || !TransactionManager.CanGive(step.Reward))
+            return false;
+
+        ResourceDictionary reward = step.Reward;
+        TransactionManager.Give(reward);
+        step.Collect();
+
+        var eventData = EventData.Create(GameEvent.TrainOrderStepCollected, this)
+            .Add("profileId", train.ProfileId)
+            .Add("step", stepIndex)
+            .Add("resources", reward)
+            .Add("time", (long) NanoTime.CurrentTime);
+        eventManager.CallEvent(eventData);
+
+        if (onSuccess != null)
+            onSuccess();
+        return true;
+    }
+
+    /// <summary>
+    /// Brings a travelling train back at once, for the gem cost of the remaining time.
+    /// </summary>
+    public void TrainOrderSpeedup(TrainState train, Action onSuccess = null)
+    {
+        long time = (long) NanoTime.CurrentTime;
+        ResourceDictionary speedupCost = ResourceDictionary.Create(0,
+            Parameters.Instance.GetSpeedupGemsCostForDuration(train.ReturnTime - time));
+
+        void OnSuccess()
+        {
+            long now = (long) NanoTime.CurrentTime;
+            train.Speedup(now);
+
+            var eventData = EventData.Create(GameEvent.TrainOrderSpeedup, this)
+                .Add("profileId", train.ProfileId)
+                .Add("gems", speedupCost.Gems)
+                .Add("time", now);
+            eventManager.CallEvent(eventData);
+
+            if (onSuccess != null)
+                onSuccess();
+        }
+
+        void OnFailure()
+        {
+            ShowRequiredMissingResourcesMenu(speedupCost, "TrainOrderSpeedup",
+                () => { TrainOrderSpeedup(train, onSuccess); });
+        }
+
+        TransactionManager.TakeIfPossible(speedupCost, OnSuccess, OnFailure);
+    }
+    #endregion
+
+    /// <summary>
+    /// Collects a business's contract leftovers (CollectContractLeftovers) and hands the granted
+    /// part back through reward, which is null when nothing was collected.
+    /// </summary>
+    public bool CollectContractReward(BuildingState building, out ResourceDictionary reward, Action onSuccess,
+        Action onStorageFail, Action onTouristFail)
+    {
+        ResourceDictionary collected = null;
+        bool result = CollectContractLeftovers(building, r => collected = r, onTouristFail, onStorageFail);
+        reward = collected;
+        if (result && onSuccess != null)
+            onSuccess();
+        return result;
+    }
+
+    /// <summary>
+    /// Ends the flight of a celebrity's ongoing order at once, for the gem cost of the remaining
+    /// time.
+    /// </summary>
+    public void AirportOrderSpeedup(CelebrityState celebrity, Action onSuccess = null)
+    {
+        AirportOrderData order = celebrity.OngoingOrder;
+        if (order == null || !order.IsWaiting)
+            return;
+
+        long time = (long) NanoTime.CurrentTime;
+        ResourceDictionary speedupCost = ResourceDictionary.Create(0,
+            Parameters.Instance.GetSpeedupGemsCostForDuration(order.OrderEndTime - time));
+
+        void OnSuccess()
+        {
+            long now = (long) NanoTime.CurrentTime;
+            order.OrderEndTime = now;
+
+            var eventData = EventData.Create(GameEvent.AirportOrderSpedUp, this)
+                .Add("celebrity", celebrity.Profile.ProfileId)
+                .Add("profileId", order.ProfileId)
+                .Add("gems", speedupCost.Gems)
+                .Add("time", now);
+            eventManager.CallEvent(eventData);
+
+            if (onSuccess != null)
+                onSuccess();
+        }
+
+        void OnFailure()
+        {
+            ShowRequiredMissingResourcesMenu(speedupCost, "AirportOrderSpeedup",
+                () => { AirportOrderSpeedup(celebrity, onSuccess); });
+        }
+
+        TransactionManager.TakeIfPossible(speedupCost, OnSuccess, OnFailure);
+    }
+
+    /// <summary>
+    /// Finishes the port's construction at once, for the gem cost of the remaining time; the port
+    /// is then ready to open.
+    /// </summary>
+    public void PortConstructionSpeedup(CityPortBuildingController cityPort, Action onSuccess = null)
+    {
+        PortOrderData port = GameState.TasksState.PortOrder;
+        long time = (long) NanoTime.CurrentTime;
+        ResourceDictionary speedupCost = ResourceDictionary.Create(0,
+            Parameters.Instance.GetSpeedupGemsCostForDuration(port.PortConstructionStartTime + cityPort.Profile.Duration - time));
+
+        void OnSuccess()
+        {
+            port.SpeedupPortConstruction();
+
+            var eventData = EventData.Create(GameEvent.PortConstructionSpeedup, this)
+                .Add("profileId", cityPort.Profile.ProfileId)
+                .Add("gems", speedupCost.Gems)
+                .Add("time", (long) NanoTime.CurrentTime);
+            eventManager.CallEvent(eventData);
+
+            port.UpdatePortState(cityPort, true);
+
+            if (onSuccess != null)
+                onSuccess();
+        }
+
+        void OnFailure()
+        {
+            ShowRequiredMissingResourcesMenu(speedupCost, "PortConstructionSpeedup",
+                () => { PortConstructionSpeedup(cityPort, onSuccess); });
+        }
+
+        TransactionManager.TakeIfPossible(speedupCost, OnSuccess, OnFailure);
+    }
+
+    /// <summary>
+    /// Buys the boost: the player's HR rises by its amount for its duration. HRBoostEnded is raised
+    /// when it runs out.
+    /// </summary>
+    public void BuyHrBoost(HRBoostProfile profile, Action onSuccess = null, Action onFailure = null)
+    {
+        void OnSuccess()
+        {
+            long now = (long) NanoTime.CurrentTime;
+            playerState.AddHRBoost(profile, now + profile.Duration);
+
+            var eventData = EventData.Create(GameEvent.HRBoostBought, this)
+                .Add("profileId", profile.ProfileId)
+                .Add("time", now);
+            eventManager.CallEvent(eventData);
+
+            NanoScheduler.ScheduleIn(HrBoostsExpired, profile.Duration);
+
+            if (onSuccess != null)
+                onSuccess();
+        }
+
+        void OnFailure()
+        {
+            ShowRequiredMissingResourcesMenu(profile.Cost, "BuyHrBoost",
+                () => { BuyHrBoost(profile, onSuccess, onFailure); }, onFailure);
+        }
+
+        TransactionManager.TakeIfPossible(profile.Cost, OnSuccess, OnFailure);
+    }
+
+    private void HrBoostsExpired()
+    {
+        foreach (HRBoostState boost in playerState.RemoveExpiredHRBoosts((long) NanoTime.CurrentTime))
+        {
+            eventManager.CallEvent(EventData.Create(GameEvent.HRBoostEnded, this)
+                .Add("profileId", boost.Profile.ProfileId));
+        }
+    }
+
+    /// <summary>
+    /// Generates the collectibles of the visit gift chest, kept until the chest is collected.
+    /// </summary>
+    public void GenerateVisitChestCollectibles()
+    {
+        PlayerVisitState visitState = GameState.PlayerVisitState;
+        ResourceInfo info = visitState.RewardInfo;
+        visitState.VisitChestGeneratedCollectibles = info != null
+            ? new VisitChestRewardGenerator(info).GenerateCollectibles()
+            : new Dictionary<int, int>();
+
+        var eventData = EventData.Create(GameEvent.VisitChestGenerated, this)
+            .Add("collectibles", visitState.VisitChestGeneratedCollectibles)
+            .Add("time", (long) NanoTime.CurrentTime);
+        eventManager.CallEvent(eventData);
+    }
+
+    /// <summary>
+    /// Grants the visit gift once a day. reward is null when the gift cannot be collected now.
+    /// </summary>
+    public void CollectVisitChestReward(out ResourceDictionary reward)
+    {
+        PlayerVisitState visitState = GameState.PlayerVisitState;
+        if (!visitState.IsVisitGiftCollectable)
+        {
+            reward = null;
+            return;
+        }
+
+        reward = visitState.GetReward();
+        TransactionManager.Give(reward);
+
+        long now = (long) NanoTime.CurrentTime;
+        visitState.VisitGiftCollected(now);
+
+        var eventData = EventData.Create(GameEvent.VisitChestCollected, this)
+            .Add("resources", reward)
+            .Add("time", now);
+        eventManager.CallEvent(eventData);
     }
 }

@@ -376,13 +376,13 @@ public class TouristResortMenu : BaseMenu, ILinkedMenu {
         if (this.upgrade == null) {
             msg = "Upgrade unavailable,\nmax level reached!";
         } else if (!this.upgrade.Requirement.IsFulfilled()) {
-            int touristsNeeded = this.upgrade.Requirement.GetConditionByType<RecordTouristsCondition>();
+            int touristsNeeded = this.upgrade.Requirement.GetConditionByType<RecordTouristsCondition>(0);
             if (touristsNeeded > 0) {
                 msg = "Have " + NanoText.ToThousandsString(touristsNeeded) + " tourists visiting you to upgrade!";
             }
             // Checked after the tourist condition, so when both apply the level message is the one
             // shown.
-            int levelNeeded = this.upgrade.Requirement.GetConditionByType<LevelCondition>();
+            int levelNeeded = this.upgrade.Requirement.GetConditionByType<LevelCondition>(ConditionType.Level);
             if (levelNeeded > 0) {
                 msg = "Reach level " + levelNeeded + " to upgrade!";
             }
@@ -408,7 +408,7 @@ public class TouristResortMenu : BaseMenu, ILinkedMenu {
                 LevelController.Instance, (ResourceDictionary payment) => {
                     // The menu closes only through this callback from the upgrade start.
                     ExitMenu ();
-                }
+                }, null
             );
         } else {
             this.DisplayAppropriateUpgradeBlockedMessage(this.upgradeButton.transform);

@@ -27,13 +27,13 @@ public class TrainManager {
             foreach (var train in state.Trains) {
                 StateManager.Instance.StartTrainOrder(train.Value);
 
-                if (train.Value.CheckForReturn((long)WelterenTime.CurrentTime)) {
+                if (train.Value.CheckForReturn((long)NanoTime.CurrentTime)) {
                     StateManager.Instance.GenerateTrainRewards(train.Value);
 
                     // Plays the arrival sound only if the train was not yet back two time units
                     // earlier, so a train that returned long ago (e.g. while offline) stays
                     // silent.
-                    if (!train.Value.PlayedSound && !train.Value.CheckForReturn((long)(WelterenTime.CurrentTime - 2))) {
+                    if (!train.Value.PlayedSound && !train.Value.CheckForReturn((long)(NanoTime.CurrentTime - 2))) {
                         SoundManager.Instance.PlaySoundEffect("train_arrived_notification");
                         train.Value.PlayedSound = true;
                     }

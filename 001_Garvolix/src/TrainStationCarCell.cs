@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using WelterenUtils;
-using DG.Tweening;
 using UnityEngine.EventSystems;
 
 /// <summary>
@@ -62,7 +60,7 @@ public class TrainStationCarCell : BaseUIElement, IPointerDownHandler, IPointerU
 			amount.color = CollectibleAmount >= step.Requirement ? white : orange;
 			instantPackButton.SetActive(CollectibleAmount < step.Requirement);
 			collectible.sprite = IconUtility.Collectible(step.Request.GetFirstCollectible());
-			skipCost.text = WelterenText.ToThousandsString(step.SkipCost);
+			skipCost.text = NanoText.ToThousandsString(step.SkipCost);
 		}
 		else if (step.IsPacked && state.IsReadyToLeave)
 		{
@@ -81,7 +79,7 @@ public class TrainStationCarCell : BaseUIElement, IPointerDownHandler, IPointerU
 				var amount = 0;
 				// If the key is absent, TryGetValue leaves amount at 0.
 				step.Reward.Collectibles.TryGetValue(step.Reward.GetFirstCollectible(), out amount);
-				rewardAmount.text = WelterenText.ToThousandsString(amount);
+				rewardAmount.text = NanoText.ToThousandsString(amount);
 			}
 		}
 		else
@@ -129,7 +127,7 @@ public class TrainStationCarCell : BaseUIElement, IPointerDownHandler, IPointerU
 			amount.text = CollectibleAmount + "/" + Step.Requirement;
 			amount.color = CollectibleAmount >= Step.Requirement ? white : orange;
 			instantPackButton.SetActive(CollectibleAmount < Step.Requirement);
-			skipCost.text = WelterenText.ToThousandsString(Step.SkipCost);
+			skipCost.text = NanoText.ToThousandsString(Step.SkipCost);
 		}
 	}
 

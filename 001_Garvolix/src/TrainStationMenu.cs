@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using System;
-using WelterenUtils;
 
 /// <summary>
 /// Train station screen with its own gem, level and storage header, subscribed to player and city
@@ -111,7 +110,7 @@ public class TrainStationMenu : BaseMenu, ILinkedMenu
 
 	private void OnGemsValueChanged(int diff = 0)
 	{
-		gemsLabel.text = WelterenText.ToThousandsString(gs.PlayerState.Gems);
+		gemsLabel.text = NanoText.ToThousandsString(gs.PlayerState.Gems);
 	}
 
 	private void OnExperienceChanged(int diff = 0)
@@ -126,7 +125,7 @@ public class TrainStationMenu : BaseMenu, ILinkedMenu
 	{
 		var local = gs.CityState.NumberOfCollectibles();
 		var limit = gs.CityState.StorageLevel.Limit;
-		storageLabel.text = WelterenText.ToThousandsString(local) + "/" + WelterenText.ToThousandsString(limit);
+		storageLabel.text = NanoText.ToThousandsString(local) + "/" + NanoText.ToThousandsString(limit);
 		// Storage at or over the limit is tinted orange as a warning.
 		storageLabel.color = local >= limit ? (Color) new Color32(255, 111, 61, 255) : Color.white;
 	}

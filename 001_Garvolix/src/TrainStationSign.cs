@@ -16,7 +16,7 @@ public class TrainStationSign : BaseUIElement
 	/// </summary>
 	public void Init(string name, int cost, long time)
 	{
-		speedUpCost.text = WelterenText.ToThousandsString(cost);
+		speedUpCost.text = NanoText.ToThousandsString(cost);
 		for (int i = 0; i < cityName.Count; i++)
 		{
 			if (i >= name.Length)
@@ -32,7 +32,7 @@ public class TrainStationSign : BaseUIElement
 
 	public void Tick(long remainingTime)
 	{
-		speedUpCost.text = WelterenText.ToThousandsString(Parameters.Instance.GetSpeedupGemsCostForDuration(remainingTime));
+		speedUpCost.text = NanoText.ToThousandsString(Parameters.Instance.GetSpeedupGemsCostForDuration(remainingTime));
 		remaining = (int) remainingTime;
 		
 		// Splits seconds into h/m/s; for example, 3725 gives 1h 2m 5s, shown as 01 02 05.

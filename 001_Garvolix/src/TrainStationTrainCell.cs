@@ -8,8 +8,6 @@ using UnityEngine.UI;
 using DG.Tweening;
 
 using NanoUtils;
-using AllaVex.Engine.UI;
-using AllaVex.GameLogic;
 
 /// <summary>
 /// UI cell for one train: shows a locked panel, a countdown sign while the train is away, or the

@@ -1,9 +1,7 @@
 using System.Linq;
 using System;
 using System.Collections.Generic;
-using RalraTia;
 using UnityEngine;
-using Random = UnityEngine.Random;
 
 public class TransactionManager
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using NanoUtils;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -124,7 +123,7 @@ public class TutorialArrow : MonoBehaviour
     {
         // These keys match the ArrowParameters constants. Each missing key falls back to Down,
         // zero offset, Yellow, false, 0 and false.
-        Setup(parameters.GetEnum("direction", ArrowDirection.Down), parameters.Get("offset", Vector2.zero), parameters.GetEnum("color", ArrowColor.Yellow), parameters.Get("walkthrough", @default: false), parameters.GetFloat("delay", 0f), parameters.Get("stayOnScreen", @default: false));
+        Setup(parameters.GetEnum("direction", ArrowDirection.Down), parameters.Get("offset", Vector2.zero), parameters.GetEnum("color", ArrowColor.Yellow), parameters.Get("walkthrough", fallback: false), parameters.GetFloat("delay", 0f), parameters.Get("stayOnScreen", fallback: false));
     }
 
     private void Setup(ArrowDirection direction, Vector2 offset, ArrowColor color, bool isWalkthrough, float delay, bool stayOnScreen)
@@ -177,7 +176,7 @@ public class TutorialArrow : MonoBehaviour
         EventManager.Instance.Subscribe(EventSubscription.Create(ge, delegate (EventData data)
         {
             EventTriggered(data, parameters);
-        }), isTemporary: true);
+        }), oneOff: true);
     }
 
     /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections;
 using DG.Tweening;
-using NanoUtils;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -43,7 +42,7 @@ public class TweetCell : TweetCellBase
         {
             ManagerProfile profile = GameProfile.Instance.GetProfile<ManagerProfile>(Tweet.CharacterID);
             icon.gameObject.SetActive(value: false);
-            AvatarGenerator.Create(rawIcon, profile.Look, isBustOnly: false);
+            AvatarGenerator.Create(rawIcon, profile.Look, reloadSkeleton: false);
         }
         else
         {
@@ -189,7 +188,7 @@ public class TweetCell : TweetCellBase
         if (reward != null)
         {
             Vector2 origin = GameController.Instance.UICamera.WorldToViewportPoint(collectible.transform.position);
-            AnimationData.Create(origin, reward.GetResourceMap(), showHindrance: true).Play();
+            AnimationData.Create(origin, reward.GetResourceMap(), isFixed: true).Play();
         }
     }
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using WelterenUtils;
 
 public class TweetConfiguration : ScriptableObject
 {

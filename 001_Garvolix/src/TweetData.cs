@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using WelterenUtils;
+using NanoUtils;
 
 [Serializable]
 public class TweetData : UnityEngine.ISerializationCallbackReceiver

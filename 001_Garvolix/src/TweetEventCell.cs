@@ -33,7 +33,7 @@ public class TweetEventCell : TweetCellBase
             {
                 ManagerProfile profile = GameProfile.Instance.GetProfile<ManagerProfile>(Tweet.CharacterID);
                 icon.gameObject.SetActive(value: false);
-                AvatarGenerator.Create(rawIcon, profile.Look, isBustOnly: false);
+                AvatarGenerator.Create(rawIcon, profile.Look, reloadSkeleton: false);
             }
             else
             {
@@ -87,7 +87,7 @@ public class TweetEventCell : TweetCellBase
             return;
         }
         Vector2 origin = GameController.Instance.UICamera.WorldToViewportPoint(collectible.transform.position);
-        AnimationData.Create(origin, reward.GetResourceMap(), showHindrance: true).Play();
+        AnimationData.Create(origin, reward.GetResourceMap(), isFixed: true).Play();
         collected = true;
     }
 }

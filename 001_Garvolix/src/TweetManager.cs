@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using WelterenUtils;
+using NanoUtils;
 using UnityEngine;
 
 /// <summary>
@@ -163,7 +163,7 @@ public class TweetManager : IEventListener
 
                 // Demand tweets can only be generated after some time
                 // has passed since the last demand, simple case.
-                long currentTime = WelterenTime.CurrentTime;
+                long currentTime = NanoTime.CurrentTime;
                 // With no recorded time the type has never been shown, so one is tried at once.
                 // Example: last demand at 1000 with a delay of 300 allows the next at 1300 or
                 // later.
@@ -209,7 +209,7 @@ public class TweetManager : IEventListener
             return false;
         }
 
-        long currentTime = WelterenTime.CurrentTime;
+        long currentTime = NanoTime.CurrentTime;
         if (ActiveTweets.Count < MAX_TWEETS)
         {
             // Check that we don't allow tweets of the same type simultaneously.
@@ -265,7 +265,7 @@ public class TweetManager : IEventListener
         if (ActiveTweets.Contains(tweet))
         {
             ActiveTweets.Remove(tweet);
-            RegisterTime(tweet.Type, WelterenTime.CurrentTime);
+            RegisterTime(tweet.Type, NanoTime.CurrentTime);
             if (TweetManager.OnTweetRemoved != null)
             {
                 TweetManager.OnTweetRemoved(tweet);
@@ -335,7 +335,7 @@ public class TweetManager : IEventListener
         TweetData data = config.CasualTweets.Random();
         if (data == null) return;
 
-        BaseTweet tweet = new BaseTweet(data.Type, FindCharacter(data.Character), WelterenText.TweetFormat(data.Message), false);
+        BaseTweet tweet = new BaseTweet(data.Type, FindCharacter(data.Character), NanoText.TweetFormat(data.Message, false), false);
         ShowTweet(tweet);
     }
 
@@ -355,7 +355,7 @@ public class TweetManager : IEventListener
             string name = GameProfile.Instance.NameForProfile(eventData.Get<int>("profileId"));
             // The deadline is now plus the configured duration; with a duration of 0 it is already
             // due at creation.
-            BaseTweet tweet = new DemandTweet(FindCharacter(data.Character), WelterenText.TweetFormat(data.Message, true, name), eventData, data.PositiveResponse, data.NegativeResponse, WelterenTime.CurrentTime + Parameters.Instance.LongForKey("tweetDurationDemand", 0));
+            BaseTweet tweet = new DemandTweet(FindCharacter(data.Character), NanoText.TweetFormat(data.Message, true, name), eventData, data.PositiveResponse, data.NegativeResponse, NanoTime.CurrentTime + Parameters.Instance.LongForKey("tweetDurationDemand", 0));
             ShowTweet(tweet);
         }
     }
@@ -372,8 +372,8 @@ public class TweetManager : IEventListener
         }
 
         ResponseTweet response = new ResponseTweet(demand.CharacterID, positive
-            ? WelterenText.TweetFormat(demand.PositiveResponse)
-            : WelterenText.TweetFormat(demand.NegativeResponse));
+            ? NanoText.TweetFormat(demand.PositiveResponse, false)
+            : NanoText.TweetFormat(demand.NegativeResponse, false));
         if (positive)
         {
             // Only a successful demand can carry a reward, and that reward may still be empty.
@@ -382,7 +382,7 @@ public class TweetManager : IEventListener
 
         this.ShowTweet(response);
 
-        long time = WelterenTime.CurrentTime;
+        long time = NanoTime.CurrentTime;
         this.RegisterTime(TweetType.Demand, time);
 
         this.stateManager.TweetDemandCompleted(demand, response, time);
@@ -419,7 +419,7 @@ public class TweetManager : IEventListener
     private bool IsExpired(DemandTweet tweet)
     {
         // Untimed demands never expire; one whose end equals the current time is not yet expired.
-        return tweet.IsTimed && tweet.EndTime < WelterenTime.CurrentTime;
+        return tweet.IsTimed && tweet.EndTime < NanoTime.CurrentTime;
     }
 
     /// <summary>
@@ -553,7 +553,7 @@ public class TweetManager : IEventListener
 
     #endregion
 
-    private static WelterenLog logger = WelterenLog.CreateLogger("TweetManager", new UnityEngine.Color(0.19f, 0.93f, 1.0f));
+    private static NanoLog logger = NanoLog.CreateLogger("TweetManager", new UnityEngine.Color(0.19f, 0.93f, 1.0f));
     private void Log(string str)
     {
         TweetManager.logger.I(str);

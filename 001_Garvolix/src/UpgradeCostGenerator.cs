@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using RalraTia;
+using NanoUtils;
 using UnityEngine;
 
 public class UpgradeCostGenerator : ResourceGenerator {
@@ -52,7 +52,7 @@ public class UpgradeCostGenerator : ResourceGenerator {
 					&& cp.Value <= totalValue
 					&& GameState.Instance.LevelState.IsContractAvailableForCollectible(cp.ProfileId));
 			
-			RalraTia.Utility.Shuffle(available);
+			NanoUtils.Utility.Shuffle(available);
 
 			// When fewer collectibles qualify than there are slots, the smallest slots are
 			// dropped.

@@ -928,5 +928,5 @@ public class VehicleController : MonoBehaviour
         Gizmos.DrawSphere(GetFrontPoint(this, ColliderFrontLength), 0.05f);
     }
 
-    private static WelterenLog logger = WelterenLog.CreateLogger("VehicleCtrl", new Color(0.46f, 0.64f, 0.2f));
+    private static NanoLog logger = NanoLog.CreateLogger("VehicleCtrl", new Color(0.46f, 0.64f, 0.2f));
 }

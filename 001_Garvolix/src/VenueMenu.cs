@@ -88,7 +88,7 @@ public class VenueMenu : BaseMenu {
             this.upgradeButton.gameObject.SetActive(false);
         }
         else {
-            int nextStagesRequirement = this.upgrade.Requirement.GetConditionByType<HotelStagesCompletedCondition>();
+            int nextStagesRequirement = this.upgrade.Requirement.GetConditionByType<HotelStagesCompletedCondition>(0);
             if (nextStagesRequirement > 0) {
                 // Clamped so the bar never goes past its target once more orders are done than
                 // required.
@@ -114,12 +114,12 @@ public class VenueMenu : BaseMenu {
             StateManager.Instance.StartBuildingUpgradeConstruction (this.building, this.building.State.GetCurrentUpgradeLevel ().Type, this.upgrade,
                 null, LevelController.Instance, (ResourceDictionary payment) => {
                     this.ExitMenu();
-                }
+                }, null
             );
         } else if (this.upgrade != null) {
             // Assumes the upgrade needs completed stages; if the condition is zero, the count
             // shown can be zero or negative.
-            int stagesUntilNextLevel = this.upgrade.Requirement.GetConditionByType<HotelStagesCompletedCondition>() - this.state.TotalOrdersCompleted;
+            int stagesUntilNextLevel = this.upgrade.Requirement.GetConditionByType<HotelStagesCompletedCondition>(0) - this.state.TotalOrdersCompleted;
             FloatingTextBillboard.CreateAsChild("Complete " + stagesUntilNextLevel + " more events to unlock!", this.upgradeButton.transform);
         }
     }

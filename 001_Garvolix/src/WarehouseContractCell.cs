@@ -39,7 +39,7 @@ public class WarehouseContractCell : ContractCell {
         timeObject.gameObject.SetActive(dragAndDrop && !isEmpty);
         if (!isEmpty) {
             var time = Contract.Duration;
-            timeLabel.text = WelterenTime.TimeToVerboseString((int)time);
+            timeLabel.text = NanoTime.TimeToVerboseString((int)time);
         }
 
         Select(false);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
+using NanoUtils;
 
 /// <summary>
 /// Building menu for a warehouse: contract cells in the centre, a footer of contract slots, info
@@ -178,7 +179,7 @@ public class WarehouseContractsMenu : BuildingMenu, ICollectibleGenerator
 		if (isLeftCell)
 		{
 			infoTooltipLeft.Reset();
-			infoTooltipRight.Setup(dropped: false, fullscreen: true);
+			infoTooltipRight.Setup(rewards: false, requirements: true);
 			infoTooltipRight.Refresh(building.State, cell.Contract);
 
 			ToggleCellSides(rightSide: false, leftSide: true);
@@ -186,7 +187,7 @@ public class WarehouseContractsMenu : BuildingMenu, ICollectibleGenerator
 		else
 		{
 			infoTooltipRight.Reset();
-			infoTooltipLeft.Setup(dropped: false, fullscreen: true);
+			infoTooltipLeft.Setup(rewards: false, requirements: true);
 			infoTooltipLeft.Refresh(building.State, cell.Contract);
 
 			ToggleCellSides(rightSide: true, leftSide: false);
@@ -467,7 +468,7 @@ public class WarehouseContractsMenu : BuildingMenu, ICollectibleGenerator
 
 			// Menu state moves to the new building only after the camera move ends, so the old
 			// building stays the target for the 0.6 s flight.
-			CamCinematicController.Instance.FocusOnBuilding(nextBuilding, false, false, to : 1, onComplete: () =>
+			CamCinematicController.Instance.FocusOnBuilding(nextBuilding, false, false, cinematicHorizontalInterpolation: 1, onTranslationFinished: () =>
 			{
 				target = nextBuilding;
 				building = nextBuilding;

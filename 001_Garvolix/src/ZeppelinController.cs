@@ -9,7 +9,7 @@ using UnityEngine;
 /// </summary>
 public class ZeppelinController : LevelObjectController
 {
-	private WelterenLog logger = WelterenLog.CreateLogger(string.Empty, Color.magenta);
+	private NanoLog logger = NanoLog.CreateLogger(string.Empty, Color.magenta);
 
 	private IEnumerator ticker;
 
@@ -110,8 +110,8 @@ public class ZeppelinController : LevelObjectController
 	private bool CheckMandatoryRequirements()
     {
 		return
-            this.IsNewUserReadyForThis (GameState.Instance.PlayerState.Level, WelterenTime.CurrentTime) &&
-            this.HasCooldownExpired (WelterenTime.CurrentTime) &&
+            this.IsNewUserReadyForThis (GameState.Instance.PlayerState.Level, NanoTime.CurrentTime) &&
+            this.HasCooldownExpired (NanoTime.CurrentTime) &&
             !GameController.Instance.VisitManager.IsVisiting;
 	}
 
@@ -180,7 +180,7 @@ public class ZeppelinController : LevelObjectController
 	/// </summary>
 	private void OnAdStarted(EventData data)
 	{
-		this.lastAdViewedTime = WelterenTime.CurrentTime;
+		this.lastAdViewedTime = NanoTime.CurrentTime;
 		this.Reset();
 	}
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using WelterenUtils;
+using NanoUtils;
 
 public class ZoningBuildingController : BuildingController
 {

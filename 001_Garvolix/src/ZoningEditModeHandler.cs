@@ -48,7 +48,7 @@ public class ZoningEditModeHandler
                 previouslyZonedByActiveBuilding = levelController.GetZonedBuildingsForSource<ResidentialBuildingController>(targetObject, handler.TargetPosition, handler.TargetSize);
             }
         }
-        else if (targetObject.Profile.Type == BuildingType.Residential)
+        else if (targetObject.Profile.Type == LevelObjectProfile.ObjectType.Residential)
         {
             mode = ZoningMode.Zonee;
         }
@@ -181,7 +181,7 @@ public class ZoningEditModeHandler
             var totalAddedPopulation = 0;
             foreach (KeyValuePair<ResidentialBuildingController, int> keyValuePair in zonedByActiveBuilding)
             {
-                if (keyValuePair.Key != targetObject && keyValuePair.Key.Profile.Type == BuildingType.Residential)
+                if (keyValuePair.Key != targetObject && keyValuePair.Key.Profile.Type == LevelObjectProfile.ObjectType.Residential)
                 {
                     ZoningBillboard zoningBillboard = keyValuePair.Key.GetBillboard<ZoningBillboard>();
                     if (zoningBillboard == null)

@@ -2,7 +2,6 @@ using System;
 
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
-using UnityEngine.Events;
 using DG.Tweening;
 
 namespace Garvolix {
@@ -86,14 +85,14 @@ namespace Garvolix {
     public string userName { get; private set; }
     public string id { get; private set; }
     public bool isFriend { get; private set; }
-    public UserState state { get; private set; }
+    public UnityEngine.SocialPlatforms.UserState state { get; private set; }
     public Texture2D image { get; private set; }
     public void Authenticate(Action<bool> callback) {
       userName = ELVIVEX.GameBridge.Instance.Username;
       // A new random id is made on every sign-in, so it does not survive across calls.
       id = Guid.NewGuid().ToString();
       friends = new IUserProfile[0];
-      state = UserState.Playing;
+      state = UnityEngine.SocialPlatforms.UserState.Playing;
       underage = false;
       authenticated = true;
       DOTween.Sequence()
@@ -110,7 +109,7 @@ namespace Garvolix {
       userName = ELVIVEX.GameBridge.Instance.Username;
       id = Guid.NewGuid().ToString();
       friends = new IUserProfile[0];
-      state = UserState.Playing;
+      state = UnityEngine.SocialPlatforms.UserState.Playing;
       underage = false;
       authenticated = true;
       DOTween.Sequence()

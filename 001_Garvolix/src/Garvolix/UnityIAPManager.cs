@@ -13,6 +13,13 @@ namespace Garvolix
 	/// </summary>
 	public class UnityIAPManager : IStoreListener
 	{
+		/// <summary>
+		/// Product kinds: MICRO products are bought with gems in the game, not through the store.
+		/// </summary>
+		public static class Type {
+			public const InAppType MICRO = InAppType.Cash;
+		}
+
 		IUnityIAPResponder responder;
 
 		/// <summary>

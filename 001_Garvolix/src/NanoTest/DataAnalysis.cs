@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UnityEditor;
 using UnityEngine;
 
 namespace NanoTest
@@ -18,7 +17,7 @@ namespace NanoTest
             var output = "<b>Analysis Result:</b>\n";
             output += "Contract Id : Collectible Id : Calculated Total Time: Total Instant Gem Cost\n";
             var allCollectibles = new List<Profile>(gp.GetAllProfiles<CollectibleProfile>());
-            foreach (var referenceContract in gp.GetAllProfiles<ContractProfile>())
+            foreach (ContractProfile referenceContract in gp.GetAllProfiles<ContractProfile>())
             {
                 var curTime = 0;
                 // curTime accumulates the durations of the whole chain through recursion.

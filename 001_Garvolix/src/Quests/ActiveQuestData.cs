@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using NanoUtils;
 using UnityEngine;
 
 namespace Quests

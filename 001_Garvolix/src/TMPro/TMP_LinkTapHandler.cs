@@ -2,7 +2,6 @@ using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine;
-using UnityEngine.UI;
 using TMPro;
 
 namespace TMPro

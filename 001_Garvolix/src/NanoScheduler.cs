@@ -3,17 +3,17 @@ using System.Collections;
 
 using UnityEngine;
 
-public class WelterenScheduler : MonoBehaviour 
+public class NanoScheduler : MonoBehaviour 
 {
 	/// <summary>
 	/// Resolved through GameController each time; the scheduler must exist there before any
 	/// Schedule call.
 	/// </summary>
-	public static WelterenScheduler Instance { get { return GameController.Instance.Scheduler; } }
+	public static NanoScheduler Instance { get { return GameController.Instance.Scheduler; } }
 
-    public static WelterenScheduler Create(Transform parent)
+    public static NanoScheduler Create(Transform parent)
 	{
-		var newScheduler = new GameObject().AddComponent<WelterenScheduler>();
+		var newScheduler = new GameObject().AddComponent<NanoScheduler>();
 		
 		newScheduler.transform.SetParent( parent, false );
 		
@@ -30,20 +30,20 @@ public class WelterenScheduler : MonoBehaviour
 	{
 		var schedule = TriggerIn(action, seconds);
 
-		WelterenScheduler.Instance.StartCoroutine(schedule);
+		NanoScheduler.Instance.StartCoroutine(schedule);
 
 		return schedule;
 	}
 
 	/// <summary>
-	/// seconds is an absolute WelterenTime value, not a delay; a time already past runs the action
+	/// seconds is an absolute NanoTime value, not a delay; a time already past runs the action
 	/// on the first step.
 	/// </summary>
 	public static IEnumerator ScheduleAt( Action action, double seconds )
 	{
         var schedule = TriggerAt(action, seconds);
 
-        WelterenScheduler.Instance.StartCoroutine(schedule);
+        NanoScheduler.Instance.StartCoroutine(schedule);
 
         return schedule;
     }
@@ -52,7 +52,7 @@ public class WelterenScheduler : MonoBehaviour
     {
         var schedule = TriggerWhen(action, condition);
 
-        WelterenScheduler.Instance.StartCoroutine(schedule);
+        NanoScheduler.Instance.StartCoroutine(schedule);
 
         return schedule;
     }
@@ -61,14 +61,14 @@ public class WelterenScheduler : MonoBehaviour
     {
         var schedule = TriggerAtTheEndOfFrame(action);
 
-        WelterenScheduler.Instance.StartCoroutine(schedule);
+        NanoScheduler.Instance.StartCoroutine(schedule);
 
         return schedule;
     }
 
     public static void UnscheduleCoroutine( IEnumerator enumerator )
     {
-        WelterenScheduler.Instance.StopCoroutine(enumerator);
+        NanoScheduler.Instance.StopCoroutine(enumerator);
     }
 	
 	private static IEnumerator TriggerIn( Action action, float seconds )
@@ -89,11 +89,11 @@ public class WelterenScheduler : MonoBehaviour
 
 	private static IEnumerator TriggerAt( Action action, double seconds )
 	{
-		// Loops and waits again in case real time and WelterenTime drift and the first wait ends
+		// Loops and waits again in case real time and NanoTime drift and the first wait ends
 		// early.
-		while ( WelterenTime.CurrentTime < seconds )
+		while ( NanoTime.CurrentTime < seconds )
 		{
-			yield return new WaitForSecondsRealtime((float)(seconds - WelterenTime.CurrentTime));
+			yield return new WaitForSecondsRealtime((float)(seconds - NanoTime.CurrentTime));
 		}
 
         if (action != null)

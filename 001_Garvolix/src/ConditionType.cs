@@ -1,0 +1,10 @@
+/// <summary>
+/// Values passed as the fallback of ConditionDictionary.GetConditionByType&lt;T&gt;(int) when a
+/// requirement of that kind is missing.
+/// </summary>
+public static class ConditionType {
+	/// <summary>
+	/// A profile without a level requirement counts as required at level 1.
+	/// </summary>
+	public const int Level = 1;
+}

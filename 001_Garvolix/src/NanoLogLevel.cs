@@ -1,0 +1,12 @@
+/// <summary>
+/// Severity of a NanoLog message, used by the development and production log filters.
+/// </summary>
+public enum NanoLogLevel
+{
+	Debug,
+	Info,
+	Warning,
+	Assert,
+	Error,
+	Exception
+}

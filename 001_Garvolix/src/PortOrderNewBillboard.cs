@@ -1,0 +1,28 @@
+using UnityEngine;
+
+public class PortOrderNewBillboard : BillboardBaseMenu {
+	protected CityPortBuildingController targetBuilding;
+
+	/// <summary>
+	/// Anchors at the building's top position and forwards taps to it while the building exists.
+	/// </summary>
+	public static PortOrderNewBillboard Create(CityPortBuildingController building) {
+		PortOrderNewBillboard billboard = Load<PortOrderNewBillboard>();
+		billboard.TrackedObject = building.gameObject;
+		billboard.Offset = building.GetTopPosition();
+		billboard.targetBuilding = building;
+
+		return billboard;
+	}
+
+	public void OnClick() {
+		if(targetBuilding != null) {
+			SoundManager.Instance.PlaySoundEffect("mycity_quest_tap_new_quest_pin", false, 0f, false);
+			targetBuilding.OnTap();
+		}
+	}
+
+	public override void RefreshOffset() {
+		Offset = targetBuilding.GetTopPosition();
+	}
+}

@@ -1,0 +1,48 @@
+// Stands in for Unity's Android bridge (AndroidJavaObject, AndroidJavaClass, AndroidJNI) as it behaves off Android: no Java runs, calls do nothing and return default values, except that an AndroidJavaObject result is a dummy object so callers can go on.
+using System;
+
+namespace UnityEngine
+{
+	public class AndroidJavaObject : IDisposable
+	{
+		readonly string m_ClassName;
+
+		public AndroidJavaObject(string className, params object[] args) { m_ClassName = className; }
+
+		/// <summary>The Java class name given (empty for a dummy result).</summary>
+		internal string ClassName { get { return m_ClassName; } }
+
+		static T Result<T>() {
+			if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(string.Empty);
+			if (typeof(T) == typeof(AndroidJavaClass)) return (T)(object)new AndroidJavaClass(string.Empty);
+			return default(T);
+		}
+
+		public void Call(string methodName, params object[] args) { }
+		public ReturnType Call<ReturnType>(string methodName, params object[] args) { return Result<ReturnType>(); }
+		public void CallStatic(string methodName, params object[] args) { }
+		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return Result<ReturnType>(); }
+		public FieldType Get<FieldType>(string fieldName) { return Result<FieldType>(); }
+		public void Set<FieldType>(string fieldName, FieldType val) { }
+		public FieldType GetStatic<FieldType>(string fieldName) { return Result<FieldType>(); }
+		public void SetStatic<FieldType>(string fieldName, FieldType val) { }
+
+		public IntPtr GetRawObject() { return IntPtr.Zero; }
+		public IntPtr GetRawClass() { return IntPtr.Zero; }
+
+		public void Dispose() { }
+	}
+
+	public class AndroidJavaClass : AndroidJavaObject
+	{
+		public AndroidJavaClass(string className) : base(className) { }
+	}
+
+	public static class AndroidJNI
+	{
+		public static int PushLocalFrame(int capacity) { return 0; }
+		public static IntPtr PopLocalFrame(IntPtr ptr) { return IntPtr.Zero; }
+		public static void ExceptionClear() { }
+		public static IntPtr ExceptionOccurred() { return IntPtr.Zero; }
+	}
+}

@@ -1,0 +1,134 @@
+// Stands in for Unity's Animator, AnimatorStateInfo, StateMachineBehaviour, RuntimeAnimatorController, AnimationClip and Animation: parameters and the current state are kept; no animation runs.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class AnimationClip : Object
+	{
+		public AnimationClip() { }
+		public float length { get; set; }
+	}
+
+	public class RuntimeAnimatorController : Object
+	{
+		internal AnimationClip[] m_Clips = new AnimationClip[0];
+
+		public RuntimeAnimatorController() { }
+
+		public AnimationClip[] animationClips { get { return (AnimationClip[])m_Clips.Clone(); } }
+	}
+
+	public abstract class StateMachineBehaviour : ScriptableObject
+	{
+		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+		public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+	}
+
+	public struct AnimatorStateInfo
+	{
+		internal string m_Name;
+		internal float m_NormalizedTime;
+		internal float m_Length;
+
+		public bool IsName(string name) { return m_Name == name || (m_Name != null && m_Name.EndsWith("." + name)); }
+		public float normalizedTime { get { return m_NormalizedTime; } }
+		public float length { get { return m_Length; } }
+	}
+
+	public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+
+	public class AnimatorControllerParameter
+	{
+		public string name { get; set; }
+		public AnimatorControllerParameterType type { get; set; }
+	}
+
+	public class Animator : Behaviour
+	{
+		readonly Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
+		readonly Dictionary<string, int> m_Ints = new Dictionary<string, int>();
+		readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
+		readonly HashSet<string> m_Triggers = new HashSet<string>();
+		readonly List<StateMachineBehaviour> m_Behaviours = new List<StateMachineBehaviour>();
+		readonly Dictionary<int, AnimatorStateInfo> m_States = new Dictionary<int, AnimatorStateInfo>();
+		RuntimeAnimatorController m_Controller;
+
+		/// <summary>The controller, a blank one (no clips) until one is set.</summary>
+		public RuntimeAnimatorController runtimeAnimatorController {
+			get {
+				if (m_Controller == null) m_Controller = new RuntimeAnimatorController();
+				return m_Controller;
+			}
+			set { m_Controller = value; }
+		}
+
+		public bool isInitialized { get { return true; } }
+
+		/// <summary>There is no controller asset here: the parameters are the ones that have been set.</summary>
+		public AnimatorControllerParameter[] parameters {
+			get {
+				List<AnimatorControllerParameter> result = new List<AnimatorControllerParameter>();
+				foreach (string n in m_Floats.Keys) result.Add(new AnimatorControllerParameter { name = n, type = AnimatorControllerParameterType.Float });
+				foreach (string n in m_Ints.Keys) result.Add(new AnimatorControllerParameter { name = n, type = AnimatorControllerParameterType.Int });
+				foreach (string n in m_Bools.Keys) result.Add(new AnimatorControllerParameter { name = n, type = AnimatorControllerParameterType.Bool });
+				foreach (string n in m_Triggers) result.Add(new AnimatorControllerParameter { name = n, type = AnimatorControllerParameterType.Trigger });
+				return result.ToArray();
+			}
+		}
+		public float speed { get; set; } = 1f;
+
+		public void SetBool(string name, bool value) { m_Bools[name] = value; }
+		public bool GetBool(string name) { bool b; return m_Bools.TryGetValue(name, out b) && b; }
+
+		public void SetInteger(string name, int value) { m_Ints[name] = value; }
+		public int GetInteger(string name) { int i; return m_Ints.TryGetValue(name, out i) ? i : 0; }
+
+		public void SetFloat(string name, float value) { m_Floats[name] = value; }
+		public float GetFloat(string name) { float f; return m_Floats.TryGetValue(name, out f) ? f : 0f; }
+
+		/// <summary>A trigger stays set until reset (no state machine consumes it here).</summary>
+		public void SetTrigger(string name) { m_Triggers.Add(name); }
+		public void ResetTrigger(string name) { m_Triggers.Remove(name); }
+
+		public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
+		public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
+
+		/// <summary>Makes the named state the layer's current state.</summary>
+		public void Play(string stateName, int layer, float normalizedTime) {
+			int l = layer < 0 ? 0 : layer;
+			AnimatorStateInfo info = new AnimatorStateInfo();
+			info.m_Name = stateName;
+			info.m_NormalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
+			m_States[l] = info;
+		}
+
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) {
+			AnimatorStateInfo info;
+			return m_States.TryGetValue(layerIndex, out info) ? info : new AnimatorStateInfo();
+		}
+
+		/// <summary>Back to the default state: parameters and states cleared.</summary>
+		public void Rebind() {
+			m_Bools.Clear();
+			m_Ints.Clear();
+			m_Floats.Clear();
+			m_Triggers.Clear();
+			m_States.Clear();
+		}
+
+		/// <summary>The first state machine behaviour of type T on the controller; none unless added.</summary>
+		public T GetBehaviour<T>() where T : StateMachineBehaviour {
+			foreach (StateMachineBehaviour b in m_Behaviours) if (b is T) return (T)b;
+			return null;
+		}
+
+		/// <summary>Stands in for a behaviour placed on a state in the editor (tests and the host add them).</summary>
+		public void AddBehaviour(StateMachineBehaviour behaviour) { m_Behaviours.Add(behaviour); }
+	}
+
+	/// <summary>The legacy Animation component (nothing is played here).</summary>
+	public sealed class Animation : Behaviour
+	{
+	}
+}

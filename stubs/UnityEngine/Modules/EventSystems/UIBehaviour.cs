@@ -1,0 +1,18 @@
+// Stands in for Unity's UnityEngine.EventSystems.UIBehaviour: the base of the UI components, with the lifecycle methods as protected virtuals.
+namespace UnityEngine.EventSystems
+{
+	public abstract class UIBehaviour : MonoBehaviour
+	{
+		protected virtual void Awake() { }
+		protected virtual void OnEnable() { }
+		protected virtual void Start() { }
+		protected virtual void OnDisable() { }
+		protected virtual void OnDestroy() { }
+
+		public virtual bool IsActive() { return isActiveAndEnabled; }
+
+		protected virtual void OnRectTransformDimensionsChange() { }
+
+		public bool IsDestroyed() { return this == null; }
+	}
+}
