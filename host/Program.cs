@@ -7,11 +7,21 @@ using UnityEngine;
 
 public static class GameHost
 {
-	/// <summary>The static city of the game scene: profile id, controller, position, yaw.</summary>
-	static readonly (int id, Type controller, Vector3 position, float yaw)[] StaticCity = {
-		(15003, typeof(CityPortBuildingController), new Vector3(10f, 0f, 50f), 0f),
-		(15004, typeof(AirportBuildingController), new Vector3(50f, 0f, 50f), 0f),
-		(15008, typeof(TrainStationBuildingController), new Vector3(30f, 0f, 70f), 0f),
+	/// <summary>
+	/// The static city of the game scene: profile id, controller, position, and the parts of its
+	/// model that the controller looks for (a name, and the component it carries or null).
+	/// </summary>
+	static readonly (int id, Type controller, Vector3 position, (string name, Type component)[] parts)[] StaticCity = {
+		(15003, typeof(CityPortBuildingController), new Vector3(10f, 0f, 50f), new (string, Type)[] { ("Ship", typeof(ShipController)) }),
+		(15004, typeof(AirportBuildingController), new Vector3(50f, 0f, 50f),
+			new (string, Type)[] { ("addon2", null), ("construction", null), ("Plane", typeof(OrderPlaneController)) }),
+		(15008, typeof(TrainStationBuildingController), new Vector3(30f, 0f, 70f),
+			new (string, Type)[] { ("Train", typeof(TrainController)), ("ruined", null), ("gift", null) }),
+	};
+
+	/// <summary>The scene's other objects, each from its prefab.</summary>
+	static readonly Type[] SceneObjects = {
+		typeof(AvatarGenerator), typeof(BackButtonListener), typeof(DayNightController), typeof(FadeModeSystem),
 	};
 
 	/// <summary>
@@ -31,11 +41,20 @@ public static class GameHost
 		main.gameObject.AddComponent<CamCinematicController>();
 		Camera ui = new GameObject("UI Camera").AddComponent<Camera>();
 
+		new GameObject("Nature");
+		new GameObject("Ponds");
+		new GameObject("Sun").AddComponent<Light>();
+
 		foreach (var building in StaticCity) {
 			GameObject node = new GameObject("Static " + building.id);
 			node.SetActive(false);
 			node.transform.position = building.position;
-			node.transform.localRotation = Quaternion.Euler(0f, building.yaw, 0f);
+			foreach (var part in building.parts) {
+				GameObject child = part.component == null ? new GameObject(part.name)
+					: ((Component)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/" + part.component.Name, part.component))).gameObject;
+				child.name = part.name;
+				child.transform.SetParent(node.transform, false);
+			}
 			LevelBuildingGenerator generator = node.AddComponent<LevelBuildingGenerator>();
 			generator.ProfileId = building.id;
 			generator.ParentPrefab = ((Component)Resources.Load("Buildings/Static/" + building.id, building.controller)).gameObject;
@@ -50,6 +69,10 @@ public static class GameHost
 		game.LevelTouchController = game.MenuManager.gameObject.GetComponent<LevelTouchController>();
 		game.SoundManager = UnityEngine.Object.Instantiate(Resources.Load<SoundManager>("Prefabs/SoundManager"));
 		root.SetActive(true);
+
+		foreach (Type sceneObject in SceneObjects) {
+			UnityEngine.Object.Instantiate(Resources.Load("Prefabs/" + sceneObject.Name, sceneObject));
+		}
 		return game;
 	}
 

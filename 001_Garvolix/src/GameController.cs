@@ -170,6 +170,25 @@ public class GameController : MonoBehaviour, ISaveGameLoader {
 
 		LevelController = LevelController.Create(transform);
 		TrafficManager = new TrafficManager(LevelController);
+		if (!isVisit) {
+			// The managers exist before the HUD, which subscribes to them; they start after it.
+			StateManager.Init();
+			PlayerManager = new PlayerManager(StateManager);
+			MoodletManager = new MoodletManager(StateManager);
+			CityManager = new CityManager(StateManager);
+			AchievementManager = new AchievementManager(StateManager);
+			TweetManager = new TweetManager(StateManager);
+			QuestManager = new QuestManager(StateManager, LevelController);
+			DailyRewardManager = new DailyRewardManager(StateManager);
+			BusinessBuffManager = new BusinessBuffManager(StateManager);
+			ContractManager = new ContractManager(StateManager, gs);
+			AirportManager = new AirportManager(gs);
+			PortManager = new PortManager(gs);
+			TrainManager = new TrainManager(gs);
+			RatePopupManager = new RatePopupManager(StateManager);
+			InAppPurchaseManager = new InAppPurchaseManager(StateManager);
+			CityStatusManager = new CityStatusManager(StateManager);
+		}
 		LevelTouchController.Init();
 		MenuManager.Init(UICamera);
 		MenuManager.Initialize(gs, isVisit);
@@ -179,31 +198,16 @@ public class GameController : MonoBehaviour, ISaveGameLoader {
 			return;
 		}
 
-		StateManager.Init();
-		PlayerManager = new PlayerManager(StateManager);
 		PlayerManager.Init();
-		MoodletManager = new MoodletManager(StateManager);
 		MoodletManager.Init();
-		CityManager = new CityManager(StateManager);
 		CityManager.Init();
-		AchievementManager = new AchievementManager(StateManager);
 		AchievementManager.Init();
-		TweetManager = new TweetManager(StateManager);
 		TweetManager.Init();
-		QuestManager = new QuestManager(StateManager, LevelController);
-		DailyRewardManager = new DailyRewardManager(StateManager);
-		BusinessBuffManager = new BusinessBuffManager(StateManager);
 		BusinessBuffManager.Init();
-		ContractManager = new ContractManager(StateManager, gs);
 		ContractManager.Init();
-		AirportManager = new AirportManager(gs);
 		AirportManager.Init();
-		PortManager = new PortManager(gs);
 		PortManager.Init();
-		TrainManager = new TrainManager(gs);
 		TrainManager.Init();
-		RatePopupManager = new RatePopupManager(StateManager);
-		InAppPurchaseManager = new InAppPurchaseManager(StateManager);
 		InAppPurchaseManager.Init();
 		CityEventManager = CityEventManager.Create(transform, StateManager, LevelController);
 		CityEventManager.Init();
@@ -214,7 +218,6 @@ public class GameController : MonoBehaviour, ISaveGameLoader {
 		AssetBundleController.SubscribeToEvents();
 		GameStartManager.Init();
 		// Called after all components are initialized and started.
-		CityStatusManager = new CityStatusManager(StateManager);
 		CityStatusManager.Init();
 	}
 

@@ -1,4 +1,4 @@
-// Stands in for Unity's Android bridge (AndroidJavaObject, AndroidJavaClass, AndroidJNI) as it behaves off Android: no Java runs, calls do nothing and return default values, except that an AndroidJavaObject result is a dummy object so callers can go on.
+// Stands in for Unity's Android bridge (AndroidJavaObject, AndroidJavaClass, AndroidJNI) as it behaves off Android: no Java runs, calls do nothing and return default values, except that an AndroidJavaObject result is a dummy object and a string result is empty, so callers can go on.
 using System;
 
 namespace UnityEngine
@@ -15,6 +15,7 @@ namespace UnityEngine
 		static T Result<T>() {
 			if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(string.Empty);
 			if (typeof(T) == typeof(AndroidJavaClass)) return (T)(object)new AndroidJavaClass(string.Empty);
+			if (typeof(T) == typeof(string)) return (T)(object)string.Empty;
 			return default(T);
 		}
 

@@ -114,8 +114,12 @@ namespace UnityEngine
 		[SerializeField] Mesh m_Mesh;
 		bool m_Instanced;
 
+		/// <summary>On a placeholder prefab (and its copies) the mesh is blank art, as the prefab's mesh would be there.</summary>
 		public Mesh sharedMesh {
-			get { return m_Mesh; }
+			get {
+				if (m_Mesh == null && gameObject.m_Placeholder) m_Mesh = new Mesh();
+				return m_Mesh;
+			}
 			set { m_Mesh = value; m_Instanced = false; }
 		}
 

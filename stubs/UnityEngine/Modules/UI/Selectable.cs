@@ -17,11 +17,18 @@ namespace UnityEngine.UI
 			set { m_Interactable = value; }
 		}
 
-		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
+		/// <summary>The graphic it tints; as the editor does when the component is added, the Image on its object until one is set.</summary>
+		public Graphic targetGraphic {
+			get {
+				if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Image>();
+				return m_TargetGraphic;
+			}
+			set { m_TargetGraphic = value; }
+		}
 
 		/// <summary>The target graphic when it is an Image.</summary>
 		public Image image {
-			get { return m_TargetGraphic as Image; }
+			get { return targetGraphic as Image; }
 			set { m_TargetGraphic = value; }
 		}
 

@@ -1,0 +1,18 @@
+using System;
+using System.IO;
+using Xunit;
+
+// The engine and the game keep process-wide state, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Boots the game the way the host does, in a fresh data folder.</summary>
+public static class GameBoot
+{
+	public static GameController NewCity(string dataPath = null)
+	{
+		dataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "garvolix-test-" + Guid.NewGuid().ToString("N"));
+		GameController game = GameHost.Boot(dataPath);
+		GameHost.RunFrames(3);
+		return game;
+	}
+}
