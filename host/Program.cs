@@ -17,11 +17,13 @@ public static class GameHost
 			new (string, Type)[] { ("addon2", null), ("construction", null), ("Plane", typeof(OrderPlaneController)) }),
 		(15008, typeof(TrainStationBuildingController), new Vector3(30f, 0f, 70f),
 			new (string, Type)[] { ("Train", typeof(TrainController)), ("ruined", null), ("gift", null) }),
+		(912040, typeof(StaticTouristResortController), new Vector3(70f, 0f, 50f), new (string, Type)[0]),
 	};
 
 	/// <summary>The scene's other objects, each from its prefab.</summary>
 	static readonly Type[] SceneObjects = {
 		typeof(AvatarGenerator), typeof(BackButtonListener), typeof(DayNightController), typeof(FadeModeSystem),
+		typeof(AdBillboardController), typeof(ZeppelinController), typeof(TweetLayout),
 	};
 
 	/// <summary>
@@ -32,12 +34,16 @@ public static class GameHost
 		FrameDriver.Reset();
 		Directory.CreateDirectory(persistentDataPath);
 		Application.persistentDataPath = persistentDataPath;
+		SaveGameController.SaveGamePath = Application.persistentDataPath + "/";
 		Resources.RootPath = Path.Combine(AppContext.BaseDirectory, "Resources");
 
 		Camera main = new GameObject("Main Camera").AddComponent<Camera>();
 		main.tag = "MainCamera";
 		main.transform.SetParent(new GameObject("Camera Pivot").transform, false);
 		main.gameObject.AddComponent<CameraController>().pivot = main.transform.parent;
+		// The scene's level camera looks down on the ground from behind its pivot, tilted for its zoom.
+		main.transform.parent.eulerAngles = new Vector3(45f, 0f, 0f);
+		main.transform.localPosition = new Vector3(0f, 0f, -50f);
 		main.gameObject.AddComponent<CamCinematicController>();
 		Camera ui = new GameObject("UI Camera").AddComponent<Camera>();
 
@@ -61,13 +67,16 @@ public static class GameHost
 			node.SetActive(true);
 		}
 
+		// The UI and the sound come first, so their Starts run before the game's (its offline boot runs the intro at once).
+		MenuManager menus = UnityEngine.Object.Instantiate(Resources.Load<MenuManager>("Prefabs/Main UI Canvas"));
+		SoundManager sound = UnityEngine.Object.Instantiate(Resources.Load<SoundManager>("Prefabs/SoundManager"));
 		GameObject root = new GameObject("GameController");
 		root.SetActive(false);
 		GameController game = root.AddComponent<GameController>();
 		game.UICamera = ui;
-		game.MenuManager = UnityEngine.Object.Instantiate(Resources.Load<MenuManager>("Prefabs/Main UI Canvas"));
+		game.MenuManager = menus;
 		game.LevelTouchController = game.MenuManager.gameObject.GetComponent<LevelTouchController>();
-		game.SoundManager = UnityEngine.Object.Instantiate(Resources.Load<SoundManager>("Prefabs/SoundManager"));
+		game.SoundManager = sound;
 		root.SetActive(true);
 
 		foreach (Type sceneObject in SceneObjects) {

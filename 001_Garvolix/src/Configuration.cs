@@ -56,6 +56,7 @@ public class NanoConfiguration : ScriptableObject {
     [Header("Server")]
     public bool ServerEnabled   = true;
     public bool ServerProfilesEnabled = true;
+    public string VerificationServerUrl;
     
     [Header("Development Features")]
     public bool EnableIntroAnimation = true;

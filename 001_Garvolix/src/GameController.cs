@@ -225,7 +225,9 @@ public class GameController : MonoBehaviour, ISaveGameLoader {
 	/// Tears down what LoadPlayerData built, before another city is loaded.
 	/// </summary>
 	public void ResetPlayerData() {
-		if (CityManager != null) {
+		// The own city's managers are cleaned when it is left; a visited city has none. They stay set, because
+		// the level objects destroyed at the end of this frame still read them (StaticTouristResortController).
+		if (!VisitManager.IsVisiting) {
 			PlayerManager.Clean();
 			MoodletManager.Clean();
 			PortManager.Clean();
@@ -243,7 +245,6 @@ public class GameController : MonoBehaviour, ISaveGameLoader {
 			GuideManager.Clean();
 			timeEventsManager.Clean();
 			Destroy(CityEventManager.gameObject);
-			CityManager = null;
 		}
 		MenuManager.Reset();
 		if (LevelController != null) {
@@ -270,6 +271,8 @@ public class GameController : MonoBehaviour, ISaveGameLoader {
 	/// Saves, tears the city down and boots again from the save.
 	/// </summary>
 	public void ReloadGame() {
+		// Not loaded while reloading: the offline bridge's Stop must not save over a deleted save.
+		GameLoaded = false;
 		if (ELVIVEXGameBridge != null) {
 			ELVIVEXGameBridge.Stop();
 			ELVIVEXGameBridge.Clean();

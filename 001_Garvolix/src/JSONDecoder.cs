@@ -466,7 +466,8 @@ public class JSONDecoder : IDecoder
 	/// </summary>
 	private static bool ReadDecodable<T>(JSONObject node, ref T value, bool canCreateT) where T : class, IDecodable
 	{
-		if (node == null || !node.IsObject) {
+		// An array decodes too: QuestProgression reads its steps by index.
+		if (node == null || !node.isContainer) {
 			return false;
 		}
 

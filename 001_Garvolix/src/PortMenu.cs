@@ -475,7 +475,7 @@ public class PortMenu : BaseMenu, ILinkedMenu
             return;
         }
 
-        MenuManager.Instance.ShowMenu(ShuffleConfirmationPopup.Create(ShuffleResponder));
+        MenuManager.Instance.ShowMenu(ShuffleConfirmationPopup.Create(ShuffleResponder), MenuManager.MenuDisplayMode.Instant);
     }
 
     public void Button_Speedup()

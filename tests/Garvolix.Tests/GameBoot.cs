@@ -11,6 +11,9 @@ public static class GameBoot
 	public static GameController NewCity(string dataPath = null)
 	{
 		dataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "garvolix-test-" + Guid.NewGuid().ToString("N"));
+		// Each boot is a new start of the program: the game's event hub (a process-wide singleton) starts empty, so
+		// the handlers of an earlier boot's scene objects, destroyed since, are not called.
+		typeof(EventManager).GetField("em", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		GameController game = GameHost.Boot(dataPath);
 		GameHost.RunFrames(3);
 		return game;

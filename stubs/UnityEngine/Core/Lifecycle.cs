@@ -285,19 +285,16 @@ namespace UnityEngine
 			s_Objects.Remove(go);
 		}
 
-		/// <summary>Destroys every object now (scene and assets), for FrameDriver.Reset.</summary>
+		/// <summary>Destroys every scene object now, for FrameDriver.Reset. Loaded assets outlive it, as assets outlive a
+		/// scene in the engine, so a prefab the game keeps in a static field (GameResource.Trail) stays usable.</summary>
 		internal static void DestroyAll()
 		{
 			foreach (GameObject go in s_Objects.ToArray()) {
-				if (go.m_Destroyed || go.m_Transform.m_Parent != null) continue;
-				if (go.IsAssetObject) {
-					DestroyTree(go);
-				} else {
-					DestroyGameObject(go);
-				}
+				if (go.m_Destroyed || go.m_Transform.m_Parent != null || go.IsAssetObject) continue;
+				DestroyGameObject(go);
 			}
 			foreach (GameObject go in s_Objects.ToArray()) {
-				go.m_Destroyed = true;
+				if (!go.IsAssetObject) go.m_Destroyed = true;
 			}
 			s_Objects.Clear();
 		}

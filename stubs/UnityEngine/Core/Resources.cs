@@ -140,22 +140,83 @@ namespace UnityEngine
 		}
 
 		/// <summary>A prefab file (path + ".prefab", JSON {"components": ["TypeName", ...]}) names the components its
-		/// placeholder carries, where the asked type alone can't tell (an abstract base, or a GameObject).</summary>
+		/// placeholder carries, where the asked type alone can't tell (an abstract base, or a GameObject). An optional
+		/// "children": {"childName": ["TypeName", ...]} names those of the blank children its fields were filled with.</summary>
 		static GameObject LoadPrefabFile(string path, string name)
 		{
 			string file = FindFile(path, ".prefab");
 			if (file == null || !string.Equals(Path.GetExtension(file), ".prefab", StringComparison.OrdinalIgnoreCase)) return null;
 			GameObject prefab = PrefabPlaceholders.CreatePrefab(name, null);
-			foreach (JToken component in JObject.Parse(File.ReadAllText(file))["components"]) {
+			JObject root = JObject.Parse(File.ReadAllText(file));
+			AddNamedComponents(prefab, root["components"]);
+			JObject children = root["children"] as JObject;
+			if (children != null) {
+				foreach (JProperty child in children.Properties()) {
+					Transform t = prefab.transform.Find(child.Name);
+					if (t != null) AddNamedComponents(t.gameObject, child.Value);
+				}
+			}
+			// "arrays": {"field": ["TypeName", ...]} fills a root (or "child/field": a child's) component's array field with one blank child a type,
+			// as a prefab lists its tabs or cells.
+			JObject arrays = root["arrays"] as JObject;
+			if (arrays != null) {
+				foreach (JProperty field in arrays.Properties()) {
+					List<Type> types = new List<Type>();
+					foreach (JToken element in field.Value) {
+						foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies()) {
+							Type t = assembly.GetType((string)element);
+							if (t != null) { types.Add(t); break; }
+						}
+					}
+					// "child/field" names the array field of a child's component.
+					int slash = field.Name.LastIndexOf('/');
+					Transform holder = slash < 0 ? prefab.transform : prefab.transform.Find(field.Name.Substring(0, slash));
+					if (holder != null) PrefabPlaceholders.FillArray(holder.gameObject, field.Name.Substring(slash + 1), types);
+				}
+			}
+			// "parts": {"childName": {"key": ["TypeName", ...]}} gives the keyed part map of that child ("" for the root) one
+			// blank part object a key, carrying those components, as a prefab's map lists its parts.
+			JObject parts = root["parts"] as JObject;
+			if (parts != null) {
+				foreach (JProperty holder in parts.Properties()) {
+					Transform t = holder.Name.Length == 0 ? prefab.transform : prefab.transform.Find(holder.Name);
+					if (t == null) continue;
+					foreach (JProperty part in ((JObject)holder.Value).Properties()) {
+						AddNamedComponents(PrefabPlaceholders.AddPart(t.gameObject, part.Name), part.Value);
+					}
+				}
+			}
+			// "fields": {"TypeName": {"field": value, ...}} gives a root component the serialized values the prefab
+			// holds (a building mesh's parking spaces...), read as a scriptable object's file is.
+			JObject fields = root["fields"] as JObject;
+			if (fields != null) {
+				foreach (JProperty component in fields.Properties()) {
+					foreach (Component c in prefab.GetComponents<Component>()) {
+						if (c.GetType().Name == component.Name) PopulateFromJson(c, component.Value.ToString());
+					}
+				}
+			}
+			// "nest": {"childName": "holderName"} puts a filled child under a blank holder, where the code shows or hides
+			// the child's parent.
+			JObject nest = root["nest"] as JObject;
+			if (nest != null) {
+				foreach (JProperty child in nest.Properties()) PrefabPlaceholders.Nest(prefab, child.Name, (string)child.Value);
+			}
+			return prefab;
+		}
+
+		static void AddNamedComponents(GameObject go, JToken names)
+		{
+			if (names == null) return;
+			foreach (JToken component in names) {
 				foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies()) {
 					Type t = assembly.GetType((string)component);
 					if (t != null) {
-						PrefabPlaceholders.AddFilled(prefab, t);
+						PrefabPlaceholders.AddFilled(go, t);
 						break;
 					}
 				}
 			}
-			return prefab;
 		}
 
 		static Object LoadUncached(string path, Type type)
@@ -227,6 +288,16 @@ namespace UnityEngine
 					return new List<MemberInfo>(Serialization.SerializedFields(objectType).ConvertAll(f => (MemberInfo)f));
 				}
 				return base.GetSerializableMembers(objectType);
+			}
+
+			// A nested serializable class hears OnAfterDeserialize too, as in the engine (engine objects are told by their loader).
+			protected override JsonObjectContract CreateObjectContract(Type objectType)
+			{
+				JsonObjectContract contract = base.CreateObjectContract(objectType);
+				if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType) && !typeof(Object).IsAssignableFrom(objectType)) {
+					contract.OnDeserializedCallbacks.Add((o, context) => ((ISerializationCallbackReceiver)o).OnAfterDeserialize());
+				}
+				return contract;
 			}
 
 			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)

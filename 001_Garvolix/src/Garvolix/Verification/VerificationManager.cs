@@ -38,6 +38,10 @@ namespace Garvolix.Verification
 			packageName = _packageName;
 			udid = _udid;
 			username = _username;
+			// The configuration can point the verification server elsewhere (e.g. at this machine).
+			if (!string.IsNullOrEmpty(NanoConfiguration.Instance.VerificationServerUrl)) {
+				SERVER_URL = NanoConfiguration.Instance.VerificationServerUrl;
+			}
 		}
 			
 		public interface OnPayloadRecievedListener : OnResponseErrorListener

@@ -1,0 +1,215 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SocialJobsAvatarTests
+{
+	static AvatarMenu OpenAvatarMenu(GameController game)
+	{
+		game.MenuManager.ClearMenus();
+		game.StateManager.SetFeatureLockState(Feature.AvatarMenu, true);
+		((HudMainMenu)game.MenuManager.HudMenu).OnAvatarButtonClicked();
+		GameHost.RunFrames(3);
+		AvatarMenu menu = game.MenuManager.GetMenu<AvatarMenu>();
+		menu.OnClothesTabClicked();
+		return menu;
+	}
+
+	[Fact]
+	public void AvatarMenuBuysTheWornOutfitAndSavesTheLook()
+	{
+		GameController game = GameBoot.NewCity();
+		AvatarMenu menu = OpenAvatarMenu(game);
+		menu.GetComponentsInChildren<AvatarOutfitCellController>().Single().OnCellClicked();
+		int cash = game.GameState.PlayerState.Cash;
+		menu.OnOkButtonClicked();
+		GameHost.RunFrames(3);
+
+		Assert.Equal(cash - 1500, game.GameState.PlayerState.Cash);
+		Assert.True(game.GameState.PlayerState.IsClothesBought(917001));
+		Assert.Equal(917001, game.GameState.PlayerState.AvatarLook.Clothes["jacket"]);
+		Assert.Null(game.MenuManager.GetMenu<AvatarMenu>());
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void ClothesAreRefusedWhenCashIsShort()
+	{
+		GameController game = GameBoot.NewCity();
+		AvatarMenu menu = OpenAvatarMenu(game);
+		menu.OnAccessoriesTabClicked();
+		GameHost.RunFrames(1);
+		game.StateManager.TransactionManager.Take(ResourceDictionary.Create(game.GameState.PlayerState.Cash - 100));
+		menu.GetComponentsInChildren<AvatarOutfitCellController>().Single().OnBuyButtonClicked();
+		GameHost.RunFrames(2);
+
+		Assert.Equal(100, game.GameState.PlayerState.Cash);
+		Assert.False(game.GameState.PlayerState.IsClothesBought(917003));
+		Assert.IsType<MissingResourcesPopup>(game.MenuManager.TopMenu);
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void TheAvatarButtonRefusesBeforeTheFeatureUnlocks()
+	{
+		GameController game = GameBoot.NewCity();
+		game.MenuManager.ClearMenus();
+		((HudMainMenu)game.MenuManager.HudMenu).OnAvatarButtonClicked();
+		GameHost.RunFrames(3);
+
+		Assert.Null(game.MenuManager.GetMenu<AvatarMenu>());
+		GameHost.Stop();
+	}
+}
+
+public class SocialJobsVisitTests
+{
+	static string Encode(GameState state)
+	{
+		IEncoder encoder = new JSONEncoder(JSONObject.nullJO);
+		encoder.Add("gameState", (IEncodable)state);
+		return encoder.GetString(false);
+	}
+
+	static void VisitJack(GameController game)
+	{
+		game.MenuManager.ClearMenus();
+		SocialJobsTap.InFrame(() => game.VisitManager.RequestVisit("Jack"));
+		GameHost.RunFrames(5);
+	}
+
+	[Fact]
+	public void VisitingTheDefaultFriendLikesTheCityAndComesBackHome()
+	{
+		GameController game = GameBoot.NewCity();
+		VisitJack(game);
+
+		Assert.True(game.VisitManager.IsVisiting);
+		Assert.Same(game.VisitManager.VisitGameState, game.LevelController.GameState);
+		HudVisitMenu hud = Assert.IsType<HudVisitMenu>(game.MenuManager.HudMenu);
+		int likes = game.VisitManager.VisitGameState.CityState.NumOfLikes;
+		hud.OnLikeClicked();
+		Assert.True(game.GameState.CityState.LikesSent.ContainsKey("Jack"));
+		Assert.Equal(likes + 1, game.VisitManager.VisitGameState.CityState.NumOfLikes);
+		hud.OnBackClicked();
+		GameHost.RunFrames(5);
+
+		Assert.False(game.VisitManager.IsVisiting);
+		Assert.IsType<HudMainMenu>(game.MenuManager.HudMenu);
+		Assert.Same(game.GameState, game.LevelController.GameState);
+		Assert.IsType<SocialMenu>(game.MenuManager.TopMenu);
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void AVisitLeavesThePlayersOwnStateUnchanged()
+	{
+		GameController game = GameBoot.NewCity();
+		string own = Encode(game.GameState);
+		VisitJack(game);
+		game.VisitManager.VisitStateManager.TransactionManager.Give(ResourceDictionary.Create(1000, 5));
+		((HudVisitMenu)game.MenuManager.HudMenu).OnBackClicked();
+		GameHost.RunFrames(5);
+
+		Assert.Equal(own, Encode(game.GameState));
+		GameHost.Stop();
+	}
+}
+
+public class SocialJobsSocialMenuTests
+{
+	[Fact]
+	public void TheCommunityButtonOpensSocialWhereTheFacebookRewardCantBeClaimedOffline()
+	{
+		GameController game = GameBoot.NewCity();
+		game.MenuManager.ClearMenus();
+		game.StateManager.SetFeatureLockState(Feature.Social, true);
+		((HudMainMenu)game.MenuManager.HudMenu).OnCommunityButtonClicked();
+		GameHost.RunFrames(3);
+		SocialMenu menu = Assert.IsType<SocialMenu>(game.MenuManager.TopMenu);
+		int gems = game.GameState.PlayerState.Gems;
+		menu.OnClaimClicked();
+		GameHost.RunFrames(3);
+
+		Assert.Equal(gems, game.GameState.PlayerState.Gems);
+		Assert.False(game.GameState.PlayerState.CollectedFacebookConnectReward);
+		Assert.Null(game.MenuManager.GetMenu<SocialMenu>());
+		GameHost.Stop();
+	}
+}
+
+public class SocialJobsSettingsTests
+{
+	/// <summary>The prefab's open animation (no animation runs here): its state behaviour, and its end.</summary>
+	static SettingsMenu OpenSettings(GameController game)
+	{
+		game.MenuManager.ClearMenus();
+		((HudMainMenu)game.MenuManager.HudMenu).OnSettingsButtonClicked();
+		SettingsMenu menu = Assert.IsType<SettingsMenu>(game.MenuManager.TopMenu);
+		MenuOpenAnimationBehaviour open = ScriptableObject.CreateInstance<MenuOpenAnimationBehaviour>();
+		menu.GetComponent<Animator>().AddBehaviour(open);
+		GameHost.RunFrames(3);
+		open.OnStateExit(menu.GetComponent<Animator>(), default(AnimatorStateInfo), 0);
+		return menu;
+	}
+
+	[Fact]
+	public void SettingsTogglesAreKeptAndAppliedToSound()
+	{
+		GameController game = GameBoot.NewCity();
+		string dataPath = Application.persistentDataPath;
+		SettingsMenu menu = OpenSettings(game);
+		menu.OnMusicToggled(false);
+		menu.OnSoundToggled(false);
+		menu.OnNotificationsToggled(false);
+
+		Assert.False(SoundManager.Instance.BGM_ON);
+		Assert.False(SoundManager.Instance.SFX_ON);
+		GameHost.Stop();
+
+		GameBoot.NewCity(dataPath);
+		Assert.False(NanoSettings.Music);
+		Assert.False(NanoSettings.Sound);
+		Assert.False(NanoSettings.Notifications);
+		Assert.False(SoundManager.Instance.BGM_ON);
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void SupportAndGooglePlayReachTheirStandIns()
+	{
+		GameController game = GameBoot.NewCity();
+		SettingsMenu menu = OpenSettings(game);
+		List<string> log = new List<string>();
+		Application.LogCallback onLog = (message, trace, type) => log.Add(message);
+		Application.logMessageReceived += onLog;
+		menu.OnSupportClicked();
+		// The button calls it as a persistent listener does; direct calls compile out off Android.
+		typeof(SettingsMenu).GetMethod("OnGooglePlayClicked").Invoke(menu, null);
+		Application.logMessageReceived -= onLog;
+
+		Assert.Contains(log, m => m.StartsWith("Helpshift: FAQs asked"));
+		Assert.Contains(log, m => m.Contains("Social platform authenticated: False"));
+		GameHost.Stop();
+	}
+}
+
+/// <summary>Runs a player's tap inside a frame, after the game's own updates, as the input system does.</summary>
+public class SocialJobsTap : MonoBehaviour
+{
+	System.Action action;
+
+	void Update()
+	{
+		System.Action a = action;
+		action = null;
+		if (a != null) a();
+	}
+
+	public static void InFrame(System.Action action)
+	{
+		new GameObject("SocialJobsTap").AddComponent<SocialJobsTap>().action = action;
+		GameHost.RunFrames(1);
+	}
+}

@@ -1,0 +1,282 @@
+using System.Collections.Generic;
+using Xunit;
+
+public class TradeJobsTests
+{
+	/// <summary>Closes the popups the start shows, then opens the menu as its button does.</summary>
+	static T Show<T>(T menu) where T : BaseMenu
+	{
+		for (int i = 0; i < 10 && MenuManager.Instance.TopMenu != null; i++) {
+			MenuManager.Instance.TopMenu.ExitMenu();
+			GameHost.RunFrames(2);
+		}
+		MenuManager.Instance.ShowMenu(menu);
+		GameHost.RunFrames(3);
+		return menu;
+	}
+
+	static ResourceDictionary Bricks(int amount)
+	{
+		return ResourceDictionary.Create(collectibles: new Dictionary<int, int> { { 50001, amount } });
+	}
+
+	/// <summary>Confirms the shuffle popup the menu's shuffle button opened.</summary>
+	static void ConfirmShuffle()
+	{
+		GameHost.RunFrames(3);
+		Assert.IsType<ShuffleConfirmationPopup>(MenuManager.Instance.TopMenu).Button_Skip();
+		GameHost.RunFrames(3);
+	}
+
+	[Fact]
+	public void StorageUpgradeBuysTheMissingBrickWithGems()
+	{
+		GameController game = GameBoot.NewCity();
+		PlayerState player = game.GameState.PlayerState;
+		int cash = player.Cash, gems = player.Gems;
+		StorageMenu menu = Show(StorageMenu.Create());
+		menu.Button_UpgradeStorageClicked();
+		menu.GetComponentInChildren<CollectibleMenuUpgradeTab>(true).Button_Upgrade();
+		GameHost.RunFrames(3);
+		Assert.Equal(62000, game.GameState.CityState.StorageLevel.ProfileId);
+
+		Assert.IsType<MissingResourcesPopup>(game.MenuManager.TopMenu).OnBuyClicked();
+		GameHost.RunFrames(3);
+		Assert.Equal(62001, game.GameState.CityState.StorageLevel.ProfileId);
+		Assert.Equal(cash - 500, player.Cash);
+		Assert.Equal(gems - 5, player.Gems);
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void ShortOfGemsTheStorageUpgradeOpensTheShop()
+	{
+		GameController game = GameBoot.NewCity();
+		game.StateManager.TransactionManager.Take(ResourceDictionary.Create(0, game.GameState.PlayerState.Gems - 2));
+		StorageMenu menu = Show(StorageMenu.Create());
+		menu.GetComponentInChildren<CollectibleMenuUpgradeTab>(true).Button_Upgrade();
+		GameHost.RunFrames(3);
+		Assert.IsType<MissingResourcesPopup>(game.MenuManager.TopMenu).OnBuyClicked();
+		GameHost.RunFrames(3);
+
+		Assert.IsType<InAppMenu>(game.MenuManager.TopMenu);
+		Assert.Equal(2, game.GameState.PlayerState.Gems);
+		Assert.Equal(62000, game.GameState.CityState.StorageLevel.ProfileId);
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void OfflineMarketBuysSellsAndCollects()
+	{
+		GameController game = GameBoot.NewCity();
+		PlayerState player = game.GameState.PlayerState;
+		CityState city = game.GameState.CityState;
+		IMarketManager market = OfflineMarketManager.Instance;
+		market.Refresh();
+		Assert.Equal(Parameters.Instance.MarketMaxAmountOfBuyOffers(), market.GetOffers().Count);
+
+		IMarketOffer offer = market.GetOffers()[0];
+		int cash = player.Cash;
+		market.BuyOffer(offer, null, null);
+		Assert.True(offer.IsBought);
+		Assert.Equal(cash - offer.Cost.Cash, player.Cash);
+		int items = offer.Resource.NumberOfCollectibles();
+		Assert.Equal(items, city.NumberOfCollectibles());
+
+		// Put on sale: the items leave the storage; an unsold offer can't be collected.
+		market.SetForSale(offer.Resource, ResourceDictionary.Create(300), 1f, 0);
+		IMarketOffer sale = market.GetMyOffers()[0];
+		Assert.Equal(0, city.NumberOfCollectibles());
+		cash = player.Cash;
+		market.CollectOffer(sale);
+		Assert.Equal(cash, player.Cash);
+
+		// Quick sell costs gems, then the price is collected and the slot freed.
+		int gems = player.Gems;
+		market.QuickSellOffer(sale, null, null);
+		Assert.Equal(gems - Parameters.Instance.MarketQuickSellCost(items), player.Gems);
+		market.CollectOffer(sale);
+		Assert.Equal(cash + 300, player.Cash);
+		Assert.Empty(market.GetMyOffers());
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void MarketRefreshSpeedupAndNewSlotCostGems()
+	{
+		GameController game = GameBoot.NewCity();
+		PlayerState player = game.GameState.PlayerState;
+		IMarketManager market = OfflineMarketManager.Instance;
+		market.Refresh();
+		List<IMarketOffer> offers = market.GetOffers();
+		int gems = player.Gems;
+		game.StateManager.SpeedupMarketRefresh();
+		Assert.NotSame(offers, market.GetOffers());
+		Assert.Equal(gems - Parameters.Instance.GetMarketRefreshSpeedupGemsCost(), player.Gems);
+
+		int slots = game.GameState.CityState.MarketBuySlotCount;
+		gems = player.Gems;
+		market.PurchaseBuySlot(null);
+		Assert.Equal(slots + 1, game.GameState.CityState.MarketBuySlotCount);
+		Assert.Equal(gems - Parameters.Instance.GetGemCostForMarketBuySlot(slots), player.Gems);
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void MarketRefusesAnOfferThatOverfillsTheStorage()
+	{
+		GameController game = GameBoot.NewCity();
+		IMarketManager market = OfflineMarketManager.Instance;
+		market.Refresh();
+		game.StateManager.TransactionManager.Give(Bricks(game.GameState.CityState.StorageLevel.Limit));
+		int cash = game.GameState.PlayerState.Cash;
+		bool failed = false;
+		market.BuyOffer(market.GetOffers()[0], null, () => failed = true);
+
+		Assert.True(failed);
+		Assert.False(market.GetOffers()[0].IsBought);
+		Assert.Equal(cash, game.GameState.PlayerState.Cash);
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void PortMenuShipsAnOrderAndTheReturnIsCollected()
+	{
+		GameController game = GameBoot.NewCity();
+		game.StateManager.SetFeatureLockState(Feature.CruiserRequests, true);
+		PortState port = game.GameState.TasksState.Port;
+		game.StateManager.TransactionManager.Give(Bricks(2));
+		Show(PortMenu.Create()).Button_Collect();
+		GameHost.RunFrames(3);
+		Assert.NotNull(port.ShippedOrder);
+		Assert.Equal(0, game.GameState.CityState.NumberOfCollectible(50001));
+		int cash = game.GameState.PlayerState.Cash;
+		GameHost.RunFrames(30 * 20);
+		Show(PortMenu.Create()).Button_CollectReward();
+		GameHost.RunFrames(3);
+		Assert.Null(port.ShippedOrder);
+		Assert.Equal(cash + 400, game.GameState.PlayerState.Cash);
+		Assert.Equal(2, port.Orders.Count);
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void PortRefusesAnOrderWithoutItsCollectiblesOrWhileAShipmentWaits()
+	{
+		GameController game = GameBoot.NewCity();
+		game.StateManager.SetFeatureLockState(Feature.CruiserRequests, true);
+		PortState port = game.GameState.TasksState.Port;
+		bool shipped = false;
+		game.StateManager.CompletePortOrder(port.Orders[0], () => shipped = true);
+		Assert.False(shipped);
+		Assert.Null(port.ShippedOrder);
+
+		game.StateManager.TransactionManager.Give(Bricks(2));
+		game.StateManager.TransactionManager.Give(port.Orders[1].Cost);
+		game.StateManager.CompletePortOrder(port.Orders[0], null);
+		game.StateManager.CompletePortOrder(port.Orders[1], () => shipped = true);
+		Assert.False(shipped);
+		Assert.Same(port.Orders[0], port.ShippedOrder);
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void PortMenuShufflesAnOrderAndSpeedsTheShuffleUp()
+	{
+		GameController game = GameBoot.NewCity();
+		game.StateManager.SetFeatureLockState(Feature.CruiserRequests, true);
+		PortState port = game.GameState.TasksState.Port;
+		PortOrderData order = port.Orders[0];
+		PortMenu menu = Show(PortMenu.Create());
+		menu.Button_Shuffle();
+		ConfirmShuffle();
+		Assert.DoesNotContain(order, port.Orders);
+		Assert.True(port.Orders[0].IsShuffling);
+
+		int gems = game.GameState.PlayerState.Gems;
+		menu.Button_Speedup();
+		Assert.False(port.Orders[0].IsShuffling);
+		Assert.True(game.GameState.PlayerState.Gems < gems);
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void AirportOpensFromItsBillboardAndFliesAnOrder()
+	{
+		GameController game = GameBoot.NewCity();
+		AirportState airport = game.GameState.TasksState.Airport;
+		AirportConstructionBillboard billboard = AirportConstructionBillboard.Create(game.LevelController.Grid.GetFirstLevelObjectWithType<AirportBuildingController>());
+		billboard.OnTap();
+		Assert.False(airport.AirportOpened);
+
+		game.StateManager.SetFeatureLockState(Feature.AirportRequests, true);
+		billboard.OnTap();
+		Assert.True(airport.AirportOpened);
+		Assert.Equal(2, airport.Orders.Count);
+
+		AirportOrderData order = airport.Orders[0];
+		game.StateManager.TransactionManager.Give(order.Cost);
+		Show(AirportMenu.Create()).Button_TakeOff();
+		GameHost.RunFrames(3);
+		Assert.Same(order, airport.ShippedOrder);
+		int cash = game.GameState.PlayerState.Cash;
+		GameHost.RunFrames(30 * 20);
+		Show(AirportMenu.Create()).Button_CollectReward();
+		GameHost.RunFrames(3);
+		Assert.Null(airport.ShippedOrder);
+		Assert.Equal(cash + order.Reward.Cash, game.GameState.PlayerState.Cash);
+		Assert.DoesNotContain(order, airport.Orders);
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void AirportMenuShufflesAnOrderAndSpeedsTheShuffleUp()
+	{
+		GameController game = GameBoot.NewCity();
+		game.StateManager.SetFeatureLockState(Feature.AirportRequests, true);
+		AirportState airport = game.GameState.TasksState.Airport;
+		AirportConstructionBillboard.Create(game.LevelController.Grid.GetFirstLevelObjectWithType<AirportBuildingController>()).OnTap();
+		AirportOrderData order = airport.Orders[0];
+		AirportMenu menu = Show(AirportMenu.Create());
+		menu.Button_Shuffle();
+		ConfirmShuffle();
+		Assert.DoesNotContain(order, airport.Orders);
+		Assert.True(airport.Orders[0].IsShuffling);
+
+		int gems = game.GameState.PlayerState.Gems;
+		menu.Button_SpeedupShuffle();
+		Assert.False(airport.Orders[0].IsShuffling);
+		Assert.True(game.GameState.PlayerState.Gems < gems);
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void TrainStationPacksSpeedsUpAndCollects()
+	{
+		GameController game = GameBoot.NewCity();
+		game.StateManager.SetFeatureLockState(Feature.TrainRequests, true);
+		// No code of the game opens the station yet (A18): its state is set as opened.
+		game.GameState.TasksState.TrainStation.OpenStation();
+		TrainStationMenu menu = Show(TrainStationMenu.Create());
+		TrainStationTrainCell cell = menu.GetComponentInChildren<TrainStationTrainCell>(true);
+		TrainStationCarCell car = cell.GetComponentInChildren<TrainStationCarCell>(true);
+		TrainState train = cell.State;
+		Assert.Equal(1, train.Steps[0].Request.Collectibles[50001]);
+
+		game.StateManager.TransactionManager.Give(Bricks(1));
+		cell.Button_Pack(car);
+		GameHost.RunFrames(30);
+		Assert.True(train.IsWaiting);
+
+		int gems = game.GameState.PlayerState.Gems, cash = game.GameState.PlayerState.Cash;
+		cell.Button_Speedup();
+		GameHost.RunFrames(30 * 5);
+		Assert.False(train.IsWaiting);
+		Assert.True(game.GameState.PlayerState.Gems < gems);
+		TrainManager.Instance.Update();
+		cell.Button_Collect(car);
+		GameHost.RunFrames(3);
+		Assert.Equal(cash + 150, game.GameState.PlayerState.Cash);
+		GameHost.Stop();
+	}
+}
