@@ -268,10 +268,10 @@ public class GameController : MonoBehaviour, ISaveGameLoader {
 	}
 
 	/// <summary>
-	/// Saves, tears the city down and boots again from the save.
+	/// Stops the bridge, tears the city down and boots again from the save. The game counts as not
+	/// loaded from here, so the offline bridge doesn't save over a save just deleted.
 	/// </summary>
 	public void ReloadGame() {
-		// Not loaded while reloading: the offline bridge's Stop must not save over a deleted save.
 		GameLoaded = false;
 		if (ELVIVEXGameBridge != null) {
 			ELVIVEXGameBridge.Stop();

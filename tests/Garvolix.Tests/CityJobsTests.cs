@@ -175,15 +175,22 @@ public class CityJobsTests
 	}
 
 	[Fact]
-	public void NamesOutsideTheLimitsOrWithoutLatinLettersAreRefused()
+	public void TheCityHallRefusesNamesOutsideTheLimitsOrWithoutLatinLetters()
 	{
 		GameController game = GameBoot.NewCity();
+		game.MenuManager.ShowMenu(CityHallMenu.Create());
+		GameHost.RunFrames(3);
+		CityHallMenu menu = (CityHallMenu)game.MenuManager.TopMenu;
+		InputField field = menu.GetComponentInChildren<InputField>();
 		foreach (string name in new[] { "", "abc", "A city name too long", "12345", "Città" }) {
-			string error = null;
-			game.StateManager.ChangeCityName(name, null, message => error = message);
-			Assert.NotNull(error);
+			field.text = name;
+			menu.OnNewNameEntered();
+			Assert.Equal("New City", game.GameState.CityState.CityName);
 		}
-		Assert.Equal("New City", game.GameState.CityState.CityName);
+		Assert.Equal("New City", field.text);
+		field.text = "Old Town 2";
+		menu.OnNewNameEntered();
+		Assert.Equal("Old Town 2", game.GameState.CityState.CityName);
 		GameHost.Stop();
 	}
 

@@ -257,6 +257,7 @@ public class ProgressJobsCityEventTests
 		menu.GetComponentInChildren<AdvisorMenuIssueResultHolder>(true).Button_Great();
 		Assert.Equal(gems + 3, Player.Gems);
 		Assert.True(events.CompletedEvents.ContainsKey(914400));
+		CloseMenus();
 		GameHost.Stop();
 	}
 
