@@ -3894,10 +3894,7 @@ public class StateManager
     public void TrainOrderSpeedup(TrainState train, Action onSuccess = null)
     {
         long time = (long) NanoTime.CurrentTime;
-        ResourceDictionary speedupCost = ResourceDictionary.Create(0,
-            Parameters.Instance.GetSpeedupGemsCostForDuration(train.ReturnTime - time));
-
-        void OnSuccess()
+        TakeSpeedupCost(train.ReturnTime - time, "TrainOrderSpeedup", speedupCost =>
         {
             long now = (long) NanoTime.CurrentTime;
             train.Speedup(now);
@@ -3910,17 +3907,22 @@ public class StateManager
 
             if (onSuccess != null)
                 onSuccess();
-        }
-
-        void OnFailure()
-        {
-            ShowRequiredMissingResourcesMenu(speedupCost, "TrainOrderSpeedup",
-                () => { TrainOrderSpeedup(train, onSuccess); });
-        }
-
-        TransactionManager.TakeIfPossible(speedupCost, OnSuccess, OnFailure);
+        }, () => { TrainOrderSpeedup(train, onSuccess); });
     }
     #endregion
+
+    /// <summary>
+    /// Takes the gem cost of the remaining time, then runs onPaid with it. When the gems are
+    /// missing, the missing-resources menu opens, and retry runs once they are bought.
+    /// </summary>
+    private void TakeSpeedupCost(long remaining, string purpose, Action<ResourceDictionary> onPaid, Action retry)
+    {
+        ResourceDictionary speedupCost = ResourceDictionary.Create(0,
+            Parameters.Instance.GetSpeedupGemsCostForDuration(remaining));
+
+        TransactionManager.TakeIfPossible(speedupCost, () => { onPaid(speedupCost); },
+            () => { ShowRequiredMissingResourcesMenu(speedupCost, purpose, retry); });
+    }
 
     /// <summary>
     /// Collects a business's contract leftovers (CollectContractLeftovers) and hands the granted
@@ -3948,10 +3950,7 @@ public class StateManager
             return;
 
         long time = (long) NanoTime.CurrentTime;
-        ResourceDictionary speedupCost = ResourceDictionary.Create(0,
-            Parameters.Instance.GetSpeedupGemsCostForDuration(order.OrderEndTime - time));
-
-        void OnSuccess()
+        TakeSpeedupCost(order.OrderEndTime - time, "AirportOrderSpeedup", speedupCost =>
         {
             long now = (long) NanoTime.CurrentTime;
             order.OrderEndTime = now;
@@ -3965,15 +3964,7 @@ public class StateManager
 
             if (onSuccess != null)
                 onSuccess();
-        }
-
-        void OnFailure()
-        {
-            ShowRequiredMissingResourcesMenu(speedupCost, "AirportOrderSpeedup",
-                () => { AirportOrderSpeedup(celebrity, onSuccess); });
-        }
-
-        TransactionManager.TakeIfPossible(speedupCost, OnSuccess, OnFailure);
+        }, () => { AirportOrderSpeedup(celebrity, onSuccess); });
     }
 
     /// <summary>
@@ -3984,10 +3975,7 @@ public class StateManager
     {
         PortOrderData port = GameState.TasksState.PortOrder;
         long time = (long) NanoTime.CurrentTime;
-        ResourceDictionary speedupCost = ResourceDictionary.Create(0,
-            Parameters.Instance.GetSpeedupGemsCostForDuration(port.PortConstructionStartTime + cityPort.Profile.Duration - time));
-
-        void OnSuccess()
+        TakeSpeedupCost(port.PortConstructionStartTime + cityPort.Profile.Duration - time, "PortConstructionSpeedup", speedupCost =>
         {
             port.SpeedupPortConstruction();
 
@@ -4001,15 +3989,7 @@ public class StateManager
 
             if (onSuccess != null)
                 onSuccess();
-        }
-
-        void OnFailure()
-        {
-            ShowRequiredMissingResourcesMenu(speedupCost, "PortConstructionSpeedup",
-                () => { PortConstructionSpeedup(cityPort, onSuccess); });
-        }
-
-        TransactionManager.TakeIfPossible(speedupCost, OnSuccess, OnFailure);
+        }, () => { PortConstructionSpeedup(cityPort, onSuccess); });
     }
 
     /// <summary>

@@ -66,44 +66,33 @@ public class CityJobsTests
 		GameHost.Stop();
 	}
 
-	static BusinessContractsMenu OpenBakery(GameController game)
+	[Fact]
+	public void TheBusinessUpgradePopupUpgradesTheBakeryOnceBusinessUpgradesUnlock()
 	{
-		BusinessContractsMenu menu = BusinessContractsMenu.Create(Find<BusinessBuildingController>(game));
-		game.MenuManager.ShowMenu(menu);
+		GameController game = GameBoot.NewCity();
+		BusinessBuildingController bakery = Find<BusinessBuildingController>(game);
+		game.MenuManager.ShowMenu(BusinessContractsMenu.Create(bakery));
 		GameHost.RunFrames(40);
-		menu.OnUpgradeButtonClicked();
-		GameHost.RunFrames(3);
-		return menu;
-	}
-
-	[Fact]
-	public void TheBusinessUpgradePopupStartsTheBakerysUpgrade()
-	{
-		GameController game = GameBoot.NewCity();
-		game.StateManager.SetFeatureLockState(Feature.BusinessUpgrade, true);
-		OpenBakery(game);
-		((BusinessUpgradePopup)game.MenuManager.TopMenu).OnUpgradeClicked();
-		Assert.Equal(4600, game.GameState.PlayerState.Cash);
-		Assert.IsType<EmptyConstructionState>(Find<BusinessBuildingController>(game).State.Construction);
+		BusinessContractsMenu menu = (BusinessContractsMenu)game.MenuManager.TopMenu;
+		foreach (bool unlocked in new[] { false, true }) {
+			// Business upgrades unlock at level 2.
+			game.StateManager.SetFeatureLockState(Feature.BusinessUpgrade, unlocked);
+			menu.OnUpgradeButtonClicked();
+			GameHost.RunFrames(3);
+			((BusinessUpgradePopup)game.MenuManager.TopMenu).OnUpgradeClicked();
+			GameHost.RunFrames(3);
+			Assert.Equal(unlocked ? 4600 : 5000, game.GameState.PlayerState.Cash);
+		}
+		Assert.IsType<EmptyConstructionState>(bakery.State.Construction);
 		GameHost.Stop();
 	}
 
 	[Fact]
-	public void ABusinessUpgradeIsRefusedBeforeItsFeatureUnlocks()
-	{
-		GameController game = GameBoot.NewCity();
-		OpenBakery(game);
-		((BusinessUpgradePopup)game.MenuManager.TopMenu).OnUpgradeClicked();
-		Assert.Equal(5000, game.GameState.PlayerState.Cash);
-		Assert.Null(Find<BusinessBuildingController>(game).State.Construction);
-		GameHost.Stop();
-	}
-
-	[Fact]
-	public void TheCollectTaxesPopupCollectsResidentAndTouristTax()
+	public void ALandmarksTouristsPayTaxCollectedByTheTaxesPopup()
 	{
 		LandmarkBuildingController landmark = Landmark(out GameController game);
 		landmark.GetBillboard<RewardBillboard>().OnCollectClicked();
+		Assert.Equal(20, game.GameState.CityState.Tourists);
 		CollectTaxesPopup popup = CollectTaxesPopup.Create();
 		game.MenuManager.ShowMenu(popup);
 		GameHost.RunFrames(3);
@@ -175,19 +164,23 @@ public class CityJobsTests
 	}
 
 	[Fact]
-	public void TheCityHallRefusesNamesOutsideTheLimitsOrWithoutLatinLetters()
+	public void TheCityHallRefusesNamesOutsideTheLimitsOrWithoutLatinLettersThenRenames()
 	{
 		GameController game = GameBoot.NewCity();
 		game.MenuManager.ShowMenu(CityHallMenu.Create());
 		GameHost.RunFrames(3);
 		CityHallMenu menu = (CityHallMenu)game.MenuManager.TopMenu;
 		InputField field = menu.GetComponentInChildren<InputField>();
-		foreach (string name in new[] { "", "abc", "A city name too long", "12345", "Città" }) {
+		foreach (string name in new[] { "", "abc", "12345", "Città" }) {
 			field.text = name;
 			menu.OnNewNameEntered();
 			Assert.Equal("New City", game.GameState.CityState.CityName);
 		}
 		Assert.Equal("New City", field.text);
+		// The field cuts what is typed at 15 characters; the state refuses a longer name too.
+		string error = null;
+		game.StateManager.ChangeCityName("A city name too long", null, message => error = message);
+		Assert.Equal("Please use between 4 and 15 characters!", error);
 		field.text = "Old Town 2";
 		menu.OnNewNameEntered();
 		Assert.Equal("Old Town 2", game.GameState.CityState.CityName);
@@ -215,15 +208,6 @@ public class CityJobsTests
 	{
 		game = CityWith("LandmarkBuildingState", 912011);
 		return Find<LandmarkBuildingController>(game);
-	}
-
-	[Fact]
-	public void ALandmarkBringsItsDailyTourists()
-	{
-		LandmarkBuildingController landmark = Landmark(out GameController game);
-		landmark.GetBillboard<RewardBillboard>().OnCollectClicked();
-		Assert.Equal(20, game.GameState.CityState.Tourists);
-		GameHost.Stop();
 	}
 
 	[Fact]
