@@ -38,11 +38,10 @@ namespace Garvolix.Verification
 			packageName = _packageName;
 			udid = _udid;
 			username = _username;
-			// The configuration can point the verification server elsewhere (e.g. at this machine).
-			if (!string.IsNullOrEmpty(NanoConfiguration.Instance.VerificationServerUrl)) {
-				SERVER_URL = NanoConfiguration.Instance.VerificationServerUrl;
-			}
 		}
+
+		// The configuration can point the verification server elsewhere (e.g. at this machine); it is read per request.
+		static string ServerUrl() { string url = NanoConfiguration.Instance.VerificationServerUrl; return string.IsNullOrEmpty(url) ? SERVER_URL : url; }
 			
 		public interface OnPayloadRecievedListener : OnResponseErrorListener
 		{
@@ -225,7 +224,7 @@ namespace Garvolix.Verification
 			WebResponse webResponse = null;
 			try
 			{
-				WebRequest request = WebRequest.Create(SERVER_URL + serverSuffix);
+				WebRequest request = WebRequest.Create(ServerUrl() + serverSuffix);
 				request.ContentType = "application/json";
 				request.Method = "POST";
 				Stream postStream = request.GetRequestStream();
@@ -265,7 +264,7 @@ namespace Garvolix.Verification
 		{
 			response.Reset ();
 
-			var request = UnityWebRequest.Put (SERVER_URL + serverSuffix, data);
+			var request = UnityWebRequest.Put (ServerUrl() + serverSuffix, data);
 			request.SetRequestHeader ("ContentType", "application/json");
 			request.method = "POST";
 			yield return request.Send();

@@ -81,7 +81,7 @@ namespace UnityEngine.Networking
 			if (url != null && Uri.TryCreate(url, UriKind.Absolute, out uri) && uri.IsFile) {
 				string path = uri.LocalPath;
 				if (File.Exists(path)) {
-					byte[] data = method == kHttpVerbGET ? File.ReadAllBytes(path) : new byte[0];
+					byte[] data = method == kHttpVerbHEAD ? new byte[0] : File.ReadAllBytes(path);
 					responseCode = 200;
 					downloadedBytes = (ulong)data.Length;
 					if (downloadHandler != null) downloadHandler.Receive(data);

@@ -1,0 +1,90 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+/// <summary>The market (job A15) run from a tap on the market building through its menu's tabs.</summary>
+public class MarketMenuJobsTests
+{
+	/// <summary>Boots the default save with a market building (919001) at (30, 20).</summary>
+	static GameController CityWithMarket()
+	{
+		string market = "\"20000\": { \"CLASS\": \"CityBuildingState\", \"objectId\": 20000, \"profileId\": 919001, "
+			+ "\"passedUpgrades\": [919001], \"positionOnGrid\": { \"x\": 30, \"y\": 20 }, \"isPowered\": true },";
+		string dataPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "garvolix-test-" + Guid.NewGuid().ToString("N"))).FullName;
+		string save = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Config", "DefaultSave.json"))
+			.Replace("\"levelObjects\": {", "\"levelObjects\": {" + market);
+		File.WriteAllText(Path.Combine(dataPath, SaveGameController.SaveGameFilename + ".sav"), save);
+		GameController game = GameBoot.NewCity(dataPath);
+		for (int i = 0; i < 5 && game.MenuManager.TopMenu != null; i++) { game.MenuManager.TopMenu.ExitMenu(); GameHost.RunFrames(30); }
+		return game;
+	}
+
+	static void Tap(GameController game)
+	{
+		game.LevelController.GetComponentsInChildren<MarketBuildingController>().Single().OnTap();
+		GameHost.RunFrames(30);
+	}
+
+	/// <summary>The first pooled offer cell of a tab (MarketMenu.prefab nests each tab's cells under a holder).</summary>
+	static CollectibleMenuOfferCell Cell(MarketMenu menu, string holder)
+	{
+		return menu.transform.Find(holder).GetChild(0).GetComponent<CollectibleMenuOfferCell>();
+	}
+
+	[Fact]
+	public void TheMarketMenuBuysASlotAndAnOfferThenPutsItOnSale()
+	{
+		GameController game = CityWithMarket();
+		game.StateManager.SetFeatureLockState(Feature.Market, true);
+		PlayerState player = game.GameState.PlayerState;
+		CityState city = game.GameState.CityState;
+		Tap(game);
+		MarketMenu menu = Assert.IsType<MarketMenu>(game.MenuManager.TopMenu);
+
+		// No slot is free: the first buy slot costs gems, then its offer is bought.
+		CollectibleMenuBuyTab buy = menu.GetComponentInChildren<CollectibleMenuBuyTab>(true);
+		int gems = player.Gems;
+		buy.Button_BuySlot();
+		GameHost.RunFrames(30);
+		Assert.Equal(1, city.MarketBuySlotCount);
+		Assert.Equal(gems - Parameters.Instance.GetGemCostForMarketBuySlot(0), player.Gems);
+		CollectibleMenuOfferCell offerCell = Cell(menu, "buyCells");
+		IMarketOffer offer = offerCell.Offer;
+		int cash = player.Cash;
+		buy.Button_BuyOffer(offerCell);
+		GameHost.RunFrames(30);
+		Assert.True(offer.IsBought);
+		Assert.Equal(cash - offer.Cost.Cash, player.Cash);
+		int items = offer.Resource.NumberOfCollectibles();
+		Assert.Equal(items, city.NumberOfCollectibles());
+
+		// The sell tab's first slot is bought, its cell opens the sale form, the stored item is picked and put on sale.
+		menu.Button_SellClicked();
+		GameHost.RunFrames(30);
+		menu.GetComponentInChildren<CollectibleMenuSellTab>(true).Button_BuySlot();
+		GameHost.RunFrames(30);
+		menu.Button_SetForSale(Cell(menu, "sellCells"));
+		GameHost.RunFrames(60);
+		CollectibleMenuSetForSaleTab sale = menu.GetComponentInChildren<CollectibleMenuSetForSaleTab>(true);
+		sale.Button_SelectCollectible(sale.GetComponentsInChildren<ResourceLayoutCell>().First(c => c.Resource.ID > 0));
+		sale.Button_PutOnSale();
+		GameHost.RunFrames(60);
+		IMarketOffer mine = Assert.Single(OfflineMarketManager.Instance.GetMyOffers()).Value;
+		Assert.Equal(city.NumberOfCollectibles(), items - 1);
+		Assert.Equal(1, mine.Resource.NumberOfCollectibles());
+		Assert.True(menu.GetComponentInChildren<CollectibleMenuSellTab>().gameObject.activeInHierarchy);
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void BeforeItsLevelTheMarketTapOpensNoMenu()
+	{
+		GameController game = CityWithMarket();
+		Assert.False(game.GameState.PlayerState.IsUnlocked(Feature.Market));
+		Tap(game);
+		Assert.Null(game.MenuManager.TopMenu);
+		Assert.Null(MarketMenu.CreateWithBuyTab());
+		GameHost.Stop();
+	}
+}
