@@ -141,16 +141,13 @@ public class SocialJobsSocialMenuTests
 
 public class SocialJobsSettingsTests
 {
-	/// <summary>The prefab's open animation (no animation runs here): its state behaviour, and its end.</summary>
+	/// <summary>Opens the settings from the HUD button and runs the frames of its open animation.</summary>
 	static SettingsMenu OpenSettings(GameController game)
 	{
 		game.MenuManager.ClearMenus();
 		((HudMainMenu)game.MenuManager.HudMenu).OnSettingsButtonClicked();
 		SettingsMenu menu = Assert.IsType<SettingsMenu>(game.MenuManager.TopMenu);
-		MenuOpenAnimationBehaviour open = ScriptableObject.CreateInstance<MenuOpenAnimationBehaviour>();
-		menu.GetComponent<Animator>().AddBehaviour(open);
 		GameHost.RunFrames(3);
-		open.OnStateExit(menu.GetComponent<Animator>(), default(AnimatorStateInfo), 0);
 		return menu;
 	}
 

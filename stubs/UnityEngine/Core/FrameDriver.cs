@@ -54,6 +54,7 @@ namespace UnityEngine
 				if (mb.m_Destroyed || !mb.m_Started || !mb.m_EnableCalled || !mb.m_GameObject.activeInHierarchy) continue;
 				Messages.Send(mb, "Update");
 			}
+			Animator.Tick();
 			Invokes.Tick();
 			Coroutines.Tick(false);
 			Action<float, float> tween = TweenStep;

@@ -202,6 +202,32 @@ namespace UnityEngine
 			if (nest != null) {
 				foreach (JProperty child in nest.Properties()) PrefabPlaceholders.Nest(prefab, child.Name, (string)child.Value);
 			}
+			return ApplyFolderDefault(path, prefab, root["animator"] as JObject);
+		}
+
+		/// <summary>A "_default.prefab" file in the prefab's folder or a folder above it, {"for": "BaseTypeName", "animator": {...}},
+		/// applies to every prefab there carrying a component of that type, as all the menus' prefabs share one animator setup.
+		/// "animator": {"Bool": "BehaviourType", "!Bool": "BehaviourType"} puts those state machine behaviours on the prefab's
+		/// Animator, the state of each entered when the bool becomes true ("Bool") or false ("!Bool"); the first is the entry
+		/// state (see Animator). A prefab's own "animator" replaces the default's.</summary>
+		static GameObject ApplyFolderDefault(string path, GameObject prefab, JObject animator)
+		{
+			for (string folder = path.Trim('/'); animator == null && folder.LastIndexOf('/') > 0; ) {
+				folder = folder.Substring(0, folder.LastIndexOf('/'));
+				string file = FindFile(folder + "/_default", ".prefab");
+				if (file == null || !file.EndsWith(".prefab", StringComparison.OrdinalIgnoreCase)) continue;
+				JObject defaults = JObject.Parse(File.ReadAllText(file));
+				foreach (Component c in prefab.GetComponents<Component>()) {
+					for (Type t = c.GetType(); t != null; t = t.BaseType) if (t.Name == (string)defaults["for"]) animator = defaults["animator"] as JObject;
+				}
+				break;
+			}
+			if (animator == null) return prefab;
+			Animator an = prefab.GetComponent<Animator>() ?? (Animator)PrefabPlaceholders.AddFilled(prefab, typeof(Animator));
+			foreach (JProperty state in animator.Properties()) {
+				StateMachineBehaviour b = ScriptableObject.CreateInstance((string)state.Value) as StateMachineBehaviour;
+				if (b != null) an.AddBehaviour(b, state.Name.TrimStart('!'), !state.Name.StartsWith("!"));
+			}
 			return prefab;
 		}
 
@@ -231,10 +257,10 @@ namespace UnityEngine
 				GameObject prefab = LoadPrefabFile(path, name);
 				if (prefab != null) return type == typeof(GameObject) ? (Object)prefab : prefab.GetComponent(type);
 			}
-			if (type == typeof(GameObject)) return PrefabPlaceholders.CreatePrefab(name, null);
+			if (type == typeof(GameObject)) return ApplyFolderDefault(path, PrefabPlaceholders.CreatePrefab(name, null), null);
 			if (typeof(Component).IsAssignableFrom(type)) {
 				if (!PrefabPlaceholders.CanAdd(type)) return null;
-				return PrefabPlaceholders.CreatePrefab(name, type).GetComponent(type);
+				return ApplyFolderDefault(path, PrefabPlaceholders.CreatePrefab(name, type), null).GetComponent(type);
 			}
 			if (type == typeof(Object)) {
 				if (FindFile(path, null) != null) return LoadText(path);

@@ -1,4 +1,8 @@
 // Stands in for Unity's Animator, AnimatorStateInfo, StateMachineBehaviour, RuntimeAnimatorController, AnimationClip and Animation: parameters and the current state are kept; no animation runs.
+// A state machine behaviour may be bound to a bool parameter's value (AddBehaviour(b, "Opened", true), as a prefab file's
+// "animator" key does): its state is entered (OnStateEnter) when the bool takes that value, and its animation ends one frame
+// later (OnStateExit, from the frame driver's Update). The first bound state is the entry state: its bool starts with its
+// value and the state is entered in the first frame the animator is active, as the engine plays a controller's default state.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -23,6 +27,10 @@ namespace UnityEngine
 		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 		public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+
+		/// <summary>The bool parameter and value whose change enters this behaviour's state (null: never entered).</summary>
+		internal string m_Bool;
+		internal bool m_Value;
 	}
 
 	public struct AnimatorStateInfo
@@ -50,9 +58,15 @@ namespace UnityEngine
 		readonly Dictionary<string, int> m_Ints = new Dictionary<string, int>();
 		readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
 		readonly HashSet<string> m_Triggers = new HashSet<string>();
-		readonly List<StateMachineBehaviour> m_Behaviours = new List<StateMachineBehaviour>();
+		// Not readonly, so a copy (Instantiate) keeps its controller's behaviours; what plays is the copy's own.
+		List<StateMachineBehaviour> m_Behaviours = new List<StateMachineBehaviour>();
+		readonly List<StateMachineBehaviour> m_Playing = new List<StateMachineBehaviour>();
+		static readonly List<Animator> s_New = new List<Animator>();
+		static readonly List<Animator> s_Playing = new List<Animator>();
 		readonly Dictionary<int, AnimatorStateInfo> m_States = new Dictionary<int, AnimatorStateInfo>();
 		RuntimeAnimatorController m_Controller;
+
+		public Animator() { s_New.Add(this); }
 
 		/// <summary>The controller, a blank one (no clips) until one is set.</summary>
 		public RuntimeAnimatorController runtimeAnimatorController {
@@ -78,8 +92,20 @@ namespace UnityEngine
 		}
 		public float speed { get; set; } = 1f;
 
-		public void SetBool(string name, bool value) { m_Bools[name] = value; }
-		public bool GetBool(string name) { bool b; return m_Bools.TryGetValue(name, out b) && b; }
+		public void SetBool(string name, bool value) {
+			bool old = GetBool(name);
+			m_Bools[name] = value;
+			if (old == value) return;
+			foreach (StateMachineBehaviour b in m_Behaviours) if (b.m_Bool == name && b.m_Value == value) Enter(b);
+		}
+
+		/// <summary>An unset bool is false, or the entry state's value for the entry state's bool.</summary>
+		public bool GetBool(string name) {
+			bool b;
+			if (m_Bools.TryGetValue(name, out b)) return b;
+			StateMachineBehaviour entry = Entry();
+			return entry != null && entry.m_Bool == name && entry.m_Value;
+		}
 
 		public void SetInteger(string name, int value) { m_Ints[name] = value; }
 		public int GetInteger(string name) { int i; return m_Ints.TryGetValue(name, out i) ? i : 0; }
@@ -125,6 +151,48 @@ namespace UnityEngine
 
 		/// <summary>Stands in for a behaviour placed on a state in the editor (tests and the host add them).</summary>
 		public void AddBehaviour(StateMachineBehaviour behaviour) { m_Behaviours.Add(behaviour); }
+
+		/// <summary>A behaviour on the state entered when the bool parameter takes the value.</summary>
+		public void AddBehaviour(StateMachineBehaviour behaviour, string boolName, bool value) {
+			behaviour.m_Bool = boolName;
+			behaviour.m_Value = value;
+			m_Behaviours.Add(behaviour);
+			if (!s_New.Contains(this)) s_New.Add(this);
+		}
+
+		StateMachineBehaviour Entry() {
+			foreach (StateMachineBehaviour b in m_Behaviours) if (b.m_Bool != null) return b;
+			return null;
+		}
+
+		void Enter(StateMachineBehaviour b) {
+			b.OnStateEnter(this, GetCurrentAnimatorStateInfo(0), 0);
+			m_Playing.Add(b);
+			if (!s_Playing.Contains(this)) s_Playing.Add(this);
+		}
+
+		/// <summary>Once a frame (FrameDriver, after Update): the states entered a frame ago end, then new animators enter their entry state.</summary>
+		internal static void Tick() {
+			foreach (Animator a in s_Playing.ToArray()) {
+				if (a.m_Destroyed) { s_Playing.Remove(a); continue; }
+				if (!a.isActiveAndEnabled) continue;
+				StateMachineBehaviour[] ending = a.m_Playing.ToArray();
+				a.m_Playing.RemoveRange(0, ending.Length);
+				if (a.m_Playing.Count == 0) s_Playing.Remove(a);
+				foreach (StateMachineBehaviour b in ending) {
+					// As in the engine, a behaviour's exception is logged and the frame goes on.
+					try { b.OnStateExit(a, a.GetCurrentAnimatorStateInfo(0), 0); } catch (System.Exception e) { Debug.LogException(e); }
+				}
+			}
+			Animator[] fresh = s_New.ToArray();
+			s_New.Clear();
+			foreach (Animator a in fresh) {
+				StateMachineBehaviour entry = a.Entry();
+				if (a.m_Destroyed || a.m_GameObject == null || entry == null || a.m_GameObject.IsAssetObject) continue;
+				if (!a.isActiveAndEnabled) { if (!s_New.Contains(a)) s_New.Add(a); continue; }
+				if (a.GetBool(entry.m_Bool) == entry.m_Value) a.Enter(entry);
+			}
+		}
 	}
 
 	/// <summary>The legacy Animation component (nothing is played here).</summary>
