@@ -31,11 +31,23 @@ public abstract class BuildingPinBillboard<T> : BillboardBaseMenu where T : Buil
 	}
 
 	/// <summary>
-	/// Clears the tooltip and forwards the tap to the building, while it exists.
+	/// The sound a tap plays; a pin without one clears the tooltip instead.
 	/// </summary>
-	public virtual void OnClick() {
+	protected virtual string TapSound {
+		get { return null; }
+	}
+
+	/// <summary>
+	/// Plays the tap sound, or clears the tooltip, and forwards the tap to the building, while it
+	/// exists.
+	/// </summary>
+	public void OnClick() {
 		if (targetBuilding != null) {
-			MenuManager.Instance.BillboardManager.ClearTooltip();
+			if (TapSound != null) {
+				SoundManager.Instance.PlaySoundEffect(TapSound, false, 0f, false);
+			} else {
+				MenuManager.Instance.BillboardManager.ClearTooltip();
+			}
 			targetBuilding.OnTap();
 		}
 	}

@@ -1,29 +1,13 @@
-using UnityEngine;
-
-public class PortOrderCompleteBillboard : BillboardBaseMenu {
-	protected CityPortBuildingController targetBuilding;
-
-	/// <summary>
-	/// Keeps the building so a tap forwards to it. A building that has since been destroyed makes
-	/// the tap do nothing.
-	/// </summary>
+/// <summary>
+/// Completed port order pin, beside its airport twin: keeps the port so a tap forwards to it; a
+/// port that has since been destroyed makes the tap do nothing.
+/// </summary>
+public class PortOrderCompleteBillboard : BuildingPinBillboard<CityPortBuildingController> {
 	public static PortOrderCompleteBillboard Create(CityPortBuildingController building) {
-		PortOrderCompleteBillboard billboard = Load<PortOrderCompleteBillboard>();
-		billboard.TrackedObject = building.gameObject;
-		billboard.Offset = building.GetTopPosition();
-		billboard.targetBuilding = building;
-
-		return billboard;
+		return CreateOver<PortOrderCompleteBillboard>(building);
 	}
 
-	public void OnClick() {
-		if(targetBuilding != null) {
-			SoundManager.Instance.PlaySoundEffect("mycity_quest_tap_new_quest_pin", false, 0f, false);
-			targetBuilding.OnTap();
-		}
+	protected override string TapSound {
+		get { return "mycity_quest_tap_new_quest_pin"; }
 	}
-
-    public override void RefreshOffset() {
-        Offset = targetBuilding.GetTopPosition();
-    }
 }

@@ -1,28 +1,13 @@
-using UnityEngine;
-
-public class PortOrderNewBillboard : BillboardBaseMenu {
-	protected CityPortBuildingController targetBuilding;
-
-	/// <summary>
-	/// Anchors at the building's top position and forwards taps to it while the building exists.
-	/// </summary>
+/// <summary>
+/// New port order pin, beside its airport twin: anchored at the port's top position, a tap plays
+/// the pin sound and forwards to the port while it exists.
+/// </summary>
+public class PortOrderNewBillboard : BuildingPinBillboard<CityPortBuildingController> {
 	public static PortOrderNewBillboard Create(CityPortBuildingController building) {
-		PortOrderNewBillboard billboard = Load<PortOrderNewBillboard>();
-		billboard.TrackedObject = building.gameObject;
-		billboard.Offset = building.GetTopPosition();
-		billboard.targetBuilding = building;
-
-		return billboard;
+		return CreateOver<PortOrderNewBillboard>(building);
 	}
 
-	public void OnClick() {
-		if(targetBuilding != null) {
-			SoundManager.Instance.PlaySoundEffect("mycity_quest_tap_new_quest_pin", false, 0f, false);
-			targetBuilding.OnTap();
-		}
-	}
-
-	public override void RefreshOffset() {
-		Offset = targetBuilding.GetTopPosition();
+	protected override string TapSound {
+		get { return "mycity_quest_tap_new_quest_pin"; }
 	}
 }
