@@ -56,8 +56,7 @@ public static class GameHost
 			node.SetActive(false);
 			node.transform.position = building.position;
 			foreach (var part in building.parts) {
-				GameObject child = part.component == null ? new GameObject(part.name)
-					: ((Component)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/" + part.component.Name, part.component))).gameObject;
+				GameObject child = part.component == null ? new GameObject(part.name) : FromPrefab(part.component).gameObject;
 				child.name = part.name;
 				child.transform.SetParent(node.transform, false);
 			}
@@ -80,9 +79,15 @@ public static class GameHost
 		root.SetActive(true);
 
 		foreach (Type sceneObject in SceneObjects) {
-			UnityEngine.Object.Instantiate(Resources.Load("Prefabs/" + sceneObject.Name, sceneObject));
+			FromPrefab(sceneObject);
 		}
 		return game;
+	}
+
+	/// <summary>A scene object of that component, from its prefab "Prefabs/TypeName".</summary>
+	static Component FromPrefab(Type component)
+	{
+		return (Component)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/" + component.Name, component));
 	}
 
 	/// <summary>Runs frames of the given length.</summary>

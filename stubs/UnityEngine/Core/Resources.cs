@@ -163,10 +163,8 @@ namespace UnityEngine
 				foreach (JProperty field in arrays.Properties()) {
 					List<Type> types = new List<Type>();
 					foreach (JToken element in field.Value) {
-						foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies()) {
-							Type t = assembly.GetType((string)element);
-							if (t != null) { types.Add(t); break; }
-						}
+						Type t = FindType((string)element);
+						if (t != null) types.Add(t);
 					}
 					// "child/field" names the array field of a child's component.
 					int slash = field.Name.LastIndexOf('/');
@@ -235,14 +233,19 @@ namespace UnityEngine
 		{
 			if (names == null) return;
 			foreach (JToken component in names) {
-				foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies()) {
-					Type t = assembly.GetType((string)component);
-					if (t != null) {
-						PrefabPlaceholders.AddFilled(go, t);
-						break;
-					}
-				}
+				Type t = FindType((string)component);
+				if (t != null) PrefabPlaceholders.AddFilled(go, t);
 			}
+		}
+
+		/// <summary>The type of that full name in any loaded assembly, or null.</summary>
+		static Type FindType(string fullName)
+		{
+			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies()) {
+				Type t = assembly.GetType(fullName);
+				if (t != null) return t;
+			}
+			return null;
 		}
 
 		static Object LoadUncached(string path, Type type)
