@@ -618,12 +618,7 @@ namespace NanoUtils
 		/// </summary>
 		public static Tweener DOCountInt(Text label, int from, int to, float duration, string format)
 		{
-			int value = from;
-			label.text = string.Format(format, value);
-			return DOTween.To(() => value, x => {
-				value = x;
-				label.text = string.Format(format, x);
-			}, to, duration);
+			return DOCount(label, from, to, duration, x => string.Format(format, x));
 		}
 
 		/// <summary>
@@ -632,11 +627,16 @@ namespace NanoUtils
 		/// </summary>
 		public static Tweener DOCountIntShort(Text label, int from, int to, float duration)
 		{
+			return DOCount(label, from, to, duration, x => NanoText.ToShortNumberString(x));
+		}
+
+		private static Tweener DOCount(Text label, int from, int to, float duration, Func<int, string> text)
+		{
 			int value = from;
-			label.text = NanoText.ToShortNumberString(value);
+			label.text = text(value);
 			return DOTween.To(() => value, x => {
 				value = x;
-				label.text = NanoText.ToShortNumberString(x);
+				label.text = text(x);
 			}, to, duration);
 		}
 
