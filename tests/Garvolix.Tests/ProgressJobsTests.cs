@@ -129,6 +129,9 @@ public class ProgressJobsQuestTests
 		Assert.Null(reward);
 		Quests.ActiveQuestData timed = tasks.ActiveQuests[914101];
 		game.QuestManager.View(914101, null);
+		// Its step asks for two visits.
+		VisitCityHall();
+		Assert.False(timed.IsRewardReady);
 		game.StateManager.ChangeTime(7200);
 		game.QuestManager.UpdateQuests();
 		Assert.True(timed.IsExpired);
