@@ -1,25 +1,9 @@
-using System;
-using System.IO;
 using System.Linq;
 using Xunit;
 
 /// <summary>The market (job A15) run from a tap on the market building through its menu's tabs.</summary>
 public class MarketMenuJobsTests
 {
-	/// <summary>Boots the default save with a market building (919001) at (30, 20).</summary>
-	static GameController CityWithMarket()
-	{
-		string market = "\"20000\": { \"CLASS\": \"CityBuildingState\", \"objectId\": 20000, \"profileId\": 919001, "
-			+ "\"passedUpgrades\": [919001], \"positionOnGrid\": { \"x\": 30, \"y\": 20 }, \"isPowered\": true },";
-		string dataPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "garvolix-test-" + Guid.NewGuid().ToString("N"))).FullName;
-		string save = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Config", "DefaultSave.json"))
-			.Replace("\"levelObjects\": {", "\"levelObjects\": {" + market);
-		File.WriteAllText(Path.Combine(dataPath, SaveGameController.SaveGameFilename + ".sav"), save);
-		GameController game = GameBoot.NewCity(dataPath);
-		for (int i = 0; i < 5 && game.MenuManager.TopMenu != null; i++) { game.MenuManager.TopMenu.ExitMenu(); GameHost.RunFrames(30); }
-		return game;
-	}
-
 	static void Tap(GameController game)
 	{
 		game.LevelController.GetComponentsInChildren<MarketBuildingController>().Single().OnTap();
@@ -35,7 +19,7 @@ public class MarketMenuJobsTests
 	[Fact]
 	public void TheMarketMenuBuysASlotAndAnOfferThenPutsItOnSale()
 	{
-		GameController game = CityWithMarket();
+		GameController game = BuildingJobs.Boot();
 		game.StateManager.SetFeatureLockState(Feature.Market, true);
 		PlayerState player = game.GameState.PlayerState;
 		CityState city = game.GameState.CityState;
@@ -80,7 +64,7 @@ public class MarketMenuJobsTests
 	[Fact]
 	public void BeforeItsLevelTheMarketTapOpensNoMenu()
 	{
-		GameController game = CityWithMarket();
+		GameController game = BuildingJobs.Boot();
 		Assert.False(game.GameState.PlayerState.IsUnlocked(Feature.Market));
 		Tap(game);
 		Assert.Null(game.MenuManager.TopMenu);
