@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,24 +11,29 @@ public class CityJobsTests
 		return game.LevelController.GetComponentsInChildren<T>().Single();
 	}
 
-	/// <summary>Boots a city whose save is the default one with one more building.</summary>
-	static GameController CityWith(string stateClass, int profileId, string tasksStateJson = "{}")
+	/// <summary>Builds from the construction menu in a new city, just below the powered road, and collects the finished construction.</summary>
+	static T Build<T>(ConstructionMenuCategory category, int profileId, out GameController game) where T : BuildingController
 	{
-		string building = $"\"20000\": {{ \"CLASS\": \"{stateClass}\", \"objectId\": 20000, \"profileId\": {profileId}, "
-			+ $"\"passedUpgrades\": [{profileId}], \"positionOnGrid\": {{ \"x\": 30, \"y\": 20 }}, \"isPowered\": true }},";
-		string dataPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "garvolix-test-" + Guid.NewGuid().ToString("N"))).FullName;
-		string save = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Config", "DefaultSave.json"))
-			.Replace("\"levelObjects\": {", "\"levelObjects\": {" + building).Replace("\"tasksState\": {}", "\"tasksState\": " + tasksStateJson);
-		File.WriteAllText(Path.Combine(dataPath, SaveGameController.SaveGameFilename + ".sav"), save);
-		return GameBoot.NewCity(dataPath);
+		game = BuildingJobs.Boot();
+		int y = 19 - (int)GameProfile.Instance.GetProfile<BuildingProfile>(profileId).SizeOnGrid.y;
+		T building = BuildingJobs.Place<T>(game, category, profileId, 20, y);
+		game.StateManager.ChangeTime(61);
+		GameHost.RunFrames(3);
+		building.OnTap();
+		GameHost.RunFrames(30);
+		ProgressJobs.CloseMenus();
+		return building;
 	}
 
+	/// <summary>Houses become upgradeable at level 2: the player taps the house's upgradeable billboard.</summary>
 	static ResidentialUpgradeMenu OpenHouseUpgrade(GameController game)
 	{
-		ResidentialUpgradeMenu menu = ResidentialUpgradeMenu.Create(Find<ResidentialBuildingController>(game));
-		game.MenuManager.ShowMenu(menu);
+		ProgressJobs.LevelUp(game);
+		GameHost.RunFrames(20, 1f);
+		ProgressJobs.CloseMenus();
+		Find<ResidentialBuildingController>(game).GetBillboard<UpgradeableBillboard>().OnClick();
 		GameHost.RunFrames(40);
-		return menu;
+		return (ResidentialUpgradeMenu)game.MenuManager.TopMenu;
 	}
 
 	[Fact]
@@ -40,8 +43,10 @@ public class CityJobsTests
 		ResidentialBuildingController house = Find<ResidentialBuildingController>(game);
 		Assert.Equal(63000, game.GameState.CityState.CityStatus.ProfileId);
 
-		OpenHouseUpgrade(game).OnUpgradeClicked();
-		Assert.Equal(4700, game.GameState.PlayerState.Cash);
+		ResidentialUpgradeMenu menu = OpenHouseUpgrade(game);
+		int cash = game.GameState.PlayerState.Cash;
+		menu.OnUpgradeClicked();
+		Assert.Equal(cash - 300, game.GameState.PlayerState.Cash);
 		Assert.IsType<ShapeConstructionState>(house.State.Construction);
 
 		game.StateManager.ChangeTime(61);
@@ -59,8 +64,9 @@ public class CityJobsTests
 	public void AnUpgradeIsRefusedWhenCashIsShort()
 	{
 		GameController game = GameBoot.NewCity();
-		game.StateManager.TransactionManager.Take(ResourceDictionary.Create(4900));
-		OpenHouseUpgrade(game).OnUpgradeClicked();
+		ResidentialUpgradeMenu menu = OpenHouseUpgrade(game);
+		game.StateManager.TransactionManager.Take(ResourceDictionary.Create(game.GameState.PlayerState.Cash - 100));
+		menu.OnUpgradeClicked();
 		Assert.Null(Find<ResidentialBuildingController>(game).State.Construction);
 		Assert.Equal(100, game.GameState.PlayerState.Cash);
 		GameHost.Stop();
@@ -90,15 +96,16 @@ public class CityJobsTests
 	[Fact]
 	public void ALandmarksTouristsPayTaxCollectedByTheTaxesPopup()
 	{
-		LandmarkBuildingController landmark = Landmark(out GameController game);
+		LandmarkBuildingController landmark = Build<LandmarkBuildingController>(ConstructionMenuCategory.Decorations, 911104, out GameController game);
 		landmark.GetBillboard<RewardBillboard>().OnCollectClicked();
-		Assert.Equal(20, game.GameState.CityState.Tourists);
+		Assert.Equal(10, game.GameState.CityState.Tourists);
 		CollectTaxesPopup popup = CollectTaxesPopup.Create();
 		game.MenuManager.ShowMenu(popup);
 		GameHost.RunFrames(3);
+		int cash = game.GameState.PlayerState.Cash;
 		popup.Button_Collect();
-		// A day's tax: 5 for 10 residents and 10 for 20 tourists.
-		Assert.Equal(5015, game.GameState.PlayerState.Cash);
+		// A day's tax: 5 for 10 residents and 5 for 10 tourists.
+		Assert.Equal(cash + 10, game.GameState.PlayerState.Cash);
 		Assert.False(game.GameState.CityState.IsTouristTaxCollectable);
 		GameHost.Stop();
 	}
@@ -190,31 +197,26 @@ public class CityJobsTests
 	[Fact]
 	public void ABusinessDecorationPaysItsPeriodicRewardOncePerPeriod()
 	{
-		GameController game = CityWith("BusinessDecoBuildingState", 912010);
-		BusinessDecoBuildingController deco = Find<BusinessDecoBuildingController>(game);
+		BusinessDecoBuildingController deco = Build<BusinessDecoBuildingController>(ConstructionMenuCategory.Production, 912010, out GameController game);
+		int cash = game.GameState.PlayerState.Cash;
 		deco.GetBillboard<RewardBillboard>().OnCollectClicked();
-		Assert.Equal(5050, game.GameState.PlayerState.Cash);
+		Assert.Equal(cash + 50, game.GameState.PlayerState.Cash);
 		Assert.Null(deco.GetBillboard<RewardBillboard>());
 
 		// The billboard comes back when the period has passed.
 		game.StateManager.ChangeTime(3601);
 		GameHost.RunFrames(2, 3602f);
 		deco.GetBillboard<RewardBillboard>().OnCollectClicked();
-		Assert.Equal(5100, game.GameState.PlayerState.Cash);
+		Assert.Equal(cash + 100, game.GameState.PlayerState.Cash);
 		GameHost.Stop();
-	}
-
-	static LandmarkBuildingController Landmark(out GameController game)
-	{
-		game = CityWith("LandmarkBuildingState", 912011);
-		return Find<LandmarkBuildingController>(game);
 	}
 
 	[Fact]
 	public void ACelebrityBuildingBringsItsPeriodicTourists()
 	{
-		GameController game = CityWith("CelebrityBuildingState", 912012);
-		Find<CelebrityBuildingController>(game).GetBillboard<RewardBillboard>().OnCollectClicked();
+		CelebrityBuildingController villa = Build<CelebrityBuildingController>(ConstructionMenuCategory.Residential, 912012, out GameController game);
+		Assert.Equal(914700, villa.State.ResidentCharacterId);
+		villa.GetBillboard<RewardBillboard>().OnCollectClicked();
 		Assert.Equal(15, game.GameState.CityState.Tourists);
 		GameHost.Stop();
 	}
@@ -222,7 +224,7 @@ public class CityJobsTests
 	[Fact]
 	public void ALandmarksTouristsAreRefusedAtTheTouristLimit()
 	{
-		LandmarkBuildingController landmark = Landmark(out GameController game);
+		LandmarkBuildingController landmark = Build<LandmarkBuildingController>(ConstructionMenuCategory.Decorations, 912011, out GameController game);
 		game.StateManager.TransactionManager.Give(ResourceDictionary.Create(tourists: 100));
 		landmark.GetBillboard<RewardBillboard>().OnCollectClicked();
 		Assert.Equal(100, game.GameState.CityState.Tourists);
@@ -233,29 +235,31 @@ public class CityJobsTests
 	[Fact]
 	public void TheTouristResortMenuUpgradesTheResortOnceTheTouristCapUnlocks()
 	{
-		GameController game = CityWith("CityBuildingState", 912030);
-		TouristResortBuildingController resort = Find<TouristResortBuildingController>(game);
+		TouristResortBuildingController resort = Build<TouristResortBuildingController>(ConstructionMenuCategory.City, 912030, out GameController game);
+		// Before the tourist cap unlocks (level 4) the finished resort can't be collected.
+		Assert.NotNull(resort.State.Construction);
+		game.StateManager.SetFeatureLockState(Feature.TouristCap, true);
+		resort.OnTap();
+		GameHost.RunFrames(30);
+		int cash = game.GameState.PlayerState.Cash;
 		resort.OnTap();
 		GameHost.RunFrames(40);
 		((TouristResortMenu)game.MenuManager.TopMenu).OnUpgradeClicked();
-		Assert.Equal(4500, game.GameState.PlayerState.Cash);
+		Assert.Equal(cash - 500, game.GameState.PlayerState.Cash);
 
-		// Before the tourist cap unlocks (level 4) the finished upgrade can't be collected.
 		game.StateManager.ChangeTime(61);
 		GameHost.RunFrames(3);
-		resort.OnTap();
-		Assert.Equal(100, game.GameState.CityState.TouristLimit);
-		game.StateManager.SetFeatureLockState(Feature.TouristCap, true);
 		resort.OnTap();
 		Assert.Equal(150, game.GameState.CityState.TouristLimit);
 		GameHost.Stop();
 	}
 
+	/// <summary>A venue built from the menu, after the given number of completed airport events.</summary>
 	static CelebrityVenueBuildingController Venue(int eventsCompleted, out GameController game)
 	{
-		game = CityWith("CityBuildingState", 912032,
-			"{ \"airport\": { \"orders\": [], \"totalOrdersCompleted\": " + eventsCompleted + " } }");
-		return Find<CelebrityVenueBuildingController>(game);
+		CelebrityVenueBuildingController venue = Build<CelebrityVenueBuildingController>(ConstructionMenuCategory.City, 912032, out game);
+		game.GameState.TasksState.Airport.TotalOrdersCompleted = eventsCompleted;
+		return venue;
 	}
 
 	[Fact]
@@ -267,9 +271,18 @@ public class CityJobsTests
 
 		venue.OnTap();
 		GameHost.RunFrames(3);
+		int cash = game.GameState.PlayerState.Cash;
 		((VenueMenu)game.MenuManager.TopMenu).Button_UpgradeClicked();
-		Assert.Equal(4500, game.GameState.PlayerState.Cash);
+		Assert.Equal(cash - 500, game.GameState.PlayerState.Cash);
 		Assert.IsType<EmptyConstructionState>(venue.State.Construction);
+
+		// At its final level the venue's tourists follow the completed events: 11 for one.
+		game.StateManager.ChangeTime(86401);
+		GameHost.RunFrames(3);
+		venue.OnTap();
+		GameHost.RunFrames(3, 1f);
+		venue.GetBillboard<RewardBillboard>().OnCollectClicked();
+		Assert.Equal(21, game.GameState.CityState.Tourists);
 		GameHost.Stop();
 	}
 
@@ -277,10 +290,11 @@ public class CityJobsTests
 	public void AVenueUpgradeIsRefusedBeforeEnoughEvents()
 	{
 		CelebrityVenueBuildingController venue = Venue(0, out GameController game);
+		int cash = game.GameState.PlayerState.Cash;
 		venue.OnTap();
 		GameHost.RunFrames(3);
 		((VenueMenu)game.MenuManager.TopMenu).Button_UpgradeClicked();
-		Assert.Equal(5000, game.GameState.PlayerState.Cash);
+		Assert.Equal(cash, game.GameState.PlayerState.Cash);
 		Assert.Null(venue.State.Construction);
 		GameHost.Stop();
 	}
