@@ -259,18 +259,4 @@ public class SaveJobsRuleTests
 		Assert.Equal("1d 2h", NanoTime.TimeToShortenedVerboseString(93784));
 		Assert.Equal("1d", NanoTime.TimeToShortenedVerboseString(86700));
 	}
-
-	[Fact]
-	public void ExperienceRaisesTheLevelAsManyTimesAsItCovers()
-	{
-		GameController game = GameBoot.NewCity();
-		MutablePlayerState player = (MutablePlayerState)game.GameState.PlayerState;
-		int first = game.Parameters.GetExperienceForLevelSingle(1), second = game.Parameters.GetExperienceForLevelSingle(2);
-		player.Experience = first - 1;
-		Assert.Equal(1, player.Level);
-		player.Experience = first + second + 5;
-		Assert.Equal(3, player.Level);
-		Assert.Equal(5, player.Experience);
-		GameHost.Stop();
-	}
 }

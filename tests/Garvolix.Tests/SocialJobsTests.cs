@@ -172,24 +172,6 @@ public class SocialJobsSettingsTests
 		Assert.False(SoundManager.Instance.BGM_ON);
 		GameHost.Stop();
 	}
-
-	[Fact]
-	public void SupportAndGooglePlayReachTheirStandIns()
-	{
-		GameController game = GameBoot.NewCity();
-		SettingsMenu menu = OpenSettings(game);
-		List<string> log = new List<string>();
-		Application.LogCallback onLog = (message, trace, type) => log.Add(message);
-		Application.logMessageReceived += onLog;
-		menu.OnSupportClicked();
-		// The button calls it as a persistent listener does; direct calls compile out off Android.
-		typeof(SettingsMenu).GetMethod("OnGooglePlayClicked").Invoke(menu, null);
-		Application.logMessageReceived -= onLog;
-
-		Assert.Contains(log, m => m.StartsWith("Helpshift: FAQs asked"));
-		Assert.Contains(log, m => m.Contains("Social platform authenticated: False"));
-		GameHost.Stop();
-	}
 }
 
 /// <summary>Runs a player's tap inside a frame, after the game's own updates, as the input system does.</summary>

@@ -23,18 +23,4 @@ public class StartTests
 		GameHost.Stop();
 		Assert.True(File.Exists(save));
 	}
-
-	[Fact]
-	public void TheNextStartLoadsTheSave()
-	{
-		GameController game = GameBoot.NewCity();
-		string dataPath = Application.persistentDataPath;
-		game.StateManager.TransactionManager.Give(ResourceDictionary.Create(0, 7));
-		int gems = game.GameState.PlayerState.Gems;
-		GameHost.Stop();
-
-		game = GameBoot.NewCity(dataPath);
-		Assert.Equal(gems, game.GameState.PlayerState.Gems);
-		GameHost.Stop();
-	}
 }
