@@ -42,9 +42,14 @@ public class MarketMenuJobsTests
 		Tap(game);
 		MarketMenu menu = Assert.IsType<MarketMenu>(game.MenuManager.TopMenu);
 
-		// No slot is free: the first buy slot costs gems, then its offer is bought.
+		// The refresh is sped up for gems; no slot is free: the first buy slot costs gems, then its offer is bought.
 		CollectibleMenuBuyTab buy = menu.GetComponentInChildren<CollectibleMenuBuyTab>(true);
+		IMarketOffer first = OfflineMarketManager.Instance.GetOffers()[0];
 		int gems = player.Gems;
+		buy.Button_SpeedUp();
+		Assert.DoesNotContain(first, OfflineMarketManager.Instance.GetOffers());
+		Assert.Equal(gems - Parameters.Instance.GetMarketRefreshSpeedupGemsCost(), player.Gems);
+		gems = player.Gems;
 		buy.Button_BuySlot();
 		GameHost.RunFrames(30);
 		Assert.Equal(1, city.MarketBuySlotCount);
@@ -73,7 +78,19 @@ public class MarketMenuJobsTests
 		IMarketOffer mine = Assert.Single(OfflineMarketManager.Instance.GetMyOffers()).Value;
 		Assert.Equal(city.NumberOfCollectibles(), items - 1);
 		Assert.Equal(1, mine.Resource.NumberOfCollectibles());
-		Assert.True(menu.GetComponentInChildren<CollectibleMenuSellTab>().gameObject.activeInHierarchy);
+		CollectibleMenuSellTab sell = menu.GetComponentInChildren<CollectibleMenuSellTab>();
+		Assert.True(sell.gameObject.activeInHierarchy);
+
+		// The sale is quick-sold for gems, then its price is collected and the slot freed.
+		CollectibleMenuOfferCell saleCell = Cell(menu, "sellCells");
+		gems = player.Gems;
+		cash = player.Cash;
+		sell.Button_QuickSell(saleCell);
+		GameHost.RunFrames(30);
+		Assert.Equal(gems - Parameters.Instance.MarketQuickSellCost(1), player.Gems);
+		sell.Button_CollectBought(saleCell);
+		Assert.Equal(cash + mine.Cost.Cash, player.Cash);
+		Assert.Empty(OfflineMarketManager.Instance.GetMyOffers());
 		GameHost.Stop();
 	}
 

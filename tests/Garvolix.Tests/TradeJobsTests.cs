@@ -20,12 +20,21 @@ public class TradeJobsTests
 		return ResourceDictionary.Create(collectibles: new Dictionary<int, int> { { 50001, amount } });
 	}
 
-	/// <summary>Confirms the shuffle popup the menu's shuffle button opened.</summary>
-	static void ConfirmShuffle()
+	/// <summary>Shuffles the first order with the menu's button, confirms the popup it opens, then speeds the shuffle up with gems.</summary>
+	static void ShuffleAndSpeedUp<T>(GameController game, List<T> orders, System.Func<T, bool> isShuffling, System.Action shuffle, System.Action speedup)
 	{
+		T order = orders[0];
+		shuffle();
 		GameHost.RunFrames(3);
 		Assert.IsType<ShuffleConfirmationPopup>(MenuManager.Instance.TopMenu).Button_Skip();
 		GameHost.RunFrames(3);
+		Assert.DoesNotContain(order, orders);
+		Assert.True(isShuffling(orders[0]));
+
+		int gems = game.GameState.PlayerState.Gems;
+		speedup();
+		Assert.False(isShuffling(orders[0]));
+		Assert.True(game.GameState.PlayerState.Gems < gems);
 	}
 
 	[Fact]
@@ -62,63 +71,6 @@ public class TradeJobsTests
 		Assert.IsType<InAppMenu>(game.MenuManager.TopMenu);
 		Assert.Equal(2, game.GameState.PlayerState.Gems);
 		Assert.Equal(62000, game.GameState.CityState.StorageLevel.ProfileId);
-		GameHost.Stop();
-	}
-
-	[Fact]
-	public void OfflineMarketBuysSellsAndCollects()
-	{
-		GameController game = GameBoot.NewCity();
-		PlayerState player = game.GameState.PlayerState;
-		CityState city = game.GameState.CityState;
-		IMarketManager market = OfflineMarketManager.Instance;
-		market.Refresh();
-		Assert.Equal(Parameters.Instance.MarketMaxAmountOfBuyOffers(), market.GetOffers().Count);
-
-		IMarketOffer offer = market.GetOffers()[0];
-		int cash = player.Cash;
-		market.BuyOffer(offer, null, null);
-		Assert.True(offer.IsBought);
-		Assert.Equal(cash - offer.Cost.Cash, player.Cash);
-		int items = offer.Resource.NumberOfCollectibles();
-		Assert.Equal(items, city.NumberOfCollectibles());
-
-		// Put on sale: the items leave the storage; an unsold offer can't be collected.
-		market.SetForSale(offer.Resource, ResourceDictionary.Create(300), 1f, 0);
-		IMarketOffer sale = market.GetMyOffers()[0];
-		Assert.Equal(0, city.NumberOfCollectibles());
-		cash = player.Cash;
-		market.CollectOffer(sale);
-		Assert.Equal(cash, player.Cash);
-
-		// Quick sell costs gems, then the price is collected and the slot freed.
-		int gems = player.Gems;
-		market.QuickSellOffer(sale, null, null);
-		Assert.Equal(gems - Parameters.Instance.MarketQuickSellCost(items), player.Gems);
-		market.CollectOffer(sale);
-		Assert.Equal(cash + 300, player.Cash);
-		Assert.Empty(market.GetMyOffers());
-		GameHost.Stop();
-	}
-
-	[Fact]
-	public void MarketRefreshSpeedupAndNewSlotCostGems()
-	{
-		GameController game = GameBoot.NewCity();
-		PlayerState player = game.GameState.PlayerState;
-		IMarketManager market = OfflineMarketManager.Instance;
-		market.Refresh();
-		List<IMarketOffer> offers = market.GetOffers();
-		int gems = player.Gems;
-		game.StateManager.SpeedupMarketRefresh();
-		Assert.NotSame(offers, market.GetOffers());
-		Assert.Equal(gems - Parameters.Instance.GetMarketRefreshSpeedupGemsCost(), player.Gems);
-
-		int slots = game.GameState.CityState.MarketBuySlotCount;
-		gems = player.Gems;
-		market.PurchaseBuySlot(null);
-		Assert.Equal(slots + 1, game.GameState.CityState.MarketBuySlotCount);
-		Assert.Equal(gems - Parameters.Instance.GetGemCostForMarketBuySlot(slots), player.Gems);
 		GameHost.Stop();
 	}
 
@@ -186,17 +138,8 @@ public class TradeJobsTests
 		GameController game = GameBoot.NewCity();
 		game.StateManager.SetFeatureLockState(Feature.CruiserRequests, true);
 		PortState port = game.GameState.TasksState.Port;
-		PortOrderData order = port.Orders[0];
 		PortMenu menu = Show(PortMenu.Create());
-		menu.Button_Shuffle();
-		ConfirmShuffle();
-		Assert.DoesNotContain(order, port.Orders);
-		Assert.True(port.Orders[0].IsShuffling);
-
-		int gems = game.GameState.PlayerState.Gems;
-		menu.Button_Speedup();
-		Assert.False(port.Orders[0].IsShuffling);
-		Assert.True(game.GameState.PlayerState.Gems < gems);
+		ShuffleAndSpeedUp(game, port.Orders, o => o.IsShuffling, menu.Button_Shuffle, menu.Button_Speedup);
 		GameHost.Stop();
 	}
 
@@ -236,17 +179,8 @@ public class TradeJobsTests
 		game.StateManager.SetFeatureLockState(Feature.AirportRequests, true);
 		AirportState airport = game.GameState.TasksState.Airport;
 		AirportConstructionBillboard.Create(game.LevelController.Grid.GetFirstLevelObjectWithType<AirportBuildingController>()).OnTap();
-		AirportOrderData order = airport.Orders[0];
 		AirportMenu menu = Show(AirportMenu.Create());
-		menu.Button_Shuffle();
-		ConfirmShuffle();
-		Assert.DoesNotContain(order, airport.Orders);
-		Assert.True(airport.Orders[0].IsShuffling);
-
-		int gems = game.GameState.PlayerState.Gems;
-		menu.Button_SpeedupShuffle();
-		Assert.False(airport.Orders[0].IsShuffling);
-		Assert.True(game.GameState.PlayerState.Gems < gems);
+		ShuffleAndSpeedUp(game, airport.Orders, o => o.IsShuffling, menu.Button_Shuffle, menu.Button_SpeedupShuffle);
 		GameHost.Stop();
 	}
 
