@@ -125,8 +125,11 @@ public class ShopJobsInAppTests
 		game.StateManager.StartNewFlowOffer(FlowOfferType.Flow, 916101, NanoTime.CurrentTime, new System.Collections.Generic.List<int> { 10001 });
 		SpecialOfferPopup offer = ShopJobs.Open<SpecialOfferPopup>(game, hud => hud.OnSpecialOfferButtonClicked());
 		int gems = game.GameState.PlayerState.Gems, cash = game.GameState.PlayerState.Cash;
+		string refused = null;
+		EventManager.Instance.Subscribe(EventSubscription.Create(GameEvent.InAppFail, d => refused = d.Get<string>("productId")));
 		offer.BuyButtonClicked();
 		GameHost.RunFrames(10);
+		Assert.Equal(game.GameState.UserState.GetFlowOffer(FlowOfferType.Flow).Profile.InAppProfile.ProductId, refused);
 		Assert.Equal(gems, game.GameState.PlayerState.Gems);
 		Assert.Equal(cash, game.GameState.PlayerState.Cash);
 		Assert.Empty(game.GameState.UserState.Purchases);
