@@ -27,6 +27,15 @@ public static class BuildingJobs
 		return game.LevelController.GetComponentsInChildren<T>().Last(b => b.Profile.ProfileId == profileId);
 	}
 
+	/// <summary>Long-taps the building, as the player opens its relocation menu.</summary>
+	public static T LongTap<T>(GameController game, int profileId) where T : BuildingController
+	{
+		T building = Building<T>(game, profileId);
+		building.OnLongTap();
+		GameHost.RunFrames(2);
+		return building;
+	}
+
 	/// <summary>Builds from the menu at a grid tile, accepts and closes the menu.</summary>
 	public static T Place<T>(GameController game, ConstructionMenuCategory category, int profileId, int x, int y) where T : BuildingController
 	{
@@ -104,9 +113,7 @@ public class BuildingJobsTests
 	public void MovesAHouse()
 	{
 		GameController game = BuildingJobs.Boot();
-		ResidentialBuildingController house = BuildingJobs.Building<ResidentialBuildingController>(game, 10001);
-		house.OnLongTap();
-		GameHost.RunFrames(2);
+		ResidentialBuildingController house = BuildingJobs.LongTap<ResidentialBuildingController>(game, 10001);
 		Assert.IsType<BuildingRelocationMenu>(game.MenuManager.TopMenu);
 		LevelTouchController.Instance.TapHandler.OnTap(BuildingJobs.At(game, 31, 31));
 		GameHost.RunFrames(2);
@@ -122,10 +129,7 @@ public class BuildingJobsTests
 	public void StoresABakeryAndPlacesItBackFree()
 	{
 		GameController game = BuildingJobs.Boot();
-		BusinessBuildingController bakery = BuildingJobs.Building<BusinessBuildingController>(game, 11001);
-		long objectId = bakery.State.ObjectId;
-		bakery.OnLongTap();
-		GameHost.RunFrames(2);
+		long objectId = BuildingJobs.LongTap<BusinessBuildingController>(game, 11001).State.ObjectId;
 		((BuildingRelocationMenu)game.MenuManager.TopMenu).Confirm();
 		GameHost.RunFrames(2);
 		Assert.Null(game.GameState.LevelState.GetLevelObject(objectId));
@@ -143,9 +147,7 @@ public class BuildingJobsTests
 	public void DemolishesAHouse()
 	{
 		GameController game = BuildingJobs.Boot();
-		ResidentialBuildingController house = BuildingJobs.Building<ResidentialBuildingController>(game, 10001);
-		house.OnLongTap();
-		GameHost.RunFrames(2);
+		ResidentialBuildingController house = BuildingJobs.LongTap<ResidentialBuildingController>(game, 10001);
 		((BuildingRelocationMenu)game.MenuManager.TopMenu).Confirm();
 		GameHost.RunFrames(2);
 		Assert.Null(game.GameState.LevelState.GetLevelObject(house.State.ObjectId));

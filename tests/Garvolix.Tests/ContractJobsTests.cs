@@ -55,6 +55,14 @@ public class ContractJobsTests
 		return building;
 	}
 
+	/// <summary>Boots, closes the start's popups and the bakery's menu, then builds the business beside the road and opens its menu.</summary>
+	internal static T BuildInNewCity<T>(out GameController game, int profileId) where T : BuildingController
+	{
+		OpenBakery(out game, out _).ExitMenu();
+		GameHost.RunFrames(2);
+		return Build<T>(game, profileId, 16);
+	}
+
 	/// <summary>Two quick taps on the cell of the contract, as the player double-taps it.</summary>
 	internal static void DoubleTap(object menu, int cell)
 	{
@@ -142,9 +150,7 @@ public class ContractJobsTests
 	[Fact]
 	public void FactoryContractsAreAllSpedUpFromThePopup()
 	{
-		OpenBakery(out GameController game, out _).ExitMenu();
-		GameHost.RunFrames(2);
-		FactoryBuildingController factory = Build<FactoryBuildingController>(game, 913010, 16);
+		FactoryBuildingController factory = BuildInNewCity<FactoryBuildingController>(out GameController game, 913010);
 		FactoryContractsMenu menu = Assert.IsType<FactoryContractsMenu>(game.MenuManager.TopMenu);
 		int cash = game.GameState.PlayerState.Cash;
 		DoubleTap(menu, 0);
@@ -168,9 +174,7 @@ public class ContractJobsTests
 	[Fact]
 	public void WarehouseContractIsStartedAndItsSlotCollected()
 	{
-		OpenBakery(out GameController game, out _).ExitMenu();
-		GameHost.RunFrames(2);
-		MaterialShopBuildingController warehouse = Build<MaterialShopBuildingController>(game, 913011, 16);
+		MaterialShopBuildingController warehouse = BuildInNewCity<MaterialShopBuildingController>(out GameController game, 913011);
 		WarehouseContractsMenu menu = Assert.IsType<WarehouseContractsMenu>(game.MenuManager.TopMenu);
 		int cash = game.GameState.PlayerState.Cash;
 		DoubleTap(menu, 0);
@@ -190,9 +194,7 @@ public class ContractJobsTests
 	[Fact]
 	public void BusinessBuffStartsWhenBuiltExpiresAndIsRenewedFromTheManagerTab()
 	{
-		OpenBakery(out GameController game, out _).ExitMenu();
-		GameHost.RunFrames(2);
-		BusinessBuildingController bistro = Build<BusinessBuildingController>(game, 913012, 16);
+		BusinessBuildingController bistro = BuildInNewCity<BusinessBuildingController>(out GameController game, 913012);
 		BusinessBuff buff = bistro.State.ManagerBusinessBuff;
 		Assert.False(buff.IsEnded);
 
