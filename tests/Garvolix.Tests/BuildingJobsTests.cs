@@ -15,9 +15,8 @@ public static class BuildingJobs
 
 	public static ConstructionMenu OpenBuildMenu(GameController game, ConstructionMenuCategory category)
 	{
-		ConstructionPanelButton button = new GameObject(category.ToString()).AddComponent<ConstructionPanelButton>();
-		button.Type = category;
-		((HudMainMenu)game.MenuManager.HudMenu).OnBuildButtonClicked(button);
+		HudMainMenu hud = (HudMainMenu)game.MenuManager.HudMenu;
+		hud.OnBuildButtonClicked(hud.ConstructionPanel.GetButton(category));
 		GameHost.RunFrames(2);
 		return game.MenuManager.TopMenu as ConstructionMenu;
 	}
@@ -191,13 +190,19 @@ public class BuildingJobsTests
 	{
 		GameController game = BuildingJobs.Boot();
 		game.StateManager.SetFeatureLockState(Feature.Expansion, true, true);
-		int cash = game.GameState.PlayerState.Cash;
+		int cash = game.GameState.PlayerState.Cash, gems = game.GameState.PlayerState.Gems;
 		ExtensionController extension = BuildingJobs.Building<ExtensionController>(game, 911001);
 		extension.OnTap();
 		GameHost.RunFrames(2);
-		((ExtensionMenu)game.MenuManager.TopMenu).OnExpandClicked();
+		ExtensionMenu menu = (ExtensionMenu)game.MenuManager.TopMenu;
+		// The land asks for a brick too: the player buys the missing one with gems on its cell.
+		menu.GetComponentsInChildren<ObjectMap>().Single().Get<UnityEngine.UI.Button>("Gems Button").onClick.Invoke();
+		GameHost.RunFrames(2);
+		Assert.Equal(gems - 5, game.GameState.PlayerState.Gems);
+		menu.OnExpandClicked();
 		GameHost.RunFrames(2);
 		Assert.Equal(cash - 500, game.GameState.PlayerState.Cash);
+		Assert.Equal(0, game.GameState.CityState.GetCollectibleAmount(50001));
 		Assert.Contains(game.GameState.LevelState.UnlockedExtensions, e => e.ProfileId == 911001);
 		Assert.DoesNotContain(game.LevelController.Grid.Extensions, e => e.Profile.ProfileId == 911001);
 		GameHost.Stop();

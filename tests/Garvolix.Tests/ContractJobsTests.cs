@@ -34,11 +34,7 @@ public class ContractJobsTests
 	/// <summary>Builds a business from the Production menu next to the road, lets its construction end and taps it to open.</summary>
 	internal static T Build<T>(GameController game, int profileId, int x) where T : BuildingController
 	{
-		ConstructionPanelButton button = new GameObject("Production").AddComponent<ConstructionPanelButton>();
-		button.Type = ConstructionMenuCategory.Production;
-		((HudMainMenu)game.MenuManager.HudMenu).OnBuildButtonClicked(button);
-		GameHost.RunFrames(2);
-		ConstructionMenu menu = (ConstructionMenu)game.MenuManager.TopMenu;
+		ConstructionMenu menu = BuildingJobs.OpenBuildMenu(game, ConstructionMenuCategory.Production);
 		menu.DropBuildingOnPosition(profileId, game.LevelController.Grid.GetPosition(new Vector2(x, 17)));
 		GameHost.RunFrames(2);
 		menu.OnAcceptConstructionClicked();

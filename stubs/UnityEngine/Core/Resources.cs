@@ -157,19 +157,23 @@ namespace UnityEngine
 				}
 			}
 			// "arrays": {"field": ["TypeName", ...]} fills a root (or "child/field": a child's) component's array field with one blank child a type,
-			// as a prefab lists its tabs or cells.
+			// as a prefab lists its tabs or cells; an element {"TypeName": {"field": value, ...}} also gives that cell the values it holds.
 			JObject arrays = root["arrays"] as JObject;
 			if (arrays != null) {
 				foreach (JProperty field in arrays.Properties()) {
 					List<Type> types = new List<Type>();
+					List<string> values = new List<string>();
 					foreach (JToken element in field.Value) {
-						Type t = FindType((string)element);
-						if (t != null) types.Add(t);
+						JProperty valued = element is JObject ? ((JObject)element).First as JProperty : null;
+						Type t = FindType(valued != null ? valued.Name : (string)element);
+						if (t == null) continue;
+						types.Add(t);
+						values.Add(valued != null ? valued.Value.ToString() : null);
 					}
 					// "child/field" names the array field of a child's component.
 					int slash = field.Name.LastIndexOf('/');
 					Transform holder = slash < 0 ? prefab.transform : prefab.transform.Find(field.Name.Substring(0, slash));
-					if (holder != null) PrefabPlaceholders.FillArray(holder.gameObject, field.Name.Substring(slash + 1), types);
+					if (holder != null) PrefabPlaceholders.FillArray(holder.gameObject, field.Name.Substring(slash + 1), types, values);
 				}
 			}
 			// "parts": {"childName": {"key": ["TypeName", ...]}} gives the keyed part map of that child ("" for the root) one
@@ -267,6 +271,11 @@ namespace UnityEngine
 			}
 			if (type == typeof(Object)) {
 				if (FindFile(path, null) != null) return LoadText(path);
+				// A "_default.asset" file in the folder, {"type": "TypeName"}, names the type of the art kept there (atlases...):
+				// such an asset, never shipped, loads as a blank asset of that type.
+				string folderDefault = FindFile(path.Trim('/').Substring(0, Math.Max(0, path.Trim('/').LastIndexOf('/'))) + "/_default", ".asset");
+				Type art = folderDefault != null && folderDefault.EndsWith(".asset", StringComparison.Ordinal) ? FindType((string)JObject.Parse(File.ReadAllText(folderDefault))["type"]) : null;
+				if (art != null) return PrefabPlaceholders.BlankAsset(art, name, 0, new HashSet<Type>());
 				return PrefabPlaceholders.CreatePrefab(name, null);
 			}
 			if (!typeof(Object).IsAssignableFrom(type)) return null;
