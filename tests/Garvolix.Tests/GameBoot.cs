@@ -8,7 +8,8 @@ using Xunit;
 /// <summary>Boots the game the way the host does, in a fresh data folder.</summary>
 public static class GameBoot
 {
-	public static GameController NewCity(string dataPath = null)
+	/// <summary>The start as the host runs it, before the player taps anything.</summary>
+	public static GameController Start(string dataPath = null)
 	{
 		dataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "garvolix-test-" + Guid.NewGuid().ToString("N"));
 		// Each boot is a new start of the program: the game's event hub (a process-wide singleton) starts empty, so
@@ -17,5 +18,25 @@ public static class GameBoot
 		GameController game = GameHost.Boot(dataPath);
 		GameHost.RunFrames(3);
 		return game;
+	}
+
+	public static GameController NewCity(string dataPath = null)
+	{
+		GameController game = Start(dataPath);
+		// A new player agrees to the start's legal notice and plays the level one tutorial.
+		LegalNoticePopup notice = game.MenuManager.GetMenu<LegalNoticePopup>();
+		if (notice != null) { notice.OnAgreeClicked(); GameHost.RunFrames(10); }
+		if (game.GameState.TutorialState.CurrentTutorial == "Tutorial_Level1") PlayTutorial(game);
+		return game;
+	}
+
+	/// <summary>Taps through the tutorial's dialogue, then taps the bakery its arrow points at and closes the bakery's menu.</summary>
+	public static void PlayTutorial(GameController game)
+	{
+		for (int i = 0; i < 5 && game.MenuManager.CharacterLayer.DialogueInProgress; i++) { game.MenuManager.CharacterLayer.OnPointerDown(null); GameHost.RunFrames(10); }
+		game.LevelController.Grid.GetFirstLevelObjectWithType<BusinessBuildingController>().OnTap();
+		GameHost.RunFrames(40);
+		game.MenuManager.GetMenu<BusinessContractsMenu>().ExitMenu();
+		GameHost.RunFrames(10);
 	}
 }

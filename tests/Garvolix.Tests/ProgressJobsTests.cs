@@ -114,6 +114,30 @@ public class ProgressJobsQuestTests
 	}
 
 	[Fact]
+	public void TheAdvisorsWalkthroughPointsAtTheCityHallUntilItIsVisited()
+	{
+		GameController game = GameBoot.NewCity();
+		LevelUp(game);
+		Quests.ActiveQuestData quest = game.GameState.TasksState.ActiveQuests[914100];
+		((HudMainMenu)game.MenuManager.HudMenu).QuestButton.ButtonClicked();
+		for (int i = 0; i < 6 && game.MenuManager.TopMenu == null; i++) {
+			game.MenuManager.CharacterLayer.OnPointerDown(null);
+			GameHost.RunFrames(10);
+		}
+		game.MenuManager.TopMenu.GetComponentInChildren<AdvisorMenuFooter>().Walkthrough();
+		GameHost.RunFrames(3);
+		Assert.Null(game.MenuManager.TopMenu);
+		CityHallBuildingController hall = game.LevelController.Grid.GetFirstLevelObjectWithType<CityHallBuildingController>();
+		Assert.NotNull(hall.GetBillboard<GuideBillboard>());
+		// The first tap takes the tax, the second opens the city hall.
+		hall.OnTap();
+		hall.OnTap();
+		GameHost.RunFrames(3);
+		Assert.True(quest.IsRewardReady);
+		GameHost.Stop();
+	}
+
+	[Fact]
 	public void AnUnmetPrerequisiteKeepsAQuestLockedAndATimedQuestExpiresAndRenews()
 	{
 		GameController game = GameBoot.NewCity();
@@ -213,7 +237,12 @@ public class ProgressJobsTutorialTests
 	[Fact]
 	public void ANewGamePlaysTheLevelOneTutorialToItsEnd()
 	{
-		GameController game = GameBoot.NewCity();
+		// The tutorial waits for the player: its dialogue, then a tap on the bakery.
+		GameController game = GameBoot.Start();
+		Assert.Equal("Tutorial_Level1", game.GameState.TutorialState.CurrentTutorial);
+		Assert.True(game.MenuManager.CharacterLayer.DialogueInProgress);
+		game.MenuManager.GetMenu<LegalNoticePopup>().OnAgreeClicked();
+		GameBoot.PlayTutorial(game);
 		Assert.True(game.GameState.TutorialState.IsFinished("Tutorial_Level1"));
 		Assert.False(game.GameState.TutorialState.IsInTutorial);
 		Assert.True(Player.IsUnlocked(Feature.Population));
@@ -251,7 +280,8 @@ public class ProgressJobsCityEventTests
 		((HudMainMenu)game.MenuManager.HudMenu).QuestButton.ButtonClicked();
 		GameHost.RunFrames(3);
 		AdvisorMenu menu = (AdvisorMenu)game.MenuManager.TopMenu;
-		menu.SelectCategory("Finance");
+		// The player taps the Finance advisor's tab in the header.
+		menu.GetComponentInChildren<AdvisorMenuHeader>().Button_CellSelected(menu.GetComponentsInChildren<AdvisorMenuHeaderCell>().Single(c => c.Category == QuestCategory.Finance));
 		int cash = Player.Cash, gems = Player.Gems;
 		menu.GetComponentInChildren<AdvisorMenuIssueHolder>(true).Button_SelectOptionA();
 		Assert.Equal(cash - 200, Player.Cash);

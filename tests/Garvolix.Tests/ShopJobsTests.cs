@@ -205,7 +205,7 @@ public class ShopJobsStartPopupTests
 		CultureInfo culture = CultureInfo.CurrentCulture;
 		CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
 		try {
-			GameController game = GameBoot.NewCity();
+			GameController game = GameBoot.Start();
 			string data = Application.persistentDataPath;
 			LegalNoticePopup notice = game.MenuManager.GetMenu<LegalNoticePopup>();
 			Assert.False(game.GameState.UserState.GdprConsentGiven);
@@ -219,6 +219,15 @@ public class ShopJobsStartPopupTests
 		} finally {
 			CultureInfo.CurrentCulture = culture;
 		}
+	}
+
+	[Fact]
+	public void OutsideTheEuTheStartNoticeIsShownUntilAgreedTo()
+	{
+		GameController game = GameBoot.Start();
+		game.MenuManager.GetMenu<LegalNoticePopup>().OnAgreeClicked();
+		Assert.True(NanoPrefs.GetBool(PreferenceParameters.GameStartWarningMessageShown));
+		GameHost.Stop();
 	}
 
 	[Fact]

@@ -22,13 +22,18 @@ public class SocialJobsAvatarTests
 		GameController game = GameBoot.NewCity();
 		AvatarMenu menu = OpenAvatarMenu(game);
 		menu.GetComponentsInChildren<AvatarOutfitCellController>().Single().OnCellClicked();
+		// And a hat from the accessories.
+		menu.OnAccessoriesTabClicked();
+		GameHost.RunFrames(1);
+		menu.GetComponentsInChildren<AvatarOutfitCellController>().Single().OnCellClicked();
 		int cash = game.GameState.PlayerState.Cash;
 		menu.OnOkButtonClicked();
 		GameHost.RunFrames(3);
 
-		Assert.Equal(cash - 1500, game.GameState.PlayerState.Cash);
+		Assert.Equal(cash - 2300, game.GameState.PlayerState.Cash);
 		Assert.True(game.GameState.PlayerState.IsClothesBought(917001));
 		Assert.Equal(917001, game.GameState.PlayerState.AvatarLook.Clothes["jacket"]);
+		Assert.Equal(917003, game.GameState.PlayerState.AvatarLook.Clothes["hat"]);
 		Assert.Null(game.MenuManager.GetMenu<AvatarMenu>());
 		GameHost.Stop();
 	}
@@ -115,19 +120,40 @@ public class SocialJobsVisitTests
 		Assert.Equal(own, Encode(game.GameState));
 		GameHost.Stop();
 	}
+
+	[Fact]
+	public void OnAVisitTheSpeedupAndMarketButtonsSayWhyNothingOpens()
+	{
+		GameController game = GameBoot.NewCity();
+		VisitJack(game);
+		HudVisitMenu hud = (HudVisitMenu)game.MenuManager.HudMenu;
+		Transform speedup = new GameObject("Speedup").transform, market = new GameObject("Market").transform;
+		hud.OnSpeedUpClicked(speedup);
+		hud.OnMarketClicked(market);
+
+		Assert.NotEmpty(market.GetComponentInChildren<UnityEngine.UI.Text>().text);
+		Assert.NotEmpty(speedup.GetComponentInChildren<UnityEngine.UI.Text>().text);
+		GameHost.Stop();
+	}
 }
 
 public class SocialJobsSocialMenuTests
 {
+	/// <summary>With social unlocked, taps the HUD button that opens the social menu.</summary>
+	static SocialMenu Open(GameController game, System.Action<HudMainMenu> tap)
+	{
+		game.MenuManager.ClearMenus();
+		game.StateManager.SetFeatureLockState(Feature.Social, true);
+		tap((HudMainMenu)game.MenuManager.HudMenu);
+		GameHost.RunFrames(3);
+		return Assert.IsType<SocialMenu>(game.MenuManager.TopMenu);
+	}
+
 	[Fact]
 	public void TheCommunityButtonOpensSocialWhereTheFacebookRewardCantBeClaimedOffline()
 	{
 		GameController game = GameBoot.NewCity();
-		game.MenuManager.ClearMenus();
-		game.StateManager.SetFeatureLockState(Feature.Social, true);
-		((HudMainMenu)game.MenuManager.HudMenu).OnCommunityButtonClicked();
-		GameHost.RunFrames(3);
-		SocialMenu menu = Assert.IsType<SocialMenu>(game.MenuManager.TopMenu);
+		SocialMenu menu = Open(game, hud => hud.OnCommunityButtonClicked());
 		int gems = game.GameState.PlayerState.Gems;
 		menu.OnClaimClicked();
 		GameHost.RunFrames(3);
@@ -135,6 +161,14 @@ public class SocialJobsSocialMenuTests
 		Assert.Equal(gems, game.GameState.PlayerState.Gems);
 		Assert.False(game.GameState.PlayerState.CollectedFacebookConnectReward);
 		Assert.Null(game.MenuManager.GetMenu<SocialMenu>());
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void TheResidentsButtonOpensSocialOnTheResidentsBoard()
+	{
+		SocialMenu menu = Open(GameBoot.NewCity(), hud => hud.OnResidentsButtonClicked());
+		Assert.Equal(SocialMenu.SocialMenuCategory.Residents, menu.GetComponentInChildren<SocialMenuSidebar>().SelectedCell.Category);
 		GameHost.Stop();
 	}
 }

@@ -38,6 +38,18 @@ public class TradeJobsTests
 	}
 
 	[Fact]
+	public void TheStorageMenuGoesToTheMarketWithAWalkthrough()
+	{
+		GameBoot.NewCity();
+		((HudMainMenu)MenuManager.Instance.HudMenu).OnStorageButtonClicked();
+		GameHost.RunFrames(3);
+		Assert.IsType<StorageMenu>(MenuManager.Instance.TopMenu).Button_GoToMarket();
+		GameHost.RunFrames(3);
+		Assert.Equal("WT_Market", ContractJobsTests.Field<IGuideAction>(GuideManager.Instance, "activeWalkthrough").Name);
+		GameHost.Stop();
+	}
+
+	[Fact]
 	public void StorageUpgradeBuysTheMissingBrickWithGems()
 	{
 		GameController game = GameBoot.NewCity();
