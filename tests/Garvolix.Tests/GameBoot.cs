@@ -25,7 +25,7 @@ public static class GameBoot
 		GameController game = Start(dataPath);
 		// A new player agrees to the start's legal notice and plays the level one tutorial.
 		LegalNoticePopup notice = game.MenuManager.GetMenu<LegalNoticePopup>();
-		if (notice != null) { notice.OnAgreeClicked(); GameHost.RunFrames(10); }
+		if (notice != null) { notice.OnAgreeClicked(); GameHost.RunFrames(2); }
 		if (game.GameState.TutorialState.CurrentTutorial == "Tutorial_Level1") PlayTutorial(game);
 		return game;
 	}
@@ -33,10 +33,10 @@ public static class GameBoot
 	/// <summary>Taps through the tutorial's dialogue, then taps the bakery its arrow points at and closes the bakery's menu.</summary>
 	public static void PlayTutorial(GameController game)
 	{
-		for (int i = 0; i < 5 && game.MenuManager.CharacterLayer.DialogueInProgress; i++) { game.MenuManager.CharacterLayer.OnPointerDown(null); GameHost.RunFrames(10); }
-		game.LevelController.Grid.GetFirstLevelObjectWithType<BusinessBuildingController>().OnTap();
-		GameHost.RunFrames(40);
+		for (int i = 0; i < 5 && game.MenuManager.CharacterLayer.DialogueInProgress; i++) { game.MenuManager.CharacterLayer.OnPointerDown(null); GameHost.RunFrames(2); }
+		((BuildingController)game.LevelController.Grid.GetAllLevelObjectsWithProfileId(11001)[0]).OnTap();
+		GameHost.RunFrames(20);
 		game.MenuManager.GetMenu<BusinessContractsMenu>().ExitMenu();
-		GameHost.RunFrames(10);
+		GameHost.RunFrames(2);
 	}
 }

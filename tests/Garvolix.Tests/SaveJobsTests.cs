@@ -191,7 +191,8 @@ public class SaveJobsWorldTests
 	[Fact]
 	public void AVehicleDrivesFromItsHomeAlongTheRoad()
 	{
-		GameController game = GameBoot.NewCity();
+		// At the start, before the player's first taps, the car is still parked at home.
+		GameController game = GameBoot.Start();
 		VehicleController car = game.LevelController.GetComponentsInChildren<VehicleController>().Single();
 		Vector3 parked = car.transform.position;
 		Assert.IsType<ResidentialBuildingController>(game.LevelController.Grid.GetLevelObjectOnPosition(parked));

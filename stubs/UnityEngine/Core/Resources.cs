@@ -273,7 +273,8 @@ namespace UnityEngine
 				if (FindFile(path, null) != null) return LoadText(path);
 				// A "_default.asset" file in the folder, {"type": "TypeName"}, names the type of the art kept there (atlases...):
 				// such an asset, never shipped, loads as a blank asset of that type.
-				string folderDefault = FindFile(path.Trim('/').Substring(0, Math.Max(0, path.Trim('/').LastIndexOf('/'))) + "/_default", ".asset");
+				string folder = path.Trim('/');
+				string folderDefault = FindFile(folder.Substring(0, Math.Max(0, folder.LastIndexOf('/'))) + "/_default", ".asset");
 				Type art = folderDefault != null && folderDefault.EndsWith(".asset", StringComparison.Ordinal) ? FindType((string)JObject.Parse(File.ReadAllText(folderDefault))["type"]) : null;
 				if (art != null) return PrefabPlaceholders.BlankAsset(art, name, 0, new HashSet<Type>());
 				return PrefabPlaceholders.CreatePrefab(name, null);
