@@ -286,7 +286,6 @@ public class ProgressJobsCityEventTests
 		menu.GetComponentInChildren<AdvisorMenuIssueHolder>(true).Button_SelectOptionA();
 		Assert.Equal(cash - 200, Player.Cash);
 		Assert.True(events.IsEventReadyToCollect(914400));
-		menu.SelectCategory("Finance");
 		menu.GetComponentInChildren<AdvisorMenuIssueResultHolder>(true).Button_Great();
 		Assert.Equal(gems + 3, Player.Gems);
 		Assert.True(events.CompletedEvents.ContainsKey(914400));

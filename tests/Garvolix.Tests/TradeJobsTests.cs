@@ -40,12 +40,13 @@ public class TradeJobsTests
 	[Fact]
 	public void TheStorageMenuGoesToTheMarketWithAWalkthrough()
 	{
-		GameBoot.NewCity();
-		((HudMainMenu)MenuManager.Instance.HudMenu).OnStorageButtonClicked();
+		GameController game = GameBoot.NewCity();
+		((HudMainMenu)game.MenuManager.HudMenu).OnStorageButtonClicked();
 		GameHost.RunFrames(3);
-		Assert.IsType<StorageMenu>(MenuManager.Instance.TopMenu).Button_GoToMarket();
+		Assert.IsType<StorageMenu>(game.MenuManager.TopMenu).Button_GoToMarket();
 		GameHost.RunFrames(3);
-		Assert.Equal("WT_Market", ContractJobsTests.Field<IGuideAction>(GuideManager.Instance, "activeWalkthrough").Name);
+		Assert.Null(game.MenuManager.TopMenu);
+		Assert.NotNull(game.LevelController.Grid.GetFirstLevelObjectWithType<MarketBuildingController>().GetBillboard<GuideBillboard>());
 		GameHost.Stop();
 	}
 
