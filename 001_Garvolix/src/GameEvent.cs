@@ -225,8 +225,6 @@ public enum GameEvent
     AirportOrderPacked,
     AirportOrderSpedUp,
     AirportStageCreated,
-    BuildingConstructionEnded,
-    BuildingUpgradeEnded,
     ConstructionEnded,
     ContractRewardCollected,
     HRBoostBought,

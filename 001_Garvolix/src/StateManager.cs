@@ -1234,8 +1234,8 @@ public class StateManager
         building.RefreshState();
 
         var eventData4 = EventData.Create(building.State.Level == 1
-                ? GameEvent.BuildingConstructionEnded
-                : GameEvent.BuildingUpgradeEnded, this)
+                ? GameEvent.BuildingFinished
+                : GameEvent.BuildingUpgraded, this)
             .Add("profileId", building.State.ProfileId)
             .Add("objectId", building.State.ObjectId)
             .Add("objectType", building.Profile.Type)

@@ -205,6 +205,24 @@ public class SaveJobsWorldTests
 	}
 
 	[Fact]
+	public void HousesBuiltInPlayGetTheirCarsWithoutARestart()
+	{
+		GameController game = BuildingJobs.Boot();
+		for (int x = 18; x <= 24; x += 2) {
+			BuildingController house = BuildingJobs.Place<ResidentialBuildingController>(game, ConstructionMenuCategory.Residential, 10001, x, 17);
+			house.GetBillboard<UnderConstructionBillboard>().OnSpeedupButtonClicked();
+			GameHost.RunFrames(30);
+			house.OnTap();
+			GameHost.RunFrames(2);
+			// The city status popup that the new residents bring is closed as the player closes it.
+			if (game.MenuManager.TopMenu != null) game.MenuManager.TopMenu.ExitMenu();
+			GameHost.RunFrames(30);
+		}
+		Assert.True(game.LevelController.GetComponentsInChildren<VehicleController>().Length > 1);
+		GameHost.Stop();
+	}
+
+	[Fact]
 	public void EditingTheCityParksTheTrafficUntilItEnds()
 	{
 		GameController game = GameBoot.NewCity();
