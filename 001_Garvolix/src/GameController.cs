@@ -261,6 +261,8 @@ public class GameController : MonoBehaviour, ISaveGameLoader {
 		StateManager.IntroAnimationViewed();
 		SoundManager.GameStart();
 		GameLoaded = true;
+		// The loading screen's splash music hands over to the level's.
+		SoundManager.RelinquishDirectControl();
 		logger.I("Game started.");
 
 		EventManager.Instance.CallEvent(EventData.Create(GameEvent.IntroAnimationFinished, StateManager).Add("isFirst", !introFinishedOnce));

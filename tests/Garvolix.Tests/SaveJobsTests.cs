@@ -236,6 +236,16 @@ public class SaveJobsWorldTests
 	}
 
 	[Fact]
+	public void TheNightThemeTakesOverFromTheSplashMusic()
+	{
+		GameBoot.NewCity();
+		SaveJobsCheatTests.Cheats().OnDayNightButtonClicked();
+		GameHost.RunFrames(90, 0.1f);
+		Assert.Equal(Sound.NighttimeTheme, SoundManager.Instance.transform.Find("BGM_Player").GetComponent<AudioSource>().clip.name);
+		GameHost.Stop();
+	}
+
+	[Fact]
 	public void TheDayMovesOnOverFrames()
 	{
 		GameController game = GameBoot.NewCity();
