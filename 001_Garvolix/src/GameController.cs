@@ -305,11 +305,14 @@ public class GameController : MonoBehaviour, ISaveGameLoader {
 	}
 
 	public void InitSocialPlatform(bool interactive) {
+		EventManager.Instance.CallEvent(EventData.Create(GameEvent.SocialAuthenticationStarted, this));
 		Social.localUser.Authenticate(SocialPlatformAuthenticated);
 	}
 
 	public void SocialPlatformAuthenticated(bool success) {
 		logger.I("Social platform authenticated: {0}", success);
+		EventManager.Instance.CallEvent(EventData.Create(success ? GameEvent.SocialAuthenticationSuccess : GameEvent.SocialAuthenticationFailed, this)
+			.Add("userId", Social.localUser.id));
 	}
 
 	public void OnGdprConsentGiven() {

@@ -172,6 +172,21 @@ public class SocialJobsSettingsTests
 		Assert.False(SoundManager.Instance.BGM_ON);
 		GameHost.Stop();
 	}
+
+	[Fact]
+	public void TheSettingsMenuHearsTheGooglePlaySignInStartAndFail()
+	{
+		SettingsMenu menu = OpenSettings(GameBoot.NewCity());
+		List<string> log = new List<string>();
+		Application.LogCallback onLog = (message, trace, type) => log.Add(message);
+		Application.logMessageReceived += onLog;
+		// The button calls it as a persistent listener does; direct calls compile out off Android.
+		typeof(SettingsMenu).GetMethod("OnGooglePlayClicked").Invoke(menu, null);
+		Application.logMessageReceived -= onLog;
+		Assert.Contains(log, m => m.Contains("SocialAuthenticationStarted"));
+		Assert.Contains(log, m => m.Contains("SocialAuthenticationFailed"));
+		GameHost.Stop();
+	}
 }
 
 /// <summary>Runs a player's tap inside a frame, after the game's own updates, as the input system does.</summary>
