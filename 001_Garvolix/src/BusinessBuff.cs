@@ -37,11 +37,10 @@ public class BusinessBuff : IMultiSerializable
 
 	public void RenewBuff(long time)
 	{
-		Reset(time);
 		StateManager.Instance.RenewBuff(this, time);
 	}
 
-	private void Reset(long time)
+	public void Reset(long time)
 	{
 		endTime = time + Profile.Duration;
 	}

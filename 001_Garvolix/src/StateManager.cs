@@ -1561,14 +1561,15 @@ public class StateManager
     }
 
     /// <summary>
-    /// The cost is taken from the profile each time. On success only the event fires; no buff state
-    /// is changed here.
+    /// The cost is taken from the profile each time. Once it is paid the buff's end time moves, before
+    /// the event fires.
     /// </summary>
     public void RenewBuff(BusinessBuff buff, long time, Action onSuccess = null, Action onFailure = null)
     {
         ResourceDictionary cost = buff.Profile.Cost;
         void OnSuccess()
         {
+            buff.Reset(time);
             BuildingState building = GameState.Instance.LevelState.GetBuildingForBuff(buff);
             EventData eventData =
                 EventData.Create(GameEvent.BuffRenewed, this).Add("buffs", buff).Add("buildingState", building)

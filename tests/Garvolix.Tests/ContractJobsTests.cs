@@ -262,4 +262,21 @@ public class ContractJobsTests
 		Assert.Equal(5, game.GameState.PlayerState.Cash);
 		GameHost.Stop();
 	}
+
+	[Fact]
+	public void AnEndedBuffIsNotRenewedWhenCashIsShort()
+	{
+		OpenBakery(out GameController game, out _).ExitMenu();
+		GameHost.RunFrames(2);
+		BusinessBuff buff = Build<BusinessBuildingController>(game, 913012, 16).State.ManagerBusinessBuff;
+		game.StateManager.ChangeTime(3601);
+		GameHost.RunFrames(3, 3601f);
+		BusinessContractsMenu menu = Assert.IsType<BusinessContractsMenu>(game.MenuManager.TopMenu);
+		menu.OnManagerButtonClicked();
+		game.StateManager.TransactionManager.Take(ResourceDictionary.Create(game.GameState.PlayerState.Cash - 60));
+		Field<ManagerTab>(menu, "_managerComponent").OnRenewClicked();
+		Assert.Equal(60, game.GameState.PlayerState.Cash);
+		Assert.True(buff.IsEnded);
+		GameHost.Stop();
+	}
 }
