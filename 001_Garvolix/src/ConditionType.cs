@@ -4,7 +4,8 @@
 /// </summary>
 public static class ConditionType {
 	/// <summary>
-	/// A profile without a level requirement counts as required at level 1.
+	/// A profile without a level requirement asks for no level: callers read a value above 0 as a
+	/// level condition.
 	/// </summary>
-	public const int Level = 1;
+	public const int Level = 0;
 }

@@ -236,8 +236,12 @@ public class CityJobsTests
 	public void TheTouristResortMenuUpgradesTheResortOnceTheTouristCapUnlocks()
 	{
 		TouristResortBuildingController resort = Build<TouristResortBuildingController>(ConstructionMenuCategory.City, 912030, out GameController game);
-		// Before the tourist cap unlocks (level 4) the finished resort can't be collected.
+		// Before the tourist cap unlocks (level 4) the finished resort can't be collected. No level is asked of it, so
+		// a tap tells the player to play more.
 		Assert.NotNull(resort.State.Construction);
+		resort.OnTap();
+		FloatingTextBillboard message = game.MenuManager.GetComponentsInChildren<FloatingTextBillboard>().Last();
+		Assert.Equal("Play more to open this building!", ContractJobsTests.Field<Text>(message, "label").text);
 		game.StateManager.SetFeatureLockState(Feature.TouristCap, true);
 		resort.OnTap();
 		GameHost.RunFrames(30);
