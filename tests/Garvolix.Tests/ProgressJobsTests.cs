@@ -296,6 +296,10 @@ public class ProgressJobsTweetTests
 		GameHost.RunFrames(3);
 		Object.FindObjectsOfType<TweetCell>().First(c => c.Tweet is ResponseTweet).Collect();
 		Assert.Equal(1, game.GameState.CityState.GetCollectibleAmount(914500));
+		// The collected response's cell closes and frees the feed's slot for the next tweet.
+		GameHost.RunFrames(30);
+		Assert.DoesNotContain(Object.FindObjectsOfType<TweetCell>(), c => c.Tweet is ResponseTweet);
+		Assert.Empty(game.GameState.TasksState.ActiveTweets);
 		GameHost.Stop();
 	}
 }

@@ -200,6 +200,15 @@ namespace UnityEngine
 			if (nest != null) {
 				foreach (JProperty child in nest.Properties()) PrefabPlaceholders.Nest(prefab, child.Name, (string)child.Value);
 			}
+			// "animators": {"childName": {...}} gives a child's Animator the states that "animator" gives the root's (see
+			// ApplyFolderDefault), as the cells a layout holds have theirs.
+			JObject animators = root["animators"] as JObject;
+			if (animators != null) {
+				foreach (JProperty child in animators.Properties()) {
+					Transform t = prefab.transform.Find(child.Name);
+					if (t != null) AddStates(t.gameObject, (JObject)child.Value);
+				}
+			}
 			return ApplyFolderDefault(path, prefab, root["animator"] as JObject);
 		}
 
@@ -220,13 +229,22 @@ namespace UnityEngine
 				}
 				break;
 			}
-			if (animator == null) return prefab;
-			Animator an = prefab.GetComponent<Animator>() ?? (Animator)PrefabPlaceholders.AddFilled(prefab, typeof(Animator));
+			if (animator != null) AddStates(prefab, animator);
+			return prefab;
+		}
+
+		/// <summary>Puts the states on the object's Animator. A state's value names its behaviour type, or "Method()" the
+		/// animation event that ends its clip (the method of the animator's object that it calls), or is "" for a state with
+		/// neither.</summary>
+		static void AddStates(GameObject go, JObject animator)
+		{
+			Animator an = go.GetComponent<Animator>() ?? (Animator)PrefabPlaceholders.AddFilled(go, typeof(Animator));
 			foreach (JProperty state in animator.Properties()) {
-				StateMachineBehaviour b = ScriptableObject.CreateInstance((string)state.Value) as StateMachineBehaviour;
+				string value = (string)state.Value;
+				StateMachineBehaviour b = value.Length == 0 || value.EndsWith("()")
+					? new AnimationEventAtEnd(value.TrimEnd('(', ')')) : ScriptableObject.CreateInstance(value) as StateMachineBehaviour;
 				if (b != null) an.AddBehaviour(b, state.Name.TrimStart('!'), !state.Name.StartsWith("!"));
 			}
-			return prefab;
 		}
 
 		static void AddNamedComponents(GameObject go, JToken names)

@@ -3,6 +3,7 @@
 // "animator" key does): its state is entered (OnStateEnter) when the bool takes that value, and its animation ends one frame
 // later (OnStateExit, from the frame driver's Update). The first bound state is the entry state: its bool starts with its
 // value and the state is entered in the first frame the animator is active, as the engine plays a controller's default state.
+// An animation event at the end of a state's clip is such a behaviour (AnimationEventAtEnd).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -31,6 +32,20 @@ namespace UnityEngine
 		/// <summary>The bool parameter and value whose change enters this behaviour's state (null: never entered).</summary>
 		internal string m_Bool;
 		internal bool m_Value;
+	}
+
+	/// <summary>A state's clip with an animation event at its end: the method of that name on the animator's object is called
+	/// as the state ends (none when the name is empty).</summary>
+	internal sealed class AnimationEventAtEnd : StateMachineBehaviour
+	{
+		readonly string m_Function;
+
+		internal AnimationEventAtEnd(string function) { m_Function = function; }
+
+		public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+		{
+			if (m_Function.Length > 0) animator.SendMessage(m_Function);
+		}
 	}
 
 	public struct AnimatorStateInfo
