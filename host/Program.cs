@@ -9,12 +9,14 @@ public static class GameHost
 {
 	/// <summary>
 	/// The static city of the game scene: profile id, controller, position, and the parts of its
-	/// model that the controller looks for (a name, and the component it carries or null).
+	/// model that the controller looks for (a name, and the component it carries, from the prefab
+	/// "Prefabs/name", or null). The port has its two ships and the airport its two planes.
 	/// </summary>
 	static readonly (int id, Type controller, Vector3 position, (string name, Type component)[] parts)[] StaticCity = {
-		(15003, typeof(CityPortBuildingController), new Vector3(10f, 0f, 50f), new (string, Type)[] { ("Ship", typeof(ShipController)) }),
+		(15003, typeof(CityPortBuildingController), new Vector3(10f, 0f, 50f),
+			new (string, Type)[] { ("Ship", typeof(ShipController)), ("Ship 2", typeof(ShipController)) }),
 		(15004, typeof(AirportBuildingController), new Vector3(50f, 0f, 50f),
-			new (string, Type)[] { ("addon2", null), ("construction", null), ("Plane", typeof(OrderPlaneController)) }),
+			new (string, Type)[] { ("addon2", null), ("construction", null), ("Plane", typeof(OrderPlaneController)), ("Plane 2", typeof(OrderPlaneController)) }),
 		(15008, typeof(TrainStationBuildingController), new Vector3(30f, 0f, 70f),
 			new (string, Type)[] { ("Train", typeof(TrainController)), ("ruined", null), ("gift", null) }),
 		(912040, typeof(StaticTouristResortController), new Vector3(70f, 0f, 50f), new (string, Type)[0]),
@@ -56,7 +58,7 @@ public static class GameHost
 			node.SetActive(false);
 			node.transform.position = building.position;
 			foreach (var part in building.parts) {
-				GameObject child = part.component == null ? new GameObject(part.name) : FromPrefab(part.component).gameObject;
+				GameObject child = part.component == null ? new GameObject(part.name) : FromPrefab(part.name, part.component).gameObject;
 				child.name = part.name;
 				child.transform.SetParent(node.transform, false);
 			}
@@ -79,15 +81,15 @@ public static class GameHost
 		root.SetActive(true);
 
 		foreach (Type sceneObject in SceneObjects) {
-			FromPrefab(sceneObject);
+			FromPrefab(sceneObject.Name, sceneObject);
 		}
 		return game;
 	}
 
-	/// <summary>A scene object of that component, from its prefab "Prefabs/TypeName".</summary>
-	static Component FromPrefab(Type component)
+	/// <summary>A scene object of that component, from its prefab "Prefabs/name".</summary>
+	static Component FromPrefab(string name, Type component)
 	{
-		return (Component)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/" + component.Name, component));
+		return (Component)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/" + name, component));
 	}
 
 	/// <summary>Runs frames of the given length.</summary>

@@ -103,6 +103,10 @@ public class TradeJobsTests
 		Assert.NotNull(port.ShippedOrder);
 		Assert.Equal(0, game.GameState.CityState.NumberOfCollectible(50001));
 		int cash = game.GameState.PlayerState.Cash;
+		// The reward comes with the next ship, which is still sailing in.
+		Show(PortMenu.Create()).Button_CollectReward();
+		GameHost.RunFrames(3);
+		Assert.Equal(cash, game.GameState.PlayerState.Cash);
 		GameHost.RunFrames(30 * 20);
 		Show(PortMenu.Create()).Button_CollectReward();
 		GameHost.RunFrames(3);
@@ -163,6 +167,10 @@ public class TradeJobsTests
 		GameHost.RunFrames(3);
 		Assert.Same(order, airport.ShippedOrder);
 		int cash = game.GameState.PlayerState.Cash;
+		// The reward comes with the next plane, which is still landing.
+		Show(AirportMenu.Create()).Button_CollectReward();
+		GameHost.RunFrames(3);
+		Assert.Equal(cash, game.GameState.PlayerState.Cash);
 		GameHost.RunFrames(30 * 20);
 		Show(AirportMenu.Create()).Button_CollectReward();
 		GameHost.RunFrames(3);

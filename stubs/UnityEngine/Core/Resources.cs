@@ -209,6 +209,19 @@ namespace UnityEngine
 					if (t != null) AddStates(t.gameObject, (JObject)child.Value);
 				}
 			}
+			// "clips": {"childName": {"ClipName": seconds}} gives the Animator of that child ("" for the root) the clips of its
+			// controller, with their lengths.
+			JObject clips = root["clips"] as JObject;
+			if (clips != null) {
+				foreach (JProperty holder in clips.Properties()) {
+					Transform t = holder.Name.Length == 0 ? prefab.transform : prefab.transform.Find(holder.Name);
+					Animator an = t == null ? null : t.GetComponent<Animator>();
+					if (an == null) continue;
+					List<AnimationClip> list = new List<AnimationClip>();
+					foreach (JProperty clip in ((JObject)holder.Value).Properties()) list.Add(new AnimationClip { name = clip.Name, length = (float)clip.Value });
+					an.runtimeAnimatorController.m_Clips = list.ToArray();
+				}
+			}
 			return ApplyFolderDefault(path, prefab, root["animator"] as JObject);
 		}
 
