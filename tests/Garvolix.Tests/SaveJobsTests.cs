@@ -237,12 +237,16 @@ public class SaveJobsWorldTests
 	}
 
 	[Fact]
-	public void TheNightThemeTakesOverFromTheSplashMusic()
+	public void TheLevelMusicTakesOverFromTheSplashMusic()
 	{
 		GameBoot.NewCity();
+		DayNightController.Instance.MakeNoon();
+		GameHost.RunFrames(90, 0.1f);
+		AudioSource music = SoundManager.Instance.transform.Find("BGM_Player").GetComponent<AudioSource>();
+		Assert.Equal(Sound.DaytimeTheme_LowLevel, music.clip.name);
 		SaveJobsCheatTests.Cheats().OnDayNightButtonClicked();
 		GameHost.RunFrames(90, 0.1f);
-		Assert.Equal(Sound.NighttimeTheme, SoundManager.Instance.transform.Find("BGM_Player").GetComponent<AudioSource>().clip.name);
+		Assert.Equal(Sound.NighttimeTheme, music.clip.name);
 		GameHost.Stop();
 	}
 
