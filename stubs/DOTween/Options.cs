@@ -10,13 +10,11 @@ namespace DG.Tweening.Plugins.Options
 
 	public struct FloatOptions
 	{
-		public bool snapping;
 	}
 
 	public struct VectorOptions
 	{
 		public AxisConstraint axisConstraint;
-		public bool snapping;
 	}
 
 	public struct ColorOptions

@@ -152,10 +152,5 @@ namespace DG.Tweening
 			t.Startup();
 			t.startupDone = true;
 		}
-
-		public static bool IsActive(this Tween t)
-		{
-			return t != null && t.active;
-		}
 	}
 }

@@ -4,7 +4,6 @@ namespace GooglePlayGames.BasicApi
 {
 	public class Achievement
 	{
-		public string Id { get; set; }
 		public string Name { get; set; }
 		public bool IsUnlocked { get; set; }
 	}

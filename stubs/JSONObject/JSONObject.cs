@@ -44,7 +44,6 @@ public class JSONObject
 		get { return n; }
 	}
 
-	public bool IsNull { get { return type == Type.NULL; } }
 	public bool IsString { get { return type == Type.STRING; } }
 	public bool IsNumber { get { return type == Type.NUMBER; } }
 	public bool IsObject { get { return type == Type.OBJECT || type == Type.BAKED; } }
@@ -101,17 +100,6 @@ public class JSONObject
 		n = l;
 	}
 
-	public JSONObject(Dictionary<string, string> dic)
-	{
-		type = Type.OBJECT;
-		keys = new List<string>();
-		list = new List<JSONObject>();
-		foreach (KeyValuePair<string, string> kvp in dic) {
-			keys.Add(kvp.Key);
-			list.Add(CreateStringObject(kvp.Value));
-		}
-	}
-
 	public JSONObject(Dictionary<string, JSONObject> dic)
 	{
 		type = Type.OBJECT;
@@ -132,11 +120,6 @@ public class JSONObject
 	#endregion
 
 	#region Create
-
-	public static JSONObject Create()
-	{
-		return new JSONObject();
-	}
 
 	public static JSONObject Create(Type t)
 	{
@@ -174,11 +157,6 @@ public class JSONObject
 	public static JSONObject Create(string val, int maxDepth = -2, bool storeExcessLevels = false, bool strict = false)
 	{
 		return new JSONObject(val, maxDepth, storeExcessLevels, strict);
-	}
-
-	public static JSONObject Create(Dictionary<string, string> dic)
-	{
-		return new JSONObject(dic);
 	}
 
 	#endregion
@@ -274,16 +252,6 @@ public class JSONObject
 
 	#region Array and object building
 
-	public void Add(bool val)
-	{
-		Add(Create(val));
-	}
-
-	public void Add(float val)
-	{
-		Add(Create(val));
-	}
-
 	public void Add(int val)
 	{
 		Add(Create(val));
@@ -371,23 +339,6 @@ public class JSONObject
 		}
 	}
 
-	public void Clear()
-	{
-		type = Type.NULL;
-		if (list != null) list.Clear();
-		if (keys != null) keys.Clear();
-		str = "";
-		n = 0;
-		i = 0;
-		useInt = false;
-		b = false;
-	}
-
-	public JSONObject Copy()
-	{
-		return Create(Print());
-	}
-
 	#endregion
 
 	#region Fields
@@ -408,31 +359,10 @@ public class JSONObject
 		return IsObject && keys != null && keys.IndexOf(name) > -1;
 	}
 
-	public bool GetField(out bool field, string name, bool fallback)
-	{
-		JSONObject o = GetField(name);
-		field = o != null ? o.b : fallback;
-		return o != null;
-	}
-
-	public bool GetField(out float field, string name, float fallback)
-	{
-		JSONObject o = GetField(name);
-		field = o != null ? o.n : fallback;
-		return o != null;
-	}
-
 	public bool GetField(out int field, string name, int fallback)
 	{
 		JSONObject o = GetField(name);
 		field = o != null ? (int)o.i : fallback;
-		return o != null;
-	}
-
-	public bool GetField(out long field, string name, long fallback)
-	{
-		JSONObject o = GetField(name);
-		field = o != null ? o.i : fallback;
 		return o != null;
 	}
 
@@ -469,11 +399,6 @@ public class JSONObject
 	public override string ToString()
 	{
 		return Print();
-	}
-
-	public string ToString(bool pretty)
-	{
-		return Print(pretty);
 	}
 
 	void Stringify(int depth, StringBuilder builder, bool pretty)

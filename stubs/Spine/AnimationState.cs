@@ -58,11 +58,6 @@ namespace Spine
 			tracks.Clear();
 		}
 
-		public void ClearTrack(int trackIndex)
-		{
-			if (trackIndex < tracks.Count) tracks[trackIndex] = null;
-		}
-
 		/// <summary>Plays <paramref name="animation"/> on the track at once, dropping what was queued there.</summary>
 		public TrackEntry SetAnimation(int trackIndex, Animation animation, bool loop)
 		{
@@ -71,11 +66,6 @@ namespace Spine
 			while (tracks.Count <= trackIndex) tracks.Add(null);
 			tracks[trackIndex] = entry;
 			return entry;
-		}
-
-		public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
-		{
-			return SetAnimation(trackIndex, FindAnimation(animationName), loop);
 		}
 
 		/// <summary>Queues an animation after the last one of the track; a delay of 0 or less counts from the end of that one.</summary>

@@ -128,6 +128,13 @@ namespace Spine
 			AtlasRegion region = FindRegion(path, regionIndex);
 			if (region == null) throw new ArgumentException(string.Format("Region not found in atlas: {0} (region attachment: {1})", path, name));
 			RegionAttachment attachment = new RegionAttachment(name);
+			SetRegion(attachment, region);
+			return attachment;
+		}
+
+		/// <summary>Points the attachment at the region: its texture coordinates, offsets and sizes.</summary>
+		internal static void SetRegion(RegionAttachment attachment, AtlasRegion region)
+		{
 			attachment.RendererObject = region;
 			attachment.SetUVs(region.u, region.v, region.u2, region.v2, region.rotate);
 			attachment.RegionOffsetX = region.offsetX;
@@ -136,7 +143,6 @@ namespace Spine
 			attachment.RegionHeight = region.height;
 			attachment.RegionOriginalWidth = region.originalWidth;
 			attachment.RegionOriginalHeight = region.originalHeight;
-			return attachment;
 		}
 
 		internal AtlasRegion FindRegion(string name, int index)

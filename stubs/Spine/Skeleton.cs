@@ -51,7 +51,6 @@ namespace Spine
 		/// <summary>Data with no art behind it: every animation name plays for 1 s.</summary>
 		bool placeholder;
 
-		public string Name { get; set; }
 		public ExposedList<SlotData> Slots { get; private set; }
 		public List<Skin> Skins { get; private set; }
 		public Skin DefaultSkin { get; set; }

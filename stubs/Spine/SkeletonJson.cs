@@ -71,16 +71,7 @@ namespace Spine
 					AtlasRegion region = loader.FindRegion(path, -1);
 					RegionAttachment attachment = new RegionAttachment(a.Name);
 					attachment.Path = path;
-					if (region != null) {
-						attachment.RendererObject = region;
-						attachment.SetUVs(region.u, region.v, region.u2, region.v2, region.rotate);
-						attachment.RegionOffsetX = region.offsetX;
-						attachment.RegionOffsetY = region.offsetY;
-						attachment.RegionWidth = region.width;
-						attachment.RegionHeight = region.height;
-						attachment.RegionOriginalWidth = region.originalWidth;
-						attachment.RegionOriginalHeight = region.originalHeight;
-					}
+					if (region != null) AtlasAttachmentLoader.SetRegion(attachment, region);
 					attachment.X = Float(map, "x", 0) * Scale;
 					attachment.Y = Float(map, "y", 0) * Scale;
 					attachment.ScaleX = Float(map, "scaleX", 1);

@@ -138,9 +138,7 @@ namespace Spine.Unity
 
 		public virtual void Update(float deltaTime)
 		{
-			if (!valid) return;
-			state.Update(deltaTime * timeScale);
-			skeleton.UpdateWorldTransform();
+			if (valid) SkeletonExtensions.Advance(state, skeleton, deltaTime * timeScale);
 		}
 	}
 
@@ -190,14 +188,19 @@ namespace Spine.Unity
 
 		public virtual void Update(float deltaTime)
 		{
-			if (!valid) return;
-			state.Update(deltaTime * timeScale);
-			skeleton.UpdateWorldTransform();
+			if (valid) SkeletonExtensions.Advance(state, skeleton, deltaTime * timeScale);
 		}
 	}
 
 	public static class SkeletonExtensions
 	{
+		/// <summary>Advances the animation state and poses the skeleton, as the animated components do each frame.</summary>
+		internal static void Advance(Spine.AnimationState state, Skeleton skeleton, float deltaTime)
+		{
+			state.Update(deltaTime);
+			skeleton.UpdateWorldTransform();
+		}
+
 		public static void SetColor(this Slot slot, Color color)
 		{
 			slot.R = color.r;

@@ -55,14 +55,11 @@ namespace UnityEngine
 			set { s_StreamingAssetsPath = value; }
 		}
 
-		public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar); } }
-
 		public static string version { get { return "1.0.0"; } }
 		public static string identifier { get { return "com.garvolix.city"; } }
 
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isEditor { get { return false; } }
 		public static bool genuine { get { return true; } }
 		public static bool genuineCheckAvailable { get { return false; } }
 		public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
@@ -71,11 +68,6 @@ namespace UnityEngine
 		public static void OpenURL(string url)
 		{
 			Debug.Log("Application.OpenURL: " + url);
-		}
-
-		public static void Quit()
-		{
-			Debug.Log("Application.Quit");
 		}
 
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)

@@ -159,15 +159,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> result = new List<Component>();
-			foreach (Component c in m_Components) {
-				if (!c.m_Destroyed && type.IsInstanceOfType(c)) result.Add(c);
-			}
-			return result.ToArray();
-		}
-
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
 		public T GetComponentInChildren<T>(bool includeInactive)
@@ -175,8 +166,6 @@ namespace UnityEngine
 			object c = GetComponentInChildren(typeof(T), includeInactive);
 			return c == null ? default(T) : (T)c;
 		}
-
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
@@ -200,19 +189,10 @@ namespace UnityEngine
 			return result.ToArray();
 		}
 
-		public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren<T>(false, results); }
-
 		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
 		{
 			results.Clear();
 			foreach (Component c in CollectInChildren(typeof(T), includeInactive)) results.Add((T)(object)c);
-		}
-
-		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-		{
-			return CollectInChildren(type, includeInactive).ToArray();
 		}
 
 		List<Component> CollectInChildren(Type type, bool includeInactive)
@@ -258,8 +238,6 @@ namespace UnityEngine
 
 		#region Messages
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
 		public void SendMessage(string methodName, object value, SendMessageOptions options)

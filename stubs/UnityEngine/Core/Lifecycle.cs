@@ -15,11 +15,6 @@ namespace UnityEngine
 			s_Objects.Add(go);
 		}
 
-		internal static List<GameObject> AllGameObjects()
-		{
-			return new List<GameObject>(s_Objects);
-		}
-
 		/// <summary>Live objects of the scene (not destroyed, not part of a loaded asset), in creation order.</summary>
 		internal static IEnumerable<GameObject> SceneGameObjects()
 		{
@@ -297,15 +292,6 @@ namespace UnityEngine
 				if (!go.IsAssetObject) go.m_Destroyed = true;
 			}
 			s_Objects.Clear();
-		}
-
-		/// <summary>Destroys the scene's objects that were not kept by DontDestroyOnLoad (a scene load).</summary>
-		internal static void DestroySceneObjectsForLoad()
-		{
-			foreach (GameObject go in s_Objects.ToArray()) {
-				if (go.m_Destroyed || go.m_Transform.m_Parent != null || go.IsAssetObject || go.m_DontDestroyOnLoad) continue;
-				DestroyGameObject(go);
-			}
 		}
 
 		#endregion

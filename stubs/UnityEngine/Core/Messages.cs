@@ -43,11 +43,6 @@ namespace UnityEngine
 			return m;
 		}
 
-		internal static bool Has(object target, string name)
-		{
-			return Find(target.GetType(), name) != null;
-		}
-
 		/// <summary>Calls a message with no argument; an exception is logged as Unity logs it. Returns whether it exists.</summary>
 		internal static bool Send(object target, string name)
 		{
@@ -70,14 +65,6 @@ namespace UnityEngine
 		internal static bool InvokeWithArgument(object target, string name, object arg)
 		{
 			return Send(target, name, arg);
-		}
-
-		/// <summary>Calls a method by name and hands back its result (StartCoroutine(string)).</summary>
-		internal static object Call(object target, string name, object arg)
-		{
-			MethodInfo m = FindAny(target.GetType(), name);
-			if (m == null) return null;
-			return Run(m, target, m.GetParameters().Length == 1 ? new object[] { arg } : null);
 		}
 
 		internal static object Run(MethodInfo m, object target, object[] args)

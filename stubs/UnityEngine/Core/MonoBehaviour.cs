@@ -20,26 +20,6 @@ namespace UnityEngine
 			return Coroutines.Start(this, routine, null);
 		}
 
-		public Coroutine StartCoroutine(string methodName)
-		{
-			return StartCoroutine(methodName, null);
-		}
-
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			object result = Messages.Call(this, methodName, value);
-			IEnumerator routine = result as IEnumerator;
-			if (routine == null) {
-				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-				return null;
-			}
-			if (m_Destroyed || m_GameObject == null || !m_GameObject.activeInHierarchy) {
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
-				return null;
-			}
-			return Coroutines.Start(this, routine, methodName);
-		}
-
 		public void StopCoroutine(IEnumerator routine)
 		{
 			if (routine != null) Coroutines.Stop(this, routine);
@@ -70,29 +50,14 @@ namespace UnityEngine
 			Invokes.Add(this, methodName, time, repeatRate);
 		}
 
-		public void CancelInvoke()
-		{
-			Invokes.Cancel(this, null);
-		}
-
 		public void CancelInvoke(string methodName)
 		{
 			Invokes.Cancel(this, methodName);
 		}
 
-		public bool IsInvoking()
-		{
-			return Invokes.IsInvoking(this, null);
-		}
-
 		public bool IsInvoking(string methodName)
 		{
 			return Invokes.IsInvoking(this, methodName);
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
 		}
 	}
 

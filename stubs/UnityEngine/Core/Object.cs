@@ -43,10 +43,6 @@ namespace UnityEngine
 		internal virtual string GetObjectName() { return m_Name ?? ""; }
 		internal virtual void SetObjectName(string value) { m_Name = value; }
 
-		public int GetInstanceID() { return m_InstanceId; }
-
-		internal bool IsAlive { get { return !m_Destroyed; } }
-
 		static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_Destroyed; }
 
 		public static implicit operator bool(Object exists) { return !IsNull(exists); }
@@ -78,26 +74,6 @@ namespace UnityEngine
 			return Cloning.Instantiate(original, null, false, null, null);
 		}
 
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return Cloning.Instantiate(original, parent, false, null, null);
-		}
-
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return Cloning.Instantiate(original, parent, instantiateInWorldSpace, null, null);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			return Cloning.Instantiate(original, null, false, position, rotation);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			return Cloning.Instantiate(original, parent, false, position, rotation);
-		}
-
 		public static T Instantiate<T>(T original) where T : Object
 		{
 			return (T)Cloning.Instantiate(original, null, false, null, null);
@@ -111,11 +87,6 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
 		{
 			return (T)Cloning.Instantiate(original, parent, worldPositionStays, null, null);
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-		{
-			return (T)Cloning.Instantiate(original, null, false, position, rotation);
 		}
 
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
@@ -142,11 +113,6 @@ namespace UnityEngine
 		{
 			if (IsNull(obj)) return;
 			Lifecycle.DestroyNow(obj);
-		}
-
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-		{
-			DestroyImmediate(obj);
 		}
 
 		public static void DontDestroyOnLoad(Object target)
@@ -176,11 +142,6 @@ namespace UnityEngine
 			List<T> result = new List<T>();
 			foreach (Object o in Lifecycle.FindSceneObjects(typeof(T), true)) result.Add((T)o);
 			return result.ToArray();
-		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return new List<Object>(Lifecycle.FindSceneObjects(type, true)).ToArray();
 		}
 
 		#endregion

@@ -88,8 +88,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static int GetInt(string key) { return GetInt(key, 0); }
-
 		public static int GetInt(string key, int defaultValue)
 		{
 			lock (s_Lock) {
@@ -97,8 +95,6 @@ namespace UnityEngine
 				return Data.Ints.TryGetValue(key, out v) ? v : defaultValue;
 			}
 		}
-
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
 
 		public static float GetFloat(string key, float defaultValue)
 		{

@@ -5,20 +5,6 @@ namespace UnityEngine
 {
 	public sealed class RectTransform : Transform
 	{
-		public enum Axis
-		{
-			Horizontal = 0,
-			Vertical = 1
-		}
-
-		public enum Edge
-		{
-			Left = 0,
-			Right = 1,
-			Top = 2,
-			Bottom = 3
-		}
-
 		internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
 		internal Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
 		internal Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
@@ -99,26 +85,12 @@ namespace UnityEngine
 			m_LocalPosition.z = value.z;
 		}
 
-		public Vector3 anchoredPosition3D {
-			get { Vector2 a = anchoredPosition; return new Vector3(a.x, a.y, m_LocalPosition.z); }
-			set { anchoredPosition = new Vector2(value.x, value.y); m_LocalPosition.z = value.z; }
-		}
-
 		public Vector2 offsetMin {
 			get { return anchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot); }
 			set {
 				Vector2 offset = value - (anchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot));
 				m_SizeDelta -= offset;
 				anchoredPosition += Vector2.Scale(offset, Vector2.one - m_Pivot);
-			}
-		}
-
-		public Vector2 offsetMax {
-			get { return anchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot); }
-			set {
-				Vector2 offset = value - (anchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot));
-				m_SizeDelta += offset;
-				anchoredPosition += Vector2.Scale(offset, m_Pivot);
 			}
 		}
 
@@ -143,33 +115,6 @@ namespace UnityEngine
 			}
 			GetLocalCorners(fourCornersArray);
 			for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-		}
-
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			int i = (int)axis;
-			Vector2 ps = ParentSize;
-			Vector2 sd = m_SizeDelta;
-			sd[i] = size - ps[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
-			m_SizeDelta = sd;
-		}
-
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			int axis = (edge == Edge.Top || edge == Edge.Bottom) ? 1 : 0;
-			bool end = edge == Edge.Top || edge == Edge.Right;
-			float anchorValue = end ? 1f : 0f;
-			Vector2 min = m_AnchorMin, max = m_AnchorMax;
-			min[axis] = anchorValue;
-			max[axis] = anchorValue;
-			m_AnchorMin = min;
-			m_AnchorMax = max;
-			Vector2 sd = m_SizeDelta;
-			sd[axis] = size;
-			m_SizeDelta = sd;
-			Vector2 ap = anchoredPosition;
-			ap[axis] = end ? -inset - size * (1f - m_Pivot[axis]) : inset + size * m_Pivot[axis];
-			anchoredPosition = ap;
 		}
 	}
 }

@@ -16,8 +16,6 @@ namespace UnityEngine
 		string m_Text;
 		byte[] m_Bytes;
 
-		public TextAsset() : this("") { }
-
 		public TextAsset(string text)
 		{
 			m_Text = text ?? "";
@@ -32,13 +30,6 @@ namespace UnityEngine
 			get {
 				if (m_Text == null) m_Text = DecodeText(m_Bytes);
 				return m_Text;
-			}
-		}
-
-		public byte[] bytes {
-			get {
-				if (m_Bytes == null) m_Bytes = Encoding.UTF8.GetBytes(m_Text ?? "");
-				return m_Bytes;
 			}
 		}
 
@@ -419,11 +410,6 @@ namespace UnityEngine
 			return result.ToArray();
 		}
 
-		public static Object[] LoadAll(string path)
-		{
-			return LoadAll(path, typeof(Object));
-		}
-
 		/// <summary>Every data file under the folder (and its subfolders) loaded as the asked type; art and prefabs are never shipped.</summary>
 		public static Object[] LoadAll(string path, Type systemTypeInstance)
 		{
@@ -456,14 +442,6 @@ namespace UnityEngine
 		public static AsyncOperation UnloadUnusedAssets()
 		{
 			return new AsyncOperation(true);
-		}
-
-		/// <summary>Forgets the loaded asset, so the next Load reads it again.</summary>
-		public static void UnloadAsset(Object assetToUnload)
-		{
-			foreach (KeyValuePair<string, Object> kv in new List<KeyValuePair<string, Object>>(s_Cache)) {
-				if (ReferenceEquals(kv.Value, assetToUnload)) s_Cache.Remove(kv.Key);
-			}
 		}
 	}
 }

@@ -65,8 +65,6 @@ namespace UnityEngine
 	{
 		readonly Func<bool> m_Predicate;
 
-		public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-
 		public override bool keepWaiting { get { return m_Predicate(); } }
 	}
 
@@ -96,30 +94,5 @@ namespace UnityEngine
 		internal AsyncOperation(bool done) { m_IsDone = done; m_Progress = done ? 1f : 0f; }
 
 		public bool isDone { get { return m_IsDone; } }
-
-		public float progress { get { return m_IsDone ? 1f : m_Progress; } }
-
-		public int priority { get; set; }
-
-		public bool allowSceneActivation { get; set; } = true;
-
-		public event Action<AsyncOperation> completed {
-			add {
-				if (m_IsDone) value(this); else m_Completed += value;
-			}
-			remove { m_Completed -= value; }
-		}
-
-		Action<AsyncOperation> m_Completed;
-
-		/// <summary>Marks the operation done and tells those waiting on it.</summary>
-		internal void Complete()
-		{
-			m_IsDone = true;
-			m_Progress = 1f;
-			Action<AsyncOperation> c = m_Completed;
-			m_Completed = null;
-			if (c != null) c(this);
-		}
 	}
 }

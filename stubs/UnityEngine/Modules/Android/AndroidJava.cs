@@ -9,9 +9,6 @@ namespace UnityEngine
 
 		public AndroidJavaObject(string className, params object[] args) { m_ClassName = className; }
 
-		/// <summary>The Java class name given (empty for a dummy result).</summary>
-		internal string ClassName { get { return m_ClassName; } }
-
 		static T Result<T>() {
 			if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(string.Empty);
 			if (typeof(T) == typeof(AndroidJavaClass)) return (T)(object)new AndroidJavaClass(string.Empty);
@@ -19,17 +16,11 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public void Call(string methodName, params object[] args) { }
 		public ReturnType Call<ReturnType>(string methodName, params object[] args) { return Result<ReturnType>(); }
 		public void CallStatic(string methodName, params object[] args) { }
 		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return Result<ReturnType>(); }
-		public FieldType Get<FieldType>(string fieldName) { return Result<FieldType>(); }
-		public void Set<FieldType>(string fieldName, FieldType val) { }
 		public FieldType GetStatic<FieldType>(string fieldName) { return Result<FieldType>(); }
 		public void SetStatic<FieldType>(string fieldName, FieldType val) { }
-
-		public IntPtr GetRawObject() { return IntPtr.Zero; }
-		public IntPtr GetRawClass() { return IntPtr.Zero; }
 
 		public void Dispose() { }
 	}
@@ -43,7 +34,5 @@ namespace UnityEngine
 	{
 		public static int PushLocalFrame(int capacity) { return 0; }
 		public static IntPtr PopLocalFrame(IntPtr ptr) { return IntPtr.Zero; }
-		public static void ExceptionClear() { }
-		public static IntPtr ExceptionOccurred() { return IntPtr.Zero; }
 	}
 }

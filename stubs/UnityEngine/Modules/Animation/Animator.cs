@@ -10,7 +10,6 @@ namespace UnityEngine
 {
 	public class AnimationClip : Object
 	{
-		public AnimationClip() { }
 		public float length { get; set; }
 	}
 
@@ -26,7 +25,6 @@ namespace UnityEngine
 	public abstract class StateMachineBehaviour : ScriptableObject
 	{
 		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-		public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 
 		/// <summary>The bool parameter and value whose change enters this behaviour's state (null: never entered).</summary>
@@ -52,11 +50,8 @@ namespace UnityEngine
 	{
 		internal string m_Name;
 		internal float m_NormalizedTime;
-		internal float m_Length;
 
 		public bool IsName(string name) { return m_Name == name || (m_Name != null && m_Name.EndsWith("." + name)); }
-		public float normalizedTime { get { return m_NormalizedTime; } }
-		public float length { get { return m_Length; } }
 	}
 
 	public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
@@ -80,8 +75,6 @@ namespace UnityEngine
 		static readonly List<Animator> s_Playing = new List<Animator>();
 		readonly Dictionary<int, AnimatorStateInfo> m_States = new Dictionary<int, AnimatorStateInfo>();
 		RuntimeAnimatorController m_Controller;
-
-		public Animator() { s_New.Add(this); }
 
 		/// <summary>The controller, a blank one (no clips) until one is set.</summary>
 		public RuntimeAnimatorController runtimeAnimatorController {
@@ -123,17 +116,9 @@ namespace UnityEngine
 		}
 
 		public void SetInteger(string name, int value) { m_Ints[name] = value; }
-		public int GetInteger(string name) { int i; return m_Ints.TryGetValue(name, out i) ? i : 0; }
-
-		public void SetFloat(string name, float value) { m_Floats[name] = value; }
-		public float GetFloat(string name) { float f; return m_Floats.TryGetValue(name, out f) ? f : 0f; }
 
 		/// <summary>A trigger stays set until reset (no state machine consumes it here).</summary>
 		public void SetTrigger(string name) { m_Triggers.Add(name); }
-		public void ResetTrigger(string name) { m_Triggers.Remove(name); }
-
-		public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
-		public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
 
 		/// <summary>Makes the named state the layer's current state.</summary>
 		public void Play(string stateName, int layer, float normalizedTime) {
@@ -163,9 +148,6 @@ namespace UnityEngine
 			foreach (StateMachineBehaviour b in m_Behaviours) if (b is T) return (T)b;
 			return null;
 		}
-
-		/// <summary>Stands in for a behaviour placed on a state in the editor (tests and the host add them).</summary>
-		public void AddBehaviour(StateMachineBehaviour behaviour) { m_Behaviours.Add(behaviour); }
 
 		/// <summary>A behaviour on the state entered when the bool parameter takes the value.</summary>
 		public void AddBehaviour(StateMachineBehaviour behaviour, string boolName, bool value) {

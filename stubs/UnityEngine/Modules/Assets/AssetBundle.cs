@@ -19,15 +19,9 @@ namespace UnityEngine
 			return Open(Path.GetFileName(path));
 		}
 
-		public static AssetBundle LoadFromFile(string path, uint crc) { return LoadFromFile(path); }
-
 		public static AssetBundleCreateRequest LoadFromFileAsync(string path) {
 			return new AssetBundleCreateRequest(LoadFromFile(path));
 		}
-
-		public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) { return LoadFromFileAsync(path); }
-
-		public static AssetBundle LoadFromMemory(byte[] binary) { return binary != null && binary.Length > 0 ? Open(string.Empty) : null; }
 
 		internal static AssetBundle Open(string name) {
 			AssetBundle bundle = new AssetBundle();
@@ -35,18 +29,6 @@ namespace UnityEngine
 			s_Loaded.Add(bundle);
 			return bundle;
 		}
-
-		public static AssetBundle[] GetAllLoadedAssetBundles() { return s_Loaded.ToArray(); }
-
-		public static void UnloadAllAssetBundles(bool unloadAllObjects) {
-			foreach (AssetBundle b in s_Loaded.ToArray()) b.Unload(unloadAllObjects);
-		}
-
-		public bool isStreamedSceneAssetBundle { get { return false; } }
-
-		public bool Contains(string name) { return m_Assets.ContainsKey(name); }
-
-		public string[] GetAllAssetNames() { return new List<string>(m_Assets.Keys).ToArray(); }
 
 		public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
 
@@ -57,14 +39,6 @@ namespace UnityEngine
 			Object asset;
 			if (name == null || !m_Assets.TryGetValue(name, out asset)) return null;
 			return type.IsInstanceOfType(asset) ? asset : null;
-		}
-
-		public Object[] LoadAllAssets() { return new List<Object>(m_Assets.Values).ToArray(); }
-
-		public T[] LoadAllAssets<T>() where T : Object {
-			List<T> list = new List<T>();
-			foreach (Object o in m_Assets.Values) if (o is T) list.Add((T)o);
-			return list.ToArray();
 		}
 
 		public void Unload(bool unloadAllLoadedObjects) {

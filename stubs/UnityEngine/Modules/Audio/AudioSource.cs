@@ -7,7 +7,6 @@ namespace UnityEngine
 		public AudioClip() { }
 
 		public float length { get; internal set; }
-
 	}
 
 	public sealed class AudioSource : Behaviour
@@ -15,17 +14,14 @@ namespace UnityEngine
 		bool m_Playing;
 		bool m_Paused;
 		float m_Volume = 1f;
-		float m_Pitch = 1f;
 		float m_Time;
 
 		public AudioClip clip { get; set; }
 		public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 		/// <summary>Kept between 0 and 1, as Unity does.</summary>
 		public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
-		public float pitch { get { return m_Pitch; } set { m_Pitch = Mathf.Clamp(value, -3f, 3f); } }
 		public bool mute { get; set; }
 		public bool loop { get; set; }
-		public bool isPlaying { get { return m_Playing && !m_Paused; } }
 
 		/// <summary>The play position in seconds, within the clip.</summary>
 		public float time {
@@ -41,7 +37,6 @@ namespace UnityEngine
 
 		/// <summary>A one-shot sound does not change the source's own clip or state.</summary>
 		public void PlayOneShot(AudioClip clip) { }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 	}
 
 	public sealed class AudioListener : Behaviour

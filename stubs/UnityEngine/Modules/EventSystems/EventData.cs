@@ -17,17 +17,11 @@ namespace UnityEngine.EventSystems
 		readonly EventSystem m_EventSystem;
 
 		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-
-		public GameObject selectedObject {
-			get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-			set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value); }
-		}
 	}
 
 	public class PointerEventData : BaseEventData
 	{
 		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-		public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem)
 		{
@@ -48,7 +42,6 @@ namespace UnityEngine.EventSystems
 		public GameObject lastPress { get; private set; }
 		public GameObject rawPointerPress { get; set; }
 		public GameObject pointerDrag { get; set; }
-		public List<GameObject> hovered = new List<GameObject>();
 		public bool eligibleForClick { get; set; }
 		public int pointerId { get; set; }
 		public Vector2 position { get; set; }
@@ -70,7 +63,5 @@ namespace UnityEngine.EventSystems
 				m_PointerPress = value;
 			}
 		}
-
-		public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
 	}
 }

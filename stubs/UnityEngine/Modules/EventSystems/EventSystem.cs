@@ -7,17 +7,7 @@ namespace UnityEngine.EventSystems
 
 		GameObject m_Selected;
 
-		public GameObject currentSelectedGameObject { get { return m_Selected; } }
-
-		public bool alreadySelecting { get; private set; }
-
-		public void SetSelectedGameObject(GameObject selected) { m_Selected = selected; }
-
 		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) { m_Selected = selected; }
-
-		public bool IsPointerOverGameObject() { return false; }
-
-		public bool IsPointerOverGameObject(int pointerId) { return false; }
 
 		protected override void OnEnable() {
 			if (current == null) current = this;

@@ -12,7 +12,5 @@ namespace UnityEngine.EventSystems
 		public virtual bool IsActive() { return isActiveAndEnabled; }
 
 		protected virtual void OnRectTransformDimensionsChange() { }
-
-		public bool IsDestroyed() { return this == null; }
 	}
 }

@@ -3,16 +3,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
-
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
 		public int tapCount { get; set; }
-		public TouchPhase phase { get; set; }
 	}
 
 	public static class Input
@@ -22,8 +16,6 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> s_KeysUp = new HashSet<KeyCode>();
 
 		public static int touchCount { get { return s_Touches.Length; } }
-
-		public static Touch[] touches { get { return (Touch[])s_Touches.Clone(); } }
 
 		public static Touch GetTouch(int index) { return s_Touches[index]; }
 
@@ -39,22 +31,6 @@ namespace UnityEngine
 
 		/// <summary>For tests: the touches seen from now on (none when called without any).</summary>
 		public static void SetTouches(params Touch[] touches) { s_Touches = touches ?? new Touch[0]; }
-
-		/// <summary>For tests: holds or releases a mouse button.</summary>
-		public static void SetMouseButton(int button, bool held) {
-			if (held) s_MouseButtons.Add(button); else s_MouseButtons.Remove(button);
-		}
-
-		/// <summary>For tests: reports a key as released this frame (or not).</summary>
-		public static void SetKeyUp(KeyCode key, bool up) {
-			if (up) s_KeysUp.Add(key); else s_KeysUp.Remove(key);
-		}
-
-		public static void ResetInputAxes() {
-			s_Touches = new Touch[0];
-			s_MouseButtons.Clear();
-			s_KeysUp.Clear();
-		}
 	}
 
 	public enum KeyCode
@@ -68,8 +44,6 @@ namespace UnityEngine
 	}
 
 	public enum DeviceOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, FaceUp = 5, FaceDown = 6 }
-
-	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
 
 	public sealed class TouchScreenKeyboard
 	{

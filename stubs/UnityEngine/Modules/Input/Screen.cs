@@ -8,11 +8,5 @@ namespace UnityEngine
 
 		public static int width { get { return s_Width; } }
 		public static int height { get { return s_Height; } }
-
-		public static void SetResolution(int width, int height, bool fullscreen) {
-			s_Width = width;
-			s_Height = height;
-		}
 	}
-
 }

@@ -3,15 +3,9 @@ namespace UnityEngine
 {
 	public class GUIContent
 	{
-		public GUIContent() { text = string.Empty; }
 		public GUIContent(string text) { this.text = text; }
-		public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
 
 		public string text { get; set; }
-		public string tooltip { get; set; }
-		public Texture image { get; set; }
-
-		public static GUIContent none { get { return new GUIContent(string.Empty); } }
 	}
 
 	public sealed class GUILayoutOption

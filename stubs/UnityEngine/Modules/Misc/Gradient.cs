@@ -30,14 +30,7 @@ namespace UnityEngine
 
 		public Gradient() { }
 
-		public GradientColorKey[] colorKeys { get { return m_ColorKeys; } set { m_ColorKeys = value; } }
-		public GradientAlphaKey[] alphaKeys { get { return m_AlphaKeys; } set { m_AlphaKeys = value; } }
 		public GradientMode mode { get; set; }
-
-		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) {
-			m_ColorKeys = colorKeys;
-			m_AlphaKeys = alphaKeys;
-		}
 
 		/// <summary>The colour at time t (0..1): keys blended linearly, or the next key's value in Fixed mode.</summary>
 		public Color Evaluate(float time) {
@@ -79,47 +72,9 @@ namespace UnityEngine
 
 	public static class ColorUtility
 	{
-		public static string ToHtmlStringRGB(Color color) {
-			Color32 c = color;
-			return string.Format(CultureInfo.InvariantCulture, "{0:X2}{1:X2}{2:X2}", c.r, c.g, c.b);
-		}
-
 		public static string ToHtmlStringRGBA(Color color) {
 			Color32 c = color;
 			return string.Format(CultureInfo.InvariantCulture, "{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a);
-		}
-
-		/// <summary>Reads #RGB, #RGBA, #RRGGBB, #RRGGBBAA or a few colour names.</summary>
-		public static bool TryParseHtmlString(string htmlString, out Color color) {
-			color = new Color(0f, 0f, 0f, 1f);
-			if (string.IsNullOrEmpty(htmlString)) return false;
-			string s = htmlString;
-			if (s[0] != '#') {
-				switch (s.ToLowerInvariant()) {
-					case "red": color = Color.red; return true;
-					case "green": color = Color.green; return true;
-					case "blue": color = Color.blue; return true;
-					case "white": color = Color.white; return true;
-					case "black": color = Color.black; return true;
-					case "yellow": color = Color.yellow; return true;
-					case "cyan": color = Color.cyan; return true;
-					case "magenta": color = Color.magenta; return true;
-					case "grey": case "gray": color = Color.gray; return true;
-					default: return false;
-				}
-			}
-			s = s.Substring(1);
-			if (s.Length == 3 || s.Length == 4) {
-				string e = string.Empty;
-				foreach (char ch in s) e += new string(ch, 2);
-				s = e;
-			}
-			if (s.Length != 6 && s.Length != 8) return false;
-			uint v;
-			if (!uint.TryParse(s, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out v)) return false;
-			if (s.Length == 6) v = (v << 8) | 0xFF;
-			color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
-			return true;
 		}
 	}
 }

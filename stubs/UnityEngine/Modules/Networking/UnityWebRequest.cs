@@ -10,18 +10,12 @@ namespace UnityEngine.Networking
 	{
 		public const string kHttpVerbGET = "GET";
 		public const string kHttpVerbHEAD = "HEAD";
-		public const string kHttpVerbPOST = "POST";
 		public const string kHttpVerbPUT = "PUT";
-		public const string kHttpVerbCREATE = "CREATE";
-		public const string kHttpVerbDELETE = "DELETE";
 
 		readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
 		bool m_Sent;
 		bool m_Done;
 
-		public UnityWebRequest() { method = kHttpVerbGET; }
-		public UnityWebRequest(string url) : this() { this.url = url; }
-		public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 		public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler) {
 			this.url = url;
 			this.method = method;
@@ -33,8 +27,6 @@ namespace UnityEngine.Networking
 		public string method { get; set; }
 		public DownloadHandler downloadHandler { get; set; }
 		public UploadHandler uploadHandler { get; set; }
-		public int timeout { get; set; }
-		public bool chunkedTransfer { get; set; }
 		public bool disposeDownloadHandlerOnDispose { get; set; } = true;
 		public bool disposeUploadHandlerOnDispose { get; set; } = true;
 
@@ -44,29 +36,15 @@ namespace UnityEngine.Networking
 		public bool isNetworkError { get; private set; }
 		public bool isHttpError { get { return responseCode >= 400; } }
 		public long responseCode { get; private set; }
-		public float downloadProgress { get { return m_Done ? 1f : 0f; } }
-		public float uploadProgress { get { return m_Done ? 1f : 0f; } }
 		public ulong downloadedBytes { get; private set; }
 
 		public void SetRequestHeader(string name, string value) { m_Headers[name] = value; }
-		public string GetRequestHeader(string name) { string v; return m_Headers.TryGetValue(name, out v) ? v : null; }
-		public string GetResponseHeader(string name) { return null; }
-
-		public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null); }
 
 		public static UnityWebRequest Put(string uri, string bodyData) { return Put(uri, Encoding.UTF8.GetBytes(bodyData ?? string.Empty)); }
 		public static UnityWebRequest Put(string uri, byte[] bodyData) {
 			return new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
 		}
 
-		public static UnityWebRequest Post(string uri, string postData) {
-			return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? string.Empty)));
-		}
-
-		public static UnityWebRequest GetAssetBundle(string uri) { return GetAssetBundle(uri, 0u); }
-		public static UnityWebRequest GetAssetBundle(string uri, uint crc) {
-			return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerAssetBundle(uri, crc), null);
-		}
 		public static UnityWebRequest GetAssetBundle(string uri, uint version, uint crc) {
 			return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerAssetBundle(uri, version, crc), null);
 		}
@@ -98,13 +76,6 @@ namespace UnityEngine.Networking
 			return new UnityWebRequestAsyncOperation(this);
 		}
 
-		public void Abort() {
-			if (m_Done) return;
-			m_Done = true;
-			isNetworkError = true;
-			error = "Request aborted";
-		}
-
 		public void Dispose() {
 			if (disposeDownloadHandlerOnDispose && downloadHandler != null) downloadHandler.Dispose();
 			if (disposeUploadHandlerOnDispose && uploadHandler != null) uploadHandler.Dispose();
@@ -124,7 +95,6 @@ namespace UnityEngine.Networking
 		internal virtual void Receive(byte[] data) { m_Data = data; isDone = true; }
 
 		public bool isDone { get; private set; }
-		public byte[] data { get { return GetData(); } }
 		public string text { get { return GetText(); } }
 
 		protected virtual byte[] GetData() { return m_Data; }
@@ -136,13 +106,11 @@ namespace UnityEngine.Networking
 	public sealed class DownloadHandlerBuffer : DownloadHandler
 	{
 		public DownloadHandlerBuffer() { }
-		public static string GetContent(UnityWebRequest www) { return www.downloadHandler != null ? www.downloadHandler.text : null; }
 	}
 
 	/// <summary>Unity bundle data is not read here, so a downloaded bundle file gives no bundle.</summary>
 	public sealed class DownloadHandlerAssetBundle : DownloadHandler
 	{
-		public DownloadHandlerAssetBundle(string url, uint crc) { }
 		public DownloadHandlerAssetBundle(string url, uint version, uint crc) { }
 
 		public AssetBundle assetBundle { get { return null; } }
@@ -159,8 +127,6 @@ namespace UnityEngine.Networking
 	public class UploadHandler : IDisposable
 	{
 		protected byte[] m_Data;
-		public byte[] data { get { return m_Data; } }
-		public string contentType { get; set; }
 		public virtual void Dispose() { }
 	}
 

@@ -25,23 +25,11 @@ namespace UnityEngine
 		}
 
 		public string url { get; private set; }
-		public bool isDone { get { return true; } }
-		public float progress { get { return 1f; } }
-		public string error { get { return m_Error; } }
-		public byte[] bytes { get { return m_Bytes ?? new byte[0]; } }
-		public int bytesDownloaded { get { return m_Bytes != null ? m_Bytes.Length : 0; } }
-		public string text { get { return m_Bytes != null ? Encoding.UTF8.GetString(m_Bytes) : string.Empty; } }
-		public Dictionary<string, string> responseHeaders { get { return new Dictionary<string, string>(); } }
 
 		/// <summary>A texture for the downloaded image; image data is not decoded here, so it is a blank 8x8 texture (as Unity gives on failure).</summary>
 		public Texture2D texture { get { return new Texture2D(8, 8); } }
 
-		public AssetBundle assetBundle { get { return null; } }
-
 		public override bool keepWaiting { get { return false; } }
-
-		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
-		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s); }
 
 		public void Dispose() { }
 	}

@@ -8,8 +8,6 @@ namespace UnityEngine
 		public Vector3 point { get; set; }
 		public Vector3 normal { get; set; }
 		public float distance { get; set; }
-		public Collider collider { get { return m_Collider; } }
-		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
 	}
 
 	public class Collider : Component
@@ -97,6 +95,5 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		public bool isKinematic { get; set; }
-		public bool useGravity { get; set; } = true;
 	}
 }

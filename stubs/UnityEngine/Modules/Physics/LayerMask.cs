@@ -15,30 +15,10 @@ namespace UnityEngine
 			s_Layers[9] = "Fade Mode";
 		}
 
-		int m_Mask;
-
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-
-		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-		public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
-
 		/// <summary>The layer's index, or -1 for a name not in the table.</summary>
 		public static int NameToLayer(string layerName) {
 			for (int i = 0; i < s_Layers.Length; i++) if (s_Layers[i] == layerName) return i;
 			return -1;
-		}
-
-		public static string LayerToName(int layer) {
-			return layer >= 0 && layer < s_Layers.Length ? s_Layers[layer] ?? string.Empty : string.Empty;
-		}
-
-		public static int GetMask(params string[] layerNames) {
-			int mask = 0;
-			foreach (string n in layerNames) {
-				int l = NameToLayer(n);
-				if (l != -1) mask |= 1 << l;
-			}
-			return mask;
 		}
 	}
 }

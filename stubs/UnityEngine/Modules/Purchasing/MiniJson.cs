@@ -18,8 +18,6 @@ namespace UnityEngine.Purchasing.MiniJSON
 			}
 		}
 
-		public static string JsonEncode(object json) { return JsonConvert.SerializeObject(json); }
-
 		static object Convert(JToken token) {
 			switch (token.Type) {
 				case JTokenType.Object:
@@ -43,30 +41,11 @@ namespace UnityEngine.Purchasing.MiniJSON
 	{
 		public static Dictionary<string, object> HashtableFromJson(this string json) { return MiniJson.JsonDecode(json) as Dictionary<string, object>; }
 
-		public static List<object> ArrayListFromJson(this string json) { return MiniJson.JsonDecode(json) as List<object>; }
-
-		public static string toJson(this Dictionary<string, object> obj) { return MiniJson.JsonEncode(obj); }
-		public static string toJson(this Dictionary<string, string> obj) { return MiniJson.JsonEncode(obj); }
-		public static string toJson(this string[] array) { return MiniJson.JsonEncode(array); }
-
 		/// <summary>The value under the key as a string, or the default when the key is absent.</summary>
 		public static string GetString(this Dictionary<string, object> dic, string key, string defaultValue = "") {
 			object v;
 			if (dic.TryGetValue(key, out v)) return v as string ?? (v != null ? v.ToString() : defaultValue);
 			return defaultValue;
-		}
-
-		public static long GetLong(this Dictionary<string, object> dic, string key) {
-			object v;
-			return dic.TryGetValue(key, out v) && v != null ? System.Convert.ToInt64(v) : 0;
-		}
-
-		public static List<string> GetStringList(this Dictionary<string, object> dic, string key) {
-			object v;
-			if (!dic.TryGetValue(key, out v)) return null;
-			List<string> result = new List<string>();
-			foreach (object o in (IEnumerable)v) result.Add(o != null ? o.ToString() : null);
-			return result;
 		}
 	}
 }

@@ -16,7 +16,6 @@ namespace UnityEngine.Purchasing
 			this.type = type;
 			this.enabled = enabled;
 		}
-		public ProductDefinition(string id, ProductType type) : this(id, id, type) { }
 
 		public string id { get; private set; }
 		public string storeSpecificId { get; private set; }
@@ -79,11 +78,9 @@ namespace UnityEngine.Purchasing
 			}
 		}
 
-		public HashSet<Product> set { get { return new HashSet<Product>(m_Products); } }
 		public Product[] all { get { return m_Products; } }
 
 		public Product WithID(string id) { Product p; return id != null && m_ById.TryGetValue(id, out p) ? p : null; }
-		public Product WithStoreSpecificID(string id) { Product p; return id != null && m_ByStoreId.TryGetValue(id, out p) ? p : null; }
 	}
 
 	/// <summary>A product's id in each store: Add(storeSpecificId, store names...).</summary>
@@ -93,11 +90,6 @@ namespace UnityEngine.Purchasing
 
 		public void Add(string id, params string[] stores) {
 			foreach (string store in stores) m_Dic[store] = id;
-		}
-
-		internal string SpecificIDForStore(string store, string defaultValue) {
-			string v;
-			return m_Dic.TryGetValue(store, out v) ? v : defaultValue;
 		}
 
 		public IEnumerator<KeyValuePair<string, string>> GetEnumerator() { return m_Dic.GetEnumerator(); }

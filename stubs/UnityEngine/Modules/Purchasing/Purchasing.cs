@@ -64,7 +64,6 @@ namespace UnityEngine.Purchasing
 			if (s_Instance == null) s_Instance = new StandardPurchasingModule();
 			return s_Instance;
 		}
-
 	}
 
 	public class ConfigurationBuilder
@@ -75,8 +74,6 @@ namespace UnityEngine.Purchasing
 
 		public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest) { return new ConfigurationBuilder(first); }
 
-		public HashSet<ProductDefinition> products { get { return new HashSet<ProductDefinition>(m_Products); } }
-
 		internal List<ProductDefinition> Definitions { get { return m_Products; } }
 
 		public ConfigurationBuilder AddProduct(string id, ProductType type) { return AddProduct(id, type, null); }
@@ -85,11 +82,6 @@ namespace UnityEngine.Purchasing
 		public ConfigurationBuilder AddProduct(string id, ProductType type, IDs storeIDs) {
 			m_Products.RemoveAll(p => p.id == id);
 			m_Products.Add(new ProductDefinition(id, id, type));
-			return this;
-		}
-
-		public ConfigurationBuilder AddProducts(IEnumerable<ProductDefinition> products) {
-			foreach (ProductDefinition p in products) AddProduct(p.id, p.type);
 			return this;
 		}
 	}
@@ -103,8 +95,6 @@ namespace UnityEngine.Purchasing
 			StandInStoreController controller = new StandInStoreController(listener, new ProductCollection(products.ToArray()));
 			listener.OnInitialized(controller, new StandInExtensionProvider());
 		}
-
-		public static void ClearTransactionLog() { }
 	}
 
 	/// <summary>The stand-in store: a purchase is declined, or, when a test asks for it, paid with a generated transaction and receipt.</summary>

@@ -38,7 +38,6 @@ namespace UnityEngine
 		HashSet<string> m_Keywords { get { OwnTables(); return m_KeywordSet; } }
 
 		static readonly int ColorId = Shader.PropertyToID("_Color");
-		static readonly int MainTexId = Shader.PropertyToID("_MainTex");
 
 		/// <summary>A blank material (what Resources gives for a material path).</summary>
 		public Material() { m_Shader = Shader.Find("Standard"); }
@@ -56,13 +55,6 @@ namespace UnityEngine
 
 		public Color color { get { return GetColor(ColorId); } set { SetColor(ColorId, value); } }
 
-		public Texture mainTexture { get { return GetTexture(MainTexId); } set { SetTexture(MainTexId, value); } }
-
-		public int renderQueue {
-			get { return m_RenderQueue >= 0 ? m_RenderQueue : (m_Shader != null ? m_Shader.renderQueue : 2000); }
-			set { m_RenderQueue = value; }
-		}
-
 		public void CopyPropertiesFromMaterial(Material mat) {
 			foreach (var kv in mat.m_Colors) m_Colors[kv.Key] = kv.Value;
 			foreach (var kv in mat.m_Floats) m_Floats[kv.Key] = kv.Value;
@@ -76,24 +68,16 @@ namespace UnityEngine
 
 		public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
 		public void SetColor(int nameID, Color value) { m_Colors[nameID] = value; }
-		/// <summary>White until set, as a fresh material's _Color.</summary>
-		public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
 		public Color GetColor(int nameID) { Color c; return m_Colors.TryGetValue(nameID, out c) ? c : Color.white; }
 
 		public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
 		public void SetFloat(int nameID, float value) { m_Floats[nameID] = value; }
-		public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
-		public float GetFloat(int nameID) { float f; return m_Floats.TryGetValue(nameID, out f) ? f : 0f; }
 
 		public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
 		public void SetVector(int nameID, Vector4 value) { m_Vectors[nameID] = value; }
-		public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
-		public Vector4 GetVector(int nameID) { Vector4 v; return m_Vectors.TryGetValue(nameID, out v) ? v : Vector4.zero; }
 
 		public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
 		public void SetTexture(int nameID, Texture value) { m_Textures[nameID] = value; }
-		public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
-		public Texture GetTexture(int nameID) { Texture t; return m_Textures.TryGetValue(nameID, out t) ? t : null; }
 
 		public void SetTextureScale(string name, Vector2 value) { SetTextureScale(Shader.PropertyToID(name), value); }
 		public void SetTextureScale(int nameID, Vector2 value) { m_TextureScales[nameID] = value; }
@@ -102,11 +86,8 @@ namespace UnityEngine
 
 		public void SetTextureOffset(string name, Vector2 value) { SetTextureOffset(Shader.PropertyToID(name), value); }
 		public void SetTextureOffset(int nameID, Vector2 value) { m_TextureOffsets[nameID] = value; }
-		public Vector2 GetTextureOffset(string name) { return GetTextureOffset(Shader.PropertyToID(name)); }
-		public Vector2 GetTextureOffset(int nameID) { Vector2 v; return m_TextureOffsets.TryGetValue(nameID, out v) ? v : Vector2.zero; }
 
 		public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }
 		public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
-		public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
 	}
 }

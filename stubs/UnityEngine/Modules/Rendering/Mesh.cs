@@ -47,32 +47,9 @@ namespace UnityEngine
 			return m;
 		}
 
-		public int vertexCount { get { return m_Vertices.Length; } }
-
 		public Vector3[] vertices {
 			get { return (Vector3[])m_Vertices.Clone(); }
 			set { m_Vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0]; RecalculateBounds(); }
-		}
-
-		public Vector3[] normals {
-			get { return (Vector3[])m_Normals.Clone(); }
-			set { m_Normals = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
-		}
-
-		public Vector2[] uv {
-			get { return GetUV2(0); }
-			set { SetUVArray(0, value); }
-		}
-
-		public Color[] colors {
-			get { Color[] a = new Color[m_Colors.Length]; for (int i = 0; i < a.Length; i++) a[i] = m_Colors[i]; return a; }
-			set { m_Colors = new Color32[value != null ? value.Length : 0]; for (int i = 0; i < m_Colors.Length; i++) m_Colors[i] = value[i]; }
-		}
-
-		/// <summary>All submeshes' indices together.</summary>
-		public int[] triangles {
-			get { List<int> all = new List<int>(); foreach (int[] s in m_Indices) all.AddRange(s); return all.ToArray(); }
-			set { m_Indices = new List<int[]> { value != null ? (int[])value.Clone() : new int[0] }; m_Topologies = new List<MeshTopology> { MeshTopology.Triangles }; }
 		}
 
 		public int subMeshCount {
@@ -84,20 +61,6 @@ namespace UnityEngine
 		}
 
 		public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
-
-		Vector2[] GetUV2(int channel) {
-			List<Vector4> list;
-			if (!m_UVs.TryGetValue(channel, out list)) return new Vector2[0];
-			Vector2[] a = new Vector2[list.Count];
-			for (int i = 0; i < a.Length; i++) a[i] = new Vector2(list[i].x, list[i].y);
-			return a;
-		}
-
-		void SetUVArray(int channel, Vector2[] uvs) {
-			List<Vector4> list = new List<Vector4>();
-			if (uvs != null) foreach (Vector2 v in uvs) list.Add(new Vector4(v.x, v.y, 0f, 0f));
-			m_UVs[channel] = list;
-		}
 
 		public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
 
@@ -128,32 +91,6 @@ namespace UnityEngine
 			Vector3 min = m_Vertices[0], max = m_Vertices[0];
 			foreach (Vector3 v in m_Vertices) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
 			m_Bounds = new Bounds((min + max) * 0.5f, max - min);
-		}
-
-		/// <summary>Flat normals from each triangle, averaged at shared vertices.</summary>
-		public void RecalculateNormals() {
-			Vector3[] n = new Vector3[m_Vertices.Length];
-			for (int s = 0; s < m_Indices.Count; s++) {
-				if (m_Topologies[s] != MeshTopology.Triangles) continue;
-				int[] t = m_Indices[s];
-				for (int i = 0; i + 2 < t.Length; i += 3) {
-					Vector3 face = Vector3.Cross(m_Vertices[t[i + 1]] - m_Vertices[t[i]], m_Vertices[t[i + 2]] - m_Vertices[t[i]]);
-					n[t[i]] += face; n[t[i + 1]] += face; n[t[i + 2]] += face;
-				}
-			}
-			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-			m_Normals = n;
-		}
-
-		public void Clear() { Clear(true); }
-		public void Clear(bool keepVertexLayout) {
-			m_Vertices = new Vector3[0];
-			m_Normals = new Vector3[0];
-			m_Colors = new Color32[0];
-			m_UVs.Clear();
-			m_Indices = new List<int[]> { new int[0] };
-			m_Topologies = new List<MeshTopology> { MeshTopology.Triangles };
-			m_Bounds = new Bounds(Vector3.zero, Vector3.zero);
 		}
 	}
 }

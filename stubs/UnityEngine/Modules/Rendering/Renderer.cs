@@ -14,7 +14,6 @@ namespace UnityEngine
 		public string sortingLayerName { get; set; } = "Default";
 		public int sortingOrder { get; set; }
 		public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-		public bool receiveShadows { get; set; } = true;
 
 		/// <summary>The shared materials, not copied.</summary>
 		public Material[] sharedMaterials {
@@ -28,19 +27,6 @@ namespace UnityEngine
 				if (m_Materials.Length == 0) { m_Materials = new Material[1]; m_Instanced = new bool[1]; }
 				m_Materials[0] = value;
 				m_Instanced[0] = false;
-			}
-		}
-
-		/// <summary>This renderer's own copies of its materials, made on first use as Unity does.</summary>
-		public Material[] materials {
-			get {
-				for (int i = 0; i < m_Materials.Length; i++) Instance(i);
-				return (Material[])m_Materials.Clone();
-			}
-			set {
-				m_Materials = value != null ? (Material[])value.Clone() : new Material[0];
-				m_Instanced = new bool[m_Materials.Length];
-				for (int i = 0; i < m_Instanced.Length; i++) m_Instanced[i] = true;
 			}
 		}
 
@@ -141,8 +127,6 @@ namespace UnityEngine
 
 	public sealed class StaticBatchingUtility
 	{
-		/// <summary>Batching is a rendering speed-up; nothing changes here.</summary>
-		public static void Combine(GameObject staticBatchRoot) { }
 		public static void Combine(GameObject[] gos, GameObject staticBatchRoot) { }
 	}
 }

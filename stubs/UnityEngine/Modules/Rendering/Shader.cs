@@ -35,18 +35,10 @@ namespace UnityEngine
 
 		public static void SetGlobalColor(string name, Color value) { SetGlobalColor(PropertyToID(name), value); }
 		public static void SetGlobalColor(int nameID, Color value) { s_GlobalColors[nameID] = value; }
-		public static Color GetGlobalColor(string name) { return GetGlobalColor(PropertyToID(name)); }
-		public static Color GetGlobalColor(int nameID) { Color c; return s_GlobalColors.TryGetValue(nameID, out c) ? c : new Color(0f, 0f, 0f, 0f); }
 
-		public static void SetGlobalFloat(string name, float value) { SetGlobalFloat(PropertyToID(name), value); }
 		public static void SetGlobalFloat(int nameID, float value) { s_GlobalFloats[nameID] = value; }
-		public static float GetGlobalFloat(string name) { return GetGlobalFloat(PropertyToID(name)); }
-		public static float GetGlobalFloat(int nameID) { float f; return s_GlobalFloats.TryGetValue(nameID, out f) ? f : 0f; }
 
 		public static void EnableKeyword(string keyword) { s_GlobalKeywords.Add(keyword); }
 		public static void DisableKeyword(string keyword) { s_GlobalKeywords.Remove(keyword); }
-		public static bool IsKeywordEnabled(string keyword) { return s_GlobalKeywords.Contains(keyword); }
-
-		public int renderQueue { get { return 2000; } }
 	}
 }

@@ -23,20 +23,6 @@ namespace UnityEngine
 			return s;
 		}
 
-		public Texture2D texture { get { return m_Texture; } }
 		public Rect rect { get { return m_Rect; } }
-		public Rect textureRect { get { return m_Rect; } }
-		public Vector2 pivot { get { return m_Pivot; } }
-		public float pixelsPerUnit { get { return m_PixelsPerUnit; } }
-		public Vector4 border { get { return Vector4.zero; } }
-
-		/// <summary>The rect in world units around the pivot.</summary>
-		public Bounds bounds {
-			get {
-				Vector3 size = new Vector3(m_Rect.width / m_PixelsPerUnit, m_Rect.height / m_PixelsPerUnit, 0f);
-				Vector3 center = new Vector3((m_Rect.width * 0.5f - m_Pivot.x) / m_PixelsPerUnit, (m_Rect.height * 0.5f - m_Pivot.y) / m_PixelsPerUnit, 0f);
-				return new Bounds(center, size);
-			}
-		}
 	}
 }

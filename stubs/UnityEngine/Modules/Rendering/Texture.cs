@@ -16,14 +16,11 @@ namespace UnityEngine
 
 	public sealed class Texture2D : Texture
 	{
-		public Texture2D() : this(2, 2) { }
 		public Texture2D(int width, int height) { m_Width = width; m_Height = height; }
 	}
 
 	public class RenderTexture : Texture
 	{
-		bool m_Created;
-
 		public RenderTexture(int width, int height, int depth) {
 			m_Width = width;
 			m_Height = height;
@@ -31,9 +28,5 @@ namespace UnityEngine
 		}
 
 		public int depth { get; set; }
-
-		public bool Create() { m_Created = true; return true; }
-		public bool IsCreated() { return m_Created; }
-		public void Release() { m_Created = false; }
 	}
 }

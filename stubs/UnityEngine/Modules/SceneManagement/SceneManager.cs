@@ -13,14 +13,6 @@ namespace UnityEngine.SceneManagement
 		internal string m_Name;
 		internal int m_BuildIndex;
 
-		public string name { get { return m_Name; } }
-		public string path { get { return "Assets/Scenes/" + m_Name + ".unity"; } }
-		public int buildIndex { get { return m_BuildIndex; } }
-		public int handle { get { return m_Handle; } }
-		public bool isLoaded { get { return m_Handle != 0; } }
-		public bool IsValid() { return m_Handle != 0; }
-		public int rootCount { get { return GetRootGameObjects().Length; } }
-
 		/// <summary>The scene's objects without a parent (every live root object, there being one scene).</summary>
 		public GameObject[] GetRootGameObjects() {
 			List<GameObject> roots = new List<GameObject>();
@@ -30,15 +22,8 @@ namespace UnityEngine.SceneManagement
 			return roots.ToArray();
 		}
 
-		public void GetRootGameObjects(List<GameObject> rootGameObjects) {
-			rootGameObjects.Clear();
-			rootGameObjects.AddRange(GetRootGameObjects());
-		}
-
 		public override bool Equals(object other) { return other is Scene && ((Scene)other).m_Handle == m_Handle; }
 		public override int GetHashCode() { return m_Handle; }
-		public static bool operator ==(Scene lhs, Scene rhs) { return lhs.m_Handle == rhs.m_Handle; }
-		public static bool operator !=(Scene lhs, Scene rhs) { return lhs.m_Handle != rhs.m_Handle; }
 	}
 
 	public class SceneManager
@@ -50,13 +35,9 @@ namespace UnityEngine.SceneManagement
 		public static event UnityAction<Scene> sceneUnloaded;
 		public static event UnityAction<Scene, Scene> activeSceneChanged;
 
-		public static int sceneCount { get { return 1; } }
-
 		public static Scene GetActiveScene() { return s_Active; }
 
 		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-		public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
-		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { Load("Scene" + sceneBuildIndex, sceneBuildIndex, mode); }
 		public static void LoadScene(string sceneName, LoadSceneMode mode) { Load(sceneName, -1, mode); }
 
 		/// <summary>Records the new scene as active and raises the unload, load and active-scene events.</summary>
@@ -70,9 +51,5 @@ namespace UnityEngine.SceneManagement
 			if (sceneLoaded != null) sceneLoaded(scene, mode);
 			if (mode == LoadSceneMode.Single && activeSceneChanged != null) activeSceneChanged(old, scene);
 		}
-
-		public static AsyncOperation LoadSceneAsync(string sceneName) { LoadScene(sceneName); return new AsyncOperation(true); }
-
-		public static Scene GetSceneByName(string name) { return s_Active.m_Name == name ? s_Active : new Scene(); }
 	}
 }

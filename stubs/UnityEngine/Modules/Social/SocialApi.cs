@@ -48,24 +48,10 @@ namespace UnityEngine.SocialPlatforms
 
 	public interface IAchievementDescription
 	{
-		string id { get; set; }
-		string title { get; }
-		Texture2D image { get; }
-		string achievedDescription { get; }
-		string unachievedDescription { get; }
-		bool hidden { get; }
-		int points { get; }
 	}
 
 	public interface IScore
 	{
-		void ReportScore(Action<bool> callback);
-		string leaderboardID { get; set; }
-		long value { get; set; }
-		DateTime date { get; }
-		string formattedValue { get; }
-		string userID { get; }
-		int rank { get; }
 	}
 
 	public interface ILeaderboard

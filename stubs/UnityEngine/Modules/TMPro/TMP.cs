@@ -10,9 +10,7 @@ namespace TMPro
 	{
 		public TMP_Text textComponent;
 		public int hashCode;
-		public int linkIdFirstCharacterIndex;
 		public int linkIdLength;
-		public int linkTextfirstCharacterIndex;
 		public int linkTextLength;
 		internal string linkID;
 		internal string linkText;
@@ -26,10 +24,8 @@ namespace TMPro
 		public TMP_Text textComponent;
 		public int characterCount;
 		public int linkCount;
-		public int lineCount;
 		public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
 
-		public TMP_TextInfo() { }
 		public TMP_TextInfo(TMP_Text textComponent) { this.textComponent = textComponent; }
 	}
 
@@ -39,16 +35,11 @@ namespace TMPro
 		static readonly Regex s_Tag = new Regex("<[^>]*>");
 
 		[SerializeField] protected string m_text = string.Empty;
-		[SerializeField] protected float m_fontSize = 36f;
 
 		public virtual string text {
 			get { return m_text; }
 			set { m_text = value ?? string.Empty; }
 		}
-
-		public float fontSize { get { return m_fontSize; } set { m_fontSize = value; } }
-		public bool richText { get; set; } = true;
-		public bool enableWordWrapping { get; set; } = true;
 
 		/// <summary>The links of the current text, in order, with their ids and visible text.</summary>
 		public TMP_TextInfo textInfo {
@@ -71,9 +62,6 @@ namespace TMPro
 				return info;
 			}
 		}
-
-		public void SetText(string text) { this.text = text; }
-		public void ForceMeshUpdate() { }
 	}
 
 	public class TextMeshProUGUI : TMP_Text { }

@@ -7,7 +7,6 @@ namespace UnityEngine
 	{
 		public RenderMode renderMode { get; set; }
 		public Camera worldCamera { get; set; }
-		public int sortingOrder { get; set; }
 	}
 
 	/// <summary>Alpha, interactable and raycast-blocking state for a UI subtree.</summary>
@@ -26,11 +25,6 @@ namespace UnityEngine
 
 	public sealed class RectTransformUtility
 	{
-		/// <summary>Whether a screen point falls inside the rect; a null camera means an overlay canvas, where world space is screen space.</summary>
-		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) {
-			return RectangleContainsScreenPoint(rect, screenPoint, null);
-		}
-
 		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) {
 			Vector2 local;
 			if (!ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local)) return false;
@@ -63,11 +57,6 @@ namespace UnityEngine
 			if (!plane.Raycast(ray, out dist)) return false;
 			worldPoint = ray.GetPoint(dist);
 			return true;
-		}
-
-		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) {
-			if (cam == null) return new Vector2(worldPoint.x, worldPoint.y);
-			return cam.WorldToScreenPoint(worldPoint);
 		}
 	}
 }

@@ -39,18 +39,10 @@ namespace UnityEngine.UI
 
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 
-		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
-
 		public virtual void SetNativeSize() { }
 	}
 
 	public abstract class MaskableGraphic : Graphic
 	{
-		[SerializeField] bool m_Maskable = true;
-
-		public bool maskable {
-			get { return m_Maskable; }
-			set { m_Maskable = value; }
-		}
 	}
 }

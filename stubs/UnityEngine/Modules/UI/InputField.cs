@@ -15,7 +15,6 @@ namespace UnityEngine.UI
 		public class OnChangeEvent : UnityEvent<string> { }
 
 		[SerializeField] protected Text m_TextComponent;
-		[SerializeField] protected Graphic m_Placeholder;
 		[SerializeField] int m_CharacterLimit;
 		[SerializeField] protected string m_Text = string.Empty;
 		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
@@ -27,11 +26,6 @@ namespace UnityEngine.UI
 		bool m_HasFocus;
 		int m_AnchorPosition;
 		int m_FocusPosition;
-
-		public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
-		public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; } }
-		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
-		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
 		/// <summary>Zero means no limit; setting a limit cuts the text to it.</summary>
 		public int characterLimit {
@@ -68,30 +62,11 @@ namespace UnityEngine.UI
 			set { m_FocusPosition = Mathf.Clamp(value, 0, m_Text.Length); }
 		}
 
-		public int caretPosition {
-			get { return m_FocusPosition; }
-			set { selectionAnchorPosition = value; selectionFocusPosition = value; }
-		}
-
-		public void ActivateInputField() { m_HasFocus = true; }
-
 		/// <summary>Leaves editing and reports the text through onEndEdit.</summary>
 		public void DeactivateInputField() {
 			if (!m_HasFocus) return;
 			m_HasFocus = false;
 			m_OnEndEdit.Invoke(m_Text);
-		}
-
-		/// <summary>Types one character as the keyboard would: through onValidateInput and the limit.</summary>
-		public void Append(char input) {
-			if (m_CharacterLimit > 0 && m_Text.Length >= m_CharacterLimit) return;
-			if (onValidateInput != null) input = onValidateInput(m_Text, m_Text.Length, input);
-			if (input == '\0') return;
-			text = m_Text + input;
-		}
-
-		public void Append(string input) {
-			foreach (char c in input) Append(c);
 		}
 
 		protected override void OnDisable() {

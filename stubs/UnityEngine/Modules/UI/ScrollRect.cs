@@ -7,18 +7,12 @@ namespace UnityEngine.UI
 {
 	public class ScrollRect : UIBehaviour, IBeginDragHandler, IEndDragHandler, IDragHandler
 	{
-		public enum MovementType { Unrestricted, Elastic, Clamped }
-
 		[Serializable]
 		public class ScrollRectEvent : UnityEvent<Vector2> { }
 
 		[SerializeField] RectTransform m_Content;
 		[SerializeField] bool m_Horizontal = true;
 		[SerializeField] bool m_Vertical = true;
-		[SerializeField] MovementType m_MovementType = MovementType.Elastic;
-		[SerializeField] bool m_Inertia = true;
-		[SerializeField] float m_DecelerationRate = 0.135f;
-		[SerializeField] float m_ScrollSensitivity = 1f;
 		[SerializeField] RectTransform m_Viewport;
 		[SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
@@ -30,12 +24,7 @@ namespace UnityEngine.UI
 		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
 		public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
 		public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
-		public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
-		public bool inertia { get { return m_Inertia; } set { m_Inertia = value; } }
-		public float decelerationRate { get { return m_DecelerationRate; } set { m_DecelerationRate = value; } }
-		public float scrollSensitivity { get { return m_ScrollSensitivity; } set { m_ScrollSensitivity = value; } }
 		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
-		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 
 		RectTransform viewRect { get { return m_Viewport != null ? m_Viewport : (RectTransform)transform; } }
@@ -51,26 +40,28 @@ namespace UnityEngine.UI
 			return new Rect(offset.x + r.x * scale.x, offset.y + r.y * scale.y, r.width * scale.x, r.height * scale.y);
 		}
 
-		float GetNormalized(int axis) {
-			if (m_Content == null) return 0f;
+		/// <summary>Where the view and the content start along the axis, and their sizes, in the view's local space.</summary>
+		void Extent(int axis, out float viewMin, out float viewSize, out float contentMin, out float contentSize) {
 			Rect view = viewRect.rect;
 			Rect c = ContentRectInView();
-			float viewMin = axis == 0 ? view.xMin : view.yMin;
-			float viewSize = axis == 0 ? view.width : view.height;
-			float contentMin = axis == 0 ? c.xMin : c.yMin;
-			float contentSize = axis == 0 ? c.width : c.height;
+			viewMin = axis == 0 ? view.xMin : view.yMin;
+			viewSize = axis == 0 ? view.width : view.height;
+			contentMin = axis == 0 ? c.xMin : c.yMin;
+			contentSize = axis == 0 ? c.width : c.height;
+		}
+
+		float GetNormalized(int axis) {
+			if (m_Content == null) return 0f;
+			float viewMin, viewSize, contentMin, contentSize;
+			Extent(axis, out viewMin, out viewSize, out contentMin, out contentSize);
 			if (contentSize <= viewSize) return viewMin > contentMin ? 1f : 0f;
 			return (viewMin - contentMin) / (contentSize - viewSize);
 		}
 
 		void SetNormalized(float value, int axis) {
 			if (m_Content == null) return;
-			Rect view = viewRect.rect;
-			Rect c = ContentRectInView();
-			float viewMin = axis == 0 ? view.xMin : view.yMin;
-			float viewSize = axis == 0 ? view.width : view.height;
-			float contentMin = axis == 0 ? c.xMin : c.yMin;
-			float contentSize = axis == 0 ? c.width : c.height;
+			float viewMin, viewSize, contentMin, contentSize;
+			Extent(axis, out viewMin, out viewSize, out contentMin, out contentSize);
 			float hidden = contentSize - viewSize;
 			float wantedMin = viewMin - value * hidden;
 			float delta = wantedMin - contentMin;
@@ -97,8 +88,6 @@ namespace UnityEngine.UI
 			get { return GetNormalized(1); }
 			set { SetNormalized(value, 1); }
 		}
-
-		public void StopMovement() { m_Velocity = Vector2.zero; }
 
 		public virtual void OnBeginDrag(PointerEventData eventData) {
 			if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || m_Content == null) return;

@@ -11,7 +11,6 @@ namespace UnityEngine.UI
 		public class ToggleEvent : UnityEvent<bool> { }
 
 		[SerializeField] bool m_IsOn;
-		public Graphic graphic;
 		public ToggleEvent onValueChanged = new ToggleEvent();
 
 		public bool isOn {
@@ -34,6 +33,5 @@ namespace UnityEngine.UI
 			if (eventData.button != PointerEventData.InputButton.Left) return;
 			InternalToggle();
 		}
-
 	}
 }
