@@ -1,4 +1,6 @@
+using DG.Tweening;
 using UnityEngine;
+using UnityEngine.UI;
 
 public class AirportOrderNewBillboard : BillboardBaseMenu {
 	protected AirportBuildingController targetBuilding;

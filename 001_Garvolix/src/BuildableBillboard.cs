@@ -1,4 +1,7 @@
+using DG.Tweening;
+using NanoUtils;
 using UnityEngine;
+using UnityEngine.UI;
 
 public class BuildableBillboard : UpgradeableBillboard
 {

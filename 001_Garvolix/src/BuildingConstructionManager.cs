@@ -1,7 +1,9 @@
 using UnityEngine;
 using System;
+using DG.Tweening;
 using NanoUtils;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 /// <summary>
 /// Drives placing one building: spawns it from storage or as new, routes level taps to the drag

@@ -1,5 +1,8 @@
 using DG.Tweening;
+using MsgPack;
+using MsgPack.Serialization;
 using UnityEngine;
+using UnityEngine.UI;
 
 public class BuildingMenu : BaseMenu
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using NanoUtils;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

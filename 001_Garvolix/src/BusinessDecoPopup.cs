@@ -1,3 +1,6 @@
+using DG.Tweening;
+using MsgPack;
+using MsgPack.Serialization;
 using UnityEngine;
 using UnityEngine.UI;
 

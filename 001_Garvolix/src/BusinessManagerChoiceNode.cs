@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using NanoUtils;
 using UnityEngine.UI;
 using System.Collections.Generic;
 

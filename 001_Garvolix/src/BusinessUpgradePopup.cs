@@ -2,6 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using DG.Tweening;
+using MsgPack;
+using MsgPack.Serialization;
 using UnityEngine;
 using UnityEngine.UI;
 

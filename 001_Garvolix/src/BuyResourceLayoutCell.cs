@@ -1,4 +1,8 @@
+using DG.Tweening;
+using MsgPack;
+using MsgPack.Serialization;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>

@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
+using MsgPack;
+using MsgPack.Serialization;
 using NanoUtils;
 using UnityEngine;
 using UnityEngine.EventSystems;

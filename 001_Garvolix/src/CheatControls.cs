@@ -1,10 +1,12 @@
 using System;
 using NanoUtils;
 using System.Collections.Generic;
+using DG.Tweening;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Profiling;
+using Facebook.Unity;
 
 public class CheatControls : MonoBehaviour {
 

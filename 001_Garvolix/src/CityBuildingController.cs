@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Base city building: a tap opens the linked menu set on the mesh, if any.

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using DG.Tweening;
+using NanoUtils;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,7 @@
 using System.Collections;
 using NanoUtils;
 using UnityEngine;
+using UnityEngine.UI;
 
 public class CollectibleMenuSellTab : CollectibleMenuTab
 {

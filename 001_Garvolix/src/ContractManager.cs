@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using NanoUtils;
 
 public class ContractManager : IEventListener
 {

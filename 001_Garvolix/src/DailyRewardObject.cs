@@ -1,3 +1,4 @@
+using MsgPack;
 
 public class DailyRewardObject : IMultiSerializable
 {

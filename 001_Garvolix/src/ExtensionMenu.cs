@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine.EventSystems;
 using NanoUtils;
 using UnityEngine.UI;
 using UnityEngine;

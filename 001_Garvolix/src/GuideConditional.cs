@@ -1,3 +1,4 @@
+using NanoUtils;
 using System.Collections.Generic;
 
 public sealed class GuideConditional : GuideSequence

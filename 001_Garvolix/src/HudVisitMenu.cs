@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using NanoUtils;
 
 /// <summary>
 /// HUD shown while visiting another player's city; every resource sink points at the home icon, so

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using NanoUtils;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Store screen with gems and cash tabs; all cells are built once and the tabs only toggle which

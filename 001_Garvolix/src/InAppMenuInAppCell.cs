@@ -1,4 +1,5 @@
 using System;
+using NanoUtils;
 using UnityEngine;
 using UnityEngine.UI;
 

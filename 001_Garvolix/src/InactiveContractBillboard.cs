@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Pin shown while the building has inactive contracts; closes itself once none remain.

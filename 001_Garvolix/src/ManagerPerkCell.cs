@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using NanoUtils;
 
 public class ManagerPerkCell : MonoBehaviour
 {

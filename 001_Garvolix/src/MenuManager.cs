@@ -1,8 +1,11 @@
+using DG.Tweening;
 using Garvolix;
+using Newtonsoft.Json;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Owns the UI layers: keeps a stack of open menus plus a queue of waiting ones, syncs HUD

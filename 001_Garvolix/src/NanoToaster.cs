@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 #region NanoToaster
 	public class NanoToaster

@@ -1,7 +1,9 @@
+using DG.Tweening;
 using NanoUtils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Holds one cell per resource, built from an inactive template, and formats amounts for rewards,

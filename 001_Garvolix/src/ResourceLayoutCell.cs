@@ -1,3 +1,4 @@
+using DG.Tweening;
 using NanoUtils;
 using UnityEngine;
 using UnityEngine.UI;

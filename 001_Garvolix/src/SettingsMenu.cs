@@ -7,6 +7,7 @@ using Helpshift;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 using NanoUtils;
 

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
+using DG.Tweening.Core;
 using UnityEngine.Audio;
 using System;
 using System.Linq;

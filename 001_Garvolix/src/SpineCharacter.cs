@@ -2,6 +2,7 @@ using System;
 using DG.Tweening;
 using Spine.Unity;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Drives one Spine character on a UI canvas and plays its voice lines through a single

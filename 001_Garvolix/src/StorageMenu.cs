@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
+using NanoUtils;
 
 /// <summary>
 /// Storage menu.

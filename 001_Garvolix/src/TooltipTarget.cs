@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 /// <summary>
 /// Press-and-hold tooltip: the tooltip opens on pointer down and closes on pointer up.

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using DG.Tweening;
 using UnityEngine.EventSystems;
 
 /// <summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using NanoUtils;
 using UnityEngine;
 using UnityEngine.UI;
 

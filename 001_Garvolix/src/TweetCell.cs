@@ -1,5 +1,6 @@
 using System.Collections;
 using DG.Tweening;
+using NanoUtils;
 using UnityEngine;
 using UnityEngine.UI;
 

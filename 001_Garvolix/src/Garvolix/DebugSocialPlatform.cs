@@ -2,6 +2,7 @@ using System;
 
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
+using UnityEngine.Events;
 using DG.Tweening;
 
 namespace Garvolix {

@@ -2,6 +2,7 @@ using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine;
+using UnityEngine.UI;
 using TMPro;
 
 namespace TMPro
