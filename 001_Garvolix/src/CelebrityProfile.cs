@@ -3,7 +3,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Specific profile of celebrity type of character.
 /// </summary>
-public partial class CelebrityProfile : Profile
+public class CelebrityProfile : Profile
 {
 	public CelebrityProfile() : base() { }
 
@@ -72,11 +72,14 @@ public partial class CelebrityProfile : Profile
 		// "events" maps each stage index to its list of events.
 		Events.Clear();
 		IDecoder eventsDecoder;
-		if (coder.Get("events", out eventsDecoder)) {
-			for (int i = 0; i < eventsDecoder.Count; i++) {
+		if (coder.Get("events", out eventsDecoder))
+		{
+			for (int i = 0; i < eventsDecoder.Count; i++)
+			{
 				string stageKey;
 				List<CelebrityEventData> stageEvents;
-				if (eventsDecoder.GetKey(i, out stageKey) && eventsDecoder.Get(stageKey, out stageEvents)) {
+				if (eventsDecoder.GetKey(i, out stageKey) && eventsDecoder.Get(stageKey, out stageEvents))
+				{
 					Events[int.Parse(stageKey)] = stageEvents;
 				}
 			}

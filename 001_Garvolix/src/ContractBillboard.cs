@@ -181,7 +181,11 @@ public class ContractBillboard : BillboardBaseMenu {
   }
 
   public void OnSpeedupButtonClicked() {
-    StateManager.Instance.SpeedupContract(targetBuilding.State, 0, Refresh, null);
+    // The sped-up contract is collected at once (ContractManager); its reward flies from the speed-up button.
+    StateManager.Instance.SpeedupContract(targetBuilding.State, 0, () => {
+      EventManager.Instance.Subscribe(EventSubscription.Create(GameEvent.ContractSlotCollected, data => DisplayRewardAnimationOnSpeedup(data.Get<ResourceDictionary>("resources"))), true);
+      Refresh();
+    }, null);
   }
 
   private void DisplayRewardAnimationOnSpeedup(ResourceDictionary reward) {

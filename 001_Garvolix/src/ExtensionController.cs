@@ -39,7 +39,7 @@ public class ExtensionController : LevelObjectController
 
     public override void OnTap()
     {
-        // Interactive plots open the purchase menu; otherwise the most specific unmet requirement
+        // Standard plots open the purchase menu; otherwise the most specific unmet requirement
         // is shown as text.
         if (Profile.Style == ExtensionProfile.ExtensionStyle.Standard && IsUnlockable() && GameState.Instance.PlayerState.IsUnlocked(Feature.Expansion))
         {

@@ -34,7 +34,8 @@ public class ManagerPerkProfile : Profile
     /// </summary>
     public ResourceDictionary GetCostForLevel(int level)
     {
-        if (costs.Count == 0) {
+        if (costs.Count == 0)
+        {
             return ResourceDictionary.Create();
         }
         return costs[Mathf.Clamp(level - 1, 0, costs.Count - 1)];

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public partial class ManagerProfile : Profile
+public class ManagerProfile : Profile
 {
     protected Dictionary<ManagerPerkProfile, int> perkProfiles;
     protected Dictionary<int, int> perks = new Dictionary<int, int>();
@@ -35,12 +35,16 @@ public partial class ManagerProfile : Profile
     public Dictionary<ManagerPerkProfile, int> PerkProfiles
     {
         // Resolved from the ids on first use; later changes to the ids are not picked up.
-        get {
-            if (perkProfiles == null) {
+        get
+        {
+            if (perkProfiles == null)
+            {
                 perkProfiles = new Dictionary<ManagerPerkProfile, int>();
-                foreach (var kvp in perks) {
+                foreach (var kvp in perks)
+                {
                     var perk = GameProfile.Instance.GetProfile<ManagerPerkProfile>(kvp.Key);
-                    if (perk != null) {
+                    if (perk != null)
+                    {
                         perkProfiles.Add(perk, kvp.Value);
                     }
                 }

@@ -184,21 +184,4 @@ public class MutablePlayerState : PlayerState
 
         return expired;
     }
-
-    /// <summary>
-    /// The end time of the boost that runs out first, or 0 when none is running.
-    /// </summary>
-    public long NextHRBoostEndTime
-    {
-        get
-        {
-            long next = 0;
-            foreach (HRBoostState boost in hrBoosts.Values)
-            {
-                if (next == 0 || boost.EndTime < next)
-                    next = boost.EndTime;
-            }
-            return next;
-        }
-    }
 }

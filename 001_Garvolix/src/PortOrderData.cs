@@ -86,7 +86,7 @@ public sealed class PortOrderData : IMultiSerializable
 
     public bool IsPortInConstruction
     {
-        // ReadyToOpen still counts as construction until OpenPort is called.
+        // ReadyToOpen still counts as construction until the port is opened.
         get { return PortState == StationConstructionState.InProgress || PortState == StationConstructionState.ReadyToOpen; }
     }
 
@@ -95,23 +95,12 @@ public sealed class PortOrderData : IMultiSerializable
         get { return PortState == StationConstructionState.Opened; }
     }
 
-    public void StartPortConstruction(long time)
-    {
-        PortState = StationConstructionState.InProgress;
-        PortConstructionStartTime = time;
-    }
-
     /// <summary>
     /// Skips the remaining time and does not touch the start time.
     /// </summary>
     public void SpeedupPortConstruction()
     {
         PortState = StationConstructionState.ReadyToOpen;
-    }
-
-    public void OpenPort()
-    {
-        PortState = StationConstructionState.Opened;
     }
 
     public bool IsPortReadyToOpen(CityPortBuildingController cityPort)

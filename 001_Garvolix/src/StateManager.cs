@@ -4004,11 +4004,6 @@ public class StateManager
             long now = (long) NanoTime.CurrentTime;
             playerState.AddHRBoost(profile, now + profile.Duration);
 
-            var eventData = EventData.Create(GameEvent.HRBoostBought, this)
-                .Add("profileId", profile.ProfileId)
-                .Add("time", now);
-            eventManager.CallEvent(eventData);
-
             NanoScheduler.ScheduleIn(HrBoostsExpired, profile.Duration);
 
             if (onSuccess != null)

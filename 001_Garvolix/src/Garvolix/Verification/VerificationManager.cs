@@ -41,7 +41,11 @@ namespace Garvolix.Verification
 		}
 
 		// The configuration can point the verification server elsewhere (e.g. at this machine); it is read per request.
-		static string ServerUrl() { string url = NanoConfiguration.Instance.VerificationServerUrl; return string.IsNullOrEmpty(url) ? SERVER_URL : url; }
+		static string ServerUrl()
+		{
+			string url = NanoConfiguration.Instance.VerificationServerUrl;
+			return string.IsNullOrEmpty(url) ? SERVER_URL : url;
+		}
 			
 		public interface OnPayloadRecievedListener : OnResponseErrorListener
 		{
