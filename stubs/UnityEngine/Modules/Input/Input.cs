@@ -1,6 +1,4 @@
-// Stands in for Unity's UnityEngine.Input: there is no touch screen, mouse or keyboard here, so there are no touches and no keys unless a test sets them through the Set* members.
-using System.Collections.Generic;
-
+// Stands in for Unity's UnityEngine.Input: there is no touch screen, mouse or keyboard here, so no button or key is ever down, and there are no touches unless a test sets them (SetTouches).
 namespace UnityEngine
 {
 	public struct Touch
@@ -12,8 +10,6 @@ namespace UnityEngine
 	public static class Input
 	{
 		static Touch[] s_Touches = new Touch[0];
-		static readonly HashSet<int> s_MouseButtons = new HashSet<int>();
-		static readonly HashSet<KeyCode> s_KeysUp = new HashSet<KeyCode>();
 
 		public static int touchCount { get { return s_Touches.Length; } }
 
@@ -25,9 +21,9 @@ namespace UnityEngine
 		/// <summary>The device orientation; unknown here (no device sensor) unless a test sets it.</summary>
 		public static DeviceOrientation deviceOrientation { get; set; } = DeviceOrientation.Unknown;
 
-		public static bool GetMouseButton(int button) { return s_MouseButtons.Contains(button); }
+		public static bool GetMouseButton(int button) { return false; }
 
-		public static bool GetKeyUp(KeyCode key) { return s_KeysUp.Contains(key); }
+		public static bool GetKeyUp(KeyCode key) { return false; }
 
 		/// <summary>For tests: the touches seen from now on (none when called without any).</summary>
 		public static void SetTouches(params Touch[] touches) { s_Touches = touches ?? new Touch[0]; }
