@@ -16,6 +16,7 @@ namespace UnityEngine
 		string m_Text;
 		byte[] m_Bytes;
 
+		public TextAsset() : this("") { }
 		public TextAsset(string text)
 		{
 			m_Text = text ?? "";

@@ -76,6 +76,8 @@ namespace UnityEngine
 		readonly Dictionary<int, AnimatorStateInfo> m_States = new Dictionary<int, AnimatorStateInfo>();
 		RuntimeAnimatorController m_Controller;
 
+		public Animator() { s_New.Add(this); }
+
 		/// <summary>The controller, a blank one (no clips) until one is set.</summary>
 		public RuntimeAnimatorController runtimeAnimatorController {
 			get {

@@ -3,6 +3,7 @@ namespace UnityEngine
 {
 	public class GUIContent
 	{
+		public GUIContent() { text = string.Empty; }
 		public GUIContent(string text) { this.text = text; }
 
 		public string text { get; set; }

@@ -16,6 +16,7 @@ namespace UnityEngine
 
 	public sealed class Texture2D : Texture
 	{
+		public Texture2D() : this(2, 2) { }
 		public Texture2D(int width, int height) { m_Width = width; m_Height = height; }
 	}
 

@@ -26,6 +26,7 @@ namespace TMPro
 		public int linkCount;
 		public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
 
+		public TMP_TextInfo() { }
 		public TMP_TextInfo(TMP_Text textComponent) { this.textComponent = textComponent; }
 	}
 
