@@ -1,5 +1,4 @@
 using System.IO;
-using UnityEngine;
 using Xunit;
 
 public class StartTests
