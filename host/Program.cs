@@ -92,11 +92,12 @@ public static class GameHost
 		return (Component)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/" + name, component));
 	}
 
-	/// <summary>Runs frames of the given length.</summary>
+	/// <summary>Runs frames of the given length, at that pace in real time when online (the connection runs on the clock).</summary>
 	public static void RunFrames(int count, float deltaTime = 1f / 30f)
 	{
 		for (int i = 0; i < count; i++) {
 			FrameDriver.Step(deltaTime);
+			if (GameController.Instance.Config.ServerEnabled) System.Threading.Thread.Sleep((int)(deltaTime * 1000));
 		}
 	}
 
@@ -111,13 +112,17 @@ public static class GameHost
 public static class Program
 {
 	/// <summary>
-	/// dotnet run --project host [frames] [data folder]: boots the game, runs the frames (default 300),
-	/// or until end of input when frames is "stdin", then quits.
+	/// dotnet run --project host [frames] [data folder] [server address]: boots the game, runs the frames (default 300),
+	/// or until end of input when frames is "stdin", then quits. With a server address it plays online against it.
 	/// </summary>
 	public static int Main(string[] args)
 	{
 		string data = args.Length > 1 ? args[1] : Path.Combine(Directory.GetCurrentDirectory(), "hostdata");
-		GameHost.Boot(data);
+		GameController game = GameHost.Boot(data);
+		if (args.Length > 2) {
+			game.Config.ServerEnabled = true;
+			game.Config.ServerUrl = args[2];
+		}
 		if (args.Length > 0 && args[0] == "stdin") {
 			while (Console.In.ReadLine() != null) {
 				GameHost.RunFrames(30);

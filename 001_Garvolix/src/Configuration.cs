@@ -57,6 +57,7 @@ public class NanoConfiguration : ScriptableObject {
     public bool ServerEnabled   = true;
     public bool ServerProfilesEnabled = true;
     public string VerificationServerUrl;
+    public string ServerUrl;
     
     [Header("Development Features")]
     public bool EnableIntroAnimation = true;

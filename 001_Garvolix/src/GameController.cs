@@ -144,6 +144,8 @@ public class GameController : MonoBehaviour, ISaveGameLoader {
 
 		GameState = gameState;
 		StateManager = new StateManager(gameState);
+		// The bridge reports the own city's changes (its subscriptions name this StateManager); Clean ends it.
+		EventManager.Instance.Subscribe(ELVIVEXGameBridge);
 
 		if (Config.AssetBundleDownloading) {
 			AssetBundleController.OnAllAssetBundlesLoaded += OnAssetBundlesLoaded;

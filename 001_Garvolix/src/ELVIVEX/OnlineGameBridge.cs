@@ -18,6 +18,8 @@ namespace ELVIVEX
 		{
 			// Determine the webserivce address
 			string hostAddress = BuildType == 2 ? "wss://dev-server.example/v4" : "wss://prod-server.example/v4";
+			// The configuration can point it elsewhere (e.g. at this machine).
+			if (!string.IsNullOrEmpty(NanoConfiguration.Instance.ServerUrl)) hostAddress = NanoConfiguration.Instance.ServerUrl;
 			WebSocket ws = new WebSocket(hostAddress);
 			connectionManager = new ConnectionManager(this, ws);
 		}

@@ -1,12 +1,15 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace ELVIVEX
 {
 	/// <summary>
 	/// Wraps websocket-sharp, whose events fire on other threads, and queues them so that
-	/// subscribers only run inside Update on the caller's thread.
+	/// subscribers only run inside Update on the caller's thread. websocket-sharp's own Async members start their
+	/// work with delegate BeginInvoke, which .NET does not run, so its blocking calls run on the thread pool instead,
+	/// the sends one after another in order.
 	/// </summary>
 	internal class WebSocket : IWebSocket
 	{
@@ -22,6 +25,7 @@ namespace ELVIVEX
 		/// Counts sends that have not finished yet, so a close can wait for them.
 		/// </summary>
 		private int sending;
+		private Task sends = Task.CompletedTask;
 		private bool shouldCloseAfterSend;
 		private string webServerURL;
 
@@ -49,7 +53,8 @@ namespace ELVIVEX
 
 			sending = 0;
 			shouldCloseAfterSend = false;
-			webSocket.ConnectAsync();
+			WebSocketSharp.WebSocket socket = webSocket;
+			Task.Run(() => socket.Connect());
 		}
 
 		public bool IsAlive()
@@ -85,7 +90,8 @@ namespace ELVIVEX
 			else
 			{
 				CleanQueue();
-				webSocket.CloseAsync();
+				WebSocketSharp.WebSocket socket = webSocket;
+				Task.Run(() => socket.Close());
 			}
 		}
 
@@ -98,7 +104,8 @@ namespace ELVIVEX
 
 			sending++;
 
-			webSocket.SendAsync(data, (bool result) =>
+			WebSocketSharp.WebSocket socket = webSocket;
+			Action<bool> sent = (bool result) =>
 				{
 					sending--;
 					completed.Invoke(result);
@@ -107,6 +114,11 @@ namespace ELVIVEX
 						shouldCloseAfterSend = false;
 						CloseAsync();
 					}
+				};
+			sends = sends.ContinueWith(previous =>
+				{
+					socket.Send(data);
+					sent(socket.ReadyState == WebSocketSharp.WebSocketState.Open);
 				});
 		}
 

@@ -65,7 +65,7 @@ namespace UnityEngine
 		public static bool isEditor { get { return false; } }
 		public static bool genuine { get { return true; } }
 		public static bool genuineCheckAvailable { get { return false; } }
-		public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
+		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 		public static int targetFrameRate { get; set; } = -1;
 
 		public static void OpenURL(string url)

@@ -1,5 +1,6 @@
-// Stands in for Unity's Android bridge (AndroidJavaObject, AndroidJavaClass, AndroidJNI) as it behaves off Android: no Java runs, calls do nothing and return default values, except that an AndroidJavaObject result is a dummy object and a string result is empty, so callers can go on.
+// Stands in for Unity's Android bridge (AndroidJavaObject, AndroidJavaClass, AndroidJNI) as it behaves off Android: no Java runs, calls do nothing and return default values, except that an AndroidJavaObject result is a dummy object and a string result is empty, so callers can go on; the device's own id (getUDID) is one per install, kept in its data folder.
 using System;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -22,7 +23,14 @@ namespace UnityEngine
 		public void Call(string methodName, params object[] args) { }
 		public ReturnType Call<ReturnType>(string methodName, params object[] args) { return Result<ReturnType>(); }
 		public void CallStatic(string methodName, params object[] args) { }
-		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return Result<ReturnType>(); }
+		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return methodName == "getUDID" ? (ReturnType)(object)DeviceId() : Result<ReturnType>(); }
+
+		/// <summary>The install's lasting device id, made the first time it is asked.</summary>
+		static string DeviceId() {
+			string path = Path.Combine(Application.persistentDataPath, "DeviceId.txt");
+			if (!File.Exists(path)) File.WriteAllText(path, Guid.NewGuid().ToString("N"));
+			return File.ReadAllText(path);
+		}
 		public FieldType Get<FieldType>(string fieldName) { return Result<FieldType>(); }
 		public void Set<FieldType>(string fieldName, FieldType val) { }
 		public FieldType GetStatic<FieldType>(string fieldName) { return Result<FieldType>(); }

@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using WebSocketSharp.Server;
+using Xunit;
+
+/// <summary>
+/// The game started online against the game server's stand-in (stubs/GameServer) on a free loopback port, its
+/// store seeded with a player "alice" whose city has a market building and an offer on sale.
+/// </summary>
+public sealed class OnlineGame : IDisposable
+{
+	public readonly string ServerData = Path.Combine(Path.GetTempPath(), "garvolix-server-" + Guid.NewGuid().ToString("N"));
+	public GameController Game;
+	WebSocketServer server;
+	int port;
+
+	public OnlineGame()
+	{
+		PlayerStore store = new PlayerStore(ServerData);
+		StoredPlayer alice = store.Players["alice-device"] = new StoredPlayer { Username = "alice", Save = PlayerStore.DefaultSave() };
+		alice.City["cityName"] = "Alice Town";
+		alice.City["residentsCache"] = 50;
+		alice.City["marketSales"] = JObject.Parse("{ \"0\": { \"uniqueId\": \"sale-1\", \"resource\": { \"collectibles\": { \"110001\": 1 } }, "
+			+ "\"cost\": { \"cash\": 100 }, \"modifier\": 1.0, \"isBought\": false, \"startTime\": 0, \"sellTime\": 0 } }");
+		((JObject)alice.Save["gameState"]["levelState"]["levelObjects"])["20000"] = JObject.Parse("{ \"CLASS\": \"CityBuildingState\", "
+			+ "\"objectId\": 20000, \"profileId\": 919001, \"passedUpgrades\": [919001], \"positionOnGrid\": { \"x\": 30, \"y\": 20 }, \"isPowered\": true }");
+		store.Write();
+		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+		free.Start();
+		port = ((IPEndPoint)free.LocalEndpoint).Port;
+		free.Stop();
+		server = GameServer.Start(ServerData, port);
+	}
+
+	/// <summary>Boots a city online in its own data folder (its device id preset when given) and waits for the game to start.</summary>
+	public GameController Boot(string udid = null)
+	{
+		string dataPath = Path.Combine(Path.GetTempPath(), "garvolix-test-" + Guid.NewGuid().ToString("N"));
+		if (udid != null) {
+			Application.persistentDataPath = dataPath;
+			PlayerPrefs.SetString("ELVIVEX_UDID", udid);
+		}
+		typeof(EventManager).GetField("em", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		Game = GameHost.Boot(dataPath);
+		Game.Config.ServerEnabled = true;
+		Game.Config.ServerUrl = "ws://127.0.0.1:" + port + "/v4";
+		Assert.True(Until(() => Game.GameLoaded));
+		Game.MenuManager.ClearMenus();
+		return Game;
+	}
+
+	/// <summary>Runs frames in real time until the condition holds, for at most 15 seconds.</summary>
+	public static bool Until(Func<bool> done)
+	{
+		DateTime end = DateTime.UtcNow.AddSeconds(15);
+		while (!done()) {
+			if (DateTime.UtcNow > end) return false;
+			GameHost.RunFrames(1);
+		}
+		return true;
+	}
+
+	/// <summary>A stored player's save as the server keeps it.</summary>
+	public JObject Stored(string username)
+	{
+		JObject players = JObject.Parse(File.ReadAllText(Path.Combine(ServerData, "players.json")));
+		return (JObject)players.Properties().Select(p => p.Value).First(p => (string)p["Username"] == username)["Save"]["gameState"];
+	}
+
+	public void Dispose()
+	{
+		GameHost.Stop();
+		server.Stop();
+	}
+}
+
+public class OnlineJobsTests
+{
+	/// <summary>Opens the community menu and visits alice from her leaderboard row.</summary>
+	static void VisitAlice(GameController game)
+	{
+		game.StateManager.SetFeatureLockState(Feature.Social, true);
+		((HudMainMenu)game.MenuManager.HudMenu).OnCommunityButtonClicked();
+		SocialMenuCell alice = null;
+		Assert.True(OnlineGame.Until(() => (alice = game.MenuManager.GetMenu<SocialMenu>()?.GetComponentsInChildren<SocialMenuCell>().FirstOrDefault(c => c.Username == "alice")) != null), "alice's row");
+		alice.GetComponentsInChildren<Button>(true).Single().onClick.Invoke();
+		Assert.True(OnlineGame.Until(() => game.VisitManager.IsVisiting));
+	}
+
+	[Fact]
+	public void ANewPlayerSeesAStoredPlayerOnTheLeaderboardAndVisitsHerCity()
+	{
+		using (OnlineGame online = new OnlineGame()) {
+			GameController game = online.Boot();
+			Assert.Equal("player2", game.ELVIVEXGameBridge.Username);
+			VisitAlice(game);
+
+			Assert.Equal("Alice Town", game.VisitManager.VisitGameState.CityState.CityName);
+			Assert.Equal("alice", game.VisitManager.VisitUsername);
+			Assert.IsType<HudVisitMenu>(game.MenuManager.HudMenu);
+		}
+	}
+}
