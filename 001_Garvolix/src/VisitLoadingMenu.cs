@@ -47,6 +47,9 @@ public class VisitLoadingMenu : BaseMenu {
     public static VisitLoadingMenu Create(System.Action<GameState, string> onLoaded = null) {
         VisitLoadingMenu result = Load<VisitLoadingMenu> ();
         result.LoadSaveGame = onLoaded;
+        // The answer can come before the menu's first frame (Initialize), so it is listened for from here.
+        GameController.Instance.VisitManager.VisitSaveGameReceived += result.VisitSaveGameReceived;
+        GameController.Instance.VisitManager.VisitRequestAnswered += result.VisitRequestAnswered;
 
         return result;
     }
@@ -56,8 +59,6 @@ public class VisitLoadingMenu : BaseMenu {
         // ExitMenu.
         AssetBundleController.OnSingleAssetBundleLoaded += this.AssetBundleDownloaded;
         AssetBundleController.OnAllAssetBundlesLoaded += this.LoadSaveToLevel;
-        GameController.Instance.VisitManager.VisitSaveGameReceived += this.VisitSaveGameReceived;
-        GameController.Instance.VisitManager.VisitRequestAnswered += this.VisitRequestAnswered;
 
         // Effects stay muted until OnExitMenu restores the user's sound setting.
         SoundManager.Instance.SFX_ON = false;

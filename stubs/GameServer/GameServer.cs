@@ -212,6 +212,11 @@ public class GameSession : WebSocketBehavior
 		get { return (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds; }
 	}
 
+	protected override void OnError(WebSocketSharp.ErrorEventArgs e)
+	{
+		Console.WriteLine("Game server stand-in: " + e.Message + " " + e.Exception);
+	}
+
 	protected override void OnMessage(MessageEventArgs e)
 	{
 		ControlMessage control = controls.UnpackSingleObject(e.RawData);

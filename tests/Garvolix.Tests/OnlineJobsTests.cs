@@ -90,7 +90,7 @@ public class OnlineJobsTests
 		SocialMenuCell alice = null;
 		Assert.True(OnlineGame.Until(() => (alice = game.MenuManager.GetMenu<SocialMenu>()?.GetComponentsInChildren<SocialMenuCell>().FirstOrDefault(c => c.Username == "alice")) != null), "alice's row");
 		alice.GetComponentsInChildren<Button>(true).Single().onClick.Invoke();
-		Assert.True(OnlineGame.Until(() => game.VisitManager.IsVisiting));
+		Assert.True(OnlineGame.Until(() => game.VisitManager.IsVisiting && game.MenuManager.GetMenu<VisitLoadingMenu>() == null));
 	}
 
 	[Fact]
@@ -104,6 +104,30 @@ public class OnlineJobsTests
 			Assert.Equal("Alice Town", game.VisitManager.VisitGameState.CityState.CityName);
 			Assert.Equal("alice", game.VisitManager.VisitUsername);
 			Assert.IsType<HudVisitMenu>(game.MenuManager.HudMenu);
+		}
+	}
+
+	[Fact]
+	public void AVisitorsLikeAndPurchaseReachTheSellerAtHerNextStart()
+	{
+		using (OnlineGame online = new OnlineGame()) {
+			GameController game = online.Boot();
+			game.StateManager.SetFeatureLockState(Feature.Market, true);
+			VisitAlice(game);
+			((HudVisitMenu)game.MenuManager.HudMenu).OnLikeClicked();
+			game.LevelController.GetComponentsInChildren<MarketBuildingController>().Single().OnVisitTap();
+			CollectibleMenuOfferCell offer = null;
+			Assert.True(OnlineGame.Until(() => (offer = (game.MenuManager.TopMenu as MarketMenu)?.transform.Find("buyCells").GetChild(0).GetComponent<CollectibleMenuOfferCell>())?.Offer != null));
+			int cash = game.GameState.PlayerState.Cash;
+			game.MenuManager.TopMenu.GetComponentInChildren<CollectibleMenuBuyTab>(true).Button_BuyOffer(offer);
+			Assert.Equal(cash - 100, game.GameState.PlayerState.Cash);
+			Assert.True(OnlineGame.Until(() => (bool)online.Stored("alice")["cityState"]["marketSales"]["0"]["isBought"]), "the sale bought on the server");
+			GameHost.Stop();
+
+			GameController alice = online.Boot("alice-device");
+			Assert.Equal("alice", alice.ELVIVEXGameBridge.Username);
+			Assert.Equal(1, alice.GameState.CityState.NumOfLikes);
+			Assert.True(alice.GameState.CityState.MarketSales[0].IsBought);
 		}
 	}
 }

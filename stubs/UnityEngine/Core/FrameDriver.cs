@@ -63,6 +63,8 @@ namespace UnityEngine
 				if (mb.m_Destroyed || !mb.m_Started || !mb.m_EnableCalled) continue;
 				Messages.Send(mb, "LateUpdate");
 			}
+			// Objects are destroyed after the frame's updates and before its end (WaitForEndOfFrame), as the engine does.
+			RunDestroys();
 			Coroutines.Tick(true);
 			RunDestroys();
 		}
