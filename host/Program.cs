@@ -25,7 +25,7 @@ public static class GameHost
 	/// <summary>The scene's other objects, each from its prefab.</summary>
 	static readonly Type[] SceneObjects = {
 		typeof(AvatarGenerator), typeof(BackButtonListener), typeof(DayNightController), typeof(FadeModeSystem),
-		typeof(AdBillboardController), typeof(ZeppelinController), typeof(TweetLayout),
+		typeof(AdBillboardController), typeof(ZeppelinController), typeof(TweetLayout), typeof(TreasureChestController),
 	};
 
 	/// <summary>

@@ -250,6 +250,10 @@ public class GameController : MonoBehaviour, ISaveGameLoader {
 		}
 		MenuManager.Reset();
 		if (LevelController != null) {
+			// A static object outside the grid (the visit chest, which joins the level once) outlives the level, as the grid's keep.
+			foreach (TreasureChestController chest in LevelController.GetComponentsInChildren<TreasureChestController>(true)) {
+				chest.transform.SetParent(transform, false);
+			}
 			LevelController.Reset();
 			Destroy(LevelController.gameObject);
 		}

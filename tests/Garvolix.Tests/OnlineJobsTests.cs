@@ -108,6 +108,28 @@ public class OnlineJobsTests
 	}
 
 	[Fact]
+	public void TheVisitChestGivesItsRewardOnceADay()
+	{
+		using (OnlineGame online = new OnlineGame()) {
+			GameController game = online.Boot();
+			VisitAlice(game);
+			TreasureChestController chest = game.GetComponentInChildren<TreasureChestController>(true);
+			Assert.True(chest.gameObject.activeSelf);
+			chest.OnVisitTap();
+			VisitChestPopup popup = null;
+			Assert.True(OnlineGame.Until(() => (popup = game.MenuManager.GetMenu<VisitChestPopup>()) != null));
+			GameHost.RunFrames(3);
+			int cash = game.GameState.PlayerState.Cash;
+			popup.Collect();
+			GameHost.RunFrames(3);
+
+			Assert.Equal(cash + 500, game.GameState.PlayerState.Cash);
+			Assert.False(game.GameState.PlayerVisitState.IsVisitGiftCollectable);
+			Assert.False(chest.gameObject.activeSelf);
+		}
+	}
+
+	[Fact]
 	public void AVisitorsLikeAndPurchaseReachTheSellerAtHerNextStart()
 	{
 		using (OnlineGame online = new OnlineGame()) {
