@@ -2,8 +2,9 @@
 // (ws://127.0.0.1:PORT/v4) that reads and writes the game's own ELVIVEX messages, so that the game's online code runs.
 // It runs the handshake (session init with the server time, session start, first communication answered with the
 // player's login, save and end, pings), acknowledges each request once (a repeat as a duplicate), and keeps the players
-// it has seen in players.json in its data folder: username, the save it serves (a new player's is the game's default
-// save), last-seen time, friends and pending pushes. Of the game's events it applies to the stored saves only those
+// it has seen in players.json in its data folder: username, the save it serves (a new player's is a save named for it
+// in the folder, e.g. an offline SaveGame.sav copied as player1.sav, else the game's default save), last-seen time,
+// friends and pending pushes. Of the game's events it applies to the stored saves only those
 // that the social jobs read: the city name, the avatar look, a like, market sales set, collected, quick-sold and bought,
 // and a reset. It replays no other event (they are acknowledged only), so a served save keeps the buildings,
 // residents, worth and tourists it had. It answers leaderboards, friends and visits from the stored players, and pushes
@@ -129,14 +130,17 @@ public class PlayerStore
 	}
 
 	/// <summary>
-	/// The player of a device, made with the default save on its first login.
+	/// The player of a device, made on its first login with the save named for it in the folder (e.g. an offline
+	/// SaveGame.sav copied as player1.sav), else the default save.
 	/// </summary>
 	public StoredPlayer Login(string udid)
 	{
 		StoredPlayer player;
 		if (!Players.TryGetValue(udid, out player))
 		{
-			player = Players[udid] = new StoredPlayer { Username = "player" + (Players.Count + 1), Save = DefaultSave() };
+			string username = "player" + (Players.Count + 1);
+			string seed = Path.Combine(Path.GetDirectoryName(path), username + ".sav");
+			player = Players[udid] = new StoredPlayer { Username = username, Save = File.Exists(seed) ? JObject.Parse(File.ReadAllText(seed)) : DefaultSave() };
 		}
 		return player;
 	}

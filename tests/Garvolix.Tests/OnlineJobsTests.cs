@@ -36,12 +36,14 @@ public sealed class OnlineGame : IDisposable
 		port = ((IPEndPoint)free.LocalEndpoint).Port;
 		free.Stop();
 		server = GameServer.Start(ServerData, port);
+		// The request caches' folder is fixed at the process's first start: requests an earlier test left unanswered go to no new server.
+		if (Directory.Exists(ELVIVEX.GameBridge.ELVIVEXPath)) Directory.Delete(ELVIVEX.GameBridge.ELVIVEXPath, true);
 	}
 
 	/// <summary>Boots a city online in its own data folder (its device id preset when given) and waits for the game to start.</summary>
-	public GameController Boot(string udid = null)
+	public GameController Boot(string udid = null, string dataFolder = null)
 	{
-		string dataPath = Path.Combine(Path.GetTempPath(), "garvolix-test-" + Guid.NewGuid().ToString("N"));
+		string dataPath = dataFolder ?? Path.Combine(Path.GetTempPath(), "garvolix-test-" + Guid.NewGuid().ToString("N"));
 		if (udid != null) {
 			Application.persistentDataPath = dataPath;
 			PlayerPrefs.SetString("ELVIVEX_UDID", udid);
@@ -150,6 +152,35 @@ public class OnlineJobsTests
 			Assert.Equal("alice", alice.ELVIVEXGameBridge.Username);
 			Assert.Equal(1, alice.GameState.CityState.NumOfLikes);
 			Assert.True(alice.GameState.CityState.MarketSales[0].IsBought);
+		}
+	}
+
+	[Fact]
+	public void ALikeUnacknowledgedAtQuitIsSentAgainAtTheNextStartAndCountedOnce()
+	{
+		using (OnlineGame online = new OnlineGame()) {
+			GameController game = online.Boot();
+			string dataPath = Application.persistentDataPath;
+			VisitAlice(game);
+			((HudVisitMenu)game.MenuManager.HudMenu).OnLikeClicked();
+			// The quit sends the last batch and closes without waiting for its acknowledgement.
+			GameHost.Stop();
+
+			online.Boot(dataFolder: dataPath);
+			Assert.Equal(1, (int)online.Stored("alice")["cityState"]["numOfLikes"]);
+		}
+	}
+
+	[Fact]
+	public void AVisitToAPlayerTheServerDoesntKnowOpensTheDefaultFriend()
+	{
+		using (OnlineGame online = new OnlineGame()) {
+			GameController game = online.Boot();
+			game.VisitManager.RequestVisit("nobody");
+			Assert.True(OnlineGame.Until(() => game.VisitManager.IsVisiting));
+
+			Assert.Equal("nobody", game.VisitManager.VisitUsername);
+			Assert.Equal("New City", game.VisitManager.VisitGameState.CityState.CityName);
 		}
 	}
 }
