@@ -131,7 +131,7 @@ public static class Program
 			GameHost.RunFrames(args.Length > 0 ? int.Parse(args[0]) : 300);
 		}
 		GameHost.Stop();
-		Console.WriteLine("Saved to " + Path.Combine(data, SaveGameController.SaveGameFilename + ".sav"));
+		Console.WriteLine(game.Config.ServerEnabled ? "Online: the server keeps the city" : "Saved to " + Path.Combine(data, SaveGameController.SaveGameFilename + ".sav"));
 		return 0;
 	}
 }
