@@ -26,6 +26,7 @@ public sealed class OnlineGame : IDisposable
 		StoredPlayer alice = store.Players["alice-device"] = new StoredPlayer { Username = "alice", Save = PlayerStore.DefaultSave() };
 		alice.City["cityName"] = "Alice Town";
 		alice.City["residentsCache"] = 50;
+		alice.City["numOfLikes"] = 7;
 		alice.City["marketSales"] = JObject.Parse("{ \"0\": { \"uniqueId\": \"sale-1\", \"resource\": { \"collectibles\": { \"110001\": 1 } }, "
 			+ "\"cost\": { \"cash\": 100 }, \"modifier\": 1.0, \"isBought\": false, \"startTime\": 0, \"sellTime\": 0 } }");
 		((JObject)alice.Save["gameState"]["levelState"]["levelObjects"])["20000"] = JObject.Parse("{ \"CLASS\": \"CityBuildingState\", "
@@ -84,19 +85,41 @@ public sealed class OnlineGame : IDisposable
 
 public class OnlineJobsTests
 {
-	/// <summary>Opens the community menu and visits alice from her leaderboard row.</summary>
-	static void VisitAlice(GameController game)
+	/// <summary>Opens the community menu (its friends tab first) and alice's row in it.</summary>
+	static SocialMenuCell AliceInCommunity(GameController game)
 	{
 		game.StateManager.SetFeatureLockState(Feature.Social, true);
 		((HudMainMenu)game.MenuManager.HudMenu).OnCommunityButtonClicked();
 		SocialMenuCell alice = null;
 		Assert.True(OnlineGame.Until(() => (alice = game.MenuManager.GetMenu<SocialMenu>()?.GetComponentsInChildren<SocialMenuCell>().FirstOrDefault(c => c.Username == "alice")) != null), "alice's row");
-		alice.GetComponentsInChildren<Button>(true).Single().onClick.Invoke();
+		return alice;
+	}
+
+	/// <summary>Visits alice from her row in the community menu.</summary>
+	static void VisitAlice(GameController game)
+	{
+		AliceInCommunity(game).GetComponentsInChildren<Button>(true).Single().onClick.Invoke();
 		Assert.True(OnlineGame.Until(() => game.VisitManager.IsVisiting && game.MenuManager.GetMenu<VisitLoadingMenu>() == null));
 	}
 
 	[Fact]
-	public void ANewPlayerSeesAStoredPlayerOnTheLeaderboardAndVisitsHerCity()
+	public void TheLikesLeaderboardRanksTheStoredPlayers()
+	{
+		using (OnlineGame online = new OnlineGame()) {
+			GameController game = online.Boot();
+			AliceInCommunity(game);
+			game.MenuManager.GetMenu<SocialMenu>().OnTabButtonClicked(SocialMenu.SocialMenuCategory.Likes);
+			string[] row = null;
+			Assert.True(OnlineGame.Until(() => (row = game.MenuManager.GetMenu<SocialMenu>().GetComponentsInChildren<SocialMenuCell>()
+				.Where(c => c.Username == "alice").SelectMany(c => c.GetComponentsInChildren<Text>(true)).Select(t => t.text).ToArray()).Contains("7")));
+
+			Assert.Contains("Alice Town", row);
+			Assert.Contains("1.", row);
+		}
+	}
+
+	[Fact]
+	public void ANewPlayerSeesAStoredPlayerAmongFriendsAndVisitsHerCity()
 	{
 		using (OnlineGame online = new OnlineGame()) {
 			GameController game = online.Boot();
@@ -150,7 +173,7 @@ public class OnlineJobsTests
 
 			GameController alice = online.Boot("alice-device");
 			Assert.Equal("alice", alice.ELVIVEXGameBridge.Username);
-			Assert.Equal(1, alice.GameState.CityState.NumOfLikes);
+			Assert.Equal(8, alice.GameState.CityState.NumOfLikes);
 			Assert.True(alice.GameState.CityState.MarketSales[0].IsBought);
 		}
 	}
@@ -167,7 +190,7 @@ public class OnlineJobsTests
 			GameHost.Stop();
 
 			online.Boot(dataFolder: dataPath);
-			Assert.Equal(1, (int)online.Stored("alice")["cityState"]["numOfLikes"]);
+			Assert.Equal(8, (int)online.Stored("alice")["cityState"]["numOfLikes"]);
 		}
 	}
 
