@@ -69,6 +69,13 @@ public sealed class OnlineGame : IDisposable
 		return true;
 	}
 
+	/// <summary>Stops the server and starts it again on its port and folder.</summary>
+	public void RestartServer()
+	{
+		server.Stop();
+		server = GameServer.Start(ServerData, port);
+	}
+
 	/// <summary>A stored player's save as the server keeps it.</summary>
 	public JObject Stored(string username)
 	{
@@ -204,6 +211,18 @@ public class OnlineJobsTests
 
 			Assert.Equal("nobody", game.VisitManager.VisitUsername);
 			Assert.Equal("New City", game.VisitManager.VisitGameState.CityState.CityName);
+		}
+	}
+
+	[Fact]
+	public void AfterTheServerRestartsTheGameReconnectsAndItsEventsGoOn()
+	{
+		using (OnlineGame online = new OnlineGame()) {
+			GameController game = online.Boot();
+			online.RestartServer();
+			game.StateManager.ChangeCityName("Restartville", null, null);
+
+			Assert.True(OnlineGame.Until(() => (string)online.Stored("player2")["cityState"]["cityName"] == "Restartville"));
 		}
 	}
 }
