@@ -11,7 +11,7 @@ using Xunit;
 
 /// <summary>
 /// The game started online against the game server's stand-in (stubs/GameServer) on a free loopback port, its
-/// store seeded with a player "alice" whose city has a market building and an offer on sale.
+/// store seeded with a player "alice" whose city (a new city, with its market) has an offer on sale.
 /// </summary>
 public sealed class OnlineGame : IDisposable
 {
@@ -29,8 +29,6 @@ public sealed class OnlineGame : IDisposable
 		alice.City["numOfLikes"] = 7;
 		alice.City["marketSales"] = JObject.Parse("{ \"0\": { \"uniqueId\": \"sale-1\", \"resource\": { \"collectibles\": { \"110001\": 1 } }, "
 			+ "\"cost\": { \"cash\": 100 }, \"modifier\": 1.0, \"isBought\": false, \"startTime\": 0, \"sellTime\": 0 } }");
-		((JObject)alice.Save["gameState"]["levelState"]["levelObjects"])["20000"] = JObject.Parse("{ \"CLASS\": \"CityBuildingState\", "
-			+ "\"objectId\": 20000, \"profileId\": 919001, \"passedUpgrades\": [919001], \"positionOnGrid\": { \"x\": 30, \"y\": 20 }, \"isPowered\": true }");
 		store.Write();
 		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
 		free.Start();
