@@ -144,6 +144,8 @@ public class GameController : MonoBehaviour, ISaveGameLoader {
 
 		GameState = gameState;
 		StateManager = new StateManager(gameState);
+		// The bridge reports the own city's changes (its subscriptions name this StateManager); Clean ends it.
+		EventManager.Instance.Subscribe(ELVIVEXGameBridge);
 
 		if (Config.AssetBundleDownloading) {
 			AssetBundleController.OnAllAssetBundlesLoaded += OnAssetBundlesLoaded;
@@ -248,6 +250,10 @@ public class GameController : MonoBehaviour, ISaveGameLoader {
 		}
 		MenuManager.Reset();
 		if (LevelController != null) {
+			// A static object outside the grid (the visit chest, which joins the level once) outlives the level, as the grid's keep.
+			foreach (TreasureChestController chest in LevelController.GetComponentsInChildren<TreasureChestController>(true)) {
+				chest.transform.SetParent(transform, false);
+			}
 			LevelController.Reset();
 			Destroy(LevelController.gameObject);
 		}
