@@ -258,18 +258,27 @@ public class CityJobsTests
 		GameHost.Stop();
 	}
 
-	/// <summary>A venue built from the menu, after the given number of completed airport events.</summary>
-	static CelebrityVenueBuildingController Venue(int eventsCompleted, out GameController game)
+	/// <summary>A venue built from the menu, after an airport order has flown when asked.</summary>
+	static CelebrityVenueBuildingController Venue(bool orderFlown, out GameController game)
 	{
 		CelebrityVenueBuildingController venue = Build<CelebrityVenueBuildingController>(ConstructionMenuCategory.City, 912032, out game);
-		game.GameState.TasksState.Airport.TotalOrdersCompleted = eventsCompleted;
+		if (orderFlown) {
+			game.StateManager.SetFeatureLockState(Feature.AirportRequests, true);
+			AirportConstructionBillboard.Create(game.LevelController.Grid.GetFirstLevelObjectWithType<AirportBuildingController>()).OnTap();
+			game.StateManager.TransactionManager.Give(game.GameState.TasksState.Airport.Orders[0].Cost);
+			AirportMenu menu = TradeJobsTests.Show(AirportMenu.Create());
+			menu.Button_TakeOff();
+			menu.ExitMenu();
+			GameHost.RunFrames(2);
+			Assert.Equal(1, game.GameState.TasksState.Airport.TotalOrdersCompleted);
+		}
 		return venue;
 	}
 
 	[Fact]
 	public void AVenueBringsTouristsAndItsMenuUpgradesItAfterACompletedEvent()
 	{
-		CelebrityVenueBuildingController venue = Venue(1, out GameController game);
+		CelebrityVenueBuildingController venue = Venue(true, out GameController game);
 		venue.GetBillboard<RewardBillboard>().OnCollectClicked();
 		Assert.Equal(10, game.GameState.CityState.Tourists);
 
@@ -293,7 +302,7 @@ public class CityJobsTests
 	[Fact]
 	public void AVenueUpgradeIsRefusedBeforeEnoughEvents()
 	{
-		CelebrityVenueBuildingController venue = Venue(0, out GameController game);
+		CelebrityVenueBuildingController venue = Venue(false, out GameController game);
 		int cash = game.GameState.PlayerState.Cash;
 		venue.OnTap();
 		GameHost.RunFrames(3);

@@ -4,7 +4,7 @@ using Xunit;
 public class TradeJobsTests
 {
 	/// <summary>Closes the popups the start shows, then opens the menu as its button does.</summary>
-	static T Show<T>(T menu) where T : BaseMenu
+	internal static T Show<T>(T menu) where T : BaseMenu
 	{
 		for (int i = 0; i < 10 && MenuManager.Instance.TopMenu != null; i++) {
 			MenuManager.Instance.TopMenu.ExitMenu();
