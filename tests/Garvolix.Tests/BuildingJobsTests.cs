@@ -9,7 +9,7 @@ public static class BuildingJobs
 	{
 		GameController game = GameBoot.NewCity();
 		// The start's popups are closed as the player closes them.
-		for (int i = 0; i < 5 && game.MenuManager.TopMenu != null; i++) { game.MenuManager.TopMenu.ExitMenu(); GameHost.RunFrames(30); }
+		ProgressJobs.CloseMenus();
 		return game;
 	}
 

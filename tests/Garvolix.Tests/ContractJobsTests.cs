@@ -21,10 +21,7 @@ public class ContractJobsTests
 	internal static BusinessContractsMenu OpenBakery(out GameController game, out BusinessBuildingController bakery)
 	{
 		game = GameBoot.NewCity();
-		while (game.MenuManager.TopMenu != null) {
-			game.MenuManager.TopMenu.ExitMenu();
-			GameHost.RunFrames(2);
-		}
+		ProgressJobs.CloseMenus();
 		bakery = game.LevelController.GetComponentsInChildren<BusinessBuildingController>().Single(b => b.Profile.ProfileId == 11001);
 		bakery.OnTap();
 		GameHost.RunFrames(40);
@@ -34,15 +31,9 @@ public class ContractJobsTests
 	/// <summary>Builds a business from the Production menu next to the road, lets its construction end and taps it to open.</summary>
 	internal static T Build<T>(GameController game, int profileId, int x) where T : BuildingController
 	{
-		ConstructionMenu menu = BuildingJobs.OpenBuildMenu(game, ConstructionMenuCategory.Production);
-		menu.DropBuildingOnPosition(profileId, game.LevelController.Grid.GetPosition(new Vector2(x, 17)));
-		GameHost.RunFrames(2);
-		menu.OnAcceptConstructionClicked();
-		GameHost.RunFrames(2);
-		menu.ExitMenu();
+		T building = BuildingJobs.Place<T>(game, ConstructionMenuCategory.Production, profileId, x, 17);
 		game.StateManager.ChangeTime(11);
 		GameHost.RunFrames(30);
-		T building = game.LevelController.GetComponentsInChildren<T>().Single(b => b.Profile.ProfileId == profileId);
 		// The first tap collects the construction, the second opens the building's menu.
 		building.OnTap();
 		GameHost.RunFrames(2);

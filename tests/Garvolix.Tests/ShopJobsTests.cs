@@ -8,19 +8,10 @@ using Xunit;
 
 static class ShopJobs
 {
-	/// <summary>Closes what the start queued (status, rate, like-us popups) as the player would.</summary>
-	public static void CloseMenus(GameController game)
-	{
-		while (game.MenuManager.TopMenu != null) {
-			game.MenuManager.TopMenu.ExitMenu();
-			GameHost.RunFrames(2);
-		}
-	}
-
 	/// <summary>Opens a menu from the HUD with one finger on the screen, as a tap does.</summary>
 	public static T Open<T>(GameController game, Action<HudMainMenu> button) where T : BaseMenu
 	{
-		CloseMenus(game);
+		ProgressJobs.CloseMenus();
 		Input.SetTouches(new Touch());
 		button((HudMainMenu)game.MenuManager.HudMenu);
 		GameHost.RunFrames(2);
@@ -117,7 +108,7 @@ public class ShopJobsInAppTests
 	public void TheSpecialOfferNeedsAStartedFlowOfferAndGivesNothingUnpaid()
 	{
 		GameController game = GameBoot.NewCity();
-		ShopJobs.CloseMenus(game);
+		ProgressJobs.CloseMenus();
 		((HudMainMenu)game.MenuManager.HudMenu).OnSpecialOfferButtonClicked();
 		GameHost.RunFrames(2);
 		Assert.Null(game.MenuManager.TopMenu);
@@ -146,7 +137,7 @@ public class ShopJobsVideoTests
 	{
 		GameController game = ShopJobs.Veteran(9);
 		foreach (LevelObjectController ad in new LevelObjectController[] { UnityEngine.Object.FindObjectOfType<AdBillboardController>(), UnityEngine.Object.FindObjectOfType<ZeppelinController>() }) {
-			ShopJobs.CloseMenus(game);
+			ProgressJobs.CloseMenus();
 			ad.OnTap();
 			GameHost.RunFrames(2);
 			CommercialMenu menu = Assert.IsType<CommercialMenu>(game.MenuManager.TopMenu);
@@ -164,7 +155,7 @@ public class ShopJobsVideoTests
 	public void ANewPlayerGetsNoAdMenuAndTheStoreVideoCellSaysNoAds()
 	{
 		GameController game = GameBoot.NewCity();
-		ShopJobs.CloseMenus(game);
+		ProgressJobs.CloseMenus();
 		UnityEngine.Object.FindObjectOfType<AdBillboardController>().OnTap();
 		UnityEngine.Object.FindObjectOfType<ZeppelinController>().OnTap();
 		GameHost.RunFrames(2);
@@ -184,7 +175,7 @@ public class ShopJobsVideoTests
 	public void TheRewardPopupsGiveAGrantedVideoReward()
 	{
 		GameController game = GameBoot.NewCity();
-		ShopJobs.CloseMenus(game);
+		ProgressJobs.CloseMenus();
 		int gems = game.GameState.PlayerState.Gems;
 		game.MenuManager.ShowMenu(VideoRewardsPopup.Create("video-1", FyberRewardType.BillboardReward), MenuManager.MenuDisplayMode.Instant);
 		GameHost.RunFrames(2);

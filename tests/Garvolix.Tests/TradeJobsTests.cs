@@ -6,10 +6,7 @@ public class TradeJobsTests
 	/// <summary>Closes the popups the start shows, then opens the menu as its button does.</summary>
 	internal static T Show<T>(T menu) where T : BaseMenu
 	{
-		for (int i = 0; i < 10 && MenuManager.Instance.TopMenu != null; i++) {
-			MenuManager.Instance.TopMenu.ExitMenu();
-			GameHost.RunFrames(2);
-		}
+		ProgressJobs.CloseMenus();
 		MenuManager.Instance.ShowMenu(menu);
 		GameHost.RunFrames(3);
 		return menu;
