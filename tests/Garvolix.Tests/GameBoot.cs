@@ -8,17 +8,29 @@ using Xunit;
 /// <summary>Boots the game the way the host does, in a fresh data folder.</summary>
 public static class GameBoot
 {
+	/// <summary>A new data folder, as a new install has.</summary>
+	public static string NewDataFolder()
+	{
+		return Path.Combine(Path.GetTempPath(), "garvolix-test-" + Guid.NewGuid().ToString("N"));
+	}
+
+	/// <summary>
+	/// Each boot is a new start of the program: the game's event hub (a process-wide singleton) starts empty, so
+	/// the handlers of an earlier boot's scene objects, destroyed since, are not called. So do the static events of
+	/// the ships and planes, which a menu left open by an earlier boot still hears.
+	/// </summary>
+	public static void NewProcess()
+	{
+		typeof(EventManager).GetField("em", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		typeof(ShipController).GetField("ShipArrived", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		typeof(OrderPlaneController).GetField("PlaneArrived", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+	}
+
 	/// <summary>The start as the host runs it, before the player taps anything.</summary>
 	public static GameController Start(string dataPath = null)
 	{
-		dataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "garvolix-test-" + Guid.NewGuid().ToString("N"));
-		// Each boot is a new start of the program: the game's event hub (a process-wide singleton) starts empty, so
-		// the handlers of an earlier boot's scene objects, destroyed since, are not called.
-		typeof(EventManager).GetField("em", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-		// So do the static events of the ships and planes, which a menu left open by an earlier boot still hears.
-		typeof(ShipController).GetField("ShipArrived", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-		typeof(OrderPlaneController).GetField("PlaneArrived", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-		GameController game = GameHost.Boot(dataPath);
+		NewProcess();
+		GameController game = GameHost.Boot(dataPath ?? NewDataFolder());
 		GameHost.RunFrames(3);
 		return game;
 	}

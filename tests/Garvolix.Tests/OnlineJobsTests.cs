@@ -42,12 +42,12 @@ public sealed class OnlineGame : IDisposable
 	/// <summary>Boots a city online in its own data folder (its device id preset when given) and waits for the game to start.</summary>
 	public GameController Boot(string udid = null, string dataFolder = null)
 	{
-		string dataPath = dataFolder ?? Path.Combine(Path.GetTempPath(), "garvolix-test-" + Guid.NewGuid().ToString("N"));
+		string dataPath = dataFolder ?? GameBoot.NewDataFolder();
 		if (udid != null) {
 			Application.persistentDataPath = dataPath;
 			PlayerPrefs.SetString("ELVIVEX_UDID", udid);
 		}
-		typeof(EventManager).GetField("em", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		GameBoot.NewProcess();
 		Game = GameHost.Boot(dataPath);
 		Game.Config.ServerEnabled = true;
 		Game.Config.ServerUrl = "ws://127.0.0.1:" + port + "/v4";
