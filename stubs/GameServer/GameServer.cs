@@ -145,6 +145,14 @@ public class PlayerStore
 		return player;
 	}
 
+	/// <summary>
+	/// The device id the player is kept under.
+	/// </summary>
+	public string UdidOf(StoredPlayer player)
+	{
+		return Players.First(pair => pair.Value == player).Key;
+	}
+
 	public StoredPlayer Find(object username)
 	{
 		return Players.Values.FirstOrDefault(player => player.Username == (string)username);
@@ -165,9 +173,8 @@ public class PlayerStore
 			return;
 		}
 		StoredPush push = new StoredPush { Type = type, Data = data };
-		string udid = Players.First(pair => pair.Value == player).Key;
 		GameSession session;
-		if (Online.TryGetValue(udid, out session) && session.Active)
+		if (Online.TryGetValue(UdidOf(player), out session) && session.Active)
 		{
 			session.Send(push);
 		}
@@ -453,7 +460,7 @@ public class GameSession : WebSocketBehavior
 		case "TotalWorth": return (long)(player.PlayerState["totalPlayerWorth"] ?? 0);
 		case "CityLikes": return (long)(player.City["numOfLikes"] ?? 0);
 		case "Tourists": return (long)(player.City["recordTourists"] ?? 0);
-		default: return Store.Online.ContainsKey(Store.Players.First(pair => pair.Value == player).Key) ? (long)Now : player.LastSeen;
+		default: return Store.Online.ContainsKey(Store.UdidOf(player)) ? (long)Now : player.LastSeen;
 		}
 	}
 
