@@ -230,9 +230,8 @@ namespace UnityEngine
 		{
 			for (string folder = path.Trim('/'); animator == null && folder.LastIndexOf('/') > 0; ) {
 				folder = folder.Substring(0, folder.LastIndexOf('/'));
-				string file = FindFile(folder + "/_default", ".prefab");
-				if (file == null || !file.EndsWith(".prefab", StringComparison.OrdinalIgnoreCase)) continue;
-				JObject defaults = JObject.Parse(File.ReadAllText(file));
+				JObject defaults = FolderDefault(folder, ".prefab");
+				if (defaults == null) continue;
 				foreach (Component c in prefab.GetComponents<Component>()) {
 					for (Type t = c.GetType(); t != null; t = t.BaseType) if (t.Name == (string)defaults["for"]) animator = defaults["animator"] as JObject;
 				}
@@ -240,6 +239,13 @@ namespace UnityEngine
 			}
 			if (animator != null) AddStates(prefab, animator);
 			return prefab;
+		}
+
+		/// <summary>The folder's "_default" file of that extension, read, or null.</summary>
+		static JObject FolderDefault(string folder, string extension)
+		{
+			string file = FindFile(folder + "/_default", extension);
+			return file != null && file.EndsWith(extension, StringComparison.OrdinalIgnoreCase) ? JObject.Parse(File.ReadAllText(file)) : null;
 		}
 
 		/// <summary>Puts the states on the object's Animator. A state's value names its behaviour type, or "Method()" the
@@ -297,8 +303,8 @@ namespace UnityEngine
 				// A "_default.asset" file in the folder, {"type": "TypeName"}, names the type of the art kept there (atlases...):
 				// such an asset, never shipped, loads as a blank asset of that type.
 				string folder = path.Trim('/');
-				string folderDefault = FindFile(folder.Substring(0, Math.Max(0, folder.LastIndexOf('/'))) + "/_default", ".asset");
-				Type art = folderDefault != null && folderDefault.EndsWith(".asset", StringComparison.Ordinal) ? FindType((string)JObject.Parse(File.ReadAllText(folderDefault))["type"]) : null;
+				JObject assetDefault = FolderDefault(folder.Substring(0, Math.Max(0, folder.LastIndexOf('/'))), ".asset");
+				Type art = assetDefault != null ? FindType((string)assetDefault["type"]) : null;
 				if (art != null) return PrefabPlaceholders.BlankAsset(art, name, 0, new HashSet<Type>());
 				return PrefabPlaceholders.CreatePrefab(name, null);
 			}
