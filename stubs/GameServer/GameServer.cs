@@ -126,7 +126,9 @@ public class PlayerStore
 
 	public void Write()
 	{
-		File.WriteAllText(path, JsonConvert.SerializeObject(Players, Formatting.Indented));
+		// Written beside it, then moved over it whole, so no reader finds it half-written.
+		File.WriteAllText(path + ".tmp", JsonConvert.SerializeObject(Players, Formatting.Indented));
+		File.Move(path + ".tmp", path, true);
 	}
 
 	/// <summary>
