@@ -189,11 +189,12 @@ public class PlayerState : IMultiSerializable
     }
 
     /// <summary>
-    /// Null until the player saves a look; callers use CharacterLook.GetLookOrDefault.
+    /// Null until the player saves a look; callers use CharacterLook.GetLookOrDefault. A copy, so a
+    /// menu editing it leaves the saved look, which changes only through ChangePlayerLook.
     /// </summary>
     public CharacterLook AvatarLook
     {
-        get { return avatarLook; }
+        get { return avatarLook != null ? avatarLook.Copy() : null; }
     }
 
     public PlayerVisitState VisitState

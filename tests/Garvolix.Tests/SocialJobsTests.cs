@@ -56,6 +56,29 @@ public class SocialJobsAvatarTests
 	}
 
 	[Fact]
+	public void ACancelledUnpaidChoiceLeavesTheSavedLook()
+	{
+		GameController game = GameBoot.NewCity();
+		var saved = game.GameState.PlayerState.AvatarLook.Clothes.ToList();
+		game.StateManager.TransactionManager.Take(ResourceDictionary.Create(game.GameState.PlayerState.Cash));
+		AvatarMenu menu = OpenAvatarMenu(game);
+		menu.OnAccessoriesTabClicked();
+		GameHost.RunFrames(1);
+		menu.GetComponentsInChildren<AvatarOutfitCellController>().Single().OnCellClicked();
+		menu.OnOkButtonClicked();
+		GameHost.RunFrames(2);
+		Assert.IsType<MissingResourcesPopup>(game.MenuManager.TopMenu).OnExitClicked();
+		GameHost.RunFrames(3);
+		Assert.Same(menu, game.MenuManager.TopMenu);
+		menu.OnCancelButtonClicked();
+		GameHost.RunFrames(3);
+
+		Assert.Equal(saved, game.GameState.PlayerState.AvatarLook.Clothes.ToList());
+		Assert.False(game.GameState.PlayerState.IsClothesBought(917003));
+		GameHost.Stop();
+	}
+
+	[Fact]
 	public void TheAvatarButtonRefusesBeforeTheFeatureUnlocks()
 	{
 		GameController game = GameBoot.NewCity();
