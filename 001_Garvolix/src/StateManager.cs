@@ -2262,6 +2262,7 @@ public class StateManager
         if (iap != null)
         {
             var time = (long) NanoTime.CurrentTime;
+            SetFlowOfferStatus(iap, FlowOfferStatus.NotBought, FlowOfferStatus.PurchaseInProgress);
 
             EventData eventData = EventData.Create(GameEvent.InAppStarted, this);
             eventData.Add("productId", productId);
@@ -2273,7 +2274,8 @@ public class StateManager
 
     /// <summary>
     /// Grants a completed store purchase. Returns false for an unknown product id. A flow-offer
-    /// purchase adds the buildings of the offer that is PurchaseInProgress for this in-app profile.
+    /// purchase adds the buildings of the offer that is PurchaseInProgress for this in-app profile,
+    /// and the offer is then Bought.
     /// </summary>
     public bool InAppSuccess(string productId, string transactionId)
     {
@@ -2284,18 +2286,9 @@ public class StateManager
             var time = (long) NanoTime.CurrentTime;
             List<int> rewardBuildings = null;
 
-            if (iap.Type == InAppType.FlowOffer)
-            {
-                foreach (FlowOfferType flowType in Enum.GetValues(typeof(FlowOfferType)))
-                {
-                    FlowOfferState offer = GameState.UserState.GetFlowOffer(flowType);
-                    if (offer != null && offer.Status == FlowOfferStatus.PurchaseInProgress && offer.Profile.InAppId == iap.ProfileId)
-                    {
-                        rewardBuildings = offer.RewardBuildings;
-                        break;
-                    }
-                }
-            }
+            FlowOfferState offer = SetFlowOfferStatus(iap, FlowOfferStatus.PurchaseInProgress, FlowOfferStatus.Bought);
+            if (offer != null)
+                rewardBuildings = offer.RewardBuildings;
 
             ResourceDictionary reward = iap.Reward.GenerateInAppPurchaseReward(playerState.Level, iap.Reward.Info.Gems,
                 iap.CashFactor, rewardBuildings);
@@ -2330,6 +2323,7 @@ public class StateManager
         if (iap != null)
         {
             var time = (long) NanoTime.CurrentTime;
+            SetFlowOfferStatus(iap, FlowOfferStatus.PurchaseInProgress, FlowOfferStatus.NotBought);
 
             EventData eventData = EventData.Create(GameEvent.InAppFail, this);
             eventData.Add("time", time);
@@ -2339,6 +2333,28 @@ public class StateManager
             eventData.Add("failureReason", failureReason);
             eventManager.CallEvent(eventData);
         }
+    }
+
+    /// <summary>
+    /// Moves the flow offer of a flow-offer in-app profile from one status to the next and returns
+    /// it; null when no offer of that profile has the status.
+    /// </summary>
+    private FlowOfferState SetFlowOfferStatus(InAppProfile iap, FlowOfferStatus from, FlowOfferStatus to)
+    {
+        if (iap.Type == InAppType.FlowOffer)
+        {
+            foreach (FlowOfferType flowType in Enum.GetValues(typeof(FlowOfferType)))
+            {
+                FlowOfferState offer = GameState.UserState.GetFlowOffer(flowType);
+                if (offer != null && offer.Status == from && offer.Profile.InAppId == iap.ProfileId)
+                {
+                    offer.Status = to;
+                    return offer;
+                }
+            }
+        }
+
+        return null;
     }
 
     public void CollectDailyInAppReward()

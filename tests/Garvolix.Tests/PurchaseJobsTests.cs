@@ -16,40 +16,63 @@ public class PurchaseJobsTests
 		File.WriteAllText(file, "{\"Status\": " + VerificationBaseResponse.STATUS_SUCCESS + ", \"Type\": " + type + fields + "}");
 	}
 
-	[Fact]
-	public void APaidAndVerifiedGemsPurchaseGivesTheGemsAndRecordsTheStoreTransaction()
+	/// <summary>Taps buy with the store stand-in answering paid and the test's own folder answering as the verification server.</summary>
+	static void BuyPaid(GameController game, Action buy)
 	{
 		string server = Path.Combine(Path.GetTempPath(), "garvolix-verification-" + Guid.NewGuid().ToString("N"));
 		Answer(server, "token/generate", VerificationBaseResponse.TYPE_TOKEN_GENERATE, ", \"Token\": \"token-1\"");
 		Answer(server, "validate/v3", VerificationBaseResponse.TYPE_VERIFICATION, ", \"Error\": " + VerificationPurchaseResponse.ERROR_NOERROR);
 		Answer(server, "token/consume", VerificationBaseResponse.TYPE_TOKEN_CONSUME, ", \"Token\": \"token-1\"");
-		GameController game = GameBoot.NewCity();
 		string shippedUrl = game.Config.VerificationServerUrl;
 		try {
 			StandardPurchasingModule.TestStoreAnswersPaid = true;
 			game.Config.VerificationServerUrl = new Uri(server + "/").AbsoluteUri;
-			InAppMenu menu = ShopJobs.Open<InAppMenu>(game, hud => hud.OnGemsButtonClicked());
-			int gems = game.GameState.PlayerState.Gems;
-			ShopJobs.Cell<InAppMenuInAppCell>(menu, "64006").ButtonClicked_Buy();
+			buy();
 			GameHost.RunFrames(60);
-
-			Assert.Equal(gems + 100, game.GameState.PlayerState.Gems);
-			var purchase = Assert.Single(game.GameState.UserState.Purchases);
-			Assert.Equal("gems_pack_1", purchase.Value.ProductId);
-			Assert.Equal(0.99f, game.GameState.UserState.TotalSpent, 3);
-			// The store's receipt carries the server's token as payload, and its transaction is the one recorded.
-			Product product = new Garvolix.UnityIAPManager(null, "", "", "MC").GetProductWithId("gems_pack_1");
-			Assert.Equal(purchase.Key, product.transactionID);
-			Assert.Contains(purchase.Key, product.receipt);
-			Assert.Contains("token-1", product.receipt);
-			Assert.False(PlayerPrefs.HasKey("transaction_" + purchase.Key));
-			Assert.Null(game.MenuManager.TopMenu);
 		} finally {
 			StandardPurchasingModule.TestStoreAnswersPaid = false;
 			game.Config.VerificationServerUrl = shippedUrl;
 			Input.SetTouches();
 			Directory.Delete(server, true);
 		}
+	}
+
+	[Fact]
+	public void APaidAndVerifiedGemsPurchaseGivesTheGemsAndRecordsTheStoreTransaction()
+	{
+		GameController game = GameBoot.NewCity();
+		InAppMenu menu = ShopJobs.Open<InAppMenu>(game, hud => hud.OnGemsButtonClicked());
+		int gems = game.GameState.PlayerState.Gems;
+		BuyPaid(game, ShopJobs.Cell<InAppMenuInAppCell>(menu, "64006").ButtonClicked_Buy);
+
+		Assert.Equal(gems + 100, game.GameState.PlayerState.Gems);
+		var purchase = Assert.Single(game.GameState.UserState.Purchases);
+		Assert.Equal("gems_pack_1", purchase.Value.ProductId);
+		Assert.Equal(0.99f, game.GameState.UserState.TotalSpent, 3);
+		// The store's receipt carries the server's token as payload, and its transaction is the one recorded.
+		Product product = new Garvolix.UnityIAPManager(null, "", "", "MC").GetProductWithId("gems_pack_1");
+		Assert.Equal(purchase.Key, product.transactionID);
+		Assert.Contains(purchase.Key, product.receipt);
+		Assert.Contains("token-1", product.receipt);
+		Assert.False(PlayerPrefs.HasKey("transaction_" + purchase.Key));
+		Assert.Null(game.MenuManager.TopMenu);
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void APaidSpecialOfferGivesItsBuildingOnceAndEnds()
+	{
+		GameController game = GameBoot.NewCity();
+		game.StateManager.StartNewFlowOffer(FlowOfferType.Flow, 916101, NanoTime.CurrentTime, new System.Collections.Generic.List<int> { 912011 });
+		SpecialOfferPopup offer = ShopJobs.Open<SpecialOfferPopup>(game, hud => hud.OnSpecialOfferButtonClicked());
+		BuyPaid(game, offer.BuyButtonClicked);
+
+		Assert.Equal(912011, game.GameState.LevelState.GetAllBuildingsWithObjectTypeFromStorage(LevelObjectProfile.ObjectType.Landmark).Single().ProfileId);
+		Assert.Equal(FlowOfferStatus.Bought, game.GameState.UserState.GetFlowOffer(FlowOfferType.Flow).Status);
+		Assert.False(game.GameState.UserState.GetFlowOffer(FlowOfferType.Flow).IsActive(NanoTime.CurrentTime));
+		((HudMainMenu)game.MenuManager.HudMenu).OnSpecialOfferButtonClicked();
+		GameHost.RunFrames(2);
+		Assert.Null(game.MenuManager.TopMenu);
 		GameHost.Stop();
 	}
 }
