@@ -12,6 +12,9 @@ public class MoodletBillboard : BillboardBaseMenu {
 	protected ResidentialBuildingController targetBuilding;
 	private bool skipIntro;
 
+	// In front of the upgrade mark (-11), as the other reward billboards on a building.
+	public override int ZOffset { get { return -20; } }
+
 	public static MoodletBillboard Create(ResidentialBuildingController building, bool skipIntro) {
 		MoodletBillboard billboard = Load<MoodletBillboard>();
 		billboard.TrackedObject = building.gameObject;

@@ -9,6 +9,9 @@ public class MoodletRewardBillboard : BillboardBaseMenu {
 
 	protected ResidentialBuildingController targetBuilding;
 
+	// In front of the upgrade mark (-11), as the other reward billboards on a building.
+	public override int ZOffset { get { return -20; } }
+
 	public static MoodletRewardBillboard Create(ResidentialBuildingController building) {
 		MoodletRewardBillboard billboard = Load<MoodletRewardBillboard>();
 		billboard.TrackedObject = building.gameObject;

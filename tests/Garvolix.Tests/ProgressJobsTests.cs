@@ -355,4 +355,24 @@ public class ProgressJobsMoodletTests
 		Assert.Null(house.Moodlet);
 		GameHost.Stop();
 	}
+
+	[Fact]
+	public void TheMoodletRewardShowsWhileTheHouseCanBeUpgraded()
+	{
+		GameController game = GameBoot.NewCity();
+		game.StateManager.SetFeatureLockState(Feature.Moodlets, true);
+		LevelUp(game);
+		GameHost.RunFrames(20, 1f);
+		ResidentialBuildingController house = game.LevelController.GetComponentsInChildren<ResidentialBuildingController>().Single();
+		Assert.NotNull(house.GetBillboard<UpgradeableBillboard>());
+		Assert.True(house.GetBillboard<MoodletBillboard>().IsPrioritized);
+		BuildingState bakery = game.GameState.LevelState.GetAllLevelObjectsWithType<BusinessBuildingState>()[0];
+		game.StateManager.StartContract(bakery, GameProfile.Instance.GetProfile<ContractProfile>(30001), 0, null, null);
+		game.StateManager.SpeedupContract(bakery, 0, null, null);
+		GameHost.RunFrames(60);
+
+		Assert.True(house.GetBillboard<MoodletRewardBillboard>().IsPrioritized);
+		Assert.False(house.GetBillboard<UpgradeableBillboard>().IsPrioritized);
+		GameHost.Stop();
+	}
 }
