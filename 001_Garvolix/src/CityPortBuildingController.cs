@@ -399,8 +399,8 @@ public class CityPortBuildingController : StaticCityBuildingController, IEventLi
             int level;
             if (Parameters.Instance.GetLevelForFeatureIfApplicable(Feature.CruiserRequests, out level))
             {
-                // Shows one less than the level that Parameters reports.
-                FloatingTextBillboard.CreateAsBillboard("Reach level " + (level - 1) + " to unlock!", gameObject, GetTopPosition());
+                // Shows the level that Parameters reports, as the other lock texts do.
+                FloatingTextBillboard.CreateAsBillboard("Reach level " + level + " to unlock!", gameObject, GetTopPosition());
             }
             else
             {
