@@ -48,10 +48,25 @@ public static class GameBoot
 	/// <summary>Taps through the tutorial's dialogue, then taps the bakery its arrow points at and closes the bakery's menu.</summary>
 	public static void PlayTutorial(GameController game)
 	{
-		for (int i = 0; i < 5 && game.MenuManager.CharacterLayer.DialogueInProgress; i++) { game.MenuManager.CharacterLayer.OnPointerDown(null); GameHost.RunFrames(2); }
-		((BuildingController)game.LevelController.Grid.GetAllLevelObjectsWithProfileId(11001)[0]).OnTap();
+		TapThroughDialogue(game);
+		TapTile(game, 24, 20);
 		GameHost.RunFrames(20);
 		game.MenuManager.GetMenu<BusinessContractsMenu>().ExitMenu();
 		GameHost.RunFrames(2);
+	}
+
+	/// <summary>The player's taps on the dialogue on screen, until it ends.</summary>
+	public static void TapThroughDialogue(GameController game)
+	{
+		for (int i = 0; i < 5 && game.MenuManager.CharacterLayer.DialogueInProgress; i++) { game.MenuManager.CharacterLayer.OnPointerDown(null); GameHost.RunFrames(2); }
+	}
+
+	/// <summary>The player's tap on a tile of the level, one finger on the screen there, through the level's tap handler.</summary>
+	public static void TapTile(GameController game, float x, float y)
+	{
+		UnityEngine.EventSystems.PointerEventData tap = BuildingJobs.At(game, x, y);
+		UnityEngine.Input.SetTouches(new UnityEngine.Touch { position = tap.position });
+		game.LevelTouchController.TapHandler.OnTap(tap);
+		UnityEngine.Input.SetTouches();
 	}
 }

@@ -251,6 +251,29 @@ public class ProgressJobsTutorialTests
 	}
 
 	[Fact]
+	public void TapsAwayFromTheBakeryAreHeldUntilItsMenuEndsTheTutorial()
+	{
+		GameController game = GameBoot.Start();
+		game.MenuManager.GetMenu<LegalNoticePopup>().OnAgreeClicked();
+		GameBoot.TapThroughDialogue(game);
+		// While the arrow waits, the city hall's taps (its tax, then its menu) and the HUD's buttons are held.
+		GameBoot.TapTile(game, 20, 20);
+		GameBoot.TapTile(game, 20, 20);
+		GameHost.RunFrames(20);
+		Assert.Null(game.MenuManager.TopMenu);
+		UnityEngine.UI.Button[] hud = game.MenuManager.HudMenu.GetComponentsInChildren<UnityEngine.UI.Button>();
+		Assert.NotEmpty(hud);
+		Assert.DoesNotContain(hud, b => b.IsInteractable());
+		GameBoot.TapTile(game, 24, 20);
+		GameHost.RunFrames(30);
+		Assert.IsType<BusinessContractsMenu>(game.MenuManager.TopMenu);
+		Assert.True(game.GameState.TutorialState.IsFinished("Tutorial_Level1"));
+		Assert.True(Player.IsUnlocked(Feature.PlayerMenu));
+		Assert.All(hud, b => Assert.True(b.IsInteractable()));
+		GameHost.Stop();
+	}
+
+	[Fact]
 	public void ASavedTutorialResumesAfterItsCheckpoint()
 	{
 		GameController game = GameBoot.NewCity();
