@@ -24,7 +24,7 @@ public static class GameHost
 
 	/// <summary>The scene's other objects, each from its prefab.</summary>
 	static readonly Type[] SceneObjects = {
-		typeof(AvatarGenerator), typeof(BackButtonListener), typeof(DayNightController), typeof(FadeModeSystem),
+		typeof(AvatarGenerator), typeof(BackButtonListener), typeof(FadeModeSystem),
 		typeof(AdBillboardController), typeof(ZeppelinController), typeof(TweetLayout), typeof(TreasureChestController),
 	};
 
@@ -68,9 +68,10 @@ public static class GameHost
 			node.SetActive(true);
 		}
 
-		// The UI and the sound come first, so their Starts run before the game's (its offline boot runs the intro at once).
+		// The UI, the sound and the time of day come first, so their Starts run before the game's (its offline boot runs the intro at once).
 		MenuManager menus = UnityEngine.Object.Instantiate(Resources.Load<MenuManager>("Prefabs/Main UI Canvas"));
 		SoundManager sound = UnityEngine.Object.Instantiate(Resources.Load<SoundManager>("Prefabs/SoundManager"));
+		FromPrefab(nameof(DayNightController), typeof(DayNightController));
 		GameObject root = new GameObject("GameController");
 		root.SetActive(false);
 		GameController game = root.AddComponent<GameController>();

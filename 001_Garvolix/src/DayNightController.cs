@@ -186,6 +186,7 @@ public class DayNightController : MonoBehaviour
         UpdateStaticParameters();
 
         LoadPersistentDaytimeOffset();
+        IsDay = currentTime < musicSwitchFraction;
     }
 
 

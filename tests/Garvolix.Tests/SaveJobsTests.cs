@@ -239,10 +239,17 @@ public class SaveJobsWorldTests
 	[Fact]
 	public void TheLevelMusicTakesOverFromTheSplashMusic()
 	{
-		GameBoot.NewCity();
-		DayNightController.Instance.MakeNoon();
-		GameHost.RunFrames(90, 0.1f);
+		// A new player starts at noon: the time of day is kept as an offset from the server clock's place in its 1200 s cycle.
+		Application.persistentDataPath = GameBoot.NewDataFolder();
+		NanoPrefs.SetFloat(PreferenceParameters.PersistentDaytimeOffset, 0.375f - (float)(ELVIVEX.Time.CurrentTimeServer / 1200 % 1));
+		GameController game = GameBoot.Start(Application.persistentDataPath);
+		// The day's music waits for the legal notice, so the splash music plays on under it.
+		GameHost.RunFrames(30, 0.1f);
 		AudioSource music = SoundManager.Instance.transform.Find("BGM_Player").GetComponent<AudioSource>();
+		Assert.Equal(Sound.SplashMusic, music.clip.name);
+		game.MenuManager.GetMenu<LegalNoticePopup>().OnAgreeClicked();
+		GameBoot.PlayTutorial(game);
+		GameHost.RunFrames(90, 0.1f);
 		Assert.Equal(Sound.DaytimeTheme_LowLevel, music.clip.name);
 		SaveJobsCheatTests.Cheats().OnDayNightButtonClicked();
 		GameHost.RunFrames(90, 0.1f);
