@@ -102,6 +102,8 @@ public class BusinessBuildingController : BuildingController, IEventListener
         }
         subs.Add(EventSubscription.Create(GameEvent.ContractFinished, ContractFinished));
         subs.Add(EventSubscription.Create(GameEvent.IntroAnimationFinished, IntroAnimationFinished));
+        // A speed-up sent from a visit may use up the last one, which closes every speed-up pin.
+        subs.Add(EventSubscription.Create(GameEvent.ContractSpeedupRemoteSent, data => RefreshBillboard()));
         // Subscribe pulls the subscriptions from GetSubscriptions, so every Add must happen before
         // this call.
         EventManager.Instance.Subscribe(this);
@@ -306,6 +308,7 @@ public class BusinessBuildingController : BuildingController, IEventListener
                 MenuManager.Instance.BillboardManager.AddBillboardMenu(IdleBillboard.Create(this));
             }
         }
+        RefreshVisitBillboard();
     }
 
     private void OnCollectClicked()

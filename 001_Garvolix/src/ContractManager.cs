@@ -46,6 +46,7 @@ public class ContractManager : IEventListener
         subscriptions.Add(EventSubscription.Create(GameEvent.ContractStarted, OnContractStarted, -1, sm));
         subscriptions.Add(EventSubscription.Create(GameEvent.ContractSpeedup, OnContractSpedUp, -1, sm));
         subscriptions.Add(EventSubscription.Create(GameEvent.ContractSpeedupSudo, OnContractSpedUp, -1, sm));
+        subscriptions.Add(EventSubscription.Create(GameEvent.ContractSpeedupRemoteReceived, OnContractSpedUpRemotely, -1, sm));
 
         EventManager.Instance.Subscribe(this);
     }
@@ -71,8 +72,24 @@ public class ContractManager : IEventListener
         }
     }
 
+    /// <summary>
+    /// A friend sped up the contract of that unique id in this building: it ends now as a remote
+    /// speed-up, collected as usual, and counts as a received speed-up. A contract that is gone or
+    /// already ended is left alone.
+    /// </summary>
     private void OnContractSpedUpRemotely(EventData data)
     {
+        BuildingState building = sm.GameState.LevelState.GetLevelObject(data.Get<long>("objectId")) as BuildingState;
+        string uniqueId = data.Get<string>("uniqueId");
+        ContractState state = building == null ? null : cityState.GetContracts(building, 2).GetActiveContracts().Find(contract => contract.UniqueId == uniqueId);
+        if (state != null && !state.IsEnded)
+        {
+            long time = (long) data.Get<double>("time");
+            state.SpeedUp(time, true);
+            sm.GameState.PlayerVisitState.AddIncomingSpeedup(time);
+            EndContract(state);
+            this.Dequeue(state);
+        }
     }
 
     private bool FetchContract(long objectId, int slot, out ContractState activeContract)

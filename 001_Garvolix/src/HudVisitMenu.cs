@@ -84,9 +84,9 @@ public class HudVisitMenu : HudBaseMenu
         UpdateSpeedups();
 
         // Node visibility is only ever turned off here; once hidden it stays hidden for the life
-        // of this menu.
-        SetupSpeedupNode();
-        SetupMarketNode();
+        // of this menu. Both look at the visited city's buildings, so they wait for its level.
+        LevelController.Instance.OnLevelLoaded += SetupSpeedupNode;
+        LevelController.Instance.OnLevelLoaded += SetupMarketNode;
 
         SetupSinks();
     }

@@ -67,6 +67,18 @@ public class PlayerVisitState : IMultiSerializable
         return new VisitChestRewardGenerator(info).Generate(VisitChestGeneratedCollectibles);
     }
 
+    public void AddOutgoingSpeedup(long time, bool toDefaultFriend)
+    {
+        outgoingSpeedups.Add(time);
+        if (toDefaultFriend)
+            lastDefaultFriendSpeedupTime = time;
+    }
+
+    public void AddIncomingSpeedup(long time)
+    {
+        incomingSpeedups.Add(time);
+    }
+
     public void VisitGiftCollected(long time)
     {
         lastVisitGiftCollectedTime = time;

@@ -4045,6 +4045,33 @@ public class StateManager
     }
 
     /// <summary>
+    /// From a visit, speeds up a running contract of the visited city while speed-ups are left: the
+    /// sent speed-up is counted, its reward (the remoteSpeedupRewards entry of the speed-ups sent
+    /// before) is given, the contract ends in the visited city as a remote speed-up and the owner is
+    /// told.
+    /// </summary>
+    public void SpeedupContractRemotely(BuildingState building, ContractState contract)
+    {
+        VisitManager visitManager = GameController.Instance.VisitManager;
+        PlayerVisitState visitState = GameState.PlayerVisitState;
+        if (contract == null || contract.IsEnded || visitState.RemainingOutgoingSpeedups <= 0)
+            return;
+
+        long now = (long) NanoTime.CurrentTime;
+        ResourceInfo info = Parameters.Instance.GetRemoteSpeedupReward(Parameters.Instance.OutgoingSpeedupLimit() - visitState.RemainingOutgoingSpeedups);
+        Dictionary<int, int> collectibles;
+        TransactionManager.Give(new ContractSpeedupRewardGenerator(info).GenerateSpeedupReward(playerState.Level, out collectibles));
+        visitState.AddOutgoingSpeedup(now, visitManager.IsDefaultFriend);
+
+        // The visited city's own contract manager ends it, as the owner's will on the push.
+        eventManager.CallEvent(EventData.Create(GameEvent.ContractSpeedupRemoteReceived, visitManager.VisitStateManager)
+            .Add("objectId", building.ObjectId).Add("time", (double) now).Add("uniqueId", contract.UniqueId));
+        eventManager.CallEvent(EventData.Create(GameEvent.ContractSpeedupRemoteSent, this).Add("time", now)
+            .Add("name", visitManager.VisitUsername).Add("objectId", building.ObjectId)
+            .Add("uniqueId", contract.UniqueId).Add("collectibles", collectibles));
+    }
+
+    /// <summary>
     /// Generates the collectibles of the visit gift chest, kept until the chest is collected.
     /// </summary>
     public void GenerateVisitChestCollectibles()

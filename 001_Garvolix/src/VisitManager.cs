@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using ELVIVEX;
+using NanoUtils;
 using UnityEngine;
 
 /// <summary>
@@ -266,10 +268,33 @@ public class VisitManager
     }
 
     /// <summary>
-    /// Initializes the contracts for default friend, jack
+    /// Initializes the contracts for default friend, jack: each idle business starts the starting
+    /// contracts it offers, else one of the random contracts it offers, so there is work to speed up.
     /// </summary>
     private void InitializeContractsForDefaultFriend()
     {
+        List<int> starting = Parameters.Instance.GetDefaultFriendStartingContracts();
+        List<int> random = Parameters.Instance.GetDefaultFriendRandomContracts();
+        long now = (long) NanoTime.CurrentTime;
+
+        foreach (BusinessBuildingState business in this.visitGameState.LevelState.GetAllLevelObjectsWithType<BusinessBuildingState>())
+        {
+            ContractList contracts = this.visitGameState.CityState.GetContracts(business);
+            List<int> offered = business.Profile.GetAllContracts();
+            List<int> chosen = starting.FindAll(offered.Contains);
+            int randomContract = random.FindAll(offered.Contains).Random();
+            if (chosen.Count == 0 && randomContract != 0)
+            {
+                chosen.Add(randomContract);
+            }
+            if (!contracts.IsBusy)
+            {
+                chosen.ForEach(contract => contracts.AddContract(contract, now));
+            }
+        }
+
+        // The visit's contract manager counts the new contracts down.
+        this.VisitContractManager.Init();
     }
 
     private void SendVisitRequestAnswered(bool visiting)
