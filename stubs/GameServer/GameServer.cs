@@ -8,7 +8,9 @@
 // that the social jobs read: the city name, the avatar look, a like, market sales set, collected, quick-sold and bought,
 // and a reset. It replays no other event (they are acknowledged only), so a served save keeps the buildings,
 // residents, worth and tourists it had. It answers leaderboards, friends and visits from the stored players, and pushes
-// a sale bought (and a remote speed-up) to its owner, at once when online, else after the owner's next login.
+// a sale bought (and a remote speed-up) to its owner, at once when online, else after the owner's next login. Every
+// player's friends list the default friend, jack: a city flagged isDefaultFriend, served from jack.sav in the folder,
+// else the default save, and kept in no file; a speed-up sent to it is acknowledged and goes nowhere.
 // Left out: server profiles, TLS, sign-in and social-login friends, push tokens, ad rewards, blacklisting, must-update,
 // other-device and rejected requests.
 using System;
@@ -108,6 +110,10 @@ public class PlayerStore
 {
 	private readonly string path;
 	public Dictionary<string, StoredPlayer> Players = new Dictionary<string, StoredPlayer>();
+	/// <summary>
+	/// The virtual friend every player has; not one of the players.
+	/// </summary>
+	public StoredPlayer DefaultFriend;
 	public Dictionary<string, GameSession> Online = new Dictionary<string, GameSession>();
 	/// <summary>
 	/// The request ids acknowledged since the start.
@@ -122,6 +128,8 @@ public class PlayerStore
 		{
 			Players = JsonConvert.DeserializeObject<Dictionary<string, StoredPlayer>>(File.ReadAllText(path));
 		}
+		DefaultFriend = new StoredPlayer { Username = "jack", Save = Seed("jack") };
+		DefaultFriend.Save["gameState"]["userState"]["isDefaultFriend"] = true;
 	}
 
 	public void Write()
@@ -141,10 +149,18 @@ public class PlayerStore
 		if (!Players.TryGetValue(udid, out player))
 		{
 			string username = "player" + (Players.Count + 1);
-			string seed = Path.Combine(Path.GetDirectoryName(path), username + ".sav");
-			player = Players[udid] = new StoredPlayer { Username = username, Save = File.Exists(seed) ? JObject.Parse(File.ReadAllText(seed)) : DefaultSave() };
+			player = Players[udid] = new StoredPlayer { Username = username, Save = Seed(username) };
 		}
 		return player;
+	}
+
+	/// <summary>
+	/// The save named for a player in the folder, else the default save.
+	/// </summary>
+	private JObject Seed(string username)
+	{
+		string seed = Path.Combine(Path.GetDirectoryName(path), username + ".sav");
+		return File.Exists(seed) ? JObject.Parse(File.ReadAllText(seed)) : DefaultSave();
 	}
 
 	/// <summary>
@@ -157,7 +173,7 @@ public class PlayerStore
 
 	public StoredPlayer Find(object username)
 	{
-		return Players.Values.FirstOrDefault(player => player.Username == (string)username);
+		return Players.Values.Append(DefaultFriend).FirstOrDefault(player => player.Username == (string)username);
 	}
 
 	public static JObject DefaultSave()
@@ -166,11 +182,11 @@ public class PlayerStore
 	}
 
 	/// <summary>
-	/// Sends a push to the player now when online, else keeps it for the next login.
+	/// Sends a push to the player now when online, else keeps it for the next login; one to the default friend goes nowhere.
 	/// </summary>
 	public void PushTo(StoredPlayer player, ResponseType type, Dictionary<string, object> data)
 	{
-		if (player == null)
+		if (player == null || player == DefaultFriend)
 		{
 			return;
 		}
@@ -414,7 +430,7 @@ public class GameSession : WebSocketBehavior
 			return;
 
 		case RequestType.GetFriends:
-			IEnumerable<StoredPlayer> friends = data.ContainsKey("isLocal") ? Store.Players.Values.Where(p => p != player) : player.Friends.Select(Store.Find).Where(p => p != null);
+			IEnumerable<StoredPlayer> friends = (data.ContainsKey("isLocal") ? Store.Players.Values.Where(p => p != player) : player.Friends.Select(Store.Find).Where(p => p != null)).Append(Store.DefaultFriend).Distinct();
 			Reply(ResponseType.EventsAdded, id, StatusType.OK, Data("friendships", new JArray(friends.Select(p => p.Social())).ToString(Formatting.None)));
 			return;
 
