@@ -90,21 +90,99 @@ public sealed class OnlineGame : IDisposable
 
 public class OnlineJobsTests
 {
-	/// <summary>Opens the community menu (its friends tab first) and alice's row in it.</summary>
-	static SocialMenuCell AliceInCommunity(GameController game)
+	/// <summary>Opens the community menu (its friends tab first) and a player's row in it.</summary>
+	static SocialMenuCell InCommunity(GameController game, string username = "alice")
 	{
 		game.StateManager.SetFeatureLockState(Feature.Social, true);
 		((HudMainMenu)game.MenuManager.HudMenu).OnCommunityButtonClicked();
 		SocialMenuCell alice = null;
-		Assert.True(OnlineGame.Until(() => (alice = game.MenuManager.GetMenu<SocialMenu>()?.GetComponentsInChildren<SocialMenuCell>().FirstOrDefault(c => c.Username == "alice")) != null), "alice's row");
+		Assert.True(OnlineGame.Until(() => (alice = game.MenuManager.GetMenu<SocialMenu>()?.GetComponentsInChildren<SocialMenuCell>().FirstOrDefault(c => c.Username == username)) != null), username + "'s row");
 		return alice;
 	}
 
-	/// <summary>Visits alice from her row in the community menu.</summary>
-	static void VisitAlice(GameController game)
+	/// <summary>Visits a player from the row in the community menu.</summary>
+	static void Visit(GameController game, string username = "alice")
 	{
-		AliceInCommunity(game).GetComponentsInChildren<Button>(true).Single().onClick.Invoke();
+		InCommunity(game, username).GetComponentsInChildren<Button>(true).Single().onClick.Invoke();
 		Assert.True(OnlineGame.Until(() => game.VisitManager.IsVisiting && game.MenuManager.GetMenu<VisitLoadingMenu>() == null));
+	}
+
+	/// <summary>
+	/// Player2 starts Cakes in its bakery offline, its save seeding the server's player2, and logs in online once; the
+	/// next player taps the speed-up pin over its bakery in that many visits, then visits it again.
+	/// </summary>
+	static BusinessBuildingController SpeedUpCakesOfPlayer2(OnlineGame online, out string friendData, int visits)
+	{
+		ContractJobsTests.DoubleTap(ContractJobsTests.OpenBakery(out _, out _), 1);
+		GameHost.Stop();
+		friendData = Application.persistentDataPath;
+		File.Copy(Path.Combine(friendData, "SaveGame.sav"), Path.Combine(online.ServerData, "player2.sav"));
+		online.Boot(dataFolder: friendData);
+		GameHost.Stop();
+		GameController game = online.Boot();
+		for (int i = 0; i < visits; i++) {
+			Visit(game, "player2");
+			game.LevelController.GetComponentsInChildren<BusinessBuildingController>().Single().GetBillboard<RemoteSpeedupBillboard>().OnClick();
+			((HudVisitMenu)game.MenuManager.HudMenu).OnBackClicked();
+			GameHost.RunFrames(3);
+			ProgressJobs.CloseMenus();
+		}
+		Visit(game, "player2");
+		return game.LevelController.GetComponentsInChildren<BusinessBuildingController>().Single();
+	}
+
+	[Fact]
+	public void AVisitorSpeedsUpAFriendsContractForItsRewardAndTheFriendFindsItEnded()
+	{
+		using (OnlineGame online = new OnlineGame()) {
+			BusinessBuildingController bakery = SpeedUpCakesOfPlayer2(online, out string friendData, 0);
+			GameState visitor = GameState.Instance;
+			HudVisitMenu hud = (HudVisitMenu)MenuManager.Instance.HudMenu;
+			Assert.True(ContractJobsTests.Field<GameObject>(hud, "speedupNode").activeSelf);
+			int cash = visitor.PlayerState.Cash;
+			bakery.GetBillboard<RemoteSpeedupBillboard>().OnClick();
+
+			Assert.Equal("2", ContractJobsTests.Field<Text>(hud, "speedupAmounts").text);
+			Assert.Equal(cash + 500, visitor.PlayerState.Cash);
+			Assert.False(bakery.Contracts.IsBusy);
+			GameHost.Stop();
+
+			GameController friend = online.Boot(dataFolder: friendData);
+			ContractList cakes = friend.GameState.CityState.GetContracts(10002);
+			Assert.True(OnlineGame.Until(() => !cakes.IsBusy));
+			Assert.Equal(200, cakes.Leftovers.Cash);
+		}
+	}
+
+	[Fact]
+	public void SpeedUpsUsedUpShowNoPinAndPushesForAContractGoneChangeNothing()
+	{
+		using (OnlineGame online = new OnlineGame()) {
+			BusinessBuildingController bakery = SpeedUpCakesOfPlayer2(online, out string friendData, 3);
+			Assert.Equal(0, GameState.Instance.PlayerVisitState.RemainingOutgoingSpeedups);
+			Assert.True(bakery.Contracts.IsBusy);
+			Assert.Null(bakery.GetBillboard<RemoteSpeedupBillboard>());
+			GameHost.Stop();
+
+			// The three pushes name the one Cakes: the first ends it, the others find it gone.
+			GameController friend = online.Boot(dataFolder: friendData);
+			Assert.True(OnlineGame.Until(() => !friend.GameState.CityState.GetContracts(10002).IsBusy));
+			GameHost.RunFrames(30);
+			Assert.Equal(200, friend.GameState.CityState.GetContracts(10002).Leftovers.Cash);
+			Assert.Equal(9, friend.GameState.PlayerVisitState.RemainingIncomingSpeedups);
+		}
+	}
+
+	[Fact]
+	public void TheDefaultFriendsVisitHasRunningContracts()
+	{
+		using (OnlineGame online = new OnlineGame()) {
+			GameController game = online.Boot();
+			Visit(game, "jack");
+
+			Assert.True(game.VisitManager.IsDefaultFriend);
+			Assert.True(game.LevelController.GetComponentsInChildren<BusinessBuildingController>().Single().Contracts.IsBusy);
+		}
 	}
 
 	[Fact]
@@ -112,7 +190,7 @@ public class OnlineJobsTests
 	{
 		using (OnlineGame online = new OnlineGame()) {
 			GameController game = online.Boot();
-			AliceInCommunity(game);
+			InCommunity(game);
 			game.MenuManager.GetMenu<SocialMenu>().OnTabButtonClicked(SocialMenu.SocialMenuCategory.Likes);
 			string[] row = null;
 			Assert.True(OnlineGame.Until(() => (row = game.MenuManager.GetMenu<SocialMenu>().GetComponentsInChildren<SocialMenuCell>()
@@ -129,7 +207,7 @@ public class OnlineJobsTests
 		using (OnlineGame online = new OnlineGame()) {
 			GameController game = online.Boot();
 			Assert.Equal("player2", game.ELVIVEXGameBridge.Username);
-			VisitAlice(game);
+			Visit(game);
 
 			Assert.Equal("Alice Town", game.VisitManager.VisitGameState.CityState.CityName);
 			Assert.Equal("alice", game.VisitManager.VisitUsername);
@@ -142,7 +220,7 @@ public class OnlineJobsTests
 	{
 		using (OnlineGame online = new OnlineGame()) {
 			GameController game = online.Boot();
-			VisitAlice(game);
+			Visit(game);
 			TreasureChestController chest = game.GetComponentInChildren<TreasureChestController>(true);
 			Assert.True(chest.gameObject.activeSelf);
 			chest.OnVisitTap();
@@ -165,8 +243,9 @@ public class OnlineJobsTests
 		using (OnlineGame online = new OnlineGame()) {
 			GameController game = online.Boot();
 			game.StateManager.SetFeatureLockState(Feature.Market, true);
-			VisitAlice(game);
+			Visit(game);
 			((HudVisitMenu)game.MenuManager.HudMenu).OnLikeClicked();
+			Assert.True(ContractJobsTests.Field<GameObject>(game.MenuManager.HudMenu, "marketNode").activeSelf);
 			game.LevelController.GetComponentsInChildren<MarketBuildingController>().Single().OnVisitTap();
 			CollectibleMenuOfferCell offer = null;
 			Assert.True(OnlineGame.Until(() => (offer = (game.MenuManager.TopMenu as MarketMenu)?.transform.Find("buyCells").GetChild(0).GetComponent<CollectibleMenuOfferCell>())?.Offer != null));
@@ -189,7 +268,7 @@ public class OnlineJobsTests
 		using (OnlineGame online = new OnlineGame()) {
 			GameController game = online.Boot();
 			string dataPath = Application.persistentDataPath;
-			VisitAlice(game);
+			Visit(game);
 			((HudVisitMenu)game.MenuManager.HudMenu).OnLikeClicked();
 			// The quit sends the last batch and closes without waiting for its acknowledgement.
 			GameHost.Stop();
