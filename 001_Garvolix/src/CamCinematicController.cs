@@ -100,17 +100,20 @@ public class CamCinematicController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Entering a friend's city: the camera starts far out and zooms down over VisitDuration.
+	/// Entering a friend's city: the camera starts far out and zooms down over VisitDuration. The
+	/// city is in place by then, so the new billboard manager shows its billboards.
 	/// </summary>
 	public void PlayVisitAnimation() {
 		ZoomInFromFar(VisitDuration, null);
+		MenuManager.Instance.BillboardManager.BillboardsVisible = true;
 	}
 
 	/// <summary>
-	/// Back in the own city: the same shot ends there.
+	/// Back in the own city: the same shot ends there, and its billboards show again.
 	/// </summary>
 	public void VisitAnimationEnded() {
 		ZoomInFromFar(VisitDuration, null);
+		MenuManager.Instance.BillboardManager.BillboardsVisible = true;
 	}
 
 	/// <summary>

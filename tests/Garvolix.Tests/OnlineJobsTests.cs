@@ -174,14 +174,20 @@ public class OnlineJobsTests
 	}
 
 	[Fact]
-	public void TheDefaultFriendsVisitHasRunningContracts()
+	public void TheDefaultFriendsVisitShowsThePinOverItsRunningContractAndTheOwnBillboardsAfterIt()
 	{
 		using (OnlineGame online = new OnlineGame()) {
 			GameController game = online.Boot();
 			Visit(game, "jack");
+			GameHost.RunFrames(3);
 
 			Assert.True(game.VisitManager.IsDefaultFriend);
-			Assert.True(game.LevelController.GetComponentsInChildren<BusinessBuildingController>().Single().Contracts.IsBusy);
+			BusinessBuildingController bakery = game.LevelController.GetComponentsInChildren<BusinessBuildingController>().Single();
+			Assert.True(bakery.Contracts.IsBusy);
+			Assert.True(bakery.GetBillboard<RemoteSpeedupBillboard>().gameObject.activeSelf);
+			((HudVisitMenu)game.MenuManager.HudMenu).OnBackClicked();
+			GameHost.RunFrames(3);
+			Assert.Contains(game.MenuManager.BillboardManager.GetComponentsInChildren<BillboardBaseMenu>(true), b => b.gameObject.activeSelf);
 		}
 	}
 

@@ -9,18 +9,18 @@ using Xunit;
 public class PurchaseJobsTests
 {
 	/// <summary>Writes the verification server's answer for one request path into the test's own folder.</summary>
-	static void Answer(string server, string path, int type, string fields)
+	static void Answer(string server, string path, int type, string fields, int status = VerificationBaseResponse.STATUS_SUCCESS)
 	{
 		string file = Path.Combine(server, path);
 		Directory.CreateDirectory(Path.GetDirectoryName(file));
-		File.WriteAllText(file, "{\"Status\": " + VerificationBaseResponse.STATUS_SUCCESS + ", \"Type\": " + type + fields + "}");
+		File.WriteAllText(file, "{\"Status\": " + status + ", \"Type\": " + type + fields + "}");
 	}
 
 	/// <summary>Taps buy with the store stand-in answering paid and the test's own folder answering as the verification server.</summary>
-	static void BuyPaid(GameController game, Action buy)
+	static void BuyPaid(GameController game, Action buy, int tokenStatus = VerificationBaseResponse.STATUS_SUCCESS)
 	{
 		string server = Path.Combine(Path.GetTempPath(), "garvolix-verification-" + Guid.NewGuid().ToString("N"));
-		Answer(server, "token/generate", VerificationBaseResponse.TYPE_TOKEN_GENERATE, ", \"Token\": \"token-1\"");
+		Answer(server, "token/generate", VerificationBaseResponse.TYPE_TOKEN_GENERATE, ", \"Token\": \"token-1\"", tokenStatus);
 		Answer(server, "validate/v3", VerificationBaseResponse.TYPE_VERIFICATION, ", \"Error\": " + VerificationPurchaseResponse.ERROR_NOERROR);
 		Answer(server, "token/consume", VerificationBaseResponse.TYPE_TOKEN_CONSUME, ", \"Token\": \"token-1\"");
 		string shippedUrl = game.Config.VerificationServerUrl;
@@ -73,6 +73,24 @@ public class PurchaseJobsTests
 		((HudMainMenu)game.MenuManager.HudMenu).OnSpecialOfferButtonClicked();
 		GameHost.RunFrames(2);
 		Assert.Null(game.MenuManager.TopMenu);
+		GameHost.Stop();
+	}
+
+	[Fact]
+	public void ARefusedTokenPutsTheSpecialOfferBackOnSaleAndTheNextPurchaseStarts()
+	{
+		GameController game = GameBoot.NewCity();
+		game.StateManager.StartNewFlowOffer(FlowOfferType.Flow, 916101, NanoTime.CurrentTime, new System.Collections.Generic.List<int> { 912011 });
+		SpecialOfferPopup offer = ShopJobs.Open<SpecialOfferPopup>(game, hud => hud.OnSpecialOfferButtonClicked());
+		BuyPaid(game, offer.BuyButtonClicked, VerificationBaseResponse.STATUS_FAILED);
+
+		FlowOfferState state = game.GameState.UserState.GetFlowOffer(FlowOfferType.Flow);
+		Assert.Equal(FlowOfferStatus.NotBought, state.Status);
+		Assert.True(state.IsActive(NanoTime.CurrentTime));
+		Assert.False(game.MenuManager.MenuBlockingLayer.activeSelf);
+		Input.SetTouches(new Touch());
+		BuyPaid(game, offer.BuyButtonClicked);
+		Assert.Equal(FlowOfferStatus.Bought, state.Status);
 		GameHost.Stop();
 	}
 }

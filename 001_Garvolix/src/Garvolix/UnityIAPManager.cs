@@ -399,6 +399,11 @@ namespace Garvolix
 			void PurchaseFailed(int errorCode)
 			{
 				Debug.Log ("Verificator failed: " + errorCode.ToString());
+				// A refused token is a definite rejection: the purchase ends as a failure.
+				if(manager.responder != null)
+				{
+					manager.responder.OnPurchaseFailed(product.definition.id, "PayloadFailed", true);
+				}
 			}
 
 			public void ConsumedPayload(int status)
