@@ -59,12 +59,18 @@ public class PurchaseJobsTests
 		GameHost.Stop();
 	}
 
+	/// <summary>Starts the special offer of the landmark 912011 and opens it from the HUD.</summary>
+	static SpecialOfferPopup OpenSpecialOffer(GameController game)
+	{
+		game.StateManager.StartNewFlowOffer(FlowOfferType.Flow, 916101, NanoTime.CurrentTime, new System.Collections.Generic.List<int> { 912011 });
+		return ShopJobs.Open<SpecialOfferPopup>(game, hud => hud.OnSpecialOfferButtonClicked());
+	}
+
 	[Fact]
 	public void APaidSpecialOfferGivesItsBuildingOnceAndEnds()
 	{
 		GameController game = GameBoot.NewCity();
-		game.StateManager.StartNewFlowOffer(FlowOfferType.Flow, 916101, NanoTime.CurrentTime, new System.Collections.Generic.List<int> { 912011 });
-		SpecialOfferPopup offer = ShopJobs.Open<SpecialOfferPopup>(game, hud => hud.OnSpecialOfferButtonClicked());
+		SpecialOfferPopup offer = OpenSpecialOffer(game);
 		BuyPaid(game, offer.BuyButtonClicked);
 
 		Assert.Equal(912011, game.GameState.LevelState.GetAllBuildingsWithObjectTypeFromStorage(LevelObjectProfile.ObjectType.Landmark).Single().ProfileId);
@@ -80,8 +86,7 @@ public class PurchaseJobsTests
 	public void ARefusedTokenPutsTheSpecialOfferBackOnSaleAndTheNextPurchaseStarts()
 	{
 		GameController game = GameBoot.NewCity();
-		game.StateManager.StartNewFlowOffer(FlowOfferType.Flow, 916101, NanoTime.CurrentTime, new System.Collections.Generic.List<int> { 912011 });
-		SpecialOfferPopup offer = ShopJobs.Open<SpecialOfferPopup>(game, hud => hud.OnSpecialOfferButtonClicked());
+		SpecialOfferPopup offer = OpenSpecialOffer(game);
 		BuyPaid(game, offer.BuyButtonClicked, VerificationBaseResponse.STATUS_FAILED);
 
 		FlowOfferState state = game.GameState.UserState.GetFlowOffer(FlowOfferType.Flow);
