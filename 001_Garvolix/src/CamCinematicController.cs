@@ -101,19 +101,23 @@ public class CamCinematicController : MonoBehaviour {
 
 	/// <summary>
 	/// Entering a friend's city: the camera starts far out and zooms down over VisitDuration. The
-	/// city is in place by then, so the new billboard manager shows its billboards.
+	/// city is in place by then, so its intro counts as finished (not the first).
 	/// </summary>
 	public void PlayVisitAnimation() {
 		ZoomInFromFar(VisitDuration, null);
-		MenuManager.Instance.BillboardManager.BillboardsVisible = true;
+		LaterIntroFinished();
 	}
 
 	/// <summary>
-	/// Back in the own city: the same shot ends there, and its billboards show again.
+	/// Back in the own city: the same shot ends there, and its intro counts as finished again.
 	/// </summary>
 	public void VisitAnimationEnded() {
 		ZoomInFromFar(VisitDuration, null);
-		MenuManager.Instance.BillboardManager.BillboardsVisible = true;
+		LaterIntroFinished();
+	}
+
+	private void LaterIntroFinished() {
+		EventManager.Instance.CallEvent(EventData.Create(GameEvent.IntroAnimationFinished, StateManager.Instance).Add("isFirst", false));
 	}
 
 	/// <summary>

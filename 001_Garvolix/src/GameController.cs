@@ -166,11 +166,14 @@ public class GameController : MonoBehaviour, ISaveGameLoader {
 
 	/// <summary>
 	/// Builds the level and the HUD for a state: the own city with its managers, or a visited city.
+	/// The level is made once and kept, with its static city, for every city loaded after.
 	/// </summary>
 	public void LoadPlayerData(GameState gs) {
 		bool isVisit = VisitManager.IsVisiting;
 
-		LevelController = LevelController.Create(transform);
+		if (LevelController == null) {
+			LevelController = LevelController.Create(transform);
+		}
 		TrafficManager = new TrafficManager(LevelController);
 		if (!isVisit) {
 			// The managers exist before the HUD, which subscribes to them; they start after it.
@@ -250,12 +253,7 @@ public class GameController : MonoBehaviour, ISaveGameLoader {
 		}
 		MenuManager.Reset();
 		if (LevelController != null) {
-			// A static object outside the grid (the visit chest, which joins the level once) outlives the level, as the grid's keep.
-			foreach (TreasureChestController chest in LevelController.GetComponentsInChildren<TreasureChestController>(true)) {
-				chest.transform.SetParent(transform, false);
-			}
 			LevelController.Reset();
-			Destroy(LevelController.gameObject);
 		}
 	}
 

@@ -85,10 +85,19 @@ public class HudVisitMenu : HudBaseMenu
 
         // Node visibility is only ever turned off here; once hidden it stays hidden for the life
         // of this menu. Both look at the visited city's buildings, so they wait for its level.
-        LevelController.Instance.OnLevelLoaded += SetupSpeedupNode;
-        LevelController.Instance.OnLevelLoaded += SetupMarketNode;
+        LevelController.Instance.OnLevelLoaded += OnVisitedLevelLoaded;
 
         SetupSinks();
+    }
+
+    /// <summary>
+    /// The level is kept for the next city, so the hook comes off once it has run.
+    /// </summary>
+    private void OnVisitedLevelLoaded()
+    {
+        LevelController.Instance.OnLevelLoaded -= OnVisitedLevelLoaded;
+        SetupSpeedupNode();
+        SetupMarketNode();
     }
 
     /// <summary>

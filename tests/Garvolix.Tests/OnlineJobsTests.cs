@@ -174,10 +174,11 @@ public class OnlineJobsTests
 	}
 
 	[Fact]
-	public void TheDefaultFriendsVisitShowsThePinOverItsRunningContractAndTheOwnBillboardsAfterIt()
+	public void TheDefaultFriendsVisitShowsThePinOverItsRunningContractAndTheOwnPortsPinAfterIt()
 	{
 		using (OnlineGame online = new OnlineGame()) {
 			GameController game = online.Boot();
+			game.StateManager.SetFeatureLockState(Feature.CruiserRequests, true);
 			Visit(game, "jack");
 			GameHost.RunFrames(3);
 
@@ -185,9 +186,11 @@ public class OnlineJobsTests
 			BusinessBuildingController bakery = game.LevelController.GetComponentsInChildren<BusinessBuildingController>().Single();
 			Assert.True(bakery.Contracts.IsBusy);
 			Assert.True(bakery.GetBillboard<RemoteSpeedupBillboard>().gameObject.activeSelf);
+			Assert.Null(game.LevelController.Grid.GetFirstLevelObjectWithType<CityPortBuildingController>().GetBillboard<PortOrderNewBillboard>());
 			((HudVisitMenu)game.MenuManager.HudMenu).OnBackClicked();
 			GameHost.RunFrames(3);
-			Assert.Contains(game.MenuManager.BillboardManager.GetComponentsInChildren<BillboardBaseMenu>(true), b => b.gameObject.activeSelf);
+			CityPortBuildingController port = game.LevelController.Grid.GetFirstLevelObjectWithType<CityPortBuildingController>();
+			Assert.True(port.GetBillboard<PortOrderNewBillboard>().gameObject.activeSelf);
 		}
 	}
 
