@@ -105,19 +105,20 @@ public class CamCinematicController : MonoBehaviour {
 	/// </summary>
 	public void PlayVisitAnimation() {
 		ZoomInFromFar(VisitDuration, null);
-		LaterIntroFinished();
+		IntroFinished(false);
 	}
 
 	/// <summary>
-	/// Back in the own city: the same shot ends there, and its intro counts as finished again.
+	/// Back in the own city: the same shot ends there. Its managers are new, so for them this is
+	/// the first intro, as at a start.
 	/// </summary>
 	public void VisitAnimationEnded() {
 		ZoomInFromFar(VisitDuration, null);
-		LaterIntroFinished();
+		IntroFinished(true);
 	}
 
-	private void LaterIntroFinished() {
-		EventManager.Instance.CallEvent(EventData.Create(GameEvent.IntroAnimationFinished, StateManager.Instance).Add("isFirst", false));
+	private void IntroFinished(bool isFirst) {
+		EventManager.Instance.CallEvent(EventData.Create(GameEvent.IntroAnimationFinished, StateManager.Instance).Add("isFirst", isFirst));
 	}
 
 	/// <summary>

@@ -64,7 +64,6 @@ public class GameController : MonoBehaviour, ISaveGameLoader {
 	private AssetBundleDownloads downloads;
 	private LoadingController loadingController;
 	private TimeEventsManager timeEventsManager;
-	private bool introFinishedOnce = false;
 
 	private static NanoLog logger = NanoLog.CreateLogger("GameController", Color.green);
 
@@ -269,8 +268,7 @@ public class GameController : MonoBehaviour, ISaveGameLoader {
 		SoundManager.RelinquishDirectControl();
 		logger.I("Game started.");
 
-		EventManager.Instance.CallEvent(EventData.Create(GameEvent.IntroAnimationFinished, StateManager).Add("isFirst", !introFinishedOnce));
-		introFinishedOnce = true;
+		EventManager.Instance.CallEvent(EventData.Create(GameEvent.IntroAnimationFinished, StateManager).Add("isFirst", true));
 	}
 
 	/// <summary>

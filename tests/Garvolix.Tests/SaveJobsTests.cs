@@ -57,6 +57,7 @@ public class SaveJobsSaveTests
 		Assert.Equal(5000, game.GameState.PlayerState.Cash);
 		Assert.Equal("", NanoPrefs.GetString(PreferenceParameters.DebugUsername, ""));
 		Assert.Contains(game.LevelController.GetComponentsInChildren<LevelObjectController>(), o => o is CityHallBuildingController);
+		Assert.Equal("Tutorial_Level1", game.GameState.TutorialState.CurrentTutorial);
 
 		game.StateManager.GiveResources(ResourceDictionary.Create(1000, 0));
 		SaveJobsCheatTests.Cheats().buildInfo.DeleteSaveGame();

@@ -108,9 +108,10 @@ public class SocialJobsVisitTests
 	}
 
 	[Fact]
-	public void VisitingTheDefaultFriendLikesTheCityAndComesBackHome()
+	public void VisitingTheDefaultFriendLikesTheCityAndComesBackHomeWhereTheQuestButtonOpensTheAdvisor()
 	{
 		GameController game = GameBoot.NewCity();
+		ProgressJobs.LevelUp(game);
 		VisitJack(game);
 
 		Assert.True(game.VisitManager.IsVisiting);
@@ -127,6 +128,11 @@ public class SocialJobsVisitTests
 		Assert.IsType<HudMainMenu>(game.MenuManager.HudMenu);
 		Assert.Same(game.GameState, game.LevelController.GameState);
 		Assert.IsType<SocialMenu>(game.MenuManager.TopMenu);
+		ProgressJobs.CloseMenus();
+		((HudMainMenu)game.MenuManager.HudMenu).QuestButton.ButtonClicked();
+		GameBoot.TapThroughDialogue(game);
+		GameHost.RunFrames(10);
+		Assert.IsType<AdvisorMenu>(game.MenuManager.TopMenu);
 		GameHost.Stop();
 	}
 
