@@ -17,7 +17,7 @@ public static class GameBoot
 	/// <summary>
 	/// Each boot is a new start of the program: the game's event hub (a process-wide singleton) starts empty, so
 	/// the handlers of an earlier boot's scene objects, destroyed since, are not called. So do the static events of
-	/// the ships and planes, which a menu left open by an earlier boot still hears, and the device id read once a run.
+	/// the ships, planes and quests, which a menu left open by an earlier boot still hears, and the device id read once a run.
 	/// </summary>
 	public static void NewProcess()
 	{
@@ -25,6 +25,7 @@ public static class GameBoot
 		typeof(EventManager).GetField("em", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		typeof(ShipController).GetField("ShipArrived", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 		typeof(OrderPlaneController).GetField("PlaneArrived", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		typeof(QuestManager).GetField("OnQuestsUpdated", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 	}
 
 	/// <summary>The start as the host runs it, before the player taps anything.</summary>
