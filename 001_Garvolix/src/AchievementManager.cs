@@ -59,14 +59,17 @@ public class AchievementManager : IEventListener {
     }
 
     /// <summary>
-    /// Step events can repeat across achievements, and each occurrence adds its own subscription.
+    /// Step events can repeat across achievements, but each raised event is subscribed only once.
     /// </summary>
     private void InitializeListeners() {
         List<GameEvent> actions = new List<GameEvent>();
 
         foreach (AchievementData data in achievements) {
             foreach (AchievementStep step in data.Profile.Levels) {
-                actions.Add(step.Event);
+                GameEvent realEvent = RealEventForEvent(step.Event);
+                if (!actions.Contains(realEvent)) {
+                    actions.Add(realEvent);
+                }
             }
         }
 
