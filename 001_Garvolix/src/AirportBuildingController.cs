@@ -184,6 +184,7 @@ public class AirportBuildingController : StaticCityBuildingController, IEventLis
 			{
 				billboard.UnregisterForHudTracking();
 				billboard.Close();
+				billboard = null;
 			}
 			RegisterForHudTracking(hudPinPrefabRewardReady);
 		}
@@ -226,6 +227,7 @@ public class AirportBuildingController : StaticCityBuildingController, IEventLis
 			{
 				billboard.UnregisterForHudTracking();
 				billboard.Close();
+				billboard = null;
 			}
 			
 			UnregisterForHudTracking();
