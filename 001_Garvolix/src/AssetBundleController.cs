@@ -135,11 +135,11 @@ public class AssetBundleController : MonoBehaviour
                 // loading the same entry in one run.
                 bundleCache.Add(data.BundleName, bundleRef);
 
+                // The counter moves whether or not anyone listens, so OnAllAssetBundlesLoaded can
+                // fire without a progress listener.
+                counter++;
                 if(OnSingleAssetBundleLoaded != null)
                 {
-                    // The counter only moves while someone listens, so with no progress listener
-                    // OnAllAssetBundlesLoaded never fires.
-                    counter++;
                     OnSingleAssetBundleLoaded(counter, downloadSize);
                 }
 
@@ -181,9 +181,9 @@ public class AssetBundleController : MonoBehaviour
 
                 bundleCache.Add(data.BundleName, bundleRef);
 
+                counter++;
                 if(OnSingleAssetBundleLoaded != null)
                 {
-                    counter++;
                     OnSingleAssetBundleLoaded(counter, downloadSize);
                 }
             }
@@ -325,9 +325,8 @@ public class AssetBundleController : MonoBehaviour
     {
         foreach (KeyValuePair<string, AssetBundleRef> bundle in bundleCache)
         {
-            // Always unloads with true, destroying objects taken from the bundles whatever the
-            // argument says.
-            bundle.Value.assetBundle.Unload(true);
+            // Objects taken from the bundles are destroyed only when the argument asks for it.
+            bundle.Value.assetBundle.Unload(unloadAllLoadedObjects);
         }
         bundleCache.Clear();
     }
