@@ -203,9 +203,9 @@ public static class Assets
 	{
 		ConstructionSite constructionSite = Load<ConstructionSite>(prefabName, profile != null ? profile.ProfileId + "_bundle" : null);
 		
-		if(constructionSite == null)
+		if(constructionSite == null && profile != null)
 		{
-			// Dereferences profile here even though the line above allows it to be null.
+			// The profile's own bundle is only searched when a profile is given.
 			AssetBundle bundle = GetBundle(profile.ProfileId);
 			if(bundle != null)
 			{
@@ -219,7 +219,7 @@ public static class Assets
 
         if (constructionSite == null)
         {
-			Debug.LogWarning($"Loading construction site {prefabName} ({profile.ProfileId}) from asset bundle failed!");
+			Debug.LogWarning($"Loading construction site {prefabName} ({(profile != null ? profile.ProfileId.ToString() : null)}) from asset bundle failed!");
 		}
 
 		return constructionSite;
