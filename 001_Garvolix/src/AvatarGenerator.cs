@@ -49,8 +49,8 @@ public class AvatarGenerator : MonoBehaviour
 			model.ReloadSkeleton();
 		}
 
-		// A new render texture is made on every call and the previous one on the image is not
-		// released here.
+		// A new render texture is made on every call and the previous one on the image is
+		// released when the new one replaces it.
 		RenderTexture texture = new RenderTexture(w, h, 0);
 		ThumbCamera.gameObject.SetActive(true);
 		ThumbCamera.enabled = true;
@@ -63,6 +63,13 @@ public class AvatarGenerator : MonoBehaviour
 		// Both avatars are hidden afterwards so neither shows up in later renders.
 		ThumbSpineMale.gameObject.SetActive(false);
 		ThumbSpineFemale.gameObject.SetActive(false);
+
+		RenderTexture previous = imageToFill.texture as RenderTexture;
+		if (previous != null)
+		{
+			previous.Release();
+			Destroy(previous);
+		}
 
 		imageToFill.texture = texture;
 	}

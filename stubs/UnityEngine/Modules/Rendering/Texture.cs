@@ -29,5 +29,8 @@ namespace UnityEngine
 		}
 
 		public int depth { get; set; }
+
+		/// <summary>There is no GPU memory to free.</summary>
+		public void Release() { }
 	}
 }
