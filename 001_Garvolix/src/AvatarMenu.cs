@@ -593,10 +593,10 @@ public class AvatarMenu : BaseMenu
         avatar.ReloadAnimationData();
         avatar.AnimationDressUp();
 
-        girlButton.interactable = avatar.IsFemale();
-        guyButton.interactable = avatar.IsMale();
+        girlButton.interactable = avatar.IsMale();
+        guyButton.interactable = avatar.IsFemale();
 
-        // The negative X scale mirrors the button image horizontally. The active sex button
+        // The negative X scale mirrors the button image horizontally. The sex button not in use
         // shrinks to 0.8 and fades to half opacity.
         girlButton.transform.DOScale(girlButton.interactable ? new Vector3(-.8f, .8f, 1) : new Vector3(-1, 1, 1), 0.4f)
             .SetEase(Ease.OutBack);
