@@ -16,6 +16,8 @@ public class BackgroundTask
 	
 	public bool IsActive { get; private set; }
 	
+	private volatile Thread worker;
+	
 	public BackgroundTask(System.Action Method)
 	{
 		this.Method = Method;
@@ -45,6 +47,7 @@ public class BackgroundTask
 			// The action runs on a worker thread, so it must not touch Unity APIs that need the
 			// main thread.
 			Thread thread = new Thread(this.Loop);
+			this.worker = thread;
 			thread.Start();
 			Debug.Log("[BackgroundTask] Starting background task thread.");
 		}
@@ -61,12 +64,12 @@ public class BackgroundTask
 	
 	private void Loop()
 	{
-		while (this.IsActive)
+		while (this.IsActive && Thread.CurrentThread == this.worker)
 		{
 			// The action always runs at least once before the time limit is checked.
 			this.Method();
 			// secondsLimit is compared in the units of NanoTime.CurrentTimeReal.
-			if (NanoTime.CurrentTimeReal - startTime >= secondsLimit)
+			if (Thread.CurrentThread == this.worker && NanoTime.CurrentTimeReal - startTime >= secondsLimit)
 			{
 				this.IsActive = false;
 			}
