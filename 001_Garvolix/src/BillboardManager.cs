@@ -139,8 +139,9 @@ public class BillboardManager : BaseUIElement
 			activeBillboards[i].DestroySelf();
 		}
 
-		for(int i = 0; i < untrackedBillboards.Count; i++) {
-			untrackedBillboards[i].DestroySelf();
+		List<BillboardBaseMenu> parkedBillboards = new List<BillboardBaseMenu>(untrackedBillboards);
+		for(int i = 0; i < parkedBillboards.Count; i++) {
+			parkedBillboards[i].DestroySelf();
 		}
 		untrackedBillboards.Clear();
 	}
