@@ -123,8 +123,8 @@ public sealed class BuildingAmountCondition : ProgressionCondition
     {
         get
         {
-            // Re-evaluated on upgrade events, not on building finished.
-            return GameEvent.BuildingUpgraded;
+            // Re-evaluated on building finished events.
+            return GameEvent.BuildingFinished;
         }
     }
 
