@@ -322,7 +322,7 @@ public class BuildingConstructionManager : ILevelTapHandler
 
 				if (rewardResources != null)
 				{
-					targetControllerCopy.PlayConstructionResourcesCollectionAnimation(targetObject.Profile, rewardResources);
+					targetControllerCopy.PlayConstructionResourcesCollectionAnimation(targetControllerCopy.Profile, rewardResources);
 				}
 
 				if (targetControllerCopy.Profile.Duration > 0 && !isLoadedFromStorage)
