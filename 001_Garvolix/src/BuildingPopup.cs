@@ -185,7 +185,7 @@ public class BuildingPopup : BillboardBaseMenu
             break;
         }
 
-        if (GameController.Instance.VisitManager.IsVisiting)
+        if (cbCon.State.IsRewardCollectable || GameController.Instance.VisitManager.IsVisiting)
         {
             periodicRewardTimerNode.SetActive(false);
         }
