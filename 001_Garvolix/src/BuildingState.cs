@@ -133,7 +133,7 @@ public class BuildingState : LevelObjectState
 
 	public virtual string Name
 	{
-		get { return profile.Name; }
+		get { return Profile.Name; }
 	}
 	
 	public BuildingProfile Profile
