@@ -61,9 +61,8 @@ public class BusinessBuffManager : IEventListener
         var businesses = gs.LevelState.GetAllLevelObjectsWithType<BusinessBuildingState>();
         foreach (BusinessBuildingState bbs in businesses) {
             if (bbs.BuffList == null) {
-                // Stops the whole scan at the first building without a buff list, so later
-                // buildings are not scheduled.
-                break;
+                // Skips a building without a buff list and goes on with the next one.
+                continue;
             }
             for (var i = 0; i < bbs.BuffList.Count; i++) {
                 var buff = bbs.BuffList[i];
@@ -90,13 +89,14 @@ public class BusinessBuffManager : IEventListener
     }
 
     /// <summary>
-    /// Re-enqueuing the same buff replaces its dictionary entry without stopping the earlier
-    /// coroutine.
+    /// Re-enqueuing the same buff stops the earlier coroutine and replaces its dictionary entry.
     /// </summary>
     private void Enqueue(BusinessBuff buff, Action<BusinessBuff> onFinish) {
         if (buff == null) {
             return;
         }
+
+        Dequeue(buff);
 
         IEnumerator c = TriggerLater(() => onFinish(buff), buff.EndTime);
 
