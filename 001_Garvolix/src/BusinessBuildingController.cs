@@ -134,8 +134,11 @@ public class BusinessBuildingController : BuildingController, IEventListener
         if (data.Get<long>("objectId") == State.ObjectId)
         {
             PlayContractFinishedSoundIfAppropriate(data);
-            RefreshBillboard();
             RefreshContractList();
+            if (Contracts != null)
+            {
+                RefreshBillboard();
+            }
         }
     }
 
