@@ -901,6 +901,7 @@ public class BusinessContractsMenu : BuildingMenu, ICollectibleGenerator, IEvent
 	{
 		if(tutorialSwiper != null)
 		{
+			SetInteractableAllCellsWithException(tutorialSwiper.Target, true);
 			Destroy(tutorialSwiper.gameObject);
 			tutorialSwiper = null;
 		}
