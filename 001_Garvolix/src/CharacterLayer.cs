@@ -77,6 +77,8 @@ public class CharacterLayer : BaseUIElement, IPointerDownHandler, IEventSystemHa
 
 	private bool isIphoneX;
 
+	private bool leftBubbleOffsetApplied;
+
 	private readonly Color black = Color.black;
 
 	private readonly Color transparent = new Color(0f, 0f, 0f, 0f);
@@ -297,6 +299,10 @@ public class CharacterLayer : BaseUIElement, IPointerDownHandler, IEventSystemHa
 		if (anchorOverride != null)
 		{
 			speechBubble.transform.position = anchorOverride.position;
+			if (speechBubble.transform == leftSpeechBubbleRect)
+			{
+				leftBubbleOffsetApplied = false;
+			}
 		}
 		AdjustBubblePosition(speechBubble.transform);
 		speechBubble.gameObject.SetActive(true);
@@ -447,8 +453,9 @@ public class CharacterLayer : BaseUIElement, IPointerDownHandler, IEventSystemHa
 
 	private void AdjustBubblePosition(Transform speechBubble)
 	{
-		if (isIphoneX && speechBubble == leftSpeechBubbleRect)
+		if (isIphoneX && speechBubble == leftSpeechBubbleRect && !leftBubbleOffsetApplied)
 		{
+			leftBubbleOffsetApplied = true;
 			leftSpeechBubbleRect.anchoredPosition = leftSpeechBubbleRect.anchoredPosition.Add(150f, 0f);
 		}
 	}
