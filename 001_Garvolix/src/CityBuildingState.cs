@@ -17,9 +17,9 @@ public class CityBuildingState : BuildingState {
     }
     public int TouristLimit {
         get {
-            // With one or no passed upgrade the base profile's limit is used; the last passed
-            // upgrade only counts once there are at least two.
-            return passedUpgrades.Count > 1
+            // With no passed upgrade the base profile's limit is used; otherwise the last passed
+            // upgrade's limit counts.
+            return passedUpgrades.Count > 0
                     ? GameProfile.Instance.GetProfile<UpgradeProfile>(passedUpgrades[passedUpgrades.Count - 1]).TouristLimit
                     : Profile.TouristLimit;
         }
