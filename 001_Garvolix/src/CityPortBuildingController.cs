@@ -19,6 +19,7 @@ public class CityPortBuildingController : StaticCityBuildingController, IEventLi
 
     private PortState port;
     private RewardBillboard rewardPin;
+    private CostBillboard costPin;
     [SerializeField] private GameObject hudPinPrefabRewardReady;
 
     private float ShipAnimationDuration;
@@ -287,6 +288,11 @@ public class CityPortBuildingController : StaticCityBuildingController, IEventLi
 
         if (port.ShippedOrder == null)
         {
+            if (costPin != null)
+            {
+                costPin.Close();
+                costPin = null;
+            }
             if (rewardPin != null)
             {
                 rewardPin.Close();
@@ -319,16 +325,21 @@ public class CityPortBuildingController : StaticCityBuildingController, IEventLi
                 // still sailing the other ship shows the cost instead.
                 if (shipInPort != null && ShipInPort)
                 {
+                    if (costPin != null)
+                    {
+                        costPin.Close();
+                        costPin = null;
+                    }
                     rewardPin = RewardBillboard.Create(shipInPort.GetPinHolderObject(), port.ShippedOrder.Reward.GetResourceMap(), OnCollect, this);
                     rewardPin.WithCollectSound("mycity_collect_reward");
                     rewardPin.DoTheBajadera();
                     MenuManager.Instance.BillboardManager.AddBillboardMenu(rewardPin);
                     AttachBillboard(rewardPin);
                 }
-                if (shipInDock != null && !ShipInPort)
+                if (shipInDock != null && !ShipInPort && costPin == null)
                 {
-                    CostBillboard _ = CostBillboard.Create(shipInDock.GetPinHolderObject(), port.ShippedOrder.Cost.GetResourceMap());
-                    MenuManager.Instance.BillboardManager.AddBillboardMenu(_);
+                    costPin = CostBillboard.Create(shipInDock.GetPinHolderObject(), port.ShippedOrder.Cost.GetResourceMap());
+                    MenuManager.Instance.BillboardManager.AddBillboardMenu(costPin);
                 }
             }
         }
