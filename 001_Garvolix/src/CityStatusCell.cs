@@ -55,7 +55,7 @@ public class CityStatusCell : BaseUIElement {
 
 				// The sidebar reads this border's active state to decide whether the glow is
 				// shown.
-				Border.gameObject.SetActive(false);
+				Border.gameObject.SetActive(true);
 				break;
 
 			case 1:
