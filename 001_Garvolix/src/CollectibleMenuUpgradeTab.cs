@@ -147,6 +147,7 @@ public class CollectibleMenuUpgradeTab : CollectibleMenuTab
         StateManager.Instance.UpgradeStorageLevel(delegate
         {
             SoundManager.Instance.PlaySoundEffect("mycity_sfx_upgrade_storage");
+            RefreshUpgradeCells();
             if (this.OnStorageUpgradeSuccessful != null)
             {
                 this.OnStorageUpgradeSuccessful();
