@@ -23,6 +23,7 @@ public class CommercialMenu : BaseMenu
     private const string DEFAULT_PROVIDER = "fyber";
 
     private CallerType caller;
+    private bool callerSet;
  
     /// <summary>
     /// Creates an instance of the menu. 
@@ -58,9 +59,9 @@ public class CommercialMenu : BaseMenu
         EventManager.Instance.Subscribe(EventSubscription.Create(
             GameEvent.FyberVideoReceived, OnVideoReceived, null), false);
 
-        // This runs after CreateWithCaller has returned, so it overwrites the caller set there and
-        // the reward type is always the billboard one.
-        caller = CallerType.Billboard;
+        // This runs after CreateWithCaller has returned, so the billboard caller is only used as the
+        // default when no caller was set there.
+        if (!callerSet) { caller = CallerType.Billboard; }
     }
 
     /// <summary>
@@ -70,6 +71,7 @@ public class CommercialMenu : BaseMenu
     public void SetCaller(CallerType caller)
     {
         this.caller = caller;
+        callerSet = true;
     }
 
     /// <summary>
