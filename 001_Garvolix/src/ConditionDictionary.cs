@@ -81,8 +81,8 @@ public class ConditionDictionary : IDecodable, IEnumerable<ICondition>, IEnumera
                 {
                     int queryInt = int.MinValue;
                     coder.Get(i, out queryInt);
-                    // Compares with float.MinValue, the same value as the float sentinel below.
-                    if (queryInt != float.MinValue)
+                    // Compares with int.MinValue, the same value as the int sentinel above.
+                    if (queryInt != int.MinValue)
                     {
                         query = queryInt.ToString();
                     }
