@@ -482,6 +482,7 @@ public class ConstructionMenuCell : Selectable, IDragHandler, IBeginDragHandler,
 
 	public void OnDrag( PointerEventData eventData ) {
 		if ( touch != eventData || !IsInteractable() ) {
+			ParentContent.ScrollRect.OnDrag( eventData );
 			return;
 		}
 
@@ -513,6 +514,7 @@ public class ConstructionMenuCell : Selectable, IDragHandler, IBeginDragHandler,
 
 	public void OnEndDrag( PointerEventData eventData ) {
 		if ( touch != eventData || !IsInteractable() ) {
+			ParentContent.ScrollRect.OnEndDrag( eventData );
 			return;
 		}
 		if ( isTouchDrag ) {
