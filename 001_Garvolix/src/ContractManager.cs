@@ -165,6 +165,7 @@ public class ContractManager : IEventListener
 
         var coroutine = TriggerLater(() =>
         {
+            activeContracts.Remove(contract);
             onFinish(contract);
             return;
         }, contract.EndTime);
