@@ -362,9 +362,9 @@ public class DayNightController : MonoBehaviour
 
     private void LoadPersistentDaytimeOffset()
     {
-        // The sum of the server fraction and the offset lies in (-1, 2). It is clamped to [-1, 1],
-        // and negative values are moved up by one cycle.
-        currentTime = Mathf.Clamp(GetPersistentTime() + NanoPrefs.GetFloat(PreferenceParameters.PersistentDaytimeOffset, 0f), -1f, 1f);
+        // The sum of the server fraction and the offset lies in (-1, 2). It is wrapped into [0, 1)
+        // by whole cycles.
+        currentTime = Mathf.Repeat(GetPersistentTime() + NanoPrefs.GetFloat(PreferenceParameters.PersistentDaytimeOffset, 0f), 1f);
 
         if (currentTime < 0)
             currentTime++;
