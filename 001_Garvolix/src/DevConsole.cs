@@ -38,7 +38,9 @@ public class DevConsole {
   }
 
   private void HandleLog(string logString, string stackTrace, LogType type) {
-    LogList.Add(new DevLogLine(logString, stackTrace, type));
+    lock (LogList) {
+      LogList.Add(new DevLogLine(logString, stackTrace, type));
+    }
   }
 
   public void Toggle() {

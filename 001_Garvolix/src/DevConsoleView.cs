@@ -29,9 +29,11 @@ public class DevConsoleView : MonoBehaviour {
     if (console.IsEnabled) {
       // While the console is disabled, nothing is drained. Lines already recorded are shown once
       // it is enabled again.
-      while (nextLine < console.LogList.Count) {
-        AddCell(console.LogList[nextLine], nextLine);
-        nextLine++;
+      lock (console.LogList) {
+        while (nextLine < console.LogList.Count) {
+          AddCell(console.LogList[nextLine], nextLine);
+          nextLine++;
+        }
       }
     }
   }
