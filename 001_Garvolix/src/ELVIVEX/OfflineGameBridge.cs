@@ -46,11 +46,13 @@ namespace ELVIVEX
 
             // Responses are queued and delivered here, a frame after the request, so the caller
             // gets the request id back and can cancel or check it before its handler runs.
-            foreach(WorkerResponse response in responseQueue)
+            List<WorkerResponse> pending = responseQueue;
+            responseQueue = new List<WorkerResponse>();
+            foreach(WorkerResponse response in pending)
             {
                 ResponseReceived(response);
             }
-            responseQueue.Clear();
+            pending.Clear();
         }
 
         public override String GetVisitSaveGame(String username, Action<WorkerResponse> callback)
