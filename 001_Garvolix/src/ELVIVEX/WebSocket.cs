@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace ELVIVEX
@@ -102,14 +103,14 @@ namespace ELVIVEX
 				return;
 			}
 
-			sending++;
+			Interlocked.Increment(ref sending);
 
 			WebSocketSharp.WebSocket socket = webSocket;
 			Action<bool> sent = (bool result) =>
 				{
-					sending--;
+					int remaining = Interlocked.Decrement(ref sending);
 					completed.Invoke(result);
-					if (shouldCloseAfterSend && sending == 0)
+					if (shouldCloseAfterSend && remaining == 0)
 					{
 						shouldCloseAfterSend = false;
 						CloseAsync();
@@ -173,11 +174,14 @@ namespace ELVIVEX
 
 		private void CleanQueue()
 		{
-			// Runs without the lock. From CloseAsync it can be reached inside Update, which
-			// already holds it.
-			webSocketEventsQueue.RemoveAll(ev => ev.type == WebSocketEvent.Type.OPEN
-				|| ev.type == WebSocketEvent.Type.CLOSE
-				|| ev.type == WebSocketEvent.Type.ERROR);
+			// Takes the lock, which is reentrant, so it can also be reached from CloseAsync
+			// inside Update, which already holds it.
+			lock (lockQueue)
+			{
+				webSocketEventsQueue.RemoveAll(ev => ev.type == WebSocketEvent.Type.OPEN
+					|| ev.type == WebSocketEvent.Type.CLOSE
+					|| ev.type == WebSocketEvent.Type.ERROR);
+			}
 		}
 
 		#region WebSocket Sharp Events
