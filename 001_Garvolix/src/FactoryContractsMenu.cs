@@ -839,6 +839,8 @@ public class FactoryContractsMenu : BuildingMenu, ICollectibleGenerator, IEventL
 		if (longTap != null) {
 			Destroy (longTap.gameObject);
 			longTap = null;
+
+			SetInteractableAllCellsWithException (null, true);
 		}
 		
 		for (int i = 0; i < cells.Count; ++i) {
