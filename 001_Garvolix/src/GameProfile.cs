@@ -234,6 +234,7 @@ public class GameProfile : ELVIVEX.IGameData
 
 	private void LoadBuildingContractDict()
 	{
+		this.buildingContractDictionary.Clear();
 		foreach (var profile in this.GetAllProfiles<BuildingProfile>())
 		{
 			BuildingProfile buildingProfile = (BuildingProfile)profile;
@@ -244,8 +245,8 @@ public class GameProfile : ELVIVEX.IGameData
 				contractIds.Add(upgrade.Contract);
 			}
 			
-			// Existing entries are never replaced, so a building whose contracts change after its
-			// first load keeps its original contract list until the process restarts.
+			// The index is rebuilt from the current building records on every call, so changed
+			// contracts are picked up after each load.
 			if (!this.buildingContractDictionary.ContainsKey(buildingProfile.ProfileId))
 			{
 				this.buildingContractDictionary.Add(buildingProfile.ProfileId, contractIds);
