@@ -77,7 +77,7 @@ namespace Garvolix
                 if (!didSetupAdId)
                 {
 					advertisingID = GetAdId ();
-					if (advertisingID == "00000000000000000000000000000000") {
+					if (advertisingID == "00000000000000000000000000000000" || advertisingID == "00000000-0000-0000-0000-000000000000") {
 						advertisingID = null;
 					}
                     didSetupAdId = true;
