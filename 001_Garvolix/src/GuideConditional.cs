@@ -30,7 +30,7 @@ public sealed class GuideConditional : GuideSequence
 			actions.GetEnumerator() :
 			falseActions.GetEnumerator();
 
-		return ActivationLoop(true, 0);
+		return ActivationLoop(true, checkpoint);
 	}
 
 	public void Decode(IDecoder coder) {
