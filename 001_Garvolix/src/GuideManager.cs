@@ -222,11 +222,11 @@ public class GuideManager : IGuideActionListener, IEventListener, ELVIVEX.IGameD
             {
                 ActionCompleted(action);
             }
-            // This checks the active tutorial, not the action just started, so starting a
-            // walkthrough can re-finish an instant-finish tutorial still active.
-            if (IsInstantFinish(activeTutorial))
+            // An instant-finish tutorial just started is recorded as finished here, even if
+            // activation already completed it.
+            if (!IsWalkthrough(action) && IsInstantFinish(action))
             {
-                stateManager.TutorialFinished(activeTutorial.Name);
+                stateManager.TutorialFinished(action.Name);
             }
             return true;
         }
@@ -272,6 +272,7 @@ public class GuideManager : IGuideActionListener, IEventListener, ELVIVEX.IGameD
             if(activeGuides.ContainsKey(activeWalkthrough)) {
                 guideMethods.CleanUp(activeGuides[activeWalkthrough]);
                 activeGuides.Remove(activeWalkthrough);
+                ClearMetaData(activeWalkthrough);
             }
             activeWalkthrough = null;
         }
