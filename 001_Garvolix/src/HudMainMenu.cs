@@ -316,9 +316,9 @@ public partial class HudMainMenu : HudBaseMenu
 				continue;
 			}
 
-			// Each pin is moved to the sibling index recorded at the same position in the sorted
+			// Each pin is moved to the sibling index of its own entry's position in the sorted
 			// list.
-			pinTransform.SetSiblingIndex(sortPairList[i].Key);
+			pinTransform.SetSiblingIndex(sortPairList.IndexOf(sortPair));
 		}
 	}
 
