@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// A curve of (x, y) points kept sorted by x, read with linear or step lookup.
@@ -40,9 +41,9 @@ public class InterpolatedPoints : IDecodable
             coder.Get(key, out value, string.Empty);
 
             Vector2 point = new Vector2();
-            // Keys and values are parsed with the current culture and throw on bad text.
-            point.x = float.Parse(key);
-            point.y = float.Parse(value);
+            // Keys and values are parsed with the invariant culture and throw on bad text.
+            point.x = float.Parse(key, CultureInfo.InvariantCulture);
+            point.y = float.Parse(value, CultureInfo.InvariantCulture);
 
             decodedPoints.Add(point);
         }
