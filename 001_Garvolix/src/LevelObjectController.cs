@@ -217,6 +217,12 @@ public abstract class LevelObjectController : MonoBehaviour
             Transform meshHolder = MeshNode.transform;
             foreach (MeshFilter item in resource.GetComponentsInChildren<MeshFilter>())
             {
+                Transform parent = item.transform.parent;
+                MeshFilter outer = parent != null ? parent.GetComponentInParent<MeshFilter>() : null;
+                if (outer != null && outer.transform.IsChildOf(resource.transform))
+                {
+                    continue;
+                }
                 GameObject newMesh = Instantiate(item.gameObject).gameObject;
                 newMesh.transform.SetParent(meshHolder, false);
 

@@ -32,6 +32,14 @@ namespace UnityEngine
 
 		public int childCount { get { return m_Children.Count; } }
 
+		/// <summary>True for the transform itself and for any transform below the given one.</summary>
+		public bool IsChildOf(Transform parent)
+		{
+			for (Transform t = this; t != null; t = t.m_Parent)
+				if (ReferenceEquals(t, parent)) return true;
+			return false;
+		}
+
 		public void SetParent(Transform p) { SetParent(p, true); }
 
 		public void SetParent(Transform p, bool worldPositionStays)
