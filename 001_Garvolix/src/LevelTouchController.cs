@@ -155,7 +155,7 @@ public class LevelTouchController : MonoBehaviour, IBeginDragHandler, IDragHandl
             _tapHandler.OnPointerDown(data);
 
         // Only a single touch can become a tap or a long tap. A second finger cancels both.
-        if (Input.touchCount == 1)
+        if (Input.touchCount <= 1)
         {
             _tapAvailable = true;
             Invoke("ActivateLongTap", 0.5f);
