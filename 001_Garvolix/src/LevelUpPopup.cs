@@ -55,7 +55,7 @@ public class LevelUpPopup : BaseMenu {
 		// pick up every level up to the current one.
 		initialized = true;
 
-		// Icons and texts start hidden here; DisplayReward turns the icons back on, presumably
+		// Icons and texts start hidden here; DisplayReward turns them back on, presumably
 		// once the star animation reaches that point.
 		var cells = rewardLayout.Cells;
 		foreach (var item in cells) {
@@ -75,12 +75,16 @@ public class LevelUpPopup : BaseMenu {
 		var cells = rewardLayout.Cells;
 		foreach (var item in cells) {
 			item.Value.Icon.gameObject.SetActive(true);
+			item.Value.Icon.enabled = true;
+			item.Value.Text.enabled = true;
 		}
 		
 		foreach (KeyValuePair<int, LayoutElement> cell in unlockedCells) {
 			// The image was deactivated in SetupReward, so the includeInactive overload is needed
 			// to find it again.
-			cell.Value.gameObject.GetComponentInChildren<Image>(true).gameObject.SetActive(true);
+			var image = cell.Value.gameObject.GetComponentInChildren<Image>(true);
+			image.gameObject.SetActive(true);
+			image.enabled = true;
 		}
 	}
 
