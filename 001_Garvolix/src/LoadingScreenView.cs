@@ -26,6 +26,7 @@ public class LoadingScreenView : MonoBehaviour {
 
   public float progressStep = 0.02f;
   private float toProgress;
+  private float shadeAlpha;
 
   public Text versionLabel;
   public Text usernameLabel;
@@ -37,13 +38,25 @@ public class LoadingScreenView : MonoBehaviour {
     return Instantiate(Assets.Load<LoadingScreenView>("Prefabs/LoadingScreen"), parentTransform);
   }
 
+  protected void Awake() {
+    shadeAlpha = blackShade.GetComponent<Image>().color.a;
+  }
+
   /// <summary>
   /// Coroutines and the shade tween are stopped on disable so a pending hide or fade cannot fire
-  /// after the screen is reused.
+  /// after the screen is reused, and the shade gets its alpha back for the next fade.
   /// </summary>
   protected void OnDisable() {
     StopAllCoroutines();
     blackShade.GetComponent<Image>().DOKill(false);
+    RestoreShadeAlpha();
+  }
+
+  private void RestoreShadeAlpha() {
+    var image = blackShade.GetComponent<Image>();
+    var color = image.color;
+    color.a = shadeAlpha;
+    image.color = color;
   }
 
   /// <summary>
@@ -111,6 +124,8 @@ public class LoadingScreenView : MonoBehaviour {
     startButton.SetActive(false);
   }
   public void ShowBlackShade() {
+    blackShade.GetComponent<Image>().DOKill(false);
+    RestoreShadeAlpha();
     screen.SetActive(false);
     blackShade.SetActive(true);
   }
