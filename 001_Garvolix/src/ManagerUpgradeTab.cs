@@ -81,7 +81,6 @@ public class ManagerUpgradeTab : MonoBehaviour
 			cell.UpgradeManager = upgradeManagerAction;
 
 			cells.Add(cell);
-			break;
 		}
 		
 		templateCell.gameObject.SetActive(false);
