@@ -96,10 +96,13 @@ public class MenuHolder
 		if(QueueCount>0) {
 			BaseMenu[] array=new BaseMenu[QueueCount];
 			queue.CopyTo(array, 0);
+			queue.Clear();
 
 			for(int i=0;i<array.Length;i++) {
 				if(array[i].GetType()==type) {
 					array[i].DestroySelf();
+				} else {
+					queue.Enqueue(array[i]);
 				}
 			}
 		}
