@@ -70,7 +70,7 @@ public abstract class MoodletRequirement : IDecodable
                 var levelObject = data.GameState.LevelState.GetLevelObject(data.ObjectId);
                 // Both the object's grid origin and its far corner must lie inside the allowed
                 // region.
-                if (!otherRegion.Area.Contains(levelObject.PositionOnGrid) || !otherRegion.Area.Contains(levelObject.PositionOnGrid + levelObject.SizeOnGrid))
+                if (!otherRegion.Area.Contains(levelObject.PositionOnGrid) || !otherRegion.Area.Contains(levelObject.PositionOnGrid + levelObject.SizeOnGrid - Vector2.one))
                     return false;
             }
         }
