@@ -111,9 +111,8 @@ public static readonly bool LOG_BUGFENDER_ONLY = false;
 	public void X(Exception exception, UnityEngine.Object context = null)
 	{
 		string format = exception.ToString();
-		// The exception text becomes the format string, so braces in it are read as format
-		// placeholders; the exception and context are passed as format arguments.
-		GenericLog(NanoLogLevel.Exception, false, format, new object[] { exception, context });
+		// The exception text is logged raw, so braces in it print literally.
+		GenericLog(NanoLogLevel.Exception, true, format);
 	}
 
     /// <summary>
