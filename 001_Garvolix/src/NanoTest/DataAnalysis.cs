@@ -28,8 +28,7 @@ namespace NanoTest
             }
 
             output += "\nCollectibles not assigned to a contract:\n";
-            // The loop steps by 2, so only every other unassigned collectible is listed.
-            for (int i = 0; i < allCollectibles.Count; i += 2)
+            for (int i = 0; i < allCollectibles.Count; i++)
             {
                 output += string.Format("{0, 6} ({1})\n", allCollectibles[i].ProfileId, allCollectibles[i].Name);
             }
