@@ -73,11 +73,15 @@ using UnityEngine.UI;
 		#endregion
 		#region Cheks if native toaster is available
 		/// <summary>
-		/// This loads the Java class on every platform, so any caller of MakeAToast or IsToastShown
+		/// This loads the Java class only on Android, where any caller of MakeAToast or IsToastShown
 		/// touches the Android bridge first.
 		/// </summary>
 		public static bool CanNativeToastsBeShown()
 		{
+			if (Application.platform != RuntimePlatform.Android)
+			{
+				return false;
+			}
 			CheckToasterExistence();
 			return toasterClass.CallStatic<bool>("CanToastsBeShown");
 		}
