@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using NanoUtils;
@@ -142,6 +143,9 @@ public class Parameters : IGameData {
         parameters.Clear();
         cache = null;
         levelXpForLevel = null;
+        actionXpForLevel = null;
+        upgradeableCelebrityBuildingsLimitForLevel = null;
+        constructionDurationFallback = null;
         speedupGemsCostForDuration = null;
         taxCashRewardForResidents = null;
         taxCashRewardForTourists = null;
@@ -630,7 +634,7 @@ public class Parameters : IGameData {
                     float modifier;
                     // If a key does not parse as a float, that entry is skipped and the next
                     // cumulative entry is tried; when none match, 1.0 is returned.
-                    if (float.TryParse(kv.Key, out modifier)) {
+                    if (float.TryParse(kv.Key, NumberStyles.Float, CultureInfo.InvariantCulture, out modifier)) {
                         return modifier;
                     }
                 }
@@ -999,8 +1003,8 @@ public class Parameters : IGameData {
 
     public long GetMarketSellTime(float modifier) {
         // The modifier is formatted with at most two decimals to match the table keys. For
-        // example, 1.2f gives "1.2" and 1f gives "1". Formatting uses the current culture.
-        var key = modifier.ToString("0.##");
+        // example, 1.2f gives "1.2" and 1f gives "1". Formatting uses the invariant culture.
+        var key = modifier.ToString("0.##", CultureInfo.InvariantCulture);
         var decoder = this.DecoderForKey("marketSellTimeProperties");
         for (var i = 0; i < decoder.Count; i++) {
             string itemKey;
