@@ -464,7 +464,10 @@ public class QuestManager : IEventListener
         {
             var quest = state.ActiveQuests[questId];
             if (quest.IsNew)
-                View(questId, () => ShowQuestMenu(quest, true));
+            {
+                if (!View(questId, () => ShowQuestMenu(quest, true)))
+                    ShowQuestMenu(quest, true);
+            }
             else
                 ShowQuestMenu(quest);
         }
