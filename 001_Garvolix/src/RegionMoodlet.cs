@@ -54,6 +54,8 @@ public class RegionMoodlet : MoodletRequirement
                 // Overlaps with the region of the object's profile.
                 if (region.Area.Overlaps(levelObject.Profile.Region.Area))
                     return true;
+
+                return false;
             }
         }
 
