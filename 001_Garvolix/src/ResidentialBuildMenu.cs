@@ -26,9 +26,9 @@ public class ResidentialBuildMenu : ResidentialUpgradeMenu
         for (int i = 0; i < buildable.Count; i++)
         {
             var b = LevelController.Instance.Grid.GetLevelObjectWithObjectId(buildable[i]) as ResidentialBuildingController;
-            // The construction check is on the current building, not on b, so it admits all plots
-            // or none.
-            if (b != null && b.Profile.HasOpeningCost && !b.State.IsPaid && building.State.Construction is PlacementConstructionState && b.State.IsPowered)
+            // The construction check is on each candidate b, so only plots still in placement are
+            // admitted.
+            if (b != null && b.Profile.HasOpeningCost && !b.State.IsPaid && b.State.Construction is PlacementConstructionState && b.State.IsPowered)
                 buildableBuildings.Add(b);
         }
 
