@@ -49,18 +49,25 @@ public class ResidentialUpgradeCell : MonoBehaviour
 
     public void Subscribe(System.Action<ResidentialUpgradeCell> onFocus, System.Action<ResidentialUpgradeCell, Vector2> onRelease)
     {
-        CellFocused += cell => onFocus.Invoke(cell);
-        CellReleased += (cell, pos) => onRelease.Invoke(cell, pos);
+        CellFocused += Bind<CellFocusedHandler>(onFocus);
+        CellReleased += Bind<CellReleasedHandler>(onRelease);
         IsSubscribed = true;
     }
 
     public void Unsubscribe(System.Action<ResidentialUpgradeCell> onFocus, System.Action<ResidentialUpgradeCell, Vector2> onRelease)
     {
-        // The lambdas built here are new delegates, so these removals match nothing the matching
-        // Subscribe added.
-        CellFocused -= cell => onFocus.Invoke(cell);
-        CellReleased -= (cell, pos) => onRelease.Invoke(cell, pos);
+        // The handlers built here equal the ones the matching Subscribe added, so they are removed.
+        CellFocused -= Bind<CellFocusedHandler>(onFocus);
+        CellReleased -= Bind<CellReleasedHandler>(onRelease);
         IsSubscribed = false;
+    }
+
+    private static T Bind<T>(System.Delegate callback) where T : class
+    {
+        // Single-target callbacks bind to their own method, so equal callbacks give equal handlers.
+        if (callback.GetInvocationList().Length == 1)
+            return System.Delegate.CreateDelegate(typeof(T), callback.Target, callback.Method) as T;
+        return System.Delegate.CreateDelegate(typeof(T), callback, "Invoke") as T;
     }
 
     public void ResetLiftedItemAndCancelTouch()
