@@ -449,10 +449,10 @@ public class ResidentialUpgradeMenu : BuildingMenu
 
 		if (active)
 		{
-			// A random cell is preselected from each pool. This picks from every cell in the pool,
-			// including ones hidden because the pool has fewer colours.
-			RefreshColorSelection(leftShiftColorCells[UnityEngine.Random.Range(0, leftShiftColorCells.Count)]);
-			RefreshColorSelection(rightShiftColorCells[UnityEngine.Random.Range(0, rightShiftColorCells.Count)]);
+			// A random cell is preselected from each pool. This picks only from cells that show a
+			// colour of the pool.
+			RefreshColorSelection(leftShiftColorCells[UnityEngine.Random.Range(0, Mathf.Min(leftShiftColors.Count, leftShiftColorCells.Count))]);
+			RefreshColorSelection(rightShiftColorCells[UnityEngine.Random.Range(0, Mathf.Min(rightShiftColors.Count, rightShiftColorCells.Count))]);
 		}
 	}
 
@@ -821,9 +821,8 @@ public class ResidentialUpgradeMenu : BuildingMenu
 		// Select the given addon and deselect the others
 		for (int i = 0; i < addonCells.Count; i++)
 		{
-			// The first cell without an addon ends the loop. Cells after it keep their state, and
-			// selectedUpgrade is not changed.
-			if (addonCells[i].Addon == null) { return; }
+			// Cells without an addon are skipped and keep their state.
+			if (addonCells[i].Addon == null) { continue; }
 
 			if (addonCells[i] == cell)
 			{
