@@ -184,8 +184,10 @@ public class ResourceDictionary : IMultiSerializable {
 		if (res == GameResource.Experience) {
 			return this.Experience;
 		}
-		// Every resource not matched above is looked up by its ID in the collectibles, so a
-		// building resource reads its id there too.
+		if (res.IsBuilding) {
+			return this.Buildings.FindAll(id => id == res.ID).Count;
+		}
+		// Every other resource is looked up by its ID in the collectibles.
 		return this.Collectibles.ContainsKey(res.ID) ? this.Collectibles[res.ID] : 0;
 	}
 
@@ -212,6 +214,13 @@ public class ResourceDictionary : IMultiSerializable {
 		}
 		if (res == GameResource.Experience) {
 			this.Experience = value;
+			return;
+		}
+		if (res.IsBuilding) {
+			this.Buildings.RemoveAll(id => id == res.ID);
+			for (var i = 0; i < value; i++) {
+				this.Buildings.Add(res.ID);
+			}
 			return;
 		}
 		// A resource with ID 0 is only written when key 0 already exists, so EmptyCollectible
