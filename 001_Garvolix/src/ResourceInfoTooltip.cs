@@ -201,6 +201,8 @@ public class ResourceInfoTooltip : MonoBehaviour
             return;
 		}
 
+		controllersForBuildings.RemoveAll( x => filteringUpgrades.Contains(x) );
+
 		#endregion
 		
 		ActionToPerform = () =>
