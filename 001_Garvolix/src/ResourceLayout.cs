@@ -200,6 +200,13 @@ public class ResourceLayout : MonoBehaviour {
             // If the cell is one we want to obscure...
             if (cell.Key.Equals(resource))
             {
+                // Only one cell can be keyed as the empty collectible, so a further one is disguised in place
+                if (Cells.ContainsKey(GameResource.EmptyCollectible))
+                {
+                    cell.Value.Init(GameResource.EmptyCollectible.Sprite, cell.Value.Text.text, GameResource.EmptyCollectible);
+                    break;
+                }
+
                 // Save the resource in the cell so we know which resource it was
                 obscuredResource = cell.Key;
 
