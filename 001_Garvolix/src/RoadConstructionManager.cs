@@ -364,8 +364,9 @@ public class RoadConstructionManager : ILevelTapHandler {
         for (int i = 0; i < AdjacencyList.Count; i++) {
             DisconnectIfExists(positionOnGrid + AdjacencyList[i], road);
         }
-        if (GetRoadCache(positionOnGrid) == null) {
+        if (GetRoadCache(positionOnGrid) != null) {
             RemoveFromCache(positionOnGrid);
+        } else {
             _levelController.AddChildLevelObject(road);
         }
         _deletedRoads.Add(positionOnGrid, road);
@@ -713,7 +714,7 @@ public class RoadConstructionManager : ILevelTapHandler {
 
     public void OnPointerUp(PointerEventData data) {
         _blockCameraMove = false;
-        _indicator.gameObject.SetActive(true);
+        if (_hasGizmos) { _indicator.gameObject.SetActive(_selectedLocation.HasValue); }
         // Ending a touch clears both timers, so the next drag starts with no direction lock.
         _lastDirectionChangeTime = float.MaxValue;
         _lastTileReachedTime = float.MaxValue;
@@ -778,8 +779,8 @@ public class RoadConstructionManager : ILevelTapHandler {
         _gridGizmo.SetActive(true);
         _gridGizmo.transform.position = _levelController.Grid.GetPosition(SelectedLocation.Value) + new Vector3(-10f, 0.01f, -10f);
         // The billboard is made once per session. While the tutorial is unlocked it points at the
-        // first unpowered building. Without either unlock it stays null and the subscriptions
-        // below fail.
+        // first unpowered building. Without either unlock it stays null and no billboard is
+        // shown.
         if (!_editBillboard) {
             if (GameState.Instance.PlayerState.IsUnlocked(Feature.RoadConstruction)) {
                 _editBillboard = RoadEditBillboard.Create(SelectedLocation.Value);
@@ -794,6 +795,9 @@ public class RoadConstructionManager : ILevelTapHandler {
                 if (!_editBillboard) {
                     _editBillboard = RoadEditBillboard.Create(SelectedLocation.Value);
                 }
+            }
+            if (!_editBillboard) {
+                return;
             }
             _editBillboard.ConstructionAccepted += AcceptAndExit;
             _editBillboard.ConstructionCanceled += CancelAndExit;
