@@ -65,7 +65,7 @@ public class RoadSurroundingMoodlet : MoodletRequirement
     {
         var levelObject = data.GameState.LevelState.GetLevelObject(data.ObjectId);
         // The default road's region must match the object's base profile region.
-        return !this.IsFulfilled(data)
+        return levelObject != null && !this.IsFulfilled(data)
             && GameProfile.Instance.GetProfile<RoadProfile>(RoadProfile.Default).Region == GameProfile.Instance.GetProfile<LevelObjectProfile>(levelObject.BaseProfileId).Region;
     }
 
