@@ -117,7 +117,7 @@ public class RunningText : MonoBehaviour
 
             // Leading tags like "<b>word" are peeled off one by one; closing tags go to this
             // word's end list.
-            while (currentWord.StartsWith("<"))
+            while (currentWord.StartsWith("<") && currentWord.IndexOf('>') >= 0)
             {
                 tagContent = currentWord.Substring(1, currentWord.IndexOf('>') - 1);
                 if (tagContent.StartsWith("/"))
@@ -150,28 +150,29 @@ public class RunningText : MonoBehaviour
             }
             // An opening tag at the end of a word is deferred through startTag so it opens on the
             // next word.
-            while (currentWord.EndsWith(">"))
+            int endInsert = fixEnd.Count;
+            while (currentWord.EndsWith(">") && currentWord.LastIndexOf('<') >= 0)
             {
-                string[] currents = currentWord.Split('<');
-                tagContent = currents[1].Substring(0, currents[1].Length - 1);
+                int tagStart = currentWord.LastIndexOf('<');
+                tagContent = currentWord.Substring(tagStart + 1, currentWord.Length - tagStart - 2);
                 if (tagContent.StartsWith("/"))
                 {
                     tagContent = tagContent.Substring(1);
                     isEndTag = true;
                 }
-                if (currents.Length > 0)
+                if (tagStart >= 0)
                 {
-                    currentWord = currents[0];
+                    currentWord = currentWord.Substring(0, tagStart);
                 }
                 if (tagContent != null)
                 {
                     if (isEndTag)
                     {
-                        fixEnd.Add(tagContent);
+                        fixEnd.Insert(endInsert, tagContent);
                     }
                     else
                     {
-                        startTag.Add(tagContent);
+                        startTag.Insert(0, tagContent);
                     }
                 }
                 tagContent = null;
