@@ -55,7 +55,7 @@ public class SaveGameComparator
 
     private static bool Compare(JSONObject first, JSONObject second)
     {
-        if (first.GetType() != second.GetType())
+        if (first.type != second.type)
         {
             return false;
         }
