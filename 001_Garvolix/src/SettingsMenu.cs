@@ -122,9 +122,8 @@ public class SettingsMenu : BaseMenu
 	{
 		// Social.Active is dereferenced here before the null check below.
 		logger.I( "Social.Active is {0}", Social.Active.GetType() );
-		// Assumes any active social platform is Play Games; any other platform type will make the
-		// cast throw.
-		PlayGamesPlatform gpgSocial = Social.Active != null ? (PlayGamesPlatform)Social.Active : null;
+		// Any active social platform that is not Play Games is treated as no Play Games platform.
+		PlayGamesPlatform gpgSocial = Social.Active as PlayGamesPlatform;
 		logger.I( "GPG Social exists -> {0}", gpgSocial != null );
 
 		if (gpgSocial != null)
@@ -228,7 +227,7 @@ public class SettingsMenu : BaseMenu
   [System.Diagnostics.Conditional( "UNITY_ANDROID" )]
   public void OnGooglePlayClicked()
   {
-		PlayGamesPlatform gpgSocial = Social.Active != null ? (PlayGamesPlatform)Social.Active : null;
+		PlayGamesPlatform gpgSocial = Social.Active as PlayGamesPlatform;
 		logger.I( "GPG Social exists -> {0}", gpgSocial != null );
 
 		// Signed-in users see achievements; everyone else gets a fresh sign-in attempt instead.
