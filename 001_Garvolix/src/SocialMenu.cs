@@ -469,7 +469,8 @@ public class SocialMenu : BaseMenu, ILinkedMenu
                     friendsCache.AddRange(friends);
                     // Shows only the new batch. A tab visited before this arrives shows nothing
                     // until it is revisited.
-                    LoadFriends(friends);
+                    if (SelectedCategory == SocialMenuCategory.Friends)
+                        LoadFriends(friends);
                 }
             }
         }
