@@ -57,7 +57,7 @@ public class SocialMenuSidebar : MenuSidebar<SocialMenuSidebarCell> {
         for (int i = 0; i < this.cells.Length; ++i) {
             if (this.cells[i].Category == category) {
                 // Simulate button click with the correct sidebar-general setup.
-                this.SetSelectedStandard(this.cells[i]);
+                this.SetSelected(this.cells[i]);
                 break;
             }
         }
