@@ -209,7 +209,7 @@ public static class SoundLoader
         var sound = Assets.Load<UnityEngine.AudioClip>(path);
 
         if (sound == null)
-            return new UnityEngine.AudioClip();
+            return UnityEngine.AudioClip.Create(audioClipName, 1, 1, UnityEngine.AudioSettings.outputSampleRate, false);
 
 		SoundEffects.Add(audioClipName, sound);
 

@@ -1,12 +1,22 @@
-// Stands in for Unity's AudioSource, AudioClip and AudioListener: playback state kept (no sound is made).
+// Stands in for Unity's AudioSource, AudioClip, AudioSettings and AudioListener: playback state kept (no sound is made).
 namespace UnityEngine
 {
 	public class AudioClip : Object
 	{
-		/// <summary>A silent clip; Unity has no public constructor, but the game makes one.</summary>
-		public AudioClip() { }
+		AudioClip() { }
+
+		/// <summary>A silent clip of the given length.</summary>
+		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+		{
+			return new AudioClip { name = name, length = (float)lengthSamples / frequency };
+		}
 
 		public float length { get; internal set; }
+	}
+
+	public static class AudioSettings
+	{
+		public static int outputSampleRate { get { return 48000; } }
 	}
 
 	public sealed class AudioSource : Behaviour
