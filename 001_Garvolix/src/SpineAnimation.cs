@@ -38,6 +38,7 @@ public class SpineAnimation {
 				// rather than Spine's loop flag; the voice repeats only when loopVoice is set.
 				animationState.Complete += (state, trackIndex, loopCount) => Play(skeleton, animationState, loopVoice ? audioSource : null, idleName, resetPose, loop);
 			} else {
+				animationState.ClearEndHandlers(); // remove previous delegates
 				animationState.AddAnimation(0, idleName, true, 0);
 			}
 
