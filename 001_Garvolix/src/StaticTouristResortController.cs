@@ -74,10 +74,10 @@ public class StaticTouristResortController : StaticCityBuildingController, IEven
 		base.InitWithMeshNode(meshObject, profileId, gameState);
 		// The tourist and feature subscriptions are only added once the game has started.
 		EventManager.Instance.Subscribe(EventSubscription.Create(GameEvent.GameStarted, this.OnGameStarted, null), true);
-		// A mesh with no Animator would throw on the next line, since moneyAnimator.transform is
-		// used without a null check.
+		// A mesh with no Animator leaves the money icon unset, since it is looked up under the
+		// animator's transform.
 		this.moneyAnimator = this.meshNode.GetComponent<Animator>();
-		this.money = NanoUtils.Utility.FindInSubtree(this.moneyAnimator.transform, "money");
+		this.money = (this.moneyAnimator == null) ? null : NanoUtils.Utility.FindInSubtree(this.moneyAnimator.transform, "money");
 		if (this.money != null)
 		{
 			this.moneyMesh = this.money.GetComponent<MeshRenderer>();
