@@ -23,8 +23,7 @@ namespace TMPro
         private LinkClickEvent m_OnLinkClicked = new LinkClickEvent();
 
         /// <summary>
-        /// Index of the last reported link. Tapping the same link again sends no event until a
-        /// different link is tapped.
+        /// Index of the last reported link.
         /// </summary>
         private int m_selectedLink = -1;
 
@@ -67,7 +66,7 @@ namespace TMPro
             // returns -1 when no link is hit.
             int linkIndex = TMP_TextUtilities.FindIntersectingLink(m_TextComponent, Input.mousePosition, m_Camera);
 
-            if (linkIndex != -1 && linkIndex != m_selectedLink)
+            if (linkIndex != -1)
             { // was a link clicked?
                 m_selectedLink = linkIndex;
 
