@@ -89,7 +89,7 @@ public class TestGameProfile : ELVIVEX.IGameData
 
         foreach (var item in profilesDataDict)
         {
-            // Reads only the bundled asset copy of each file.
+            // Reads the saved server copy of each file, or the bundled asset copy when there is none.
             item.Value.FileDelegate(item.Key);
         }
     }
@@ -97,23 +97,18 @@ public class TestGameProfile : ELVIVEX.IGameData
     private bool LoadProfilesFile<T>(string filename) where T : Profile, new()
     {
         bool ret = false;
-        string profilesjson = Utility.LoadAssetTextFile(assetsProfilesPath + filename);
-        // Empty text means nothing could be read; this returns false without a warning.
-        if (profilesjson.Length > 0)
+        JSONObject json = ReadProfilesJSON(filename);
+        if (json != null)
         {
-            JSONObject json = new JSONObject(profilesjson);
-            if (json.IsObject && json.Count > 0)
-            {
-                // Only the first top-level key is used; any further keys in the file are ignored.
-                string profileType = json.keys[0];
-                JSONObject profileTypeArray = json.list[0];
-          
-                ret = LoadProfiles<T>(profileType, profileTypeArray);
-            }
-            else
-            {
-                UnityEngine.Debug.LogWarning("Unable to load any profiles from file: " + filename);
-            }
+            // Only the first top-level key is used; any further keys in the file are ignored.
+            string profileType = json.keys[0];
+            JSONObject profileTypeArray = json.list[0];
+      
+            ret = LoadProfiles<T>(profileType, profileTypeArray);
+        }
+        else
+        {
+            UnityEngine.Debug.LogWarning("Unable to load any profiles from file: " + filename);
         }
         return ret;
     }
