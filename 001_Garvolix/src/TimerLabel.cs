@@ -83,7 +83,9 @@ public class TimerLabel : BaseUIElement
 
                 if (completeAction != null)
                 {
-                    completeAction();
+                    System.Action action = completeAction;
+                    completeAction = null;
+                    action();
                 }
             }
 
