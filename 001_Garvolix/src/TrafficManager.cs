@@ -613,7 +613,10 @@ public class TrafficManager : VehicleDelegate, IEventListener {
 							vehiclesForDestination[oldDestination].Remove(vehicle);
 						}
 						
-						vehiclesForDestination[destinationEndpoint].Add(vehicle);
+						// A vehicle heading to its own home is not listed as a visitor there.
+						if (destinationEndpoint != vehicle.Home) {
+							vehiclesForDestination[destinationEndpoint].Add(vehicle);
+						}
 						// The start space is released only after the path succeeds. If routing
 						// fails, the vehicle keeps its current space.
 						home.UnclaimParkingSpace(homeParkingSpace);
@@ -729,7 +732,9 @@ public class TrafficManager : VehicleDelegate, IEventListener {
 		}
 
 		if (home != null) {
-			home.UnclaimParkingSpace(vehicle.ParkingSpace);
+			if (destination == null || destination == home) {
+				home.UnclaimParkingSpace(vehicle.ParkingSpace);
+			}
 
 			List<VehicleController> homes;
 			
