@@ -42,8 +42,8 @@ public class TrainGenerator : ResourceGenerator {
                     List<CollectibleProfile> profiles = unrequestedcollectibles.FindAll(profile => profile.Category == 1);
                     List<CollectibleProfile> categorySpecificCollectiblesProfiles = unrequestedcollectibles.FindAll(profile => profile.Category == category.Key);
 
-                    // Set the category specific profile if there is one. Otherwise fallback to the ones of the main category.
-                    requestedCollectible = categorySpecificCollectiblesProfiles.Count > 0 ? categorySpecificCollectiblesProfiles.Random().ProfileId : profiles.Random().ProfileId;
+                    // Set the category specific profile if there is one. Otherwise fallback to the ones of the main category, or else to any unrequested one.
+                    requestedCollectible = categorySpecificCollectiblesProfiles.Count > 0 ? categorySpecificCollectiblesProfiles.Random().ProfileId : (profiles.Count > 0 ? profiles : unrequestedcollectibles).Random().ProfileId;
                 } else {
 					requestedCollectible = categorySpecificCollectibles.Random().ProfileId;
 				}
