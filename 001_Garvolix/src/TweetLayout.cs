@@ -133,6 +133,7 @@ public class TweetLayout : MonoBehaviour
 
     private IEnumerator CheckForNewTweets()
     {
+        yield return null;
         // The first poll comes 3 seconds after the loop starts, and later polls 20 seconds apart.
         // The loop ends once the layout is disabled and is not restarted in OnEnable.
         while (base.isActiveAndEnabled)
