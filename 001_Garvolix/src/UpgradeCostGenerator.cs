@@ -119,13 +119,17 @@ public class UpgradeCostGenerator : ResourceGenerator {
 					    newCollectible = lowerCategory.Random().ProfileId;
 					}
 				} else {
-				    // A repeated id throws in generated.Add below.
+				    // A repeated id adds its amount to the existing entry below.
 				    newCollectible = availableByRequirements.Random().ProfileId;
 				}
 			}
 
 			if(newCollectible > 0) {
-				generated.Add(newCollectible, category.Value);
+				if(generated.ContainsKey(newCollectible)) {
+					generated[newCollectible] += category.Value;
+				} else {
+					generated.Add(newCollectible, category.Value);
+				}
 			}
 		}
 		
