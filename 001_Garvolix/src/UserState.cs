@@ -12,7 +12,7 @@ public class UserState : IMultiSerializable
 	private long lastGameStartTime;
 	private long lastGameEndTime;
 	private int numOfSessions;
-	private Dictionary<FlowOfferType, FlowOfferState> flowOffers;
+	private Dictionary<FlowOfferType, FlowOfferState> flowOffers = new Dictionary<FlowOfferType, FlowOfferState>();
 	private int timeOffset;
 	private string installVersion;
 	private bool isDefaultFriend;
