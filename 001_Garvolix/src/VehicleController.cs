@@ -708,17 +708,18 @@ public class VehicleController : MonoBehaviour
         if (frontVehicle != null)
         {
             float distance = GetDistanceFromVehicleInFront(frontVehicle);
+            float frontTimeScale = frontVehicle.pathTween != null ? frontVehicle.pathTween.timeScale : frontVehicle.lastTripTimeScale;
 
             if (distance < SpaceBetweenVehicles)
             {
                 // When too close, the car is held to 0.7 times the front car's current speed and
                 // reaches it within the Acceleration distance, so the gap grows again.
-                timeScaleVehicle = ColliderFrontLength * frontVehicle.pathTween.timeScale;
+                timeScaleVehicle = ColliderFrontLength * frontTimeScale;
                 ChangeSpeed(timeScaleVehicle, Acceleration);
             }
-            else if (frontVehicle.pathTween.timeScale < frontVehicle.timeScale) // temporary stoped to other route
+            else if (frontTimeScale < frontVehicle.timeScale) // temporary stoped to other route
             {
-                timeScaleVehicle = frontVehicle.pathTween.timeScale;
+                timeScaleVehicle = frontTimeScale;
 
                 if (pathTween.timeScale < timeScaleVehicle)
                 {
