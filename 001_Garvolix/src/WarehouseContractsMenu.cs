@@ -333,8 +333,15 @@ public class WarehouseContractsMenu : BuildingMenu, ICollectibleGenerator
 	{
 		if (!cell.IsUnlocked)
 		{
+			ContractProfile contract = cell.Contract;
+			if (contract == null)
+			{
+				// Cells after the first locked reward hold no contract; look it up by the cell's index.
+				contract = GameProfile.Instance.GetProfile<ContractProfile>(
+					building.Profile.GetAllContracts()[cells.FindIndex(x => x == cell)]);
+			}
 			CollectibleProfile reward = GameProfile.Instance.GetProfile<CollectibleProfile>(
-				cell.Contract.Reward.GetFirstCollectible());
+				contract.Reward.GetFirstCollectible());
 			// -1 is passed to GetConditionByType along with the LevelCondition type.
 			int requiredLevel = reward.Requirements.GetConditionByType<LevelCondition>(-1);
 			FloatingTextBillboard.CreateAsChild("Reach level " + requiredLevel + " to unlock!", cell.transform);
