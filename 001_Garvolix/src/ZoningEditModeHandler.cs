@@ -25,6 +25,7 @@ public class ZoningEditModeHandler
     /// </summary>
     private readonly Dictionary<ResidentialBuildingController, int> previouslyZonedByActiveBuilding = new Dictionary<ResidentialBuildingController, int>();
     private Dictionary<ResidentialBuildingController, int> zonedByActiveBuilding = new Dictionary<ResidentialBuildingController, int>();
+    private ResidentialBuildingController editedHome;
 
     private enum ZoningMode
     {
@@ -108,6 +109,7 @@ public class ZoningEditModeHandler
         {
             var residentialBuilding = (ResidentialBuildingController) targetObject;
             residentialBuilding.AddZoningBar();
+            editedHome = residentialBuilding;
         }
     }
 
@@ -153,7 +155,7 @@ public class ZoningEditModeHandler
             {
                 foreach (KeyValuePair<ResidentialBuildingController, int> keyValuePair in zonedByActiveBuilding)
                 {
-                    ClearZoningFor(keyValuePair.Key, false);
+                    ClearZoningFor(keyValuePair.Key, !zonedByOtherZoners.ContainsKey(keyValuePair.Key));
                 }
                 zonedByActiveBuilding.Clear();
                 currentlyZoned.Clear();
@@ -238,6 +240,10 @@ public class ZoningEditModeHandler
         }
         ClearZoningFor(zonedByOtherZoners, true);
         ClearZoningFor(zonedByActiveBuilding, true);
+        if (editedHome != null)
+        {
+            editedHome.DestroyZoningBar();
+        }
         zonedByOtherZoners.Clear();
         zonedByActiveBuilding.Clear();
         if (zoningBillboard)
@@ -266,6 +272,10 @@ public class ZoningEditModeHandler
 
         foreach (KeyValuePair<ResidentialBuildingController, int> keyValuePair in zonedByActiveBuilding)
         {
+            if (!previouslyZonedByActiveBuilding.ContainsKey(keyValuePair.Key))
+            {
+                continue;
+            }
             int zonedEffectFromOtherZoners;
             zonedByOtherZoners.TryGetValue(keyValuePair.Key, out zonedEffectFromOtherZoners);
             int prevZonedEffectFromActiveBuildingZoners;
@@ -306,8 +316,8 @@ public class ZoningEditModeHandler
             }
         }
 
-        // Homes newly reached play a second animation based only on other zoners, so a home
-        // gaining population both here and in the loop above animates twice.
+        // Homes newly reached play their animation here, based only on other zoners; the first
+        // loop above skips them.
         foreach (KeyValuePair<ResidentialBuildingController, int> keyValuePair in zonedByActiveBuilding)
         {
             if (!previouslyZonedByActiveBuilding.ContainsKey(keyValuePair.Key))
