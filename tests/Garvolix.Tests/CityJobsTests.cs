@@ -216,6 +216,8 @@ public class CityJobsTests
 	{
 		CelebrityBuildingController villa = Build<CelebrityBuildingController>(ConstructionMenuCategory.Residential, 912012, out GameController game);
 		Assert.Equal(914700, villa.State.ResidentCharacterId);
+		// The tap that collected the construction opened the villa's popup; with the tourists waiting it stays open.
+		Assert.NotNull(villa.GetBillboard<BuildingPopup>());
 		villa.GetBillboard<RewardBillboard>().OnCollectClicked();
 		Assert.Equal(15, game.GameState.CityState.Tourists);
 		GameHost.Stop();
