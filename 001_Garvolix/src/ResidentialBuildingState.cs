@@ -43,8 +43,8 @@ public class ResidentialBuildingState : BuildingState {
         get {
             // Root non-reward buildings show the given name, falling back to the profile name when
             // it is empty.
-            if (profile.IsRoot && !profile.IsReward)
-                return string.IsNullOrEmpty(givenName) ? profile.Name : givenName;
+            if (Profile.IsRoot && !Profile.IsReward)
+                return string.IsNullOrEmpty(givenName) ? Profile.Name : givenName;
             // Walks from the newest upgrade down, skipping index 0 and any colour or empty
             // upgrades, so the name comes from the latest upgrade that changes the shape.
             for (int i = passedUpgrades.Count - 1; i > 0; i--) {
