@@ -29,7 +29,7 @@ public class CelebrityBuildingState : ResidentialBuildingState
 
     public override string Name
     {
-        get { return profile.Name; }
+        get { return Profile.Name; }
     }
 
     public override int ResidentCharacterId
