@@ -56,7 +56,13 @@ public class ProgressJobsLevelTests
 		game.StateManager.TransactionManager.Give(ResourceDictionary.Create(experience: 150));
 		GameHost.RunFrames(3);
 		Assert.Equal(2, Player.Level);
-		Top<LevelUpPopup>().OnClick();
+		LevelUpPopup popup = Top<LevelUpPopup>();
+		ResourceLayout layout = popup.GetComponentInChildren<ResourceLayout>();
+		Assert.NotEmpty(layout.Cells);
+		// The star animation's event reveals the reward.
+		popup.DisplayReward();
+		Assert.All(layout.Cells.Values, c => Assert.True(c.Icon.gameObject.activeSelf && c.Icon.enabled && c.Text.enabled));
+		popup.OnClick();
 		GameHost.RunFrames(3);
 		Assert.Equal(2, Player.LastCollectedLevel);
 		Assert.True(Player.IsUnlocked(Feature.Quests));
