@@ -63,17 +63,19 @@ public class StandardTapHandler : ILevelTapHandler
         if (levelController == null)
             return null;
 
-        // Only a single touch picks a target. Zero touches or multitouch yield null, so the tap
-        // does nothing.
-        if (Input.touchCount == 1)
+        // A single touch, or the mouse when there is no touch, picks a target. Multitouch yields
+        // null, so the tap does nothing.
+        if (Input.touchCount <= 1)
         {
-            return levelController.Grid.GetLevelObjectOnGridPosition(levelController.Grid.ScreenToGridPosition(Input.GetTouch(0).position));
+            Vector2 position = Input.touchCount == 1 ? Input.GetTouch(0).position : new Vector2(Input.mousePosition.x, Input.mousePosition.y);
+            return levelController.Grid.GetLevelObjectOnGridPosition(levelController.Grid.ScreenToGridPosition(position));
         }
         return null;
     }
 
     /// <summary>
-    /// Returns null when there is no main camera, no level, or not exactly one touch.
+    /// Returns null when there is no main camera, no level, or more than one touch. With no touch
+    /// the mouse position is used.
     /// </summary>
     protected T RaycastSingleTarget<T>() where T : LevelObjectController
     {
@@ -83,9 +85,10 @@ public class StandardTapHandler : ILevelTapHandler
         if (inputCamera == null || levelController == null)
             return null;
 
-        if (Input.touchCount == 1)
+        if (Input.touchCount <= 1)
         {
-            return levelController.GetObjectForRay<T>(inputCamera.ScreenPointToRay(Input.GetTouch(0).position));
+            Vector2 position = Input.touchCount == 1 ? Input.GetTouch(0).position : new Vector2(Input.mousePosition.x, Input.mousePosition.y);
+            return levelController.GetObjectForRay<T>(inputCamera.ScreenPointToRay(position));
         }
         return null;
     }
