@@ -279,6 +279,17 @@ public class SaveJobsWorldTests
 		GameHost.Stop();
 		GameBoot.NewCity(dataPath);
 		Assert.Equal(night, DayNightController.Instance.currentTime, 2);
+
+		// Closed late in a cycle and started again two minutes later, the day has gone on past the cycle's end.
+		double now = ELVIVEX.Time.CurrentTimeServer;
+		ELVIVEX.Time.CurrentTimeServer = System.Math.Floor(now / 1200) * 1200;
+		DayNightController.Instance.currentTime = 0.95f;
+		GameHost.Stop();
+		ELVIVEX.Time.CurrentTimeServer = System.Math.Floor(now / 1200) * 1200 + 120;
+		GameBoot.NewCity(dataPath);
+		float later = DayNightController.Instance.currentTime;
+		ELVIVEX.Time.CurrentTimeServer = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000.0;
+		Assert.Equal(0.05f, later, 2);
 		GameHost.Stop();
 	}
 }
