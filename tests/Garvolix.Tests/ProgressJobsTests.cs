@@ -276,6 +276,14 @@ public class ProgressJobsTutorialTests
 		Assert.True(game.GameState.TutorialState.IsFinished("Tutorial_Level1"));
 		Assert.True(Player.IsUnlocked(Feature.PlayerMenu));
 		Assert.All(hud, b => Assert.True(b.IsInteractable()));
+
+		// After the tutorial, a mouse click on the bakery, with no finger on the screen, opens its menu again.
+		CloseMenus();
+		UnityEngine.EventSystems.PointerEventData click = BuildingJobs.At(game, 24, 20);
+		game.LevelTouchController.OnPointerDown(click);
+		game.LevelTouchController.OnPointerUp(click);
+		GameHost.RunFrames(20);
+		Assert.IsType<BusinessContractsMenu>(game.MenuManager.TopMenu);
 		GameHost.Stop();
 	}
 
