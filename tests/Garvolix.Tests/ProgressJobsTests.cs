@@ -253,6 +253,13 @@ public class ProgressJobsTutorialTests
 		Assert.False(game.GameState.TutorialState.IsInTutorial);
 		Assert.True(Player.IsUnlocked(Feature.Population));
 		Assert.True(Player.IsUnlocked(Feature.PlayerMenu));
+
+		DialogueProfile dialogue = null;
+		Assert.True(new JSONDecoder("{\"d\": {\"profileId\": 914051, \"dialogue\": [{\"character\": 914001, \"speak\": \"Taxes -> <b><i>up</i></b> today!\"}]}}").Get("d", ref dialogue));
+		game.MenuManager.CharacterLayer.StartDialogue(dialogue, null);
+		// The first tap shows the whole line; both tags close after their word.
+		game.MenuManager.CharacterLayer.OnPointerDown(null);
+		Assert.Contains(game.MenuManager.CharacterLayer.GetComponentsInChildren<UnityEngine.UI.Text>(true), t => t.text == "Taxes -><b><i> up</i></b>\ntoday!");
 		GameHost.Stop();
 	}
 
