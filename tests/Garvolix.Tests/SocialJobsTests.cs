@@ -228,11 +228,16 @@ public class SocialJobsSettingsTests
 		Assert.False(SoundManager.Instance.SFX_ON);
 		GameHost.Stop();
 
-		GameBoot.NewCity(dataPath);
+		game = GameBoot.NewCity(dataPath);
 		Assert.False(NanoSettings.Music);
 		Assert.False(NanoSettings.Sound);
 		Assert.False(NanoSettings.Notifications);
 		Assert.False(SoundManager.Instance.BGM_ON);
+
+		// As on iOS or in the editor, Unity's own platform is the active one.
+		Social.Active = new UnityEngine.SocialPlatforms.Local();
+		menu = OpenSettings(game);
+		Assert.Contains(menu.GetComponentsInChildren<UnityEngine.UI.Text>(true), t => t.text == "Log in to Google Play");
 		GameHost.Stop();
 	}
 
