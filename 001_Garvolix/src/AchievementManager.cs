@@ -206,8 +206,11 @@ public class AchievementManager : IEventListener {
         logger.I("Processing step {1} of achievement {0}", achievement.Profile.Name, step);
         
         string     gpgId  = achievement.Profile.Levels[step].GooglePlayGamesAchievementId;
-        // The cast assumes the Google Play Games platform is the active social platform.
-        PlayGamesPlatform plat = (PlayGamesPlatform) Social.Active;
+        // Nothing is sent when the active social platform is not Google Play Games.
+        PlayGamesPlatform plat = Social.Active as PlayGamesPlatform;
+        if (plat == null) {
+            return;
+        }
         GooglePlayGames.BasicApi.Achievement compAch = plat.GetAchievement(gpgId);
         
         logger.I("GPG achievement with id {0} exists? {1}", gpgId, compAch != null);
