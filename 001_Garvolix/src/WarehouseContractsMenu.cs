@@ -585,6 +585,7 @@ public class WarehouseContractsMenu : BuildingMenu, ICollectibleGenerator
 	{
 		if (tutorialSwiper != null)
 		{
+			SetInteractableAllCellsWithException(tutorialSwiper.Target, true);
 			Destroy(tutorialSwiper.gameObject);
 			tutorialSwiper = null;
 		}
