@@ -791,6 +791,7 @@ public class FactoryContractsMenu : BuildingMenu, ICollectibleGenerator, IEventL
 	public void KillTutorialDragAndDropAnimation ()
 	{
 		if (tutorialSwiper != null) {
+			SetInteractableAllCellsWithException (tutorialSwiper.Target, true);
 			Destroy (tutorialSwiper.gameObject);
 			tutorialSwiper = null;
 		}
