@@ -15,6 +15,7 @@ public class AirportBuildingController : StaticCityBuildingController, IEventLis
 	
 	private BillboardBaseMenu billboard;
 	private RewardBillboard rewardPin;
+	private CostBillboard costPin;
 
 	[SerializeField]
 	private GameObject hudPinPrefabRewardReady;
@@ -557,14 +558,14 @@ public class AirportBuildingController : StaticCityBuildingController, IEventLis
 			}
 			
 			// Before landing, the approaching plane shows the cost of the shipped order instead.
-			if (approachingPlane != null && !PlaneLanded)
+			if (approachingPlane != null && !PlaneLanded && costPin == null)
 			{
-				var pin = CostBillboard.Create(
+				costPin = CostBillboard.Create(
 					approachingPlane.GetPinHolderObject(),
 					airportState.ShippedOrder.Cost.GetResourceMap()
 					);
 					
-				MenuManager.Instance.BillboardManager.AddBillboardMenu(pin, 0f);
+				MenuManager.Instance.BillboardManager.AddBillboardMenu(costPin, 0f);
 			}
 		}
 	}
