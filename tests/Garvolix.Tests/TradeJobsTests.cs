@@ -112,6 +112,10 @@ public class TradeJobsTests
 		GameHost.RunFrames(3);
 		Assert.NotNull(port.ShippedOrder);
 		Assert.Equal(0, game.GameState.CityState.NumberOfCollectible(50001));
+		// Refreshes while the ship sails in keep a single cost pin over the other ship.
+		PortMenu menu = Show(PortMenu.Create());
+		ShuffleAndSpeedUp(game, port.Orders, o => o.IsShuffling, menu.Button_Shuffle, menu.Button_Speedup);
+		Assert.Single(game.MenuManager.GetComponentsInChildren<CostBillboard>());
 		int cash = game.GameState.PlayerState.Cash;
 		// The reward comes with the next ship, which is still sailing in.
 		Show(PortMenu.Create()).Button_CollectReward();
