@@ -70,7 +70,7 @@ public class StateManager
     {
         // NanoTime.CurrentTime is truncated to whole units here. The same long goes to both the
         // state and the event, so the two always agree.
-        long time = (long) NanoTime.CurrentTime;
+        long time = NanoTime.CurrentTime;
         GameState.UserState.GameStarted(time);
         var eventData = EventData.Create(GameEvent.GameStarted, this);
         eventData.Add("gameState", GameState);
@@ -80,7 +80,7 @@ public class StateManager
 
     public void GameEnd()
     {
-        long time = (long) NanoTime.CurrentTime;
+        long time = NanoTime.CurrentTime;
         GameState.UserState.GameEnded(time);
         var eventData = EventData.Create(GameEvent.GameEnded, this);
         eventData.Add("gameState", GameState);
@@ -106,7 +106,7 @@ public class StateManager
     public void BillboardVideoRewardConsume(string transactionId, ResourceDictionary reward)
     {
         TransactionManager.Give(reward);
-        long time = (long) NanoTime.CurrentTime;
+        long time = NanoTime.CurrentTime;
         var eventData = EventData.Create(GameEvent.BillboardVideoRewardConsume, this);
         eventData.Add("time", time);
         eventData.Add("transId", transactionId);
@@ -117,7 +117,7 @@ public class StateManager
     public void ZeppelinVideoRewardConsume(string transactionId, ResourceDictionary reward)
     {
         TransactionManager.Give(reward);
-        long time = (long) NanoTime.CurrentTime;
+        long time = NanoTime.CurrentTime;
         var eventData = EventData.Create(GameEvent.ZeppelinVideoRewardConsume, this);
         eventData.Add("time", time);
         eventData.Add("transId", transactionId);
@@ -128,7 +128,7 @@ public class StateManager
     public void IAPMenuVideoRewardConsume(string transactionId, ResourceDictionary reward)
     {
         TransactionManager.Give(reward);
-        long time = (long) NanoTime.CurrentTime;
+        long time = NanoTime.CurrentTime;
         var eventData = EventData.Create(GameEvent.IapVideoRewardConsume, this);
         eventData.Add("time", time);
         eventData.Add("transId", transactionId);
@@ -143,7 +143,7 @@ public class StateManager
     /// </summary>
     public void AppOnBoardRewardConsume(bool reachedEnd, bool visitedStore)
     {
-        long time = (long) NanoTime.CurrentTime;
+        long time = NanoTime.CurrentTime;
         ResourceDictionary reward = Parameters.Instance.AppOnBoardReward();
         if (reachedEnd || visitedStore)
         {
@@ -360,7 +360,7 @@ public class StateManager
             cityState.CityStatus = upgrade;
 
             var eventData = EventData.Create(GameEvent.CityStatusUpdated, this);
-            eventData.Add("time", (long) NanoTime.CurrentTime);
+            eventData.Add("time", NanoTime.CurrentTime);
             eventManager.CallEvent(eventData);
         }
     }
@@ -374,7 +374,7 @@ public class StateManager
 
         if (cityState.IsTouristTaxCollectable)
         {
-            long now = (long) NanoTime.CurrentTime;
+            long now = NanoTime.CurrentTime;
             // The tax covers the span from the last collection up to now. The same now is stored
             // as the new collection time, so the next span starts exactly where this one ended.
             tax = TransactionManager.GetTotalTouristTax(cityState.GetLastTimeTouristTaxCollected(), now);
@@ -404,7 +404,7 @@ public class StateManager
 
         if (cityState.IsResidentsTaxCollectable)
         {
-            long now = (long) NanoTime.CurrentTime;
+            long now = NanoTime.CurrentTime;
             tax = TransactionManager.GetResidentTax(cityState.GetLastTimeResidentsTaxCollected(), now);
             TransactionManager.Give(tax);
             cityState.MarkResidentTaxCollected(now);
@@ -429,7 +429,7 @@ public class StateManager
     /// </summary>
     public void UpdatePopulationTracking()
     {
-        var now = (long) NanoTime.CurrentTime;
+        var now = NanoTime.CurrentTime;
         var todayDate = NanoTime.ConvertSecondsToDateTime(now).Date;
         var lastDate = NanoTime.ConvertSecondsToDateTime(cityState.LastPopulationSampleTime).Date;
         bool dataChanged = false;
@@ -470,7 +470,7 @@ public class StateManager
 
     public void IntroAnimationViewed()
     {
-        long now = (long) NanoTime.CurrentTime;
+        long now = NanoTime.CurrentTime;
         cityState.LastIntroAnimationTime = now;
 
         var eventData = EventData.Create(GameEvent.IntroAnimationStarted, this);
@@ -606,7 +606,7 @@ public class StateManager
     {
         if (!cityState.LikesSent.ContainsKey(username))
         {
-            cityState.LikesSent.Add(username, (long) NanoTime.CurrentTime);
+            cityState.LikesSent.Add(username, NanoTime.CurrentTime);
             var eventData = EventData.Create(GameEvent.CityLiked, this).Add("name", username);
             eventManager.CallEvent(eventData);
         }
@@ -728,7 +728,7 @@ public class StateManager
 
             if (isLoadedFromStorage || TransactionManager.CanTake(cost))
             {
-                var now = (long) NanoTime.CurrentTime;
+                var now = NanoTime.CurrentTime;
                 var construction =
                     new PlacementConstructionState(now + duration, building.Profile, isLoadedFromStorage);
                 // Only new placements are charged and add worth. Stored buildings restore their
@@ -869,7 +869,7 @@ public class StateManager
         {
             void OnDone()
             {
-                long now = (long) NanoTime.CurrentTime;
+                long now = NanoTime.CurrentTime;
                 long endTime = now + duration;
 
                 ConstructionState construction = null;
@@ -992,7 +992,7 @@ public class StateManager
         }
 
         var reward = ResourceDictionary.Create();
-        long now = (long) NanoTime.CurrentTime;
+        long now = NanoTime.CurrentTime;
 
         ConstructionState construction = building.State.Construction;
         if (construction.EndTime > now)
@@ -1014,7 +1014,7 @@ public class StateManager
         {
             TransactionManager.Take(cost);
             building.State.IsPaid = true;
-            var startTime = (long) NanoTime.CurrentTime;
+            var startTime = NanoTime.CurrentTime;
             var placement = new PlacementConstructionState(startTime + building.Profile.Duration, building.Profile, false);
 
             building.State.StartConstruction(placement);
@@ -1080,7 +1080,7 @@ public class StateManager
         }
 
         var reward = ResourceDictionary.Create();
-        long now = (long) NanoTime.CurrentTime;
+        long now = NanoTime.CurrentTime;
 
         ConstructionState construction = building.State.Construction;
         if (construction.EndTime > now)
@@ -1286,7 +1286,7 @@ public class StateManager
     public void SpeedupBuildingConstruction(BuildingController building, Action onSuccess = null,
         Action onFailure = null)
     {
-        long time = (long) NanoTime.CurrentTime;
+        long time = NanoTime.CurrentTime;
         int cost1 = Parameters.Instance.GetSpeedupGemsCostForDuration((int) (building.State.Construction.EndTime - time));
         int cost = cost1;
         ResourceDictionary cost2 = ResourceDictionary.Create(0, cost);
@@ -1319,7 +1319,7 @@ public class StateManager
     /// </summary>
     public bool CollectBuildingReward(BuildingState building, out ResourceDictionary reward)
     {
-        var time = (long) NanoTime.CurrentTime;
+        var time = NanoTime.CurrentTime;
         reward = null;
         if (building != null && building.GeneratedBuildReward != null)
         {
@@ -1410,7 +1410,7 @@ public class StateManager
     public void RemoveBuilding(BuildingController building, LevelController levelController)
     {
         levelController.Grid.RemoveLevelObject(building);
-        var now = (long) NanoTime.CurrentTime;
+        var now = NanoTime.CurrentTime;
 
         // Periodic timers of stored buildings are pushed far ahead, so the buildings cannot be
         // collected while in storage. EndBuildingConstruction pulls them back to now on
@@ -1474,7 +1474,7 @@ public class StateManager
     /// </summary>
     public void SellBuilding(BuildingController building, LevelController levelController)
     {
-        var now = (long) NanoTime.CurrentTime;
+        var now = NanoTime.CurrentTime;
 
         if (building.IsSellable)
         {
@@ -1608,7 +1608,7 @@ public class StateManager
         if (contract == null)
             return;
 
-        long time = (long) NanoTime.CurrentTime;
+        long time = NanoTime.CurrentTime;
 
         ResourceDictionary resourceCost = contract.Cost.Generate();
 
@@ -1665,7 +1665,7 @@ public class StateManager
             return;
         }
 
-        long now = (long) NanoTime.CurrentTime;
+        long now = NanoTime.CurrentTime;
 
         int freeSpeedups = playerState.GetSpeedupsOfType(SpeedupType.Contract);
         int amount = freeSpeedups > 0 ? 0 : Parameters.Instance.GetSpeedupGemsCostForDuration(state.EndTime - now);
@@ -1775,14 +1775,14 @@ public class StateManager
                 eventManager.CallEvent(tourists);
             }
             var eventData = EventData.Create(GameEvent.ContractSlotCollected, this).Add("objectId", building.ObjectId)
-                .Add("slot", slot).Add("resources", reward).Add("time", (long) NanoTime.CurrentTime);
+                .Add("slot", slot).Add("resources", reward).Add("time", NanoTime.CurrentTime);
             eventManager.CallEvent(eventData);
 
             // CollectedAllContracts fires only once no contracts and no leftovers remain.
             if (contractList.Count == 0 && contractList.Leftovers.IsEmpty())
             {
                 eventData = EventData.Create(GameEvent.CollectedAllContracts, this)
-                    .Add("objectId", building.ObjectId).Add("time", (long) NanoTime.CurrentTime);
+                    .Add("objectId", building.ObjectId).Add("time", NanoTime.CurrentTime);
                 eventManager.CallEvent(eventData);
             }
 
@@ -1865,13 +1865,13 @@ public class StateManager
         }
 
         var eventData = EventData.Create(GameEvent.ContractLeftoversCollected, this).Add("objectId", building.ObjectId)
-            .Add("resources", reward).Add("time", (long) NanoTime.CurrentTime);
+            .Add("resources", reward).Add("time", NanoTime.CurrentTime);
         eventManager.CallEvent(eventData);
 
         if (contractList.Count == 0 && contractList.Leftovers.IsEmpty())
         {
             eventData = EventData.Create(GameEvent.CollectedAllContracts, this)
-                .Add("objectId", building.ObjectId).Add("time", (long)NanoTime.CurrentTime);
+                .Add("objectId", building.ObjectId).Add("time", NanoTime.CurrentTime);
             eventManager.CallEvent(eventData);
         }
 
@@ -1893,7 +1893,7 @@ public class StateManager
         contractList.EndContract(GameState, slot);
 
         var eventData = EventData.Create(GameEvent.ContractFinished, this).Add("objectId", building.ObjectId)
-            .Add("slot", slot).Add("time", (long) NanoTime.CurrentTime)
+            .Add("slot", slot).Add("time", NanoTime.CurrentTime)
             .Add("profileId", contract.Profile.ProfileId)
             .Add("businessType", (int) building.Profile.BusinessType)
             .Add("buildingProfile", building.ProfileId);
@@ -1907,7 +1907,7 @@ public class StateManager
         {
             eventData = EventData.Create(GameEvent.FinishedAllContracts, this)
                 .Add("objectId", building.ObjectId)
-                .Add("slot", slot).Add("time", (long) NanoTime.CurrentTime)
+                .Add("slot", slot).Add("time", NanoTime.CurrentTime)
                 .Add("profileId", contract.Profile.ProfileId);
             eventManager.CallEvent(eventData);
         }
@@ -1956,7 +1956,7 @@ public class StateManager
             quest.Prerequisites.IsFulfilled() &&
             GameState.TasksState.IsCategoryAvailable(quest.Category))
         {
-            long now = (long) NanoTime.CurrentTime;
+            long now = NanoTime.CurrentTime;
             var activeQuest = GameState.TasksState.StartQuest(quest, now);
 
             EventData eventData = EventData.Create(GameEvent.QuestUnlocked, this);
@@ -1984,7 +1984,7 @@ public class StateManager
         GameState.TasksState.CompleteQuest(quest.Profile.ProfileId);
         var eventData = EventData.Create(GameEvent.QuestTimedAbandoned, this);
         eventData.Add("profileId", quest.Profile.ProfileId);
-        eventData.Add("time", (long) NanoTime.CurrentTime);
+        eventData.Add("time", NanoTime.CurrentTime);
         eventManager.CallEvent(eventData);
     }
 
@@ -1995,7 +1995,7 @@ public class StateManager
 
         void OnDone()
         {
-            long now = (long) NanoTime.CurrentTime;
+            long now = NanoTime.CurrentTime;
             quest.RenewExpired(now);
             EventData eventData = EventData.Create(GameEvent.QuestTimedRenewed, this);
             eventData.Add("profileId", quest.Profile.ProfileId);
@@ -2460,7 +2460,7 @@ public class StateManager
 
     public void TweetDemandCollect(ResponseTweet responseTweet, out ResourceDictionary reward)
     {
-        var time = (long) NanoTime.CurrentTime;
+        var time = NanoTime.CurrentTime;
         reward = responseTweet.Reward;
         TransactionManager.Give(reward);
         var eventData = EventData.Create(GameEvent.TweetDemandCollected, this);
@@ -2560,7 +2560,7 @@ public class StateManager
 
         TransactionManager.Give(reward);
 
-        long now = (long) NanoTime.CurrentTime;
+        long now = NanoTime.CurrentTime;
         playerState.CollectDailyReward(now);
 
         var eventData = EventData.Create(GameEvent.DailyRewardCollected, this);
@@ -2582,7 +2582,7 @@ public class StateManager
 
             TransactionManager.Give(reward);
 
-            var now = (long) NanoTime.CurrentTime;
+            var now = NanoTime.CurrentTime;
             landmark.MarkTouristsCollected(now);
 
             if (onSuccess != null)
@@ -2607,7 +2607,7 @@ public class StateManager
 
             TransactionManager.Give(reward);
 
-            var now = (long) NanoTime.CurrentTime;
+            var now = NanoTime.CurrentTime;
             deco.MarkRewardCollected(now);
 
             var eventData = EventData.Create(GameEvent.PeriodicRewardCollected, this).Add("objectId", deco.ObjectId)
@@ -2647,7 +2647,7 @@ public class StateManager
 
         TransactionManager.Give(detectedReward);
 
-        var now = (long) NanoTime.CurrentTime;
+        var now = NanoTime.CurrentTime;
         celebrityBuilding.MarkRewardCollected(now);
 
         var eventData = EventData.Create(GameEvent.PeriodicRewardCollected, this)
@@ -2673,7 +2673,7 @@ public class StateManager
 
         TransactionManager.Give(detectedReward);
 
-        var now = (long)NanoTime.CurrentTime;
+        var now = NanoTime.CurrentTime;
         // The collection time is recorded on the airport task state, not on the venue.
         GameState.TasksState.Airport.MarkRewardCollected(now);
 
@@ -2692,7 +2692,7 @@ public class StateManager
     /// </summary>
     public void GenerateNewOffers(bool isSpedUp = false, string fyberTransactionId = null)
     {
-        var now = (long) NanoTime.CurrentTime;
+        var now = NanoTime.CurrentTime;
 
         cityState.MarketOffers = new List<IMarketOffer>();
 
@@ -2721,7 +2721,7 @@ public class StateManager
 
     public void SpeedupMarketRefresh(string fyberTransactionId = null)
     {
-        var now = (long) NanoTime.CurrentTime;
+        var now = NanoTime.CurrentTime;
 
         // Seconds left until the natural refresh. At zero or below the call does nothing and
         // charges nothing.
@@ -2765,7 +2765,7 @@ public class StateManager
                 EventData eventData = EventData
                     .Create(GameEvent.MarketOfferBought, this)
                     .Add("offer", offer)
-                    .Add("time", (long) NanoTime.CurrentTime);
+                    .Add("time", NanoTime.CurrentTime);
 
                 eventManager.CallEvent(eventData);
 
@@ -2777,7 +2777,7 @@ public class StateManager
                     EventData eventData2 = EventData
                         .Create(GameEvent.MarketCashSpent, this)
                         .Add("amount", cashAmount)
-                        .Add("time", (long) NanoTime.CurrentTime);
+                        .Add("time", NanoTime.CurrentTime);
 
                     eventManager.CallEvent(eventData2);
                 }
@@ -2818,7 +2818,7 @@ public class StateManager
                         .Create(GameEvent.MarketOfferBoughtOnline, this)
                         .Add("uniqueId", offer.UniqueID)
                         .Add("username", username)
-                        .Add("time", (long) NanoTime.CurrentTime);
+                        .Add("time", NanoTime.CurrentTime);
 
                     eventManager.CallEvent(eventData);
 
@@ -2830,7 +2830,7 @@ public class StateManager
                         EventData eventData2 = EventData
                             .Create(GameEvent.MarketCashSpent, this)
                             .Add("amount", cashAmount)
-                            .Add("time", (long) NanoTime.CurrentTime);
+                            .Add("time", NanoTime.CurrentTime);
 
                         eventManager.CallEvent(eventData2);
                     }
@@ -2881,7 +2881,7 @@ public class StateManager
         {
             void OnSuccess()
             {
-                var time1 = (long) NanoTime.CurrentTime;
+                var time1 = NanoTime.CurrentTime;
                 long wTime = Parameters.Instance.GetMarketSellTime(modifier);
                 IMarketOffer offer = new OfflineMarketOffer(item, cost, modifier, time1, wTime);
                 cityState.MarketSales.Add(slot, offer);
@@ -2920,7 +2920,7 @@ public class StateManager
                 EventData eventData = EventData
                     .Create(GameEvent.MarketOfferQuickSell, this)
                     .Add("offer", offer)
-                    .Add("time", (long) NanoTime.CurrentTime);
+                    .Add("time", NanoTime.CurrentTime);
 
                 eventManager.CallEvent(eventData);
 
@@ -2961,7 +2961,7 @@ public class StateManager
 
             EventData eventData = EventData.Create(GameEvent.MarketOfferCollected, this)
                 .Add("offer", offer)
-                .Add("time", (long) NanoTime.CurrentTime);
+                .Add("time", NanoTime.CurrentTime);
 
             eventManager.CallEvent(eventData);
 
@@ -2972,7 +2972,7 @@ public class StateManager
             {
                 EventData eventData2 = EventData.Create(GameEvent.MarketCashEarned, this)
                     .Add("amount", cashAmount)
-                    .Add("time", (long) NanoTime.CurrentTime);
+                    .Add("time", NanoTime.CurrentTime);
 
                 eventManager.CallEvent(eventData2);
             }
@@ -2995,7 +2995,7 @@ public class StateManager
 
                 EventData eventData = EventData
                     .Create(GameEvent.MarketBuySlotBought, this)
-                    .Add("time", (long) NanoTime.CurrentTime);
+                    .Add("time", NanoTime.CurrentTime);
 
                 eventManager.CallEvent(eventData);
 
@@ -3032,7 +3032,7 @@ public class StateManager
 
                 EventData eventData = EventData
                     .Create(GameEvent.MarketSellSlotBought, this)
-                    .Add("time", (long) NanoTime.CurrentTime);
+                    .Add("time", NanoTime.CurrentTime);
 
                 eventManager.CallEvent(eventData);
 
@@ -3072,7 +3072,7 @@ public class StateManager
         }
 
         EventData eventData = EventData.Create(GameEvent.PortOrderStarted, this)
-            .Add("time", (long) NanoTime.CurrentTime)
+            .Add("time", NanoTime.CurrentTime)
             .Add("ordersToGold", GameState.TasksState.Port.OrdersToGold)
             .Add("ordersToToken", GameState.TasksState.Port.OrdersToToken)
             .Add("index", withIndex)
@@ -3139,7 +3139,7 @@ public class StateManager
     {
         var profile = GameProfile.Instance.GetProfile<PortOrderProfile>(Parameters.Instance.GetPortOrderForLevel(GameState.PlayerState.Level, GameState.TasksState.Port.OrderIndex));
 
-        var endTime = (long) NanoTime.CurrentTime + (delayed ? Parameters.Instance.GetPortOrderShuffleTime() : 0);
+        var endTime = NanoTime.CurrentTime + (delayed ? Parameters.Instance.GetPortOrderShuffleTime() : 0);
         string destination = PortGenerator.GenerateDestination(GameState.TasksState.Port.Orders);
         // The index advances even when a scripted profile is found, so each scripted order is used
         // once.
@@ -3217,7 +3217,7 @@ public class StateManager
         GameState.TasksState.Port.Orders.Insert(withIndex, generatedOrder);
 
         EventData eventData = EventData.Create(GameEvent.PortOrderShuffled, this)
-            .Add("time", (long) NanoTime.CurrentTime)
+            .Add("time", NanoTime.CurrentTime)
             .Add("oldDestination", oldOrder.Destination)
             .Add("index", withIndex)
             .Add("ordersToGold", GameState.TasksState.Port.OrdersToGold)
@@ -3229,14 +3229,14 @@ public class StateManager
 
     public void SpeedupPortOrderShuffle(PortOrderData order)
     {
-        long time = (long) NanoTime.CurrentTime;
+        long time = NanoTime.CurrentTime;
         int amount = Parameters.Instance.GetSpeedupGemsCostForDuration(order.ShuffleEndTime - time);
 
         ResourceDictionary speedupCost = ResourceDictionary.Create(0, amount);
 
         void OnSuccess()
         {
-            long now = (long) NanoTime.CurrentTime;
+            long now = NanoTime.CurrentTime;
             order.ShuffleEndTime = now;
 
             EventData eventData = EventData.Create(GameEvent.PortOrderShuffleSpedUp, this)
@@ -3266,7 +3266,7 @@ public class StateManager
             GameState.TasksState.Airport.OpenAirport();
 
             var eventData = EventData.Create(GameEvent.AirportConstructionFinished, this);
-            eventData.Add("time", (long) NanoTime.CurrentTime);
+            eventData.Add("time", NanoTime.CurrentTime);
             eventData.Add("profileId", airport.Profile.ProfileId);
             eventManager.CallEvent(eventData);
 
@@ -3276,7 +3276,7 @@ public class StateManager
 
     public void StartAirportOrder(bool isTimed = false, int withIndex = -1, bool isDelayed = false)
     {
-        long now = (long) NanoTime.CurrentTime;
+        long now = NanoTime.CurrentTime;
 
         AirportOrderData order = GenerateNextAirportOrder(isTimed, isDelayed, now);
 
@@ -3313,7 +3313,7 @@ public class StateManager
             EventData eventData = EventData.Create(GameEvent.AirportOrderCompleted, this)
                 .Add("index", index)
                 .Add("type", order.IsTimed ? "VIP" : "Terminal")
-                .Add("time", (long) NanoTime.CurrentTime);
+                .Add("time", NanoTime.CurrentTime);
 
             eventManager.CallEvent(eventData);
 
@@ -3339,7 +3339,7 @@ public class StateManager
         GameState.TasksState.Airport.ShippedOrderIndex = -1;
 
         EventData eventData = EventData.Create(GameEvent.AirportOrderCollected, this)
-            .Add("time", (long) NanoTime.CurrentTime);
+            .Add("time", NanoTime.CurrentTime);
         eventManager.CallEvent(eventData);
 
         if (onSuccess != null)
@@ -3354,7 +3354,7 @@ public class StateManager
     {
         AirportOrderProfile profile;
 
-        long now = (long) NanoTime.CurrentTime;
+        long now = NanoTime.CurrentTime;
         // The start is never earlier than now. For example, an expired order with end time 100 and
         // shuffle time 50 at now 120 gives 150.
         long endTime = Math.Max(previousEndTime + (delayed ? Parameters.Instance.GetPortOrderShuffleTime() : 0), now);
@@ -3400,7 +3400,7 @@ public class StateManager
 
         GameState.TasksState.Airport.Orders.RemoveAt(withIndex);        
 
-        var now = (long) NanoTime.CurrentTime;
+        var now = NanoTime.CurrentTime;
         AirportOrderData generatedOrder = GenerateNextAirportOrder(oldOrder.IsTimed, true, expire ? oldOrder.OrderEndTime : now);
         GameState.TasksState.Airport.Orders.Insert(withIndex, generatedOrder);
 
@@ -3414,14 +3414,14 @@ public class StateManager
 
     public void SpeedupAirportOrderShuffle(AirportOrderData order)
     {
-        var time = (long) NanoTime.CurrentTime;
+        var time = NanoTime.CurrentTime;
         int amount = Parameters.Instance.GetSpeedupGemsCostForDuration(order.ShuffleEndTime - time);
 
         ResourceDictionary speedupCost = ResourceDictionary.Create(0, amount);
 
         void OnSuccess()
         {
-            var now = (long)NanoTime.CurrentTime;
+            var now = NanoTime.CurrentTime;
             order.ShuffleEndTime = now;
             // Only scripted timed orders get a new end time. Everything else has its end time
             // reset to 0.
@@ -3454,7 +3454,7 @@ public class StateManager
         // counted from its cancel time.
         if (!cityEventState.IsEventSpent(profile.ProfileId))
         {
-            var now = (long) NanoTime.CurrentTime;
+            var now = NanoTime.CurrentTime;
 
             if (cityEventState.CanceledEvents.ContainsKey(profile.ProfileId))
             {
@@ -3521,7 +3521,7 @@ public class StateManager
 
         void OnDone()
         {
-            var now = (long) NanoTime.CurrentTime;
+            var now = NanoTime.CurrentTime;
 
             data.ChosenBranch = branch;
             cityState.CityEvents.ActiveEvents.Remove(profile.ProfileId);
@@ -3554,7 +3554,7 @@ public class StateManager
     {
         CityEventData data = cityState.CityEvents.ActiveEvents[profile.ProfileId];
 
-        var now = (long) NanoTime.CurrentTime;
+        var now = NanoTime.CurrentTime;
 
         data.ChosenBranch = branch;
         cityState.CityEvents.ActiveEvents.Remove(profile.ProfileId);
@@ -3579,7 +3579,7 @@ public class StateManager
         {
             CityEventData data = cityState.CityEvents.UncollectedEvents[profile.ProfileId];
 
-            var now = (long) NanoTime.CurrentTime;
+            var now = NanoTime.CurrentTime;
 
             // Selection events charge their branch cost at collection. The reward below does not
             // depend on what TakeIfPossible returns.
@@ -3614,7 +3614,7 @@ public class StateManager
             CityEventData data = cityState.CityEvents.ActiveEvents[profile.ProfileId];
             cityState.CityEvents.ActiveEvents.Remove(profile.ProfileId);
 
-            var now = (long) NanoTime.CurrentTime;
+            var now = NanoTime.CurrentTime;
             cityState.CityEvents.CanceledEvents.Add(profile.ProfileId, now);
 
             EventData eventData = EventData.Create(GameEvent.CityEventCanceled, this)
@@ -3637,7 +3637,7 @@ public class StateManager
             if (toRemove != null)
                 toRemove.Moodlet = null;
 
-            var now = (long) NanoTime.CurrentTime;
+            var now = NanoTime.CurrentTime;
             building.Moodlet = MoodletState.Create(profile, now);
             cityState.LastMoodletStartTime = now;
 
@@ -3741,7 +3741,7 @@ public class StateManager
 
     public void RetroactivelyApplyBusinessBuffs(BusinessBuildingState business)
     {
-        var now = (long)NanoTime.CurrentTime;
+        var now = NanoTime.CurrentTime;
         bool retroactivityApplied = false;
         // Buffs are applied retroactively only to a business with none yet. The refresh event
         // fires only when buffs were actually applied.
@@ -3789,7 +3789,7 @@ public class StateManager
         if (steps.Count == 0)
             return;
 
-        long now = (long) NanoTime.CurrentTime;
+        long now = NanoTime.CurrentTime;
         train.Steps.Clear();
         train.Steps.AddRange(steps);
         train.Create(now);
@@ -3832,7 +3832,7 @@ public class StateManager
             var eventData = EventData.Create(GameEvent.TrainOrderRewardGenerated, this)
                 .Add("profileId", train.ProfileId)
                 .Add("train", train)
-                .Add("time", (long) NanoTime.CurrentTime);
+                .Add("time", NanoTime.CurrentTime);
             eventManager.CallEvent(eventData);
         }
     }
@@ -3851,7 +3851,7 @@ public class StateManager
 
         void OnSuccess()
         {
-            long now = (long) NanoTime.CurrentTime;
+            long now = NanoTime.CurrentTime;
             step.Pack();
             if (train.IsReadyToLeave)
                 train.Leave(now);
@@ -3897,7 +3897,7 @@ public class StateManager
             .Add("profileId", train.ProfileId)
             .Add("step", stepIndex)
             .Add("resources", reward)
-            .Add("time", (long) NanoTime.CurrentTime);
+            .Add("time", NanoTime.CurrentTime);
         eventManager.CallEvent(eventData);
 
         if (onSuccess != null)
@@ -3910,10 +3910,10 @@ public class StateManager
     /// </summary>
     public void TrainOrderSpeedup(TrainState train, Action onSuccess = null)
     {
-        long time = (long) NanoTime.CurrentTime;
+        long time = NanoTime.CurrentTime;
         TakeSpeedupCost(train.ReturnTime - time, "TrainOrderSpeedup", speedupCost =>
         {
-            long now = (long) NanoTime.CurrentTime;
+            long now = NanoTime.CurrentTime;
             train.Speedup(now);
 
             var eventData = EventData.Create(GameEvent.TrainOrderSpeedup, this)
@@ -3966,10 +3966,10 @@ public class StateManager
         if (order == null || !order.IsWaiting)
             return;
 
-        long time = (long) NanoTime.CurrentTime;
+        long time = NanoTime.CurrentTime;
         TakeSpeedupCost(order.OrderEndTime - time, "AirportOrderSpeedup", speedupCost =>
         {
-            long now = (long) NanoTime.CurrentTime;
+            long now = NanoTime.CurrentTime;
             order.OrderEndTime = now;
 
             var eventData = EventData.Create(GameEvent.AirportOrderSpedUp, this)
@@ -3991,7 +3991,7 @@ public class StateManager
     public void PortConstructionSpeedup(CityPortBuildingController cityPort, Action onSuccess = null)
     {
         PortOrderData port = GameState.TasksState.PortOrder;
-        long time = (long) NanoTime.CurrentTime;
+        long time = NanoTime.CurrentTime;
         TakeSpeedupCost(port.PortConstructionStartTime + cityPort.Profile.Duration - time, "PortConstructionSpeedup", speedupCost =>
         {
             port.SpeedupPortConstruction();
@@ -3999,7 +3999,7 @@ public class StateManager
             var eventData = EventData.Create(GameEvent.PortConstructionSpeedup, this)
                 .Add("profileId", cityPort.Profile.ProfileId)
                 .Add("gems", speedupCost.Gems)
-                .Add("time", (long) NanoTime.CurrentTime);
+                .Add("time", NanoTime.CurrentTime);
             eventManager.CallEvent(eventData);
 
             port.UpdatePortState(cityPort, true);
@@ -4017,7 +4017,7 @@ public class StateManager
     {
         void OnSuccess()
         {
-            long now = (long) NanoTime.CurrentTime;
+            long now = NanoTime.CurrentTime;
             playerState.AddHRBoost(profile, now + profile.Duration);
 
             NanoScheduler.ScheduleIn(HrBoostsExpired, profile.Duration);
@@ -4037,7 +4037,7 @@ public class StateManager
 
     private void HrBoostsExpired()
     {
-        foreach (HRBoostState boost in playerState.RemoveExpiredHRBoosts((long) NanoTime.CurrentTime))
+        foreach (HRBoostState boost in playerState.RemoveExpiredHRBoosts(NanoTime.CurrentTime))
         {
             eventManager.CallEvent(EventData.Create(GameEvent.HRBoostEnded, this)
                 .Add("profileId", boost.Profile.ProfileId));
@@ -4057,7 +4057,7 @@ public class StateManager
         if (contract == null || contract.IsEnded || visitState.RemainingOutgoingSpeedups <= 0)
             return;
 
-        long now = (long) NanoTime.CurrentTime;
+        long now = NanoTime.CurrentTime;
         ResourceInfo info = Parameters.Instance.GetRemoteSpeedupReward(Parameters.Instance.OutgoingSpeedupLimit() - visitState.RemainingOutgoingSpeedups);
         Dictionary<int, int> collectibles;
         TransactionManager.Give(new ContractSpeedupRewardGenerator(info).GenerateSpeedupReward(playerState.Level, out collectibles));
@@ -4084,7 +4084,7 @@ public class StateManager
 
         var eventData = EventData.Create(GameEvent.VisitChestGenerated, this)
             .Add("collectibles", visitState.VisitChestGeneratedCollectibles)
-            .Add("time", (long) NanoTime.CurrentTime);
+            .Add("time", NanoTime.CurrentTime);
         eventManager.CallEvent(eventData);
     }
 
@@ -4103,7 +4103,7 @@ public class StateManager
         reward = visitState.GetReward();
         TransactionManager.Give(reward);
 
-        long now = (long) NanoTime.CurrentTime;
+        long now = NanoTime.CurrentTime;
         visitState.VisitGiftCollected(now);
 
         var eventData = EventData.Create(GameEvent.VisitChestCollected, this)
