@@ -138,7 +138,7 @@ public class AirportManager : IEventListener {
         }
 
         float minTimeToExpiry = float.MaxValue;
-        long now = (long) NanoTime.CurrentTime;
+        long now = NanoTime.CurrentTime;
 
         // Iterates over a copy because shuffling replaces orders in the state; the index still
         // refers to the original list.

@@ -13,7 +13,7 @@ public class BusinessBuff : IMultiSerializable
 	/// <summary>
 	/// Permanent buffs never end; the others end once the current time passes EndTime.
 	/// </summary>
-	public bool IsEnded { get { return !Profile.IsPermanent && EndTime < (long)NanoTime.CurrentTime; } }
+	public bool IsEnded { get { return !Profile.IsPermanent && EndTime < NanoTime.CurrentTime; } }
 
 	public long EndTime
 	{

@@ -164,6 +164,6 @@ public class BusinessBuffManager : IEventListener
         }
 
         // Renewal uses the current game time truncated to whole units.
-        buff.RenewBuff((long)NanoTime.CurrentTime);
+        buff.RenewBuff(NanoTime.CurrentTime);
     }
 }

@@ -154,7 +154,7 @@ public class CityEventManager : MonoBehaviour
         }
 
         // TIMEOUT - We can not remove events in the foreach, so we need to check this first
-        long ct = (long)NanoTime.CurrentTime;
+        long ct = NanoTime.CurrentTime;
 
         // The list is reused between calls and must be emptied, or events that timed out earlier
         // would be timed out again.

@@ -247,7 +247,7 @@ public partial class CityHallMenu : BaseMenu, ILinkedMenu {
 	#region Tips
 
 	private void RefreshTaxCollectability() {
-		long now = (long) NanoTime.CurrentTime;
+		long now = NanoTime.CurrentTime;
 
 		long residentTax = TransactionManager.Instance.GetResidentTax(0, now).Cash;
 		// Scales the tax by the interval expressed in days; an interval of 43200 gives half of

@@ -85,7 +85,7 @@ public class CityManager : IEventListener
         stateManager.UpdatePopulationTracking();
         //display tweet
         long oldTimestamp = gs.UserState.LastGameEndTime / 86400L; //day
-        long currentTimestamp = (long)NanoTime.CurrentTime / 86400L;
+        long currentTimestamp = NanoTime.CurrentTime / 86400L;
 
         // The tourist-drop tweet is hooked only when the last session ended on an earlier day, at
         // most 7 days ago.

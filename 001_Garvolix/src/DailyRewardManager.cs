@@ -165,7 +165,7 @@ public class DailyRewardManager
 
         // Only calendar dates are compared, so collecting at 23:59 and opening at 00:01 counts as
         // one day.
-        System.DateTime nowDate = NanoTime.ConvertSecondsToDateTime((long)NanoTime.CurrentTime).Date;
+        System.DateTime nowDate = NanoTime.ConvertSecondsToDateTime(NanoTime.CurrentTime).Date;
         System.DateTime lastCollectDate = NanoTime.ConvertSecondsToDateTime(playerState.DailyRewardData.LastCollectedTime).Date;
 
         System.TimeSpan timeDifference = nowDate - lastCollectDate;

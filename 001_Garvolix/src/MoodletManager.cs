@@ -99,7 +99,7 @@ public class MoodletManager : IEventListener
         if (!gameState.PlayerState.IsUnlocked(Feature.Moodlets))
             return;
 
-        long now = (long) NanoTime.CurrentTime;
+        long now = NanoTime.CurrentTime;
         long nextTime = gameState.CityState.LastMoodletStartTime + Parameters.Instance.MoodletAppearanceDelay();
 
         if (now >= nextTime)

@@ -230,7 +230,7 @@ public class PlayerState : IMultiSerializable
     public int GetCurrentHR(int residents)
     {
         int hr = residents;
-        long now = (long) NanoTime.CurrentTime;
+        long now = NanoTime.CurrentTime;
         foreach (HRBoostState boost in hrBoosts.Values)
         {
             if (boost.EndTime > now)
@@ -245,7 +245,7 @@ public class PlayerState : IMultiSerializable
     public HRBoostState GetHRBoost(int profileId)
     {
         HRBoostState boost;
-        if (hrBoosts.TryGetValue(profileId, out boost) && boost.EndTime > (long) NanoTime.CurrentTime)
+        if (hrBoosts.TryGetValue(profileId, out boost) && boost.EndTime > NanoTime.CurrentTime)
             return boost;
         return null;
     }

@@ -39,12 +39,12 @@ public class PlayerVisitState : IMultiSerializable
 
     public bool DefaultFriendSpedUpInTheLastHour
     {
-        get { return (long) NanoTime.CurrentTime < lastDefaultFriendSpeedupTime + DefaultFriendPeriod; }
+        get { return NanoTime.CurrentTime < lastDefaultFriendSpeedupTime + DefaultFriendPeriod; }
     }
 
     public bool IsVisitGiftCollectable
     {
-        get { return (long) NanoTime.CurrentTime >= lastVisitGiftCollectedTime + VisitGiftPeriod; }
+        get { return NanoTime.CurrentTime >= lastVisitGiftCollectedTime + VisitGiftPeriod; }
     }
 
     /// <summary>
@@ -87,13 +87,13 @@ public class PlayerVisitState : IMultiSerializable
 
     public void CleanIncomingSpeedups()
     {
-        long now = (long) NanoTime.CurrentTime;
+        long now = NanoTime.CurrentTime;
         incomingSpeedups.RemoveAll(time => time + SpeedupPeriod <= now);
     }
 
     public void CleanOutgoingSpeedups()
     {
-        long now = (long) NanoTime.CurrentTime;
+        long now = NanoTime.CurrentTime;
         outgoingSpeedups.RemoveAll(time => time + SpeedupPeriod <= now);
     }
 

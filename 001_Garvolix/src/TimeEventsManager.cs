@@ -37,7 +37,7 @@ public class TimeEventsManager
 	
 	protected IEnumerator TriggerMidnight()
 	{
-		var timeNow = NanoTime.ConvertSecondsToDateTime((long)NanoTime.CurrentTime);
+		var timeNow = NanoTime.ConvertSecondsToDateTime(NanoTime.CurrentTime);
         // Seconds left until the next midnight. At 23:59:30 this gives 86400 - 82800 - 3540 - 30 =
         // 30.
         int timeToMidnight = 86400 - timeNow.Hour * 3600 - timeNow.Minute * 60 - timeNow.Second;

@@ -72,7 +72,7 @@ public class TimerLabel : BaseUIElement
 
         while (repeat)
         {
-            long now = (long)NanoTime.CurrentTime;
+            long now = NanoTime.CurrentTime;
             // Past the end time the difference is zero or negative, and the long is cast to int
             // before formatting.
             Label.text = NanoTime.TimeToString((int)(endTime - now), true);

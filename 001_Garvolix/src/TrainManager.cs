@@ -27,7 +27,7 @@ public class TrainManager {
             foreach (var train in state.Trains) {
                 StateManager.Instance.StartTrainOrder(train.Value);
 
-                if (train.Value.CheckForReturn((long)NanoTime.CurrentTime)) {
+                if (train.Value.CheckForReturn(NanoTime.CurrentTime)) {
                     StateManager.Instance.GenerateTrainRewards(train.Value);
 
                     // Plays the arrival sound only if the train was not yet back two time units

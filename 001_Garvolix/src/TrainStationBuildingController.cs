@@ -155,7 +155,7 @@ public class TrainStationBuildingController : StaticCityBuildingController, IEve
 		{
 			// A train is shown in the station only if it is activated and due back at the current
 			// time.
-			TrainInStation(trainState.Key, trainState.Value.IsActivated && trainState.Value.CheckForReturn((long)NanoTime.CurrentTime));
+			TrainInStation(trainState.Key, trainState.Value.IsActivated && trainState.Value.CheckForReturn(NanoTime.CurrentTime));
 		}
 	}
 	

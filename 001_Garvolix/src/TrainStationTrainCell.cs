@@ -67,7 +67,7 @@ public class TrainStationTrainCell : BaseUIElement {
             locked.gameObject.SetActive(false);
             // The gem price is computed from the seconds left until return at the moment of init;
             // Tick then updates the sign each second.
-            signInfo.Init(state.CurrentCity, Parameters.Instance.GetSpeedupGemsCostForDuration(state.ReturnTime - (long) NanoTime.CurrentTime), state.ReturnTime);
+            signInfo.Init(state.CurrentCity, Parameters.Instance.GetSpeedupGemsCostForDuration(state.ReturnTime - NanoTime.CurrentTime), state.ReturnTime);
 
             tickerCoroutine = StartCoroutine(Tick());
         }
@@ -159,9 +159,9 @@ public class TrainStationTrainCell : BaseUIElement {
     /// </summary>
     IEnumerator Tick()
     {
-        while (!State.CheckForReturn((long) NanoTime.CurrentTime))
+        while (!State.CheckForReturn(NanoTime.CurrentTime))
         {
-            signInfo.Tick(State.ReturnTime - (long)NanoTime.CurrentTime);
+            signInfo.Tick(State.ReturnTime - NanoTime.CurrentTime);
             yield return new WaitForSecondsRealtime(1f);
         }
         TrainManager.Instance.Update();

@@ -137,13 +137,13 @@ public class TweetCell : TweetCellBase
     {
         if (demand != null)
         {
-            while ((long)NanoTime.CurrentTime < demand.EndTime)
+            while (NanoTime.CurrentTime < demand.EndTime)
             {
                 if (demand.EndTime == 0L)
                 {
                     break;
                 }
-                if (demand.EndTime - (long)NanoTime.CurrentTime < Parameters.Instance.LongForKey("tweetDurationDemand", 0L) / 6f)
+                if (demand.EndTime - NanoTime.CurrentTime < Parameters.Instance.LongForKey("tweetDurationDemand", 0L) / 6f)
                 {
                     IntensifyExclamation();
                 }

@@ -109,7 +109,7 @@ public  class UnderConstructionBillboard : BillboardBaseMenu {
     if (targetBuilding.State.Construction != null) {
       // Past the end time the construction is finished immediately instead of waiting one
       // countdown frame.
-      if ((long)NanoTime.CurrentTime > targetBuilding.State.Construction.EndTime) {
+      if (NanoTime.CurrentTime > targetBuilding.State.Construction.EndTime) {
         completedIcon.gameObject.SetActive(true);
         progressIcon.gameObject.SetActive(false);
         SetEndedIfNecessary();

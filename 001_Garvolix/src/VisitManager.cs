@@ -275,7 +275,7 @@ public class VisitManager
     {
         List<int> starting = Parameters.Instance.GetDefaultFriendStartingContracts();
         List<int> random = Parameters.Instance.GetDefaultFriendRandomContracts();
-        long now = (long) NanoTime.CurrentTime;
+        long now = NanoTime.CurrentTime;
 
         foreach (BusinessBuildingState business in this.visitGameState.LevelState.GetAllLevelObjectsWithType<BusinessBuildingState>())
         {

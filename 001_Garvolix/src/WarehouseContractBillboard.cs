@@ -114,7 +114,7 @@ public  class WarehouseContractBillboard : BillboardBaseMenu {
 
   private void DisplayCountdown() {
     // At zero or below the contract is treated as finished, and the leftover rewards are shown.
-    float remainingTime = contractList.Active.EndTime - (long)NanoTime.CurrentTime;
+    float remainingTime = contractList.Active.EndTime - NanoTime.CurrentTime;
     if (remainingTime <= 0) {
       CancelInvoke("DisplayCountdown");
       EndContract();

@@ -490,7 +490,7 @@ namespace Quests
         public bool CheckForTimeout
         {
             // Only timed quests that are InProgress can time out; New or Fulfilled ones never do.
-            get { return Profile.IsTimed && IsInProgress && endTime <= (long) NanoTime.CurrentTime; }
+            get { return Profile.IsTimed && IsInProgress && endTime <= NanoTime.CurrentTime; }
         }
 
         private void SetExpiryTime(long time)
