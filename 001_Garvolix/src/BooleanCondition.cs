@@ -456,8 +456,7 @@ public sealed class WorthCondition : ProgressionCondition
 
     public override int Progress(GameState gameState)
     {
-        // The cast to int truncates the fraction, and a worth above int range does not fit.
-        return (int)gameState.PlayerState.TotalPlayerWorth;
+        return gameState.PlayerState.TotalPlayerWorth;
     }
 }
 /// <summary>

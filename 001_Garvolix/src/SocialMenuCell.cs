@@ -97,7 +97,7 @@ public class SocialMenuCell : MonoBehaviour
             case SocialMenu.SocialMenuCategory.Residents:
                 return NanoText.ToShortNumberString(state.CityState.Residents);
             case SocialMenu.SocialMenuCategory.Wealth:
-                return NanoText.ToShortNumberString((int)state.PlayerState.TotalPlayerWorth);
+                return NanoText.ToShortNumberString(state.PlayerState.TotalPlayerWorth);
             case SocialMenu.SocialMenuCategory.Tourists:
                 return NanoText.ToShortNumberString(state.CityState.LimitedTourists);
             case SocialMenu.SocialMenuCategory.Friends:

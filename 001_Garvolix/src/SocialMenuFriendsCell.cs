@@ -15,7 +15,7 @@ public class SocialMenuFriendsCell : SocialMenuCell
 
     public override SocialMenuCell InitializePlayer(GameState state, Sprite resourceIcon, SocialMenu.SocialMenuCategory type)
     {
-        secondaryPointsLabel.text = NanoText.ToShortNumberString((int)state.PlayerState.TotalPlayerWorth);
+        secondaryPointsLabel.text = NanoText.ToShortNumberString(state.PlayerState.TotalPlayerWorth);
         return base.InitializePlayer(state, resourceIcon, type);
     }
 }

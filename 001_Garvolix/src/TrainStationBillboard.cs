@@ -82,7 +82,7 @@ public class TrainStationBillboard : BillboardBaseMenu {
     if (remainingTime > 0) {
       // Dial fills toward 1 as the train nears return; e.g. 30 s left of a 120 s wait gives 1 -
       // 30/120 = 0.75.
-      dial.fillAmount = 1 - (float)remainingTime / earliestTrain.Profile.WaitingTime;
+      dial.fillAmount = 1 - remainingTime / earliestTrain.Profile.WaitingTime;
       timerLabel.text = NanoTime.TimeToString(Mathf.CeilToInt(remainingTime), true);
       speedupButtonGemsLabel.text = Parameters.Instance.GetSpeedupGemsCostForDuration(remainingTime).ToString();
     }
