@@ -84,8 +84,8 @@ public class CityManager : IEventListener
     {
         stateManager.UpdatePopulationTracking();
         //display tweet
-        long oldTimestamp = gs.UserState.LastGameEndTime / 86400L; //day
-        long currentTimestamp = NanoTime.CurrentTime / 86400L;
+        long oldTimestamp = gs.UserState.LastGameEndTime / NanoTime.SecondsInADay; //day
+        long currentTimestamp = NanoTime.CurrentTime / NanoTime.SecondsInADay;
 
         // The tourist-drop tweet is hooked only when the last session ended on an earlier day, at
         // most 7 days ago.

@@ -40,7 +40,7 @@ public class TimeEventsManager
 		var timeNow = NanoTime.ConvertSecondsToDateTime(NanoTime.CurrentTime);
         // Seconds left until the next midnight. At 23:59:30 this gives 86400 - 82800 - 3540 - 30 =
         // 30.
-        int timeToMidnight = 86400 - timeNow.Hour * 3600 - timeNow.Minute * 60 - timeNow.Second;
+        int timeToMidnight = NanoTime.SECONDS_IN_A_DAY - timeNow.Hour * NanoTime.SECONDS_IN_AN_HOUR - timeNow.Minute * 60 - timeNow.Second;
         yield return new WaitForSecondsRealtime(timeToMidnight);
         CallMidnight();
    

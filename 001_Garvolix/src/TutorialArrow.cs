@@ -12,7 +12,7 @@ public class TutorialArrow : MonoBehaviour
 {
     /// <summary>
     /// How long, in seconds, the Active state keeps following the anchor before walkthrough
-    /// stillness checks begin. StateActive compares against a literal 2f rather than this constant.
+    /// stillness checks begin.
     /// </summary>
     private const float CertaintyTime = 2f;
 
@@ -270,7 +270,7 @@ public class TutorialArrow : MonoBehaviour
     private void StateActive()
     {
         certaintyTimer += Time.deltaTime;
-        if (certaintyTimer < 2f)
+        if (certaintyTimer < CertaintyTime)
         {
             previousPosition = anchor.position;
             base.transform.position = anchor.position;
