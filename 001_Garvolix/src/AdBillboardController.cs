@@ -44,8 +44,7 @@ public class AdBillboardController : LevelObjectController {
             adProviderReady |= adProvider != null && adProvider.IsAdReady(AdType.RewardedVideo | AdType.Game);
         }
         
-        var res = mandatoryRequirementsMet && adProviderReady;
-        return res;
+        return mandatoryRequirementsMet && adProviderReady;
     }    
     
     private bool CheckMandatoryRequirements() {

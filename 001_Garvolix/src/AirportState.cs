@@ -82,8 +82,7 @@ public class AirportState : IMultiSerializable, IEncodable, IDecodable
     /// </summary>
     public int GetOrderIndex(AirportOrderData order)
     {
-        var index = Orders.FindIndex(o => o == order);
-        return index;
+        return Orders.FindIndex(o => o == order);
     }
 
     /// <summary>

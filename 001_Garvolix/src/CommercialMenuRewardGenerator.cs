@@ -34,7 +34,6 @@ public class CommercialMenuRewardGenerator : ResourceGenerator
 
     public ResourceDictionary Generate(int playerLevel)
     {
-        ResourceDictionary reward = ResourceDictionary.Create(Info.Cash, Info.Gems, Info.Gold, Info.Stars, Info.Tourists, Parameters.Instance.GetExperienceForAction(playerLevel, Info.WeightedXp), GenerateCollectibles());
-        return reward;
+        return ResourceDictionary.Create(Info.Cash, Info.Gems, Info.Gold, Info.Stars, Info.Tourists, Parameters.Instance.GetExperienceForAction(playerLevel, Info.WeightedXp), GenerateCollectibles());
     }
 }

@@ -5,7 +5,6 @@ public class DirectRewardGenerator : ResourceGenerator
 	public ResourceDictionary Generate(int playerLevel)
 	{
 		// Passes Info through unchanged except for XP, which is scaled by player level.
-		ResourceDictionary reward = ResourceDictionary.Create(Info.Cash, Info.Gems, Info.Gold, Info.Stars, Info.Tourists, Parameters.Instance.GetExperienceForAction(playerLevel, Info.WeightedXp), Info.Collectibles, Info.Buildings);
-		return reward;
+		return ResourceDictionary.Create(Info.Cash, Info.Gems, Info.Gold, Info.Stars, Info.Tourists, Parameters.Instance.GetExperienceForAction(playerLevel, Info.WeightedXp), Info.Collectibles, Info.Buildings);
 	}
 }

@@ -52,8 +52,7 @@ public class GameResource: IEquatable<GameResource> {
 		var field = typeof(GameResource).GetField(gameResource);
 		if(field == null) return null;
 		
-		var result = (GameResource) field.GetValue(null);
-		return result;
+		return (GameResource) field.GetValue(null);
 	}
 
 	public static readonly GameResource Cash = new GameResource(0, "Icons/GameResourceIcons/Cash-icon", new Color32( 120,  210, 0, 255), "mycity_collect_cash", TrailedIcon.Path, -1);

@@ -97,8 +97,7 @@ public class InterpolatedRequestProperties : IDecodable
                 {
                     // Returns the stored instance, not a copy, so changes to it affect every later
                     // lookup.
-                    RequestProperties returnedValue = this.points[i].Value;
-                    return returnedValue;
+                    return this.points[i].Value;
                 }
             }
         }

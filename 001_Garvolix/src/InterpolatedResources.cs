@@ -90,8 +90,7 @@ public class InterpolatedResources : IDecodable
             {
                 if (input < this.points[i + 1].Key)
                 {
-                    ResourceInfo returnedValue = this.points[i].Value;
-                    return returnedValue;
+                    return this.points[i].Value;
                 }
             }
         }

@@ -36,8 +36,7 @@ public class PortState : IMultiSerializable {
 
     public int GetOrderIndex(PortOrderData order) {
         // Compares references, so an equal but separate order object gives -1.
-        int index = Orders.FindIndex(o => o == order);
-        return index;
+        return Orders.FindIndex(o => o == order);
     }
 
     public PortOrderData GetOrder(int index) {

@@ -1319,8 +1319,7 @@ namespace  ELVIVEX
 
 		public static Request CreateFyberInterstitialAdWatchedEvent()
 		{
-			var request = CreateRequest(RequestType.FyberInterstitialAdWatched);
-			return request;
+			return CreateRequest(RequestType.FyberInterstitialAdWatched);
 		}
 
 		public static Request CreateGdprConsentGiven(bool consentGiven)
