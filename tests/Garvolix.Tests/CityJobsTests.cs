@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Upgrades, taxes, periodic rewards, city status and city name (jobs A3, A7, A25, A27).</summary>
+/// <summary>Upgrades, taxes, periodic rewards, city status and city name.</summary>
 public class CityJobsTests
 {
 	static T Find<T>(GameController game) where T : Component

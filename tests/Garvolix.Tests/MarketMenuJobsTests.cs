@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-/// <summary>The market (job A15) run from a tap on the market building through its menu's tabs.</summary>
+/// <summary>The market run from a tap on the market building through its menu's tabs.</summary>
 public class MarketMenuJobsTests
 {
 	static void Tap(GameController game)

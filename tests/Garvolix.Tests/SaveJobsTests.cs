@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Save, load and reset (A30).</summary>
+/// <summary>Save, load and reset.</summary>
 public class SaveJobsSaveTests
 {
 	static string Section(GameState state, string key)
@@ -66,7 +66,7 @@ public class SaveJobsSaveTests
 		GameHost.Stop();
 	}
 
-	/// <summary>The save coder keeps every value and each level object's class (issue 5).</summary>
+	/// <summary>The save coder keeps every value and each level object's class.</summary>
 	[Fact]
 	public void EncodingAndDecodingKeepsTheStateAndTheLevelObjectClasses()
 	{
@@ -87,7 +87,7 @@ public class SaveJobsSaveTests
 	}
 }
 
-/// <summary>Cheats and dev tools (A31).</summary>
+/// <summary>Cheats and dev tools.</summary>
 public class SaveJobsCheatTests
 {
 	internal static CheatControls Cheats()
@@ -186,7 +186,7 @@ public class SaveJobsCheatTests
 	}
 }
 
-/// <summary>Traffic and day-night (A32).</summary>
+/// <summary>Traffic and day-night.</summary>
 public class SaveJobsWorldTests
 {
 	[Fact]
@@ -294,7 +294,7 @@ public class SaveJobsWorldTests
 	}
 }
 
-/// <summary>Duration text and experience to level-up (issue 6).</summary>
+/// <summary>Duration text and experience to level-up.</summary>
 public class SaveJobsRuleTests
 {
 	[Fact]

@@ -211,7 +211,7 @@ public class TradeJobsTests
 	{
 		GameController game = GameBoot.NewCity();
 		game.StateManager.SetFeatureLockState(Feature.TrainRequests, true);
-		// No code of the game opens the station yet (A18): its state is set as opened.
+		// No code of the game opens the station yet: its state is set as opened.
 		game.GameState.TasksState.TrainStation.OpenStation();
 		TrainStationMenu menu = Show(TrainStationMenu.Create());
 		TrainStationTrainCell cell = menu.GetComponentInChildren<TrainStationTrainCell>(true);
