@@ -6,7 +6,7 @@ using UnityEngine;
 
 public class UpgradeCostGenerator : ResourceGenerator {
 
-	static Comparison<CollectibleProfile> aim = (c1, c2) => c1.Value.CompareTo(c2.Value);
+	static Comparison<CollectibleProfile> byValue = (c1, c2) => c1.Value.CompareTo(c2.Value);
 
 	public UpgradeCostGenerator(ResourceInfo info) : base(info) { }
 
@@ -65,7 +65,7 @@ public class UpgradeCostGenerator : ResourceGenerator {
 				selectedCollectibles.Add(available[i]);
 			}
 
-			selectedCollectibles.Sort(aim);
+			selectedCollectibles.Sort(byValue);
 
 			for(var i = 0; i < selectedCollectibles.Count; i++) {
 				// Count is slot value divided by unit value, clamped to 1 to 10; a slot of 120
