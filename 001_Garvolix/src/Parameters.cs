@@ -465,20 +465,20 @@ public class Parameters : IGameData {
             for (var i = 0; i < decoder.Count; i++) {
                 IDecoder rewardDecoder;
                 decoder.Get(i, out rewardDecoder);
-                var crew = new CommercialMenuReward();
-                rewardDecoder.Get("chance", out crew.Chance);
-                rewardDecoder.Get("minLevel", out crew.MinimumLevel);
+                var menuReward = new CommercialMenuReward();
+                rewardDecoder.Get("chance", out menuReward.Chance);
+                rewardDecoder.Get("minLevel", out menuReward.MinimumLevel);
                 var info = new ResourceInfo();
                 rewardDecoder.Get("reward", ref info);
                 // The total includes entries that are later filtered out by level, so when
                 // rescaling, only the kept entries are divided by that full sum.
-                totalChance += crew.Chance;
+                totalChance += menuReward.Chance;
                 var generator = new CommercialMenuRewardGenerator(info);
                 var reward = generator.Generate(playerLevel);
-                crew.Reward = reward;
+                menuReward.Reward = reward;
 
-                if (crew.IsValid(playerLevel)) {
-                    list.Add(crew);
+                if (menuReward.IsValid(playerLevel)) {
+                    list.Add(menuReward);
                 }
             }
         }
@@ -487,14 +487,14 @@ public class Parameters : IGameData {
 
         //Rescale chances where summed chances greater than 1 doesn't equal to 100%
         if (Math.Abs(totalChance - 1) > 0.001) {
-            foreach (var crew in list) {
-                var newChance = crew.Chance / totalChance;
-                var work = new CommercialMenuReward() {
+            foreach (var menuReward in list) {
+                var newChance = menuReward.Chance / totalChance;
+                var rescaledReward = new CommercialMenuReward() {
                     Chance = newChance,
-                    Reward = crew.Reward
+                    Reward = menuReward.Reward
                 };
 
-                rescaled.Add(work);
+                rescaled.Add(rescaledReward);
             }
         } else {
             rescaled = list;
@@ -514,10 +514,10 @@ public class Parameters : IGameData {
         var randomRoll = UnityEngine.Random.Range(0f, 1f);
         var chance = 0d;
         for (var i = 0; i < rewards.Count; i++) {
-            var crew = rewards[i];
-            chance += crew.Chance;
+            var menuReward = rewards[i];
+            chance += menuReward.Chance;
             if (randomRoll < chance) {
-                return crew;
+                return menuReward;
             }
         }
 
