@@ -243,7 +243,7 @@ public class BusinessContractsMenu : BuildingMenu, ICollectibleGenerator, IEvent
 		// Only the first locked contract is shown. Every cell after it gets a null contract. For
 		// example, with unlocked, unlocked, locked, locked, cells 0–2 show contracts and cell 3 is
 		// empty. A tap on an empty cell shows "Upgrade building to unlock!".
-		bool isNexUnlockable = true;
+		bool isNextUnlockable = true;
 
 		for(int i = 0; i < numOfItemsToShow; i++)
 		{
@@ -268,11 +268,11 @@ public class BusinessContractsMenu : BuildingMenu, ICollectibleGenerator, IEvent
 			
 			bool unlocked = collectible.Requirements.IsFulfilled();
 
-			cells[i].Refresh(isNexUnlockable ? contractProfile : null, unlocked, topLayerNode);
+			cells[i].Refresh(isNextUnlockable ? contractProfile : null, unlocked, topLayerNode);
 
-			if(isNexUnlockable && !unlocked)
+			if(isNextUnlockable && !unlocked)
 			{
-				isNexUnlockable = false;
+				isNextUnlockable = false;
 			}
 		}
 
@@ -364,8 +364,8 @@ public class BusinessContractsMenu : BuildingMenu, ICollectibleGenerator, IEvent
 	{
 		// The manager button is greyed while locked or under construction. It stays tappable in
 		// that state so a tap can show the unlock message.
-		bool nice = active && building.State.IsManagerUnlocked && building.State.Construction == null;
-		Material material = nice ? null : Utility.GreyscaleUIMaterial;
+		bool managerAvailable = active && building.State.IsManagerUnlocked && building.State.Construction == null;
+		Material material = managerAvailable ? null : Utility.GreyscaleUIMaterial;
 		managerButton.image.material = material;
 		managerTextBackground.material = material;
 
