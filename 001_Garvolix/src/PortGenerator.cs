@@ -76,16 +76,16 @@ public class PortGenerator : ResourceGenerator
 
                 return ResourceDictionary.Create(experience: xp, collectibles: tokensDictionary);
             default:
-                int commodityCash = 0, collectibleHappiness = 0;
+                int commodityCash = 0, collectibleXp = 0;
                 foreach (KeyValuePair<int, int> collectible in cost.Collectibles)
                 {
                     CollectibleProfile profile = GameProfile.Instance.GetProfile<CollectibleProfile>(collectible.Key);
                     commodityCash += profile.CashValuePort * collectible.Value;
-                    collectibleHappiness += Parameters.Instance.GetPortOrderXpRewardForCategory(profile.Category) * collectible.Value;
+                    collectibleXp += Parameters.Instance.GetPortOrderXpRewardForCategory(profile.Category) * collectible.Value;
                 }
 
                 int portOrderRewardCashTotal = commodityCash;
-                int portOrderRewardCashXp = collectibleHappiness;
+                int portOrderRewardCashXp = collectibleXp;
 
                 return ResourceDictionary.Create(cash: portOrderRewardCashTotal, experience: portOrderRewardCashXp);
         }
