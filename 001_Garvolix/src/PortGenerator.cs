@@ -85,9 +85,8 @@ public class PortGenerator : ResourceGenerator
                 }
 
                 int portOrderRewardCashTotal = commodityCash;
-                int portOrderRewardCashXp = collectibleXp;
 
-                return ResourceDictionary.Create(cash: portOrderRewardCashTotal, experience: portOrderRewardCashXp);
+                return ResourceDictionary.Create(cash: portOrderRewardCashTotal, experience: collectibleXp);
         }
     }
 
