@@ -221,13 +221,13 @@ public class BuildingPopup : BillboardBaseMenu
         SetupCelebrity();
     }
 
-    private IEnumerator CelebrityCountdown(CelebrityBuildingController lbc)
+    private IEnumerator CelebrityCountdown(CelebrityBuildingController cbc)
     {
         while (true)
         {
             // Cast to whole seconds; the loop runs each frame until zero or less, then hides the
             // timer and closes the panel.
-            var remainingTime = (int)(lbc.State.NextRewardTime - NanoTime.CurrentTime);
+            var remainingTime = (int)(cbc.State.NextRewardTime - NanoTime.CurrentTime);
             timer.text = NanoTime.TimeToString(remainingTime, false);
 
             if (remainingTime <= 0) break;
