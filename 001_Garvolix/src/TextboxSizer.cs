@@ -26,11 +26,11 @@ public class TextboxSizer : MonoBehaviour
     {
         if (text != null)
         {
-            RectTransform rction = GetComponent<RectTransform>();
+            RectTransform rectTransform = GetComponent<RectTransform>();
 
             float h = (minHeight + (maxHeight - minHeight) / (maxLines - 1f) * (lineCount - 1));
 
-            rction.DOSizeDelta(new Vector2(rction.sizeDelta.x, h), 0.2f).SetEase(Ease.OutBack);
+            rectTransform.DOSizeDelta(new Vector2(rectTransform.sizeDelta.x, h), 0.2f).SetEase(Ease.OutBack);
         }
     }
 
