@@ -52,9 +52,8 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 		{
 			// Reads the local player's city, even while visiting.
 			ContractList materialShopContracts = GameState.Instance.CityState.GetMaterialShopContracts(this.State.ObjectId, 2);
-			bool flag = !materialShopContracts.Leftovers.IsEmpty();
 			bool result;
-			if (flag)
+			if (!materialShopContracts.Leftovers.IsEmpty())
 			{
 				result = false;
 			}
@@ -63,8 +62,7 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 				for (int i = 0; i < materialShopContracts.Capacity; i++)
 				{
 					ContractState contractState = materialShopContracts.ContractAt(i);
-					bool flag2 = contractState != null && contractState.IsEnded;
-					if (flag2)
+					if (contractState != null && contractState.IsEnded)
 					{
 						return false;
 					}
@@ -85,8 +83,7 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 	{
 		this.subs.Clear();
 		// The lock-change handler is needed only while the feature is still locked.
-		bool flag = !GameState.Instance.PlayerState.IsUnlocked(Feature.MaterialShops);
-		if (flag)
+		if (!GameState.Instance.PlayerState.IsUnlocked(Feature.MaterialShops))
 		{
 			this.subs.Add(EventSubscription.Create(GameEvent.FeatureLockChanged, new Action<EventData>(this.FeatureLockChanged), null));
 		}
@@ -105,8 +102,7 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 	{
 		// The event is broadcast for every shop, so each one filters on its own id.
 		long objectId = data.Get<long>("objectId");
-		bool flag = objectId == this.State.ObjectId;
-		if (flag)
+		if (objectId == this.State.ObjectId)
 		{
 			this.PlayContractFinishedSoundIfAppropriate(data);
 			this.RefreshContractList();
@@ -129,8 +125,7 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 	/// </summary>
 	protected override void HandleTap()
 	{
-		bool flag = GameState.Instance.PlayerState.IsUnlocked(Feature.MaterialShops) && this.AllRewardItemsCollected;
-		if (flag)
+		if (GameState.Instance.PlayerState.IsUnlocked(Feature.MaterialShops) && this.AllRewardItemsCollected)
 		{
 			MenuManager.Instance.ShowMenu(WarehouseContractsMenu.Create(this), MenuManager.MenuDisplayMode.Single);
 		}
@@ -138,8 +133,7 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 
 	protected override void HandleVirtualTap()
 	{
-		bool flag = GameState.Instance.PlayerState.IsUnlocked(Feature.MaterialShops);
-		if (flag)
+		if (GameState.Instance.PlayerState.IsUnlocked(Feature.MaterialShops))
 		{
 			MenuManager.Instance.ShowMenu(WarehouseContractsMenu.Create(this), MenuManager.MenuDisplayMode.Single);
 		}
@@ -149,21 +143,18 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 	{
 		// The list is fetched once, on the first call with a saved object id; later calls reuse it
 		// and follow its change event.
-		bool flag = this.Contracts == null && this.state.ObjectId > 0L;
-		if (flag)
+		if (this.Contracts == null && this.state.ObjectId > 0L)
 		{
 			// While visiting, the contracts come from the visited city's state.
 			this.Contracts = (GameController.Instance.VisitManager.IsVisiting ? GameController.Instance.VisitManager.VisitGameState.CityState.GetMaterialShopContracts(this.state.ObjectId, 2) : GameState.Instance.CityState.GetMaterialShopContracts(this.state.ObjectId, 2));
 			this.Contracts.ContractListChanged += this.RefreshContractList;
 		}
-		bool flag2 = this.Contracts == null;
-		if (!flag2)
+		if (this.Contracts != null)
 		{
 			bool isBusy = this.Contracts.IsBusy;
 			if (isBusy)
 			{
-				bool flag3 = this.Audio != null;
-				if (flag3)
+				if (this.Audio != null)
 				{
 					this.Audio.enabled = true;
 					ContractState contractState = null;
@@ -172,19 +163,16 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 					for (int i = 0; i < this.Contracts.Capacity; i++)
 					{
 						ContractState contractState2 = this.Contracts.ContractAt(i);
-						bool flag4 = contractState == null || (contractState2 != null && contractState2.EndTime > contractState.EndTime);
-						if (flag4)
+						if (contractState == null || (contractState2 != null && contractState2.EndTime > contractState.EndTime))
 						{
 							contractState = contractState2;
 						}
 					}
-					bool flag5 = contractState != null;
-					if (flag5)
+					if (contractState != null)
 					{
 						// A clip with the same name is left playing so it doesn't restart on every
 						// refresh.
-						bool flag6 = this.Audio.Source.clip == null || this.Audio.Source.clip.name != contractState.Profile.SoundFile;
-						if (flag6)
+						if (this.Audio.Source.clip == null || this.Audio.Source.clip.name != contractState.Profile.SoundFile)
 						{
 							this.Audio.PlayContract(contractState.Profile.SoundFile, true);
 						}
@@ -194,14 +182,12 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 			}
 			else
 			{
-				bool flag7 = this.Audio != null && this.Audio.Source.clip != null;
-				if (flag7)
+				if (this.Audio != null && this.Audio.Source.clip != null)
 				{
 					this.Audio.StopPlaying();
 					this.Audio.enabled = false;
 				}
-				bool flag8 = !this.Contracts.IsBusy;
-				if (flag8)
+				if (!this.Contracts.IsBusy)
 				{
 					this.MeshInfo.SetContractAnimationIndex(0);
 				}
@@ -219,8 +205,7 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 	private void PlayContractFinishedSoundIfAppropriate(EventData data)
 	{
 		// The sound is skipped when visiting, so only the owner hears finished contracts.
-		bool flag = data.Get<long>("objectId", 0L) == this.State.ObjectId;
-		if (flag)
+		if (data.Get<long>("objectId", 0L) == this.State.ObjectId)
 		{
 			bool isVisiting = GameController.Instance.VisitManager.IsVisiting;
 			if (!isVisiting)
@@ -233,8 +218,7 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 	public void RefreshBillboard()
 	{
 		GameState instance = GameState.Instance;
-		bool flag = instance != null && instance.PlayerState.IsUnlocked(Feature.MaterialShops);
-		if (flag)
+		if (instance != null && instance.PlayerState.IsUnlocked(Feature.MaterialShops))
 		{
 			RewardBillboard billboard = this.GetBillboard<RewardBillboard>();
 			ContractList contracts = this.Contracts;
@@ -243,8 +227,7 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 			for (int i = 0; i < contracts.Capacity; i++)
 			{
 				ContractState contractState = contracts.ContractAt(i);
-				bool flag2 = contractState != null && contractState.IsEnded;
-				if (flag2)
+				if (contractState != null && contractState.IsEnded)
 				{
 					// Rewards are regenerated from player level, tourist unlock and the contract's
 					// buffs, so the billboard shows the current values.
@@ -252,11 +235,9 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 					resourceDictionary.Add(resources);
 				}
 			}
-			bool flag3 = resourceDictionary.IsEmpty();
-			if (flag3)
+			if (resourceDictionary.IsEmpty())
 			{
-				bool flag4 = billboard != null;
-				if (flag4)
+				if (billboard != null)
 				{
 					billboard.Close();
 				}
@@ -266,8 +247,7 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 				// Leftovers are added only when some slot has ended, so leftovers alone never open
 				// the reward billboard.
 				resourceDictionary.Add(contracts.Leftovers);
-				bool flag5 = billboard != null;
-				if (flag5)
+				if (billboard != null)
 				{
 					billboard.RefreshWithResourceDictionary(resourceDictionary);
 				}
@@ -279,15 +259,13 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 			}
 			// The idle billboard shows only while no contract runs.
 			IdleBillboard billboard2 = this.GetBillboard<IdleBillboard>();
-			bool flag6 = billboard2 != null && this.IsBusy;
-			if (flag6)
+			if (billboard2 != null && this.IsBusy)
 			{
 				billboard2.Close();
 			}
 			else
 			{
-				bool flag7 = billboard2 == null && !this.IsBusy;
-				if (flag7)
+				if (billboard2 == null && !this.IsBusy)
 				{
 					MenuManager.Instance.BillboardManager.AddBillboardMenu(IdleBillboard.Create(this), 0f);
 				}
@@ -301,15 +279,13 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 		// Positions are read before collecting, because collecting may refresh or close the
 		// billboard.
 		Dictionary<GameResource, Vector2> viewportPositions = billboard.ResourceLayout.GetViewportPositions();
-		bool flag = this.Contracts != null;
-		if (flag)
+		if (this.Contracts != null)
 		{
 			ResourceDictionary totalReward = ResourceDictionary.Create(0, 0, 0, 0, 0, 0, null, null);
 			for (int i = 0; i < this.Contracts.Capacity; i++)
 			{
 				ContractState contractState = this.Contracts.ContractAt(i);
-				bool flag2 = contractState != null && contractState.IsEnded;
-				if (flag2)
+				if (contractState != null && contractState.IsEnded)
 				{
 					// Collection stops at the first slot that fails, so no further slot is tried
 					// after a tourist or storage failure.
@@ -328,8 +304,7 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 			{
 				totalReward.Add(reward);
 			}, new Action(this.OnCollectTouristFailure), new Action(this.OnCollectStorageFailure));
-			bool flag4 = !totalReward.IsEmpty();
-			if (flag4)
+			if (!totalReward.IsEmpty())
 			{
 				AnimationData.Create(totalReward, viewportPositions).Play();
 			}
@@ -340,8 +315,7 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 	{
 		HudMainMenu hudMainMenu = MenuManager.Instance.HudMenu as HudMainMenu;
 		RewardBillboard billboard = this.GetBillboard<RewardBillboard>();
-		bool flag = hudMainMenu != null && billboard != null;
-		if (flag)
+		if (hudMainMenu != null && billboard != null)
 		{
 			// The warning is anchored one billboard height above the billboard.
 			hudMainMenu.AnimateInsufficientTouristLimit(billboard.transform, Vector3.up * billboard.RectTransform.rect.height);
@@ -352,8 +326,7 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 	{
 		HudMainMenu hudMainMenu = MenuManager.Instance.HudMenu as HudMainMenu;
 		RewardBillboard billboard = this.GetBillboard<RewardBillboard>();
-		bool flag = hudMainMenu != null && billboard != null;
-		if (flag)
+		if (hudMainMenu != null && billboard != null)
 		{
 			hudMainMenu.AnimateInsufficientStorage(billboard.transform, Vector3.up * billboard.RectTransform.rect.height);
 		}
@@ -367,8 +340,7 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 
 	private void FeatureLockChanged(EventData eventData)
 	{
-		bool flag = eventData.Get<Feature>("feature") == Feature.MaterialShops;
-		if (flag)
+		if (eventData.Get<Feature>("feature") == Feature.MaterialShops)
 		{
 			this.RefreshState();
 		}
@@ -377,8 +349,7 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 	public override void OnDestroy()
 	{
 		base.OnDestroy();
-		bool flag = this.Contracts != null;
-		if (flag)
+		if (this.Contracts != null)
 		{
 			// The list outlives this controller, so the handler must be removed or it would call a
 			// destroyed object.
