@@ -289,11 +289,11 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 				{
 					// Collection stops at the first slot that fails, so no further slot is tried
 					// after a tourist or storage failure.
-					bool flag3 = !StateManager.Instance.CollectContractSlot(this.State, i, delegate(ResourceDictionary reward)
+					bool collectFailed = !StateManager.Instance.CollectContractSlot(this.State, i, delegate(ResourceDictionary reward)
 					{
 						totalReward.Add(reward);
 					}, new Action(this.OnCollectTouristFailure), new Action(this.OnCollectStorageFailure));
-					if (flag3)
+					if (collectFailed)
 					{
 						break;
 					}
