@@ -30,18 +30,15 @@ public class ResidentialBuildingController : BuildingController
 	{
 		this.RefreshBillboard();
 		// When offline, a message is shown and no menu opens.
-		bool flag = this.DisplayMessageIfDisconnected(true);
-		if (!flag)
+		if (!this.DisplayMessageIfDisconnected(true))
 		{
-			bool flag2 = this.GetBillboard<BuildableBillboard>() != null;
-			if (flag2)
+			if (this.GetBillboard<BuildableBillboard>() != null)
 			{
 				MenuManager.Instance.ShowMenu(ResidentialBuildMenu.Create(this), MenuManager.MenuDisplayMode.Single);
 			}
 			else
 			{
-				bool flag3 = this.GetBillboard<UpgradeableBillboard>() != null;
-				if (flag3)
+				if (this.GetBillboard<UpgradeableBillboard>() != null)
 				{
 					MenuManager.Instance.ShowMenu(ResidentialUpgradeMenu.Create(this), MenuManager.MenuDisplayMode.Single);
 				}
@@ -70,16 +67,13 @@ public class ResidentialBuildingController : BuildingController
 	{
 		MoodletRewardBillboard billboard = this.GetBillboard<MoodletRewardBillboard>();
 		MoodletBillboard billboard2 = this.GetBillboard<MoodletBillboard>();
-		bool flag = this.State.Moodlet == null;
-		if (flag)
+		if (this.State.Moodlet == null)
 		{
-			bool flag2 = billboard2 != null;
-			if (flag2)
+			if (billboard2 != null)
 			{
 				billboard2.Close();
 			}
-			bool flag3 = billboard != null;
-			if (flag3)
+			if (billboard != null)
 			{
 				billboard.Close();
 			}
@@ -89,26 +83,22 @@ public class ResidentialBuildingController : BuildingController
 			bool isSatisfied = this.State.Moodlet.IsSatisfied;
 			if (isSatisfied)
 			{
-				bool flag4 = billboard == null;
-				if (flag4)
+				if (billboard == null)
 				{
 					MenuManager.Instance.BillboardManager.AddBillboardMenu(MoodletRewardBillboard.Create(this), 0f);
 				}
-				bool flag5 = billboard2 != null;
-				if (flag5)
+				if (billboard2 != null)
 				{
 					billboard2.Close();
 				}
 			}
 			else
 			{
-				bool flag6 = billboard != null;
-				if (flag6)
+				if (billboard != null)
 				{
 					billboard.Close();
 				}
-				bool flag7 = billboard2 == null;
-				if (flag7)
+				if (billboard2 == null)
 				{
 					// When the moodlet was just added, it is created with false; otherwise with
 					// true.
@@ -131,8 +121,7 @@ public class ResidentialBuildingController : BuildingController
 		// shown.
 		int num2 = Parameters.Instance.CalculatePopulationForZoning(currentUpgrade.Residents, this.State.ZoningEffect) - Parameters.Instance.CalculatePopulationForZoning(num, this.State.ZoningEffect);
 		// An unpowered house adds no residents, so none are animated.
-		bool flag = num2 > 0 && this.State.IsPowered;
-		if (flag)
+		if (num2 > 0 && this.State.IsPowered)
 		{
 			Dictionary<GameResource, int> residentMap = new Dictionary<GameResource, int>
 			{
@@ -149,8 +138,7 @@ public class ResidentialBuildingController : BuildingController
 	{
 		base.InitStateStarted();
 		this.RefreshBillboard();
-		bool flag = this.constructionAnimation != null;
-		if (flag)
+		if (this.constructionAnimation != null)
 		{
 			this.constructionAnimation.ResumeAnimations();
 		}
@@ -159,11 +147,9 @@ public class ResidentialBuildingController : BuildingController
 	protected override void InitStateEnded()
 	{
 		// An unpaid house keeps a paused progress animation and a buildable billboard until paid.
-		bool flag = !this.IsReadyForCollection;
-		if (flag)
+		if (!this.IsReadyForCollection)
 		{
-			bool flag2 = this.constructionAnimation == null;
-			if (flag2)
+			if (this.constructionAnimation == null)
 			{
 				this.ShowUpgradingAnimation(this.State.Construction.ProgressAnimation);
 				this.constructionAnimation.PauseAnimations();
@@ -182,8 +168,7 @@ public class ResidentialBuildingController : BuildingController
 		}
 		else
 		{
-			bool flag = this.constructionAnimation != null;
-			if (flag)
+			if (this.constructionAnimation != null)
 			{
 				this.constructionAnimation.PauseAnimations();
 			}
@@ -201,8 +186,7 @@ public class ResidentialBuildingController : BuildingController
 		else
 		{
 			// The tap on an unpaid house opens the build menu so the player can pay.
-			bool flag = this.DisplayMessageIfDisconnected(true);
-			if (!flag)
+			if (!this.DisplayMessageIfDisconnected(true))
 			{
 				MenuManager.Instance.ShowMenu(ResidentialBuildMenu.Create(this), MenuManager.MenuDisplayMode.Single);
 			}
@@ -224,12 +208,10 @@ public class ResidentialBuildingController : BuildingController
 		bool isPowered = this.State.IsPowered;
 		if (isPowered)
 		{
-			bool flag = this.State.Construction != null && this.State.Construction.Phase == ConstructionState.ConstructionPhase.Ended && !this.IsReadyForCollection;
-			if (flag)
+			if (this.State.Construction != null && this.State.Construction.Phase == ConstructionState.ConstructionPhase.Ended && !this.IsReadyForCollection)
 			{
 				BuildableBillboard billboard = this.GetBillboard<BuildableBillboard>();
-				bool flag2 = billboard == null;
-				if (flag2)
+				if (billboard == null)
 				{
 					MenuManager.Instance.BillboardManager.AddBillboardMenu(BuildableBillboard.Create(this), 0f);
 				}
@@ -238,8 +220,7 @@ public class ResidentialBuildingController : BuildingController
 		else
 		{
 			BuildableBillboard billboard2 = this.GetBillboard<BuildableBillboard>();
-			bool flag3 = billboard2 != null;
-			if (flag3)
+			if (billboard2 != null)
 			{
 				billboard2.Close();
 			}
@@ -287,8 +268,7 @@ public class ResidentialBuildingController : BuildingController
 	public virtual void AddZoningBar(int _defaultBarState = 0)
 	{
 		// The bar is made once; later calls only show it again, keeping the first default state.
-		bool flag = this.zoningBar == null && this.ZoningBarPrefab != null;
-		if (flag)
+		if (this.zoningBar == null && this.ZoningBarPrefab != null)
 		{
 			this.defaultBarState = _defaultBarState;
 			this.zoningBar = global::UnityEngine.Object.Instantiate<ObjectMap>(this.ZoningBarPrefab);
@@ -305,8 +285,7 @@ public class ResidentialBuildingController : BuildingController
 
 	public virtual void ResetZoningBar()
 	{
-		bool flag = this.zoningBar != null;
-		if (flag)
+		if (this.zoningBar != null)
 		{
 			this.SetZoningBarLevel(0);
 		}
@@ -314,8 +293,7 @@ public class ResidentialBuildingController : BuildingController
 
 	public virtual void DestroyZoningBar()
 	{
-		bool flag = this.zoningBar != null;
-		if (flag)
+		if (this.zoningBar != null)
 		{
 			global::UnityEngine.Object.Destroy(this.zoningBar.gameObject);
 			this.zoningBar = null;
@@ -330,13 +308,11 @@ public class ResidentialBuildingController : BuildingController
 		// Maps the percentage onto a height of 0.2 to 5; 20 gives 1, 50 gives 2.5, and 100 or more
 		// gives 5. Any non-zero total gets at least 0.2 so the bar stays visible.
 		float num2 = (num == 0) ? 0f : Mathf.Clamp((float)num / 100f * 5f, 0.2f, 5f);
-		bool flag = this.zoningBar != null;
-		if (flag)
+		if (this.zoningBar != null)
 		{
 			this.zoningBar.transform.DOScaleY(num2, 0.3f);
 			Color color;
-			bool flag2 = num2 == 0f;
-			if (flag2)
+			if (num2 == 0f)
 			{
 				color = this.zeroColor;
 			}
@@ -344,15 +320,13 @@ public class ResidentialBuildingController : BuildingController
 			{
 				// Heights up to 1 (up to 20%) get level one, up to 3 (up to 60%) level two, and
 				// above that level three.
-				bool flag3 = num2 <= 1f;
-				if (flag3)
+				if (num2 <= 1f)
 				{
 					color = this.levelOneColor;
 				}
 				else
 				{
-					bool flag4 = num2 <= 3f;
-					if (flag4)
+					if (num2 <= 3f)
 					{
 						color = this.levelTwoColor;
 					}
