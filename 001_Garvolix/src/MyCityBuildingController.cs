@@ -14,13 +14,11 @@ public class MyCityBuildingController : StaticCityBuildingController
 		// The billboard is refreshed again after the intro, as it may have been set up too early.
 		EventManager.Instance.Subscribe(EventSubscription.Create(GameEvent.IntroAnimationFinished, new Action<EventData>(this.OnIntroAnimationFinished), null), false);
 		// Each event is subscribed only while it can still change the billboard.
-		bool flag = !FacebookManager.IsLoggedIn;
-		if (flag)
+		if (!FacebookManager.IsLoggedIn)
 		{
 			EventManager.Instance.Subscribe(EventSubscription.Create(GameEvent.FacebookConnected, new Action<EventData>(this.OnFacebookConnected), null), false);
 		}
-		bool flag2 = !gameState.PlayerState.CollectedFacebookConnectReward;
-		if (flag2)
+		if (!gameState.PlayerState.CollectedFacebookConnectReward)
 		{
 			EventManager.Instance.Subscribe(EventSubscription.Create(GameEvent.FacebookConnectRewardCollected, new Action<EventData>(this.OnFacebookRewardCollected), null), false);
 		}
@@ -28,8 +26,7 @@ public class MyCityBuildingController : StaticCityBuildingController
 
 	protected override void HandleTap()
 	{
-		bool flag = GameState.Instance.PlayerState.IsUnlocked(Feature.Social);
-		if (flag)
+		if (GameState.Instance.PlayerState.IsUnlocked(Feature.Social))
 		{
 			base.HandleTap();
 		}
@@ -81,8 +78,7 @@ public class MyCityBuildingController : StaticCityBuildingController
 	private void OnFacebookConnected(EventData data)
 	{
 		SocialMenu socialMenu = MenuManager.Instance.TopMenu as SocialMenu;
-		bool flag = socialMenu == null;
-		if (flag)
+		if (socialMenu == null)
 		{
 			// Queued so it doesn't replace a menu already on screen.
 			MenuManager.Instance.ShowMenu(SocialMenu.CreateForFriends(), MenuManager.MenuDisplayMode.Queued);
