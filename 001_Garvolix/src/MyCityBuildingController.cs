@@ -51,20 +51,20 @@ public class MyCityBuildingController : StaticCityBuildingController
 		SocialBillboard billboard = this.GetBillboard<SocialBillboard>();
 		// Shown only in the player's own city, once Social is unlocked, while the player is either
 		// not connected or connected without having collected the reward.
-		bool flag = !GameController.Instance.VisitManager.IsVisiting && GameState.Instance.PlayerState.IsUnlocked(Feature.Social) && (!FacebookManager.IsLoggedIn || (FacebookManager.IsLoggedIn && !GameState.Instance.PlayerState.CollectedFacebookConnectReward));
-		bool flag2 = billboard != null;
-		if (flag)
+		bool showBillboard = !GameController.Instance.VisitManager.IsVisiting && GameState.Instance.PlayerState.IsUnlocked(Feature.Social) && (!FacebookManager.IsLoggedIn || (FacebookManager.IsLoggedIn && !GameState.Instance.PlayerState.CollectedFacebookConnectReward));
+		bool hasBillboard = billboard != null;
+		if (showBillboard)
 		{
-			if (!flag2)
+			if (!hasBillboard)
 			{
 				MenuManager.Instance.BillboardManager.AddBillboardMenu(SocialBillboard.Create(this), 0f);
 			}
-			else if (flag2)
+			else if (hasBillboard)
 			{
 				billboard.Refresh();
 			}
 		}
-		if (!flag && flag2)
+		if (!showBillboard && hasBillboard)
 		{
 			billboard.Close();
 		}
