@@ -33,9 +33,9 @@ public class ConstructionMenuContent : BaseUIElement
 	/// </summary>
 	private Vector2 GetCellScale(float minScale, float maxScale, float minPosX, float maxPosX, float currentPosX)
 	{
-		float num = (currentPosX - minPosX) / (maxPosX - minPosX);
-		float num2 = minScale + (maxScale - minScale) * Mathf.Sin((float)Math.PI * num);
-		return new Vector2(num2, num2);
+		float t = (currentPosX - minPosX) / (maxPosX - minPosX);
+		float scale = minScale + (maxScale - minScale) * Mathf.Sin((float)Math.PI * t);
+		return new Vector2(scale, scale);
 	}
 
 	public void SetActive(bool active)

@@ -80,7 +80,7 @@ public class ConstructionMenuSidePicker : BaseUIElement
 		List<BuildingProfile> list = hudMainMenu.ConstructionPanel.GetBuildings()[currentCategory];
 		foreach (ConstructionMenuSubcategoryCell cell in cells)
 		{
-			int num = 0;
+			int badgeCount = 0;
 			switch (cell.Subcategory)
 			{
 			case ConstructionMenuSubcategory.House:
@@ -106,32 +106,32 @@ public class ConstructionMenuSidePicker : BaseUIElement
 					{
 						if (cityManager.IsCapacityIncreaseUnseen(item.ProfileId) || cityManager.IsUnlockedAndUnanimated(item.ProfileId))
 						{
-							num++;
+							badgeCount++;
 						}
 					}
 					else if (!item.IsHiddenInMenu && item.Requirement.IsFulfilled())
 					{
-						int num2 = gameState.LevelState.AmountOfLevelAndStoredObjectsWithProfileId(item.ProfileId);
-						if (num2 == 0 || item.GetMaximumAmount(gameState.PlayerState.Level) > num2)
+						int ownedAmount = gameState.LevelState.AmountOfLevelAndStoredObjectsWithProfileId(item.ProfileId);
+						if (ownedAmount == 0 || item.GetMaximumAmount(gameState.PlayerState.Level) > ownedAmount)
 						{
-							num++;
+							badgeCount++;
 						}
 					}
 				}
-				cell.Setup(num);
+				cell.Setup(badgeCount);
 				break;
 			case ConstructionMenuSubcategory.Special:
 			case ConstructionMenuSubcategory.Parks:
 			case ConstructionMenuSubcategory.Landmarks:
 				// These subcategories count only unseen unlocks and capacity increases.
-				foreach (BuildingProfile item2 in list)
+				foreach (BuildingProfile item in list)
 				{
-					if (ConstructionMenuCategoryUtil.GetMenuSubcategory(item2) == cell.Subcategory && (cityManager.IsCapacityIncreaseUnseen(item2.ProfileId) || cityManager.IsUnlockedAndUnanimated(item2.ProfileId)))
+					if (ConstructionMenuCategoryUtil.GetMenuSubcategory(item) == cell.Subcategory && (cityManager.IsCapacityIncreaseUnseen(item.ProfileId) || cityManager.IsUnlockedAndUnanimated(item.ProfileId)))
 					{
-						num++;
+						badgeCount++;
 					}
 				}
-				cell.Setup(num);
+				cell.Setup(badgeCount);
 				break;
 			// Road and None tabs never get a badge update.
 			case ConstructionMenuSubcategory.Road:

@@ -136,51 +136,51 @@ public class ConstructionPanel : BaseUIElement
 		ConstructionPanelButton[] array = buttons;
 		foreach (ConstructionPanelButton constructionPanelButton in array)
 		{
-			int num = 0;
+			int badgeCount = 0;
 			switch (constructionPanelButton.Type)
 			{
 			case ConstructionMenuCategory.Residential:
 				// Free plots again. The button bounces only from level 2 to 9 inclusive, and only
 				// while a plot is free.
-				num = Parameters.Instance.GetMaximumPlotsForLevel(gameState.PlayerState.Level) - gameState.LevelState.GetAmountOfPlots();
-				constructionPanelButton.Setup(num);
-				constructionPanelButton.Animator.SetBool("ShouldBounce", gameState.PlayerState.Level >= 2 && gameState.PlayerState.Level <= 9 && num > 0);
+				badgeCount = Parameters.Instance.GetMaximumPlotsForLevel(gameState.PlayerState.Level) - gameState.LevelState.GetAmountOfPlots();
+				constructionPanelButton.Setup(badgeCount);
+				constructionPanelButton.Animator.SetBool("ShouldBounce", gameState.PlayerState.Level >= 2 && gameState.PlayerState.Level <= 9 && badgeCount > 0);
 				break;
 			case ConstructionMenuCategory.Decorations:
 				foreach (BuildingProfile item in buildings[constructionPanelButton.Type])
 				{
 					if (cityManager.IsCapacityIncreaseUnseen(item.ProfileId) || cityManager.IsUnlockedAndUnanimated(item.ProfileId))
 					{
-						num++;
+						badgeCount++;
 					}
 				}
-				constructionPanelButton.Setup(num);
+				constructionPanelButton.Setup(badgeCount);
 				break;
 			case ConstructionMenuCategory.City:
 			case ConstructionMenuCategory.Production:
-				foreach (BuildingProfile item2 in buildings[constructionPanelButton.Type])
+				foreach (BuildingProfile item in buildings[constructionPanelButton.Type])
 				{
 					// Uses the same counting rule as the side picker's cash-based subcategories,
 					// applied to the whole category.
-					if (!item2.CostsCash(gameState.LevelState))
+					if (!item.CostsCash(gameState.LevelState))
 					{
-						if (cityManager.IsCapacityIncreaseUnseen(item2.ProfileId) || cityManager.IsUnlockedAndUnanimated(item2.ProfileId))
+						if (cityManager.IsCapacityIncreaseUnseen(item.ProfileId) || cityManager.IsUnlockedAndUnanimated(item.ProfileId))
 						{
-							num++;
+							badgeCount++;
 						}
 						continue;
 					}
-					if (item2.IsHiddenInMenu || !item2.Requirement.IsFulfilled())
+					if (item.IsHiddenInMenu || !item.Requirement.IsFulfilled())
 					{
 						continue;
 					}
-					int num2 = gameState.LevelState.AmountOfLevelAndStoredObjectsWithProfileId(item2.ProfileId);
-					if (num2 == 0 || item2.GetMaximumAmount(gameState.PlayerState.Level) > num2)
+					int ownedAmount = gameState.LevelState.AmountOfLevelAndStoredObjectsWithProfileId(item.ProfileId);
+					if (ownedAmount == 0 || item.GetMaximumAmount(gameState.PlayerState.Level) > ownedAmount)
 					{
-						num++;
+						badgeCount++;
 					}
 				}
-				constructionPanelButton.Setup(num);
+				constructionPanelButton.Setup(badgeCount);
 				break;
 			case ConstructionMenuCategory.Road:
 			case ConstructionMenuCategory.None:
