@@ -92,23 +92,23 @@ public class BusinessUpgradePopup : BaseMenu
 	/// </summary>
 	public static BusinessUpgradePopup Create(int currentLevel, UpgradeProfile upgrade, BuildingProfile current, Action onSuccess)
 	{
-		int num = currentLevel + 1;
+		int upgradeLevel = currentLevel + 1;
 		BusinessUpgradePopup businessUpgradePopup = Load<BusinessUpgradePopup>();
 		businessUpgradePopup.Reset();
 		businessUpgradePopup.OnSuccess = onSuccess;
-		if (num == 2)
+		if (upgradeLevel == 2)
 		{
-			businessUpgradePopup.SetupForSmallBusiness(num, upgrade, current, onSuccess);
+			businessUpgradePopup.SetupForSmallBusiness(upgradeLevel, upgrade, current, onSuccess);
 		}
-		else if (num == 5)
+		else if (upgradeLevel == 5)
 		{
-			businessUpgradePopup.SetupForManagerBuff(num, upgrade, current, onSuccess);
+			businessUpgradePopup.SetupForManagerBuff(upgradeLevel, upgrade, current, onSuccess);
 		}
 		else
 		{
-			businessUpgradePopup.SetupForBusinessBuff(num, upgrade, current, onSuccess);
+			businessUpgradePopup.SetupForBusinessBuff(upgradeLevel, upgrade, current, onSuccess);
 		}
-		businessUpgradePopup.SetupFooter(num, upgrade, current, onSuccess);
+		businessUpgradePopup.SetupFooter(upgradeLevel, upgrade, current, onSuccess);
 		return businessUpgradePopup;
 	}
 
@@ -123,12 +123,12 @@ public class BusinessUpgradePopup : BaseMenu
 		{
 			smallShopModeNode.SetActive(true);
 			Sprite icon = IconUtility.Building(buildingProfile.ProfileId);
-			string text = NanoText.ToThousandsString(buildingProfile.PeriodicReward.Cash);
-			string text2 = NanoTime.TimeToShortenedVerboseString(buildingProfile.PeriodicPeriod, false, false);
+			string cashText = NanoText.ToThousandsString(buildingProfile.PeriodicReward.Cash);
+			string periodText = NanoTime.TimeToShortenedVerboseString(buildingProfile.PeriodicPeriod, false, false);
 			// For example, a cash reward of 1500 every hour would read like "+1.5K every 1h",
 			// depending on the formatting helpers.
-			string text3 = string.Format("+{0} every {1}", text, text2);
-			smallShopPeriodicRewardText.text = text3;
+			string rewardText = string.Format("+{0} every {1}", cashText, periodText);
+			smallShopPeriodicRewardText.text = rewardText;
 			smallShopIcon.sprite = icon;
 		}
 	}
