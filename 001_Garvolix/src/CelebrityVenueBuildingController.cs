@@ -55,18 +55,18 @@ public class CelebrityVenueBuildingController : CityBuildingController
 
     public int GetPeriodicTourists()
     {
-        int num = 0;
+        int tourists = 0;
         // At the final upgrade the reward scales with completed airport orders; below it, with the
         // venue level.
         if (State.GetCurrentUpgradeLevel().Type == LevelObjectProfile.LevelObjectUpgrade.UpgradeType.Final)
         {
-            num += Parameters.Instance.GetTouristRewardForCompletedStages(airport.TotalOrdersCompleted);
+            tourists += Parameters.Instance.GetTouristRewardForCompletedStages(airport.TotalOrdersCompleted);
         }
         else
         {
-            num += Parameters.Instance.GetTouristRewardForVenueLevel(State.Level);
+            tourists += Parameters.Instance.GetTouristRewardForVenueLevel(State.Level);
         }
-        return num;
+        return tourists;
     }
 
     public ResourceDictionary GetPeriodicReward()
