@@ -59,17 +59,17 @@ public sealed class BuildingUpgradedCondition : BooleanCondition
             // With level 0 or less, any stored or placed instance counts, whatever its level.
             if (this.buildingLevel > 0)
             {
-                int num = 0;
+                int matchingCount = 0;
                 // Stored objects count as well as placed ones, so a building moved to storage
                 // keeps its progress.
                 foreach (BuildingState current in gameState.LevelState.GetAllLevelAndStoredObjectsWithType<BuildingState>())
                 {
                     if (current.ProfileId == this.buildingId && current.Level >= this.buildingLevel)
                     {
-                        num++;
+                        matchingCount++;
                     }
                 }
-                return num;
+                return matchingCount;
             }
             return gameState.LevelState.AmountOfLevelAndStoredObjectsWithProfileId(this.buildingId);
         }
