@@ -110,8 +110,8 @@ public static class ConstructionMenuUtils
 				{
 					// An unparseable condition parameter counts as 0. It is compared only when
 					// both conditions are of the same type, other than BuildingUpgradedCondition.
-					int @int = Utility.ParseInt(first.Condition.Parameter, 0);
-					int int2 = Utility.ParseInt(second.Condition.Parameter, 0);
+					int firstParameter = Utility.ParseInt(first.Condition.Parameter, 0);
+					int secondParameter = Utility.ParseInt(second.Condition.Parameter, 0);
 					if (first.Cost.Gold == 0 && second.Cost.Gold > 0)
 					{
 						return -1;
@@ -130,11 +130,11 @@ public static class ConstructionMenuUtils
 					}
 					if (first.Condition.GetType() != second.Condition.GetType())
 					{
-						int value;
-						int value2;
-						if (ConditionValues.TryGetValue(first.Condition.GetType(), out value) && ConditionValues.TryGetValue(second.Condition.GetType(), out value2))
+						int firstValue;
+						int secondValue;
+						if (ConditionValues.TryGetValue(first.Condition.GetType(), out firstValue) && ConditionValues.TryGetValue(second.Condition.GetType(), out secondValue))
 						{
-							return value.CompareTo(value2);
+							return firstValue.CompareTo(secondValue);
 						}
 					}
 					else if (first.Condition is BuildingUpgradedCondition)
@@ -144,9 +144,9 @@ public static class ConstructionMenuUtils
 							return first.ConditionBuildingRequirementLevel.CompareTo(second.ConditionBuildingRequirementLevel);
 						}
 					}
-					else if (@int != int2)
+					else if (firstParameter != secondParameter)
 					{
-						return @int.CompareTo(int2);
+						return firstParameter.CompareTo(secondParameter);
 					}
 				}
 				else if (first.UnlockLevel > 0 && second.UnlockLevel > 0)
