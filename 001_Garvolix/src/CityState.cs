@@ -670,12 +670,12 @@ public class CityState : IMultiSerializable
                 ContractList list = null;
                 decoder.GetKey(i, out key);
                 decoder.GetNullable(i, ref list);
-                int id2 = Utility.ParseInt(key, -1);
+                int objectId = Utility.ParseInt(key, -1);
                 // Keys that cannot be parsed or are not positive are skipped. Add throws on a
                 // duplicate id, so decode is expected to run on an empty contracts map.
-                if (id2 > 0 && list != null)
+                if (objectId > 0 && list != null)
                 {
-                    contracts.Add(id2, list);
+                    contracts.Add(objectId, list);
                 }
             }
         }

@@ -203,13 +203,13 @@ public class LevelState : IMultiSerializable
             for (int i = 0; i < levelObjectsDecoder.Count; i++)
             {
                 string objectId;
-                long key2;
+                long parsedId;
                 // Keys that do not parse as a long are skipped instead of failing the load.
-                if (levelObjectsDecoder.GetKey(i, out objectId) && long.TryParse(objectId, out key2))
+                if (levelObjectsDecoder.GetKey(i, out objectId) && long.TryParse(objectId, out parsedId))
                 {
                     LevelObjectState levelObject = null;
                     levelObjectsDecoder.Get<LevelObjectState>(objectId, ref levelObject);
-                    levelObjects.Add(key2, levelObject);
+                    levelObjects.Add(parsedId, levelObject);
                 }
             }
         }
@@ -220,19 +220,19 @@ public class LevelState : IMultiSerializable
                 IDecoder decoder;
                 if (levelObjectsDecoder.Get(i, out decoder))
                 {
-                    IDecoder decoder2;
-                    bool flag = decoder.Get("objects", out decoder2);
+                    IDecoder objectsDecoder;
+                    bool hasObjects = decoder.Get("objects", out objectsDecoder);
                     // A group without an "objects" child is read as a flat map of id to object.
-                    IDecoder dec = flag ? decoder2 : decoder;
+                    IDecoder dec = hasObjects ? objectsDecoder : decoder;
                     for (int j = 0; j < dec.Count; j++)
                     {
                         string objectId;
-                        long key2;
-                        if (dec.GetKey(j, out objectId) && long.TryParse(objectId, out key2))
+                        long parsedId;
+                        if (dec.GetKey(j, out objectId) && long.TryParse(objectId, out parsedId))
                         {
                             LevelObjectState levelObject = null;
                             dec.Get<LevelObjectState>(objectId, ref levelObject);
-                            levelObjects.Add(key2, levelObject);
+                            levelObjects.Add(parsedId, levelObject);
                         }
                     }
                 }

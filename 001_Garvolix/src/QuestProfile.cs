@@ -38,17 +38,17 @@ public class QuestProfile : Profile
         success &= coder.Get("category", out val, string.Empty);
         Category = val;
 
-        int val2;
+        int intValue;
         IDecoder timedDecoder;
         // A quest is timed only when a timed block is present; its duration and extensionCost are
         // then required.
         if (coder.Get("timed", out timedDecoder))
         {
             IsTimed = true;
-            success &= timedDecoder.Get("duration", out val2, 0);
-            TimedDuration = val2;
-            success &= timedDecoder.Get("extensionCost", out val2, 0);
-            TimedExtensionCost = val2;
+            success &= timedDecoder.Get("duration", out intValue, 0);
+            TimedDuration = intValue;
+            success &= timedDecoder.Get("extensionCost", out intValue, 0);
+            TimedExtensionCost = intValue;
         }
         else
         {
@@ -61,15 +61,15 @@ public class QuestProfile : Profile
         Summary = val;
         success &= coder.Get("finishText", out val, string.Empty);
         FinishText = val;
-        success &= coder.Get("assigner", out val2, 0);
-        Assigner = val2;
+        success &= coder.Get("assigner", out intValue, 0);
+        Assigner = intValue;
         // No dialogue falls back to DialogueProfile.EMPTY_DIALOGUE, and no linked building gives
         // -1.
-        coder.Get("dialogue", out val2, DialogueProfile.EMPTY_DIALOGUE);
-        Dialogue = val2;
+        coder.Get("dialogue", out intValue, DialogueProfile.EMPTY_DIALOGUE);
+        Dialogue = intValue;
         
-        coder.Get("linkedBuilding", out val2, -1);
-        LinkedBuilding = val2;
+        coder.Get("linkedBuilding", out intValue, -1);
+        LinkedBuilding = intValue;
 
         List<string> features;
         coder.Get("unlockingFeatures", out features);
