@@ -239,21 +239,21 @@ public class CharacterLayer : BaseUIElement, IPointerDownHandler, IEventSystemHa
 		RunningText text;
 		SpineCharacterSwitcher character;
 		GetElementsForPosition(segment.Position, out textbox, out text, out character);
-		Animator textbox2;
-		RunningText text2;
-		SpineCharacterSwitcher character2;
+		Animator listenerTextbox;
+		RunningText listenerText;
+		SpineCharacterSwitcher listenerCharacter;
 		// The other side is the listener: its textbox goes inactive and its character turns grey,
 		// or it is hidden if no one is there.
-		GetElementsForPosition((segment.Position == DialogueSegment.CharacterPosition.Right) ? DialogueSegment.CharacterPosition.Left : DialogueSegment.CharacterPosition.Right, out textbox2, out text2, out character2);
+		GetElementsForPosition((segment.Position == DialogueSegment.CharacterPosition.Right) ? DialogueSegment.CharacterPosition.Left : DialogueSegment.CharacterPosition.Right, out listenerTextbox, out listenerText, out listenerCharacter);
 		// Animators are only driven after initialization, since setting parameters earlier does
 		// not take effect.
 		if (character.Animator.isInitialized)
 		{
 			character.Animator.SetBool("Active", true);
 		}
-		if (character2.Animator.isInitialized)
+		if (listenerCharacter.Animator.isInitialized)
 		{
-			character2.Animator.SetBool("Active", true);
+			listenerCharacter.Animator.SetBool("Active", true);
 		}
 		textbox.gameObject.SetActive(true);
 		textbox.SetBool("Active", true);
@@ -262,18 +262,18 @@ public class CharacterLayer : BaseUIElement, IPointerDownHandler, IEventSystemHa
 		{
 			character.CurrentCharacter.Graphic.DOColor(Color.white, 0.3f);
 		}
-		if (textbox2.gameObject.activeSelf)
+		if (listenerTextbox.gameObject.activeSelf)
 		{
-			textbox2.SetBool("Active", false);
+			listenerTextbox.SetBool("Active", false);
 		}
-		if (character2.CurrentCharacter == null)
+		if (listenerCharacter.CurrentCharacter == null)
 		{
-			textbox2.gameObject.SetActive(false);
+			listenerTextbox.gameObject.SetActive(false);
 		}
 		else
 		{
-			textbox2.gameObject.SetActive(true);
-			character2.CurrentCharacter.Graphic.DOColor(Color.gray, 0.3f);
+			listenerTextbox.gameObject.SetActive(true);
+			listenerCharacter.CurrentCharacter.Graphic.DOColor(Color.gray, 0.3f);
 		}
 		currentText = text;
 		text.text = segment.ToString();
