@@ -52,15 +52,13 @@ public class PortGenerator : ResourceGenerator
         switch (portOrderType)
         {
             case PortOrderData.Type.Gold:
-                int commodityGold = 0;
+                int goldOrderXp = 0;
                 foreach (KeyValuePair<int, int> collectible in cost.Collectibles)
                 {
                     CollectibleProfile profile = GameProfile.Instance.GetProfile<CollectibleProfile>(collectible.Key);
-                    commodityGold += Parameters.Instance.GetPortOrderXpRewardForCategory(profile.Category) * collectible.Value;
+                    goldOrderXp += Parameters.Instance.GetPortOrderXpRewardForCategory(profile.Category) * collectible.Value;
                 }
-                int portGOrderRewardGoldXp = commodityGold;
-
-                return ResourceDictionary.Create(gold: 1, experience: portGOrderRewardGoldXp);
+                return ResourceDictionary.Create(gold: 1, experience: goldOrderXp);
             case PortOrderData.Type.Token:
                 int xp = 0;
                 foreach (KeyValuePair<int, int> collectible in cost.Collectibles)
@@ -84,9 +82,7 @@ public class PortGenerator : ResourceGenerator
                     collectibleXp += Parameters.Instance.GetPortOrderXpRewardForCategory(profile.Category) * collectible.Value;
                 }
 
-                int portOrderRewardCashTotal = commodityCash;
-
-                return ResourceDictionary.Create(cash: portOrderRewardCashTotal, experience: collectibleXp);
+                return ResourceDictionary.Create(cash: commodityCash, experience: collectibleXp);
         }
     }
 
