@@ -151,8 +151,7 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 		}
 		if (this.Contracts != null)
 		{
-			bool isBusy = this.Contracts.IsBusy;
-			if (isBusy)
+			if (this.Contracts.IsBusy)
 			{
 				if (this.Audio != null)
 				{
