@@ -105,8 +105,8 @@ public class BuildingRelocationMenu : BaseMenu
 	{
 		// The region header shows only when placement is invalid because the building sits outside
 		// its required region and that region is on display.
-		bool flag = !isValid && !editManager.IsCurrentPositionWithinRegionBounds() && editManager.IsTargetRegionDisplayed;
-		regionHeaderAnimator.SetBool("ShowHeader", flag);
+		bool showHeader = !isValid && !editManager.IsCurrentPositionWithinRegionBounds() && editManager.IsTargetRegionDisplayed;
+		regionHeaderAnimator.SetBool("ShowHeader", showHeader);
 	}
 
 	private static void EnterEditMode(LevelObjectController target)

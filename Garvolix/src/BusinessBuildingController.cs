@@ -258,13 +258,13 @@ public class BusinessBuildingController : BuildingController, IEventListener
         RemoteSpeedupBillboard billboard = GetBillboard<RemoteSpeedupBillboard>();
         // The speedup billboard needs a visit, outgoing speedups left for the player, incoming
         // speedups left for the host, and a running contract.
-        bool flag = GameController.Instance.VisitManager.IsVisiting && GameState.Instance.PlayerVisitState.RemainingOutgoingSpeedups > 0 && GameController.Instance.VisitManager.VisitGameState.PlayerVisitState.RemainingIncomingSpeedups > 0 && Contracts != null && Contracts.IsBusy;
+        bool showSpeedup = GameController.Instance.VisitManager.IsVisiting && GameState.Instance.PlayerVisitState.RemainingOutgoingSpeedups > 0 && GameController.Instance.VisitManager.VisitGameState.PlayerVisitState.RemainingIncomingSpeedups > 0 && Contracts != null && Contracts.IsBusy;
         // A billboard that is closing counts as gone so a new one can open at once.
-        if ((billboard == null || billboard.IsClosing) && flag)
+        if ((billboard == null || billboard.IsClosing) && showSpeedup)
         {
             MenuManager.Instance.BillboardManager.AddBillboardMenu(RemoteSpeedupBillboard.Create(this));
         }
-        else if (billboard != null && !flag)
+        else if (billboard != null && !showSpeedup)
         {
             billboard.Close();
         }

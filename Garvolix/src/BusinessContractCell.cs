@@ -49,20 +49,20 @@ public class BusinessContractCell : ContractCell
 	protected override void OnRefresh()
 	{
 		// A slot counts as empty when it has no contract or the reward's first collectible is 0.
-		bool flag = Contract == null || Contract.Reward.GetFirstCollectible() == 0;
-		bool flag2 = dragAndDrop && !flag;
+		bool isEmpty = Contract == null || Contract.Reward.GetFirstCollectible() == 0;
+		bool isDraggable = dragAndDrop && !isEmpty;
 		// Full opacity only when the slot is filled and draggable; otherwise alpha is 0.6.
-		Color color = new Color(1f, 1f, 1f, (!flag2) ? 0.6f : 1f);
+		Color color = new Color(1f, 1f, 1f, (!isDraggable) ? 0.6f : 1f);
 		collectibleImage.color = color;
 		enabledBackground.color = color;
-		emptyImage.gameObject.SetActive(flag);
-		collectibleImage.gameObject.SetActive(!flag);
-		collectibleImage.sprite = (flag ? null : IconUtility.Collectible(Contract.Reward.GetFirstCollectible()));
+		emptyImage.gameObject.SetActive(isEmpty);
+		collectibleImage.gameObject.SetActive(!isEmpty);
+		collectibleImage.sprite = (isEmpty ? null : IconUtility.Collectible(Contract.Reward.GetFirstCollectible()));
 		disabledBackground.gameObject.SetActive(false);
-		enabledBackground.gameObject.SetActive(!flag);
-		lockImage.gameObject.SetActive(!dragAndDrop && !flag);
-		timeObject.gameObject.SetActive(dragAndDrop && !flag);
-		if (dragAndDrop && !flag)
+		enabledBackground.gameObject.SetActive(!isEmpty);
+		lockImage.gameObject.SetActive(!dragAndDrop && !isEmpty);
+		timeObject.gameObject.SetActive(dragAndDrop && !isEmpty);
+		if (dragAndDrop && !isEmpty)
 		{
 			// The shown time is the contract duration after every buff on the building has
 			// adjusted it, then cast to int.

@@ -64,12 +64,12 @@ public static class ConstructionMenuUtils
 			{
 				return first.IsMaxAmountReached.CompareTo(second.IsMaxAmountReached);
 			}
-			bool flag = levelState.ExistsInStorage(first.Profile.ProfileId);
-			bool flag2 = levelState.ExistsInStorage(second.Profile.ProfileId);
+			bool firstInStorage = levelState.ExistsInStorage(first.Profile.ProfileId);
+			bool secondInStorage = levelState.ExistsInStorage(second.Profile.ProfileId);
 			// Items held in storage come first.
-			if (flag != flag2)
+			if (firstInStorage != secondInStorage)
 			{
-				return flag2.CompareTo(flag);
+				return secondInStorage.CompareTo(firstInStorage);
 			}
 			if (first.IsUnlocked != second.IsUnlocked)
 			{
@@ -207,11 +207,11 @@ public static class ConstructionMenuUtils
 			{
 				return first.IsMaxAmountReached.CompareTo(second.IsMaxAmountReached);
 			}
-			bool flag = levelState.ExistsInStorage(first.Profile.ProfileId);
-			bool flag2 = levelState.ExistsInStorage(second.Profile.ProfileId);
-			if (flag != flag2)
+			bool firstInStorage = levelState.ExistsInStorage(first.Profile.ProfileId);
+			bool secondInStorage = levelState.ExistsInStorage(second.Profile.ProfileId);
+			if (firstInStorage != secondInStorage)
 			{
-				return flag2.CompareTo(flag);
+				return secondInStorage.CompareTo(firstInStorage);
 			}
 			if (first.IsUnlocked != second.IsUnlocked)
 			{

@@ -116,18 +116,18 @@ public class ResidentialBuildingController : BuildingController
 		AnimationData.PlayDelayed(() => (this.State != null) ? AnimationData.Create((Vector2)Camera.main.WorldToViewportPoint(LevelController.Instance.Grid.GetCentralPosition(this.State.PositionOnGrid, this.State.SizeOnGrid)), resourceMap, false) : AnimationData.Create(Vector2.one * 0.5f, resourceMap, false), 2f);
 		// Residents of the upgrade before the current one, or 0 on the first upgrade; only the
 		// gain is animated.
-		int num = (this.State.PassedUpgrades.Count > 1) ? GameProfile.Instance.GetProfile<UpgradeProfile>(this.State.PassedUpgrades[this.State.PassedUpgrades.Count - 2]).Residents : 0;
+		int previousResidents = (this.State.PassedUpgrades.Count > 1) ? GameProfile.Instance.GetProfile<UpgradeProfile>(this.State.PassedUpgrades[this.State.PassedUpgrades.Count - 2]).Residents : 0;
 		// Both counts go through zoning. For example, if 10 zoned residents grow to 15, 5 are
 		// shown.
-		int num2 = Parameters.Instance.CalculatePopulationForZoning(currentUpgrade.Residents, this.State.ZoningEffect) - Parameters.Instance.CalculatePopulationForZoning(num, this.State.ZoningEffect);
+		int addedResidents = Parameters.Instance.CalculatePopulationForZoning(currentUpgrade.Residents, this.State.ZoningEffect) - Parameters.Instance.CalculatePopulationForZoning(previousResidents, this.State.ZoningEffect);
 		// An unpowered house adds no residents, so none are animated.
-		if (num2 > 0 && this.State.IsPowered)
+		if (addedResidents > 0 && this.State.IsPowered)
 		{
 			Dictionary<GameResource, int> residentMap = new Dictionary<GameResource, int>
 			{
 				{
 					GameResource.Population,
-					num2
+					addedResidents
 				}
 			};
 			AnimationData.PlayDelayed(() => (this.State != null) ? AnimationData.Create((Vector2)Camera.main.WorldToViewportPoint(LevelController.Instance.Grid.GetCentralPosition(this.State.PositionOnGrid, this.State.SizeOnGrid)), residentMap, false) : AnimationData.Create(Vector2.one * 0.5f, residentMap, false), 10f);
@@ -304,15 +304,15 @@ public class ResidentialBuildingController : BuildingController
 
 	public virtual void SetZoningBarLevel(int zoningBonus)
 	{
-		int num = this.defaultBarState + zoningBonus;
+		int barPercentage = this.defaultBarState + zoningBonus;
 		// Maps the percentage onto a height of 0.2 to 5; 20 gives 1, 50 gives 2.5, and 100 or more
 		// gives 5. Any non-zero total gets at least 0.2 so the bar stays visible.
-		float num2 = (num == 0) ? 0f : Mathf.Clamp((float)num / 100f * 5f, 0.2f, 5f);
+		float barHeight = (barPercentage == 0) ? 0f : Mathf.Clamp((float)barPercentage / 100f * 5f, 0.2f, 5f);
 		if (this.zoningBar != null)
 		{
-			this.zoningBar.transform.DOScaleY(num2, 0.3f);
+			this.zoningBar.transform.DOScaleY(barHeight, 0.3f);
 			Color color;
-			if (num2 == 0f)
+			if (barHeight == 0f)
 			{
 				color = this.zeroColor;
 			}
@@ -320,13 +320,13 @@ public class ResidentialBuildingController : BuildingController
 			{
 				// Heights up to 1 (up to 20%) get level one, up to 3 (up to 60%) level two, and
 				// above that level three.
-				if (num2 <= 1f)
+				if (barHeight <= 1f)
 				{
 					color = this.levelOneColor;
 				}
 				else
 				{
-					if (num2 <= 3f)
+					if (barHeight <= 3f)
 					{
 						color = this.levelTwoColor;
 					}
