@@ -159,15 +159,15 @@ public class RewardBillboard : BillboardBaseMenu
 		// Icons pop in 0.1 s apart, and wobble delays fall from 3 s by 0.3 s each (2.7, 2.4, ...),
 		// so later icons start wobbling sooner. From the eleventh icon on the delay is zero or
 		// negative.
-		float num = 0f;
-		float num2 = 3f;
+		float popDelay = 0f;
+		float wobbleDelay = 3f;
 		foreach (KeyValuePair<GameResource, ResourceLayoutCell> current in ResourceLayout.Cells)
 		{
 			current.Value.Icon.transform.localScale = Vector3.zero;
-			num += 0.1f;
-			current.Value.Icon.transform.DOScale(Vector3.one, 0.3f).SetEase(Ease.OutBack).SetDelay(num);
-			num2 -= 0.3f;
-			WobbleWithDelay(current.Value.Icon.transform, num2);
+			popDelay += 0.1f;
+			current.Value.Icon.transform.DOScale(Vector3.one, 0.3f).SetEase(Ease.OutBack).SetDelay(popDelay);
+			wobbleDelay -= 0.3f;
+			WobbleWithDelay(current.Value.Icon.transform, wobbleDelay);
 		}
 
         // The created event fires once the last icon has started popping, e.g. 0.3 s for three
@@ -177,7 +177,7 @@ public class RewardBillboard : BillboardBaseMenu
             ExecuteAfterSeconds(delegate
             {
                 EventManager.Instance.CallEvent(GameEvent.RewardBillboardCreated);
-            }, num);
+            }, popDelay);
         }
     }
 
