@@ -509,6 +509,11 @@ public class AirportBuildingController : StaticCityBuildingController, IEventLis
 
 		if (airportState.ShippedOrder == null)
 		{
+			if (costPin != null)
+			{
+				costPin.Close();
+				costPin = null;
+			}
 			if (rewardPin != null)
 			{
 				rewardPin.Close();
@@ -534,6 +539,11 @@ public class AirportBuildingController : StaticCityBuildingController, IEventLis
 			// The landed plane shows either the VIP gift or the reward pin, never both.
 			if (landingPlane != null && PlaneLanded)
 			{
+				if (costPin != null)
+				{
+					costPin.Close();
+					costPin = null;
+				}
 				if (airportState.ShippedOrder.IsTimed && !NanoPrefs.GetBool(PreferenceParameters.AirportVIPGiftViewed))
 				{
 					landingPlane.DoTheGift();
