@@ -135,10 +135,6 @@ public class BusinessBuildingController : BuildingController, IEventListener
         {
             PlayContractFinishedSoundIfAppropriate(data);
             RefreshContractList();
-            if (Contracts != null)
-            {
-                RefreshBillboard();
-            }
         }
     }
 
