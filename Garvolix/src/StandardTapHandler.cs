@@ -67,8 +67,7 @@ public class StandardTapHandler : ILevelTapHandler
         // null, so the tap does nothing.
         if (Input.touchCount <= 1)
         {
-            Vector2 position = Input.touchCount == 1 ? Input.GetTouch(0).position : new Vector2(Input.mousePosition.x, Input.mousePosition.y);
-            return levelController.Grid.GetLevelObjectOnGridPosition(levelController.Grid.ScreenToGridPosition(position));
+            return levelController.Grid.GetLevelObjectOnGridPosition(levelController.Grid.ScreenToGridPosition(NanoUtils.Utility.GetTapOrMousePosition()));
         }
         return null;
     }
@@ -87,8 +86,7 @@ public class StandardTapHandler : ILevelTapHandler
 
         if (Input.touchCount <= 1)
         {
-            Vector2 position = Input.touchCount == 1 ? Input.GetTouch(0).position : new Vector2(Input.mousePosition.x, Input.mousePosition.y);
-            return levelController.GetObjectForRay<T>(inputCamera.ScreenPointToRay(position));
+            return levelController.GetObjectForRay<T>(inputCamera.ScreenPointToRay(NanoUtils.Utility.GetTapOrMousePosition()));
         }
         return null;
     }
