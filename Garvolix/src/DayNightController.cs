@@ -365,9 +365,6 @@ public class DayNightController : MonoBehaviour
         // The sum of the server fraction and the offset lies in (-1, 2). It is wrapped into [0, 1)
         // by whole cycles.
         currentTime = Mathf.Repeat(GetPersistentTime() + NanoPrefs.GetFloat(PreferenceParameters.PersistentDaytimeOffset, 0f), 1f);
-
-        if (currentTime < 0)
-            currentTime++;
     }
 
 

@@ -23,11 +23,6 @@ namespace TMPro
         private LinkClickEvent m_OnLinkClicked = new LinkClickEvent();
 
         /// <summary>
-        /// Index of the last reported link.
-        /// </summary>
-        private int m_selectedLink = -1;
-
-        /// <summary>
         /// Event delegate triggered when pointer clicked over a link.
         /// </summary>
         public LinkClickEvent OnLinkClicked { get { return m_OnLinkClicked; } set { m_OnLinkClicked = value; } }
@@ -68,8 +63,6 @@ namespace TMPro
 
             if (linkIndex != -1)
             { // was a link clicked?
-                m_selectedLink = linkIndex;
-
                 TMP_LinkInfo linkInfo = m_TextComponent.textInfo.linkInfo[linkIndex];
 
                 SendOnLinkClicked(linkInfo.GetLinkID(), linkInfo.GetLinkText(), linkIndex);
