@@ -22,8 +22,8 @@ public class CommercialMenu : BaseMenu
 
     private const string DEFAULT_PROVIDER = "fyber";
 
+    // Billboard, the enum's first value, unless CreateWithCaller sets another.
     private CallerType caller;
-    private bool callerSet;
  
     /// <summary>
     /// Creates an instance of the menu. 
@@ -58,10 +58,6 @@ public class CommercialMenu : BaseMenu
         // subscribed here.
         EventManager.Instance.Subscribe(EventSubscription.Create(
             GameEvent.FyberVideoReceived, OnVideoReceived, null), false);
-
-        // This runs after CreateWithCaller has returned, so the billboard caller is only used as the
-        // default when no caller was set there.
-        if (!callerSet) { caller = CallerType.Billboard; }
     }
 
     /// <summary>
@@ -71,7 +67,6 @@ public class CommercialMenu : BaseMenu
     public void SetCaller(CallerType caller)
     {
         this.caller = caller;
-        callerSet = true;
     }
 
     /// <summary>
