@@ -163,7 +163,6 @@ public class BusinessBuffManager : IEventListener
             return;
         }
 
-        // Renewal uses the current game time truncated to whole units.
         buff.RenewBuff(NanoTime.CurrentTime);
     }
 }

@@ -68,8 +68,7 @@ public class StateManager
 
     public void GameStart()
     {
-        // NanoTime.CurrentTime is truncated to whole units here. The same long goes to both the
-        // state and the event, so the two always agree.
+        // The same time goes to both the state and the event, so the two always agree.
         long time = NanoTime.CurrentTime;
         GameState.UserState.GameStarted(time);
         var eventData = EventData.Create(GameEvent.GameStarted, this);
