@@ -37,12 +37,13 @@ public class TrainStationBuildingController : StaticCityBuildingController, IEve
 		gift = meshObject.transform.Find("gift").gameObject;
 		trainStationState.UpdateStationState(this, false);
 		InitiateForState(playerState, tasksState);
+		SetupSubs();
 	}
 
 	private void SetupSubs()
 	{
 		// Before the feature is unlocked, only the unlock event is listened for; the train order
-		// events are added only when it is already unlocked.
+		// events are added once it is unlocked.
 		if (!playerState.IsUnlocked(Feature.TrainRequests))
 		{
 			subscriptions.Add(EventSubscription.Create(GameEvent.FeatureLockChanged, FeatureUnlocked, null));
@@ -89,6 +90,7 @@ public class TrainStationBuildingController : StaticCityBuildingController, IEve
 		if (eventData.Get<Feature>("feature") == Feature.TrainRequests && eventData.Get<bool>("status"))
 		{
 			InitiateForState(playerState, tasksState);
+			SetupSubs();
 		}
 	}
 
@@ -111,6 +113,12 @@ public class TrainStationBuildingController : StaticCityBuildingController, IEve
 	public List<EventSubscription> GetSubscriptions()
 	{
 		return subscriptions;
+	}
+
+	public override void OnDestroy()
+	{
+		EventManager.Instance.Unsubscribe(this);
+		base.OnDestroy();
 	}
 
 	#region Handle Taps

@@ -229,6 +229,8 @@ public class TradeJobsTests
 		GameHost.RunFrames(30 * 5);
 		Assert.False(train.IsWaiting);
 		Assert.True(game.GameState.PlayerState.Gems < gems);
+		// The station, built before the unlock, shows the train back.
+		Assert.True(UnityEngine.Object.FindObjectOfType<TrainController>().Animator.GetBool(TrainController.AnimatorInStation));
 		TrainManager.Instance.Update();
 		cell.Button_Collect(car);
 		GameHost.RunFrames(3);
