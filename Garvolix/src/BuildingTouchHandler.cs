@@ -64,6 +64,7 @@ public class BuildingTouchHandler
         TargetRotation = targetObject.State.Rotation;
         regionAllowedRotations = targetObject.Profile.Region.AllowedDirections;
         prefersRoad = !(targetObject.Profile.IsAlwaysPowered);
+        disabledOffRoad = !(GuideManager.Instance.OffRoadConstructionEnabled);
         isLegalPosition = IsCurrentPositionLegal();
         targetObject.EditPositionChanged(isLegalPosition);
         LevelController.Instance.HideNatureObjects(TargetPosition, TargetSize);
@@ -79,8 +80,6 @@ public class BuildingTouchHandler
         {
             touchOffset = Vector2.zero;
         }
-
-        disabledOffRoad = !(GuideManager.Instance.OffRoadConstructionEnabled);
 
         return isLegalPosition;
     }
