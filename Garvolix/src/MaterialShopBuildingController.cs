@@ -221,7 +221,7 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 		{
 			RewardBillboard billboard = this.GetBillboard<RewardBillboard>();
 			ContractList contracts = this.Contracts;
-			// Sum of the rewards of all ended slots; it stays empty when no slot has ended.
+			// Sum of the rewards of all ended slots and the leftovers.
 			ResourceDictionary resourceDictionary = ResourceDictionary.Create(0, 0, 0, 0, 0, 0, null, null);
 			for (int i = 0; i < contracts.Capacity; i++)
 			{
@@ -234,6 +234,7 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 					resourceDictionary.Add(resources);
 				}
 			}
+			resourceDictionary.Add(contracts.Leftovers);
 			if (resourceDictionary.IsEmpty())
 			{
 				if (billboard != null)
@@ -243,9 +244,6 @@ public class MaterialShopBuildingController : BuildingController, IEventListener
 			}
 			else
 			{
-				// Leftovers are added only when some slot has ended, so leftovers alone never open
-				// the reward billboard.
-				resourceDictionary.Add(contracts.Leftovers);
 				if (billboard != null)
 				{
 					billboard.RefreshWithResourceDictionary(resourceDictionary);
