@@ -265,10 +265,7 @@ public class GuideParameters
 		return new Vector2(x, y);
 	}
 	
-	/// <summary>
-	/// The declared return is Vector2, so the z component is dropped by the implicit conversion.
-	/// </summary>
-	public Vector2 ToVector3()
+	public Vector3 ToVector3()
 	{
 		float x = (float)Get("x", 0.0);
 		float y = (float)Get("y", 0.0);

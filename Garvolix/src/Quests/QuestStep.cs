@@ -130,8 +130,8 @@ namespace Quests
                     parameters.Get(i, out pair);
                     parameters.Get(i, out pair);
 
-                    // Order matters: bool is tried before double and string, and values of any
-                    // other type are dropped.
+                    // Order matters: bool is tried before double, string and nested object, which
+                    // Get turns into a vector.
                     if (parameters.Get(i, out b))
                     {
                         parameterDictionary.Add(key, b);
@@ -143,6 +143,10 @@ namespace Quests
                     else if (parameters.Get(i, out s))
                     {
                         parameterDictionary.Add(key, s);
+                    }
+                    else if (parameters.Get(i, out pair))
+                    {
+                        parameterDictionary.Add(key, GuideParameters.Create().Load(pair));
                     }
                 }
             }
