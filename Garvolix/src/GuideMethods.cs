@@ -1462,9 +1462,7 @@ public class GuideMethods
         LevelObjectController building = FindLevelObject(parameters);
         if (building == null)
         {
-            // Returning false when the object is missing leaves the step pending with no
-            // completion path.
-            return false;
+            return true;
         }
         Vector2 size = parameters.Get("size", Vector2.one);
         Func<bool> hidePointerCondition = null;
@@ -1495,7 +1493,7 @@ public class GuideMethods
         LevelObjectController building = FindLevelObject(parameters);
         if (building == null)
         {
-            return false;
+            return true;
         }
         pointerBillboard = LongTapBillboard.Create(building);
         MenuManager.Instance.BillboardManager.AddBillboardMenu(pointerBillboard);
@@ -1520,7 +1518,7 @@ public class GuideMethods
                 
         if (building == null)
         {
-            return false;
+            return true;
         }
 
         // Each OverrideX flag records whether the key was present, and its value defaults to false
