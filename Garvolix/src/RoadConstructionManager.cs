@@ -879,17 +879,17 @@ public class RoadConstructionManager : ILevelTapHandler {
 
     /// <summary>
     /// Reverts every pending edit, gives the tap handler back only if this manager still owns it,
-    /// and tears down the gizmos and the billboard.
+    /// ends the level's editing mode, and tears down the gizmos and the billboard.
     /// </summary>
     public void Exit() {
         Reset();
         if (LevelTouchController.Instance.TapHandler == this) {
             LevelTouchController.Instance.TapHandler = previousTapHandler;
         }
+        _levelController.ExitEditingMode();
         if (!_hasGizmos) {
             return;
         }
-        _levelController.ExitEditingMode();
         Object.Destroy(_flag);
         Object.Destroy(_gridGizmo);
         Object.Destroy(_indicator.gameObject);
